@@ -1,0 +1,16 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class ClearUnitTests : ActionCommandBase
+    {
+    public ClearUnitTests() : base(ActionCommandType.ClearUnitTests)
+      {
+      }
+
+    public override void Execute()
+      {
+      Status = ActionCommandStatus.Success;
+      }
+    }
+  }

@@ -1,0 +1,12 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyBuildChanged : NotifyCommand
+    {
+    public NotifyBuildChanged() : base(ActionCommandType.NotifyBuildChanged)
+      {
+      IsBuildChanged = true;
+      }
+    }
+  }

@@ -1,0 +1,11 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyClearErrorsCommand : NotifyCommand
+    {
+    public NotifyClearErrorsCommand() : base(ActionCommandType.NotifyClearErrors)
+      {
+      }
+    }
+  }

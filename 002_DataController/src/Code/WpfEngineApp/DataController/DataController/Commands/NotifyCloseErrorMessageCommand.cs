@@ -1,0 +1,11 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyCloseErrorMessageCommand : NotifyCommand
+    {
+    public NotifyCloseErrorMessageCommand() : base(ActionCommandType.NotifyCloseErrorMessage)
+      {
+      }
+    }
+  }

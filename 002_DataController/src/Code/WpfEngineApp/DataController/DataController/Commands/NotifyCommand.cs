@@ -1,0 +1,22 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyCommand : ActionCommandBase
+    {
+    public NotifyCommand(ActionCommandType command) : base(command)
+      {
+      Processing = ActionCommandProcessing.Other;
+      Result = ActionCommandResult.None;
+      Status = ActionCommandStatus.Success;
+
+      NewUndoGroup = false;
+      SetHasChanged = false;
+      HasUndo = false;
+      }
+
+    public override void Execute()
+      {
+      }
+    }
+  }

@@ -1,0 +1,11 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyQuickAccessUpdate : NotifyCommand
+    {
+    public NotifyQuickAccessUpdate() : base(ActionCommandType.NotifyQuickAccessUpdate)
+      {
+      }
+    }
+  }

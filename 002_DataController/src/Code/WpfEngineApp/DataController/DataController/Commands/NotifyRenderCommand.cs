@@ -1,0 +1,12 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyRenderCommand : NotifyCommand
+    {
+
+    public NotifyRenderCommand() : base(ActionCommandType.NotifyRender)
+      {
+      }
+    }
+  }

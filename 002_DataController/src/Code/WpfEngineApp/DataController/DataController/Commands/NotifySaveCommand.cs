@@ -1,0 +1,11 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifySaveCommand : NotifyCommand
+    {
+    public NotifySaveCommand() : base(ActionCommandType.NotifySaveCommand)
+      {
+      }
+    }
+  }

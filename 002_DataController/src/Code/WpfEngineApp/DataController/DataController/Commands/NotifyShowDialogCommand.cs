@@ -1,0 +1,14 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+  {
+  public class NotifyShowDialogCommand : NotifyCommand
+    {
+    public string DialogId { get; private set; }
+
+    public NotifyShowDialogCommand(string dialogId) : base(ActionCommandType.NotifyShowDialog)
+      {
+      DialogId = dialogId;
+      }
+    }
+  }

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Pelvetro.DataController
+  {
+  public class ValidationList
+    {
+    readonly Dictionary<Engine.ActionValidateType, IActionValidated> validateList = new();
+    public void Add(IActionValidated validation)
+      {
+      validateList.Add(validation.ValidateType, validation);
+      }
+
+    public bool Contains(Engine.ActionValidateType whichAction)
+      {
+      return validateList.ContainsKey(whichAction);
+      }
+    }
+  }

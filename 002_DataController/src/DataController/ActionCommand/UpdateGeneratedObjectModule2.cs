@@ -1,0 +1,46 @@
+using Pelvetro.Engine;
+using System;
+using System.Collections.Generic;
+
+namespace Pelvetro.DataController
+{
+    public class UpdateGeneratedObjectModules : ActionCommandBase, IActionCommandController
+    {
+        public IEnumerable<PelvetroObjectModule> Modules;
+        public MemberContainer Parent;
+
+        public IContentEditor Controller { get; set; }
+
+        public UpdateGeneratedObjectModules(MemberContainer parent, List<PelvetroObjectModule> modules) : base(ActionCommandType.UpdateGeneratedObjectModules)
+        {
+            Parent = parent;
+            Modules = modules;
+            Result = ActionCommandResult.None;
+        }
+
+        public override void Execute()
+        {
+            foreach (var module in Modules)
+            {
+                switch (module.Status)
+                {
+                    case PelvetroObjectModuleStatus.Empty:
+                        if (module.Link == null)
+                        {
+                            throw new ApplicationException("Invalid PelvetroObjectModule in UpdateGeneratedObjectModule.Execute");
+                        }
+                        Controller.DeleteLink(module.Link);
+                        break;
+                    case PelvetroObjectModuleStatus.New:
+                        module.Link = Controller.Doc.AddLink(Parent, module.Container);
+                        break;
+                    default:
+                        break;
+                }
+            }
+            Status = ActionCommandStatus.Complete;
+
+        }
+
+    }
+}

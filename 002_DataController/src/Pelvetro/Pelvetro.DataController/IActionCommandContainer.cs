@@ -1,0 +1,9 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+{
+    public interface IActionCommandContainer: IActionCommandDocChanged
+    {
+        MemberContainer Container { get; }
+    }
+}

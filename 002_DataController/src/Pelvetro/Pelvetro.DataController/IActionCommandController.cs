@@ -1,0 +1,7 @@
+namespace Pelvetro.DataController
+{
+    public interface IActionCommandController
+    {
+        IContentEditor Controller { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Pelvetro.Engine;
+
+namespace Pelvetro.DataController
+{
+    public interface IActionValidated
+    {
+        ActionValidateType ValidateType { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pelvetro.DataController
+{
+    public interface IHighlightInfo
+    {
+        void SetHighlight();
+    }
+}

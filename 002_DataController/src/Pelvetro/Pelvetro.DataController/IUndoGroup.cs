@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Pelvetro.DataController
+{
+    public interface IUndoGroup
+    {
+        void Add(IActionCommand command);
+        IEnumerable<IActionCommand> GetCommands();
+    }
+}

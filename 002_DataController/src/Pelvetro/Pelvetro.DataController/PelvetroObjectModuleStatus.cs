@@ -1,0 +1,8 @@
+namespace Pelvetro.DataController;
+
+public enum PelvetroObjectModuleStatus
+{
+    New,
+    Updated,
+    Empty
+}

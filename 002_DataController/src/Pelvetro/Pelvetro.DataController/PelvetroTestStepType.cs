@@ -1,0 +1,11 @@
+namespace Pelvetro.DataController;
+
+public enum PelvetroTestStepType
+{
+    AsyncCommand,
+    Command,
+    Wait,
+    Data,
+    WindowsCommand,
+    Group
+}

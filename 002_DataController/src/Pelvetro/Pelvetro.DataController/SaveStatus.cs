@@ -1,0 +1,10 @@
+namespace Pelvetro.DataController;
+
+public enum SaveStatus
+{
+    Success,
+    Cancelled,
+    No,
+    Error,
+    None
+}

@@ -1,0 +1,8 @@
+namespace Pelvetro.DataController;
+
+public enum UndoStackMode
+{
+    Command,
+    Undo,
+    Redo
+}

@@ -1,0 +1,7 @@
+namespace Pelvetro.DataController;
+
+public enum ValidateCommand
+{
+    Execute,
+    ObjectDefinitionMerge
+}

@@ -1,0 +1,194 @@
+using Zenlavik.Engine;
+using Zenlavik.VisualDisplay;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+namespace Zenlavik.DataController
+{
+    public class ModuleItemContainer
+    {
+        public MemberContainer Container;
+        public MemberContainer Owner;
+        public ObjectModuleItem ObjectItem;
+        public int UsageCount;
+        public ModuleItem Item => ObjectItem.Item;
+        public ModuleItemContainer(MemberContainer container,  ObjectModuleItem objectItem, MemberContainer owner)
+        {
+            Container = container;
+            ObjectItem = objectItem;
+            Owner = owner;
+        }
+        public override string ToString()
+        {
+            return Item.Name + " [" + Item.NumberOfParameters + "]";
+        }
+        internal void Validate(int nameId)
+        {
+            if (Item.NameID != nameId )
+            {
+                string ownerNamespace = MathCommon.NameList.GetNamespaceName(Item.NameID);
+                string expectedNamespace = MathCommon.NameList.GetNamespaceName(nameId);
+                string ownerName = MathCommon.NameList.GetName(Item.NameID);
+                string expectedName = MathCommon.NameList.GetName(nameId);
+                string msg = string.Format("The object module item {0} in namespace {1} is in the object definition {2} in namespace {3}", 
+                    ownerName, ownerNamespace, expectedName, expectedNamespace);
+                MathCommon.ErrorManager.Add(new ErrorMessage("Object validator", msg));
+                Debug.WriteLine("****" + msg);
+            }
+            int exprNameId = Item.MathExpr.NameID;
+        }
+    }
+    public class MathObjectDefinition : IObjectDefinition
+    {
+        public int NameID { get; private set; }
+        public MathTypeDefinition TypeDefinition { get; private set; }
+
+        public MathInfo TypeDefInfo { get; private set; }
+
+        public MathInfo TypeDefConditions { get; private set; }
+
+        public bool IsValid { get; set; }
+
+        public MathTypeKey Key { get; private set; }
+
+        public int Count => moduleItems.Count;
+
+        public bool IsListObject => TypeDefinition.IsListObject;
+
+        public bool IsMonoid
+        {
+            get
+            {
+                ObjectProperty monoidProperty = GetProperties().FirstOrDefault(nxtProperty => nxtProperty.Expression.NameID == NamesCode.Monoid);
+                return (monoidProperty != null);
+            }
+        }
+
+        public bool IsCommutative 
+        {
+            get
+            {
+                ObjectProperty commutativeProperty = GetProperties().FirstOrDefault(nxtProperty => nxtProperty.Expression.NameID == NamesCode.Commutative);
+                return (commutativeProperty != null);
+            }
+        }
+
+        public bool IsFunction
+        {
+            get
+            {
+                foreach (ModuleItemContainer container in moduleItems)
+                {
+                    if (container.Item.IsFunction)
+                        return true;
+                }
+                return false;
+            }
+        }
+
+        public bool IsDeprecated
+        {
+            get
+            {
+                ObjectProperty deprecatedProperty = GetProperties().FirstOrDefault(nxtProperty => IsDeprecatedProperty(nxtProperty.Expression));
+                return (deprecatedProperty != null);
+            }
+        }
+
+        private bool IsDeprecatedProperty(MathOnlyObj propertyExpr)
+        {
+            if (propertyExpr.NameID == NamesProperties.DeprecatedUpdate)
+                return true;
+            if (propertyExpr.NameID == NamesProperties.Deprecated)
+                return true;
+            if (propertyExpr.NameID == NamesProperties.DeprecatedRename)
+                return true;
+            return false;
+        }
+
+        public bool IsType { get { return moduleItems.Count(i => i.Item.IsType) > 0; } }
+
+        public bool IsVariable
+        {
+            get
+            {
+                ObjectProperty variableProperty = GetProperties().FirstOrDefault(nxtProperty => nxtProperty.Expression.NameID == NamesCode.IsVariable);
+                return (variableProperty != null);
+            }
+        }
+        public IEnumerable<ModuleItemContainer> ModuleItems => moduleItems;
+
+        private readonly List<ModuleItemContainer> moduleItems = new List<ModuleItemContainer>();
+
+        public MathObjectDefinition(ModuleItemContainer indexerItem)
+        {
+            this.NameID = indexerItem.Item.NameID;
+            Key = new MathTypeKey( indexerItem.Item.TypeDefinition.TypeDefinition);
+            MathOnlyObj newTypeExpr = new MathOnlyObj( indexerItem.Item.TypeDefinition.TypeDefinition);
+            this.TypeDefinition = new MathTypeDefinition(newTypeExpr);
+            moduleItems.Add(indexerItem);
+
+            IsValid = true;
+
+        }
+        public void Add(ModuleItemContainer indexerItem)
+        {
+
+            if (!indexerItem.ObjectItem.Autogenerated)
+            {
+                moduleItems.RemoveAll(i => i.ObjectItem.Autogenerated);
+            }
+            moduleItems.Add(indexerItem);
+        }
+
+        public bool Remove(MemberContainer container)
+        {
+            return moduleItems.RemoveAll(ii => ii.Container == container) > 0;
+        }
+        public ModuleItemContainer Remove(ModuleItem item)
+        {
+            ModuleItemContainer container = moduleItems.FirstOrDefault(nxt => nxt.Item == item);
+            moduleItems.RemoveAll(nxt => nxt.Item == item);            
+            return container;
+        }
+        public IEnumerable<ObjectProperty> GetProperties()
+        {
+            foreach (ModuleItemContainer mi in moduleItems)
+            {
+                foreach (ObjectProperty p in mi.Item.Properties)
+                {
+                    yield return p;
+                }
+            }
+        }
+        internal void Validate(int nameId)
+        {
+            if (this.NameID != nameId)
+            {
+                string ownerNamespace = MathCommon.NameList.GetNamespaceName(NameID);
+                string expectedNamespace = MathCommon.NameList.GetNamespaceName(nameId);
+                string ownerName = MathCommon.NameList.GetName(NameID);
+                string expectedName = MathCommon.NameList.GetName(nameId);
+                string msg = string.Format("The object definition {0} in namespace {1} is in the object definition type list {2} in namespace {3}", 
+                    ownerName, ownerNamespace, expectedName, expectedNamespace);
+                MathCommon.ErrorManager.Add(new ErrorMessage("Object validator", msg));
+                Debug.WriteLine("****" + msg);
+            }
+            foreach (ModuleItemContainer item in this.ModuleItems)
+            {
+                item.Validate(nameId);
+            }
+        }
+        internal SymObjectDefinition Build()
+        {
+            return new SymObjectDefinition(this);
+        }
+        public override string ToString()
+        {
+            return $"MathObjectDefinition : {MathCommon.NameList.GetName(NameID)}, Count = {moduleItems.Count}, Key = {Key.ToString()}";
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading;
+
+namespace Pelvetro.Engine
+{
+    public class ThreadStatus
+    {
+        public bool Running = false;
+        public Thread CurrentThread;
+    }
+}

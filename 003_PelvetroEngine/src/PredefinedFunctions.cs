@@ -1,0 +1,78 @@
+namespace Pelvetro.Engine;
+
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Keeps track of predefined functions that can be used.
+/// </summary>
+public class PredefinedFunctions {
+  public IEnumerable<IPredefinedFunction> Items => list.Values;
+
+  private readonly Dictionary<int, IPredefinedFunction> list = [];
+
+  /// <summary>
+  /// Constructor.
+  /// </summary>
+  public PredefinedFunctions() {
+    }
+
+  /// <summary>
+  /// Adds a user supplied predefined function.
+  /// </summary>
+  /// <param name="function">The function to add.</param>
+  public void Add(IPredefinedFunction function) {
+    list.Add(function.NameID, function);
+    }
+
+  /// <summary>
+  /// Adds a user supplied list of predefined functions.
+  /// </summary>
+  /// <param name="functions">The functions to add.</param>
+  public void Add(IEnumerable<IPredefinedFunction> functions) {
+    foreach (IPredefinedFunction function in functions) {
+      list.Add(function.NameID, function);
+      }
+    }
+
+  /// <summary>
+  /// Gets a built in function given its ID.
+  /// </summary>
+  /// <param name="functionNameId">The name of the function.</param>
+  /// <returns>The predefined function, otherwise null.</returns>
+  public IPredefinedFunction GetBuiltInFunction(int functionNameId) {
+    _ = list.TryGetValue(functionNameId, out IPredefinedFunction function);
+    return function;
+    }
+
+  /// <summary>
+  /// Gets a list of standard function definitions stored as <see cref="MathInfo"/>.
+  /// </summary>
+  /// <param name="group">The group to generate the definitions for.</param>
+  /// <param name="dataProvider">The data provider used to access the supporting data.</param>
+  /// <returns>A list of function definitions in evaluation order.</returns>
+  public IEnumerable<MathInfo> GetFunctionDefinitionList(PredefinedFunctionGroup group, IObjectDataProvider dataProvider, ITypeComparer typeComparer) {
+    foreach (IPredefinedFunction function in Items.Where(f => f.Group == group)) {
+      foreach (IObjectDefinition item in function.GetObjectDefinitions(dataProvider)) {
+        if (item != null) {
+          yield return item.ToSym(typeComparer);
+          }
+        }
+      }
+    }
+
+  /// <summary>
+  /// Clears all external functions from the list.
+  /// </summary>
+  public void ClearExternalFunctions() {
+    List<int> keys = [];
+    foreach (int key in list.Keys) {
+      if (list[key] is ExternalFunction) {
+        keys.Add(key);
+        }
+      }
+    foreach (int key in keys) {
+      _ = list.Remove(key);
+      }
+    }
+  }

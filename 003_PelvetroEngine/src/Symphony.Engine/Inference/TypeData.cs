@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Pelvetro.Engine
+{
+    internal class TypeData
+    {
+        internal Dictionary<MathInfo, MathInfo> TypeVariableSettings;
+        internal TermPairs OriginalPairsList;
+        internal TypeConditionList ConditionList;
+    }
+}

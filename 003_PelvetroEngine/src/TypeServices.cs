@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    internal enum TypeComparerFunction
+    {
+        TypeUnion,
+        TypeIntersection,
+        Subtype
+    }
+}

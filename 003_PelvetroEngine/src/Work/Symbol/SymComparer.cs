@@ -1,0 +1,7 @@
+namespace Zenlavik.Engine
+{
+    public interface ISymComparer
+    {
+        bool IsIncluded(SymComparerItem item);
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zenlavik.Engine
+{
+    public enum BuildType { All, Changed, Cancel, InitialBuild }
+}

@@ -1,0 +1,12 @@
+namespace Zenlavik.Engine
+{
+    #region DeclaredObjDefStatus Enumeration
+        public enum DeclaredObjDefStatus 
+        {
+            Pending,
+            InProgess,
+            Complete,
+            Invalid
+        }
+        #endregion
+}

@@ -1,0 +1,4 @@
+namespace Zenlavik.Engine
+{
+    public enum CancellerType { Edit, Command, UnitTest }
+}

@@ -1,0 +1,4 @@
+namespace Zenlavik.Engine
+{
+    public enum EditType { Unchanged, Expression, Name, Text}
+}

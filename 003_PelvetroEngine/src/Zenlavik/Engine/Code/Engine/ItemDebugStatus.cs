@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    public enum ItemDebugStatus
+    {
+        Active = 0,
+        Deleted,
+        Invalid,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    public enum MarkType
+    {
+        None = 0,
+        Start = 1,
+        Caret,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlavik.Engine
+{
+    public enum MathFunctionProcessingType
+    {
+        BuildFirst = 0,
+        BuildAll = 1,
+    }
+}

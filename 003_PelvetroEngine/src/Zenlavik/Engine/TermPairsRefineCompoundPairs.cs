@@ -1,0 +1,14 @@
+using Zenlavik.Core.Output;
+using Zenlavik.Log;
+
+namespace Zenlavik.Engine
+{
+    internal class TermPairsRefineCompoundPairs : TermPairsRefineBase
+    {
+        public TermPairsRefineCompoundPairs() :
+            base(MathCommon.NameList.RegisterName("TermPairsRefineCompoundPairs", "Test"))
+        {
+            whichFunction = TypeVariableFunction.RefineCompoundPairs;
+        }
+    }
+}

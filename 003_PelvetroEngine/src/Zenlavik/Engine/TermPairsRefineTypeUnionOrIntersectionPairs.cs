@@ -1,0 +1,16 @@
+using Zenlavik.Core.Output;
+using Zenlavik.Log;
+
+namespace Zenlavik.Engine
+{
+    internal class TermPairsRefineTypeUnionOrIntersectionPairs :
+        TermPairsRefineBase
+    {
+        public TermPairsRefineTypeUnionOrIntersectionPairs() :
+            base(MathCommon.NameList.RegisterName(
+                "TermPairsRefineTypeUnionOrIntersectionPairs", "Test"))
+        {
+            whichFunction = TypeVariableFunction.RefineTypeUnionOrIntersectionPairs;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    public enum HasChangedType
+    {
+        None,
+        SetHasChanged,
+        ClearHasChanged,
+    }
+}

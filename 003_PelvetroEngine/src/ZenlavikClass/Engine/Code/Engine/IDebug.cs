@@ -1,0 +1,9 @@
+using System.Xml.Linq;
+
+namespace Zenlavik.Engine
+{
+    public interface IDebug
+    {
+        XElement ToDebugXml();
+    }
+}

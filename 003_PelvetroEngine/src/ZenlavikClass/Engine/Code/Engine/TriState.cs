@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    public enum TriState
+    {
+        Yes = 0,
+        No,
+        Maybe,
+    }
+}

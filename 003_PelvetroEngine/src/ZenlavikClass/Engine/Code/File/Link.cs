@@ -1,0 +1,8 @@
+namespace Zenlavik.Engine
+{
+    public enum LinkRelationship
+    {
+        Parent = 0,
+        Child = 1,
+    }
+}

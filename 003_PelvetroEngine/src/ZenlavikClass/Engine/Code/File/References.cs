@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    public enum ReferenceStatus
+    {
+        NotLoaded = 0,
+        Loaded,
+        Missing,
+    }
+}

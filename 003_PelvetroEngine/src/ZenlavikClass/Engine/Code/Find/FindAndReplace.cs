@@ -1,0 +1,8 @@
+namespace Zenlavik.Engine
+{
+    public enum FindAndReplaceStatus
+    {
+        InProgress = 0,
+        Complete,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenlavik.Engine
+{
+    public enum FindIncludeType
+    {
+        All = 0,
+        OnlyTypeError,
+        OnlyValidationError,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zenlavik.Engine
+{
+    public enum FindReplaceMode
+    {
+        Inactive,
+        Find,
+        Replace,
+        Advanced,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlavik.Engine
+{
+    public enum FindType
+    {
+        Exact = 0,
+        Pattern,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlavik.Engine
+{
+    public interface IHasChanged
+    {
+        bool HasChanged { get; set; }
+        bool CanSetHasChanged();
+    }
+}

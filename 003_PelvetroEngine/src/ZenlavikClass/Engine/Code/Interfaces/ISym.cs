@@ -1,0 +1,7 @@
+namespace Zenlavik.Engine
+{
+    public interface ISym
+    {
+        MathInfo ToSym(ITypeComparer typeComparer);
+    }
+}

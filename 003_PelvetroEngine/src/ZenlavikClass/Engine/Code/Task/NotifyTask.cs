@@ -1,0 +1,7 @@
+namespace Zenlavik.Engine
+{
+    public interface INotifyTask : ISymTask
+    {
+        void Notify(ISymTask task);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zenlavik.VisualDisplay;
+
+public enum DocumentEditType
+{
+    Unchanged, DocumentMode, ExpressionMode
+}

@@ -1,0 +1,6 @@
+namespace Zenlavik.VisualDisplay;
+
+public enum HorVerType
+{
+    Horizontal, Vertical, None
+}

@@ -1,0 +1,9 @@
+using Zenlavik.Engine;
+
+namespace Zenlavik.VisualDisplay
+{
+    public interface IDocument
+    {
+        ModuleSettings ModuleSettings { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Zenlavik.VisualDisplay
+{
+    public interface IParamDisp
+    {
+        SymExpression GetParameterAt(Point startPos, Point endPos);
+    }
+}

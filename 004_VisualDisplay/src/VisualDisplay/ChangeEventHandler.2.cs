@@ -1,0 +1,3 @@
+namespace Zenlavik.VisualDisplay;
+
+public delegate void ChangeEventHandler();

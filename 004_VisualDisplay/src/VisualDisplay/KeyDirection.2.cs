@@ -1,0 +1,6 @@
+namespace Zenlavik.VisualDisplay;
+
+public enum KeyDirection
+{
+    Right, Left
+}

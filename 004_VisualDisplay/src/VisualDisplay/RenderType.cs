@@ -1,0 +1,9 @@
+namespace Pelvetro.VisualDisplay
+{
+  public enum RenderType
+  {
+    Immediate,
+
+    Background,
+  }
+}

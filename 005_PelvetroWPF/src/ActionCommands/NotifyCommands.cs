@@ -1,0 +1,11 @@
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+
+namespace Pelvetro.WPF
+{
+    public class NotifyKeyboardFocus : NotifyCommand
+    {
+        public NotifyKeyboardFocus() : base(ActionCommandType.NotifyKeyboardFocus)
+        { }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zenlavik.WPF {
+  public interface ILoadingPopup {
+    void ShowLoadingPopup(string fileName);
+    void HideLoadingPopup();
+  }
+}

@@ -1,0 +1,6 @@
+using Zenlavik.Engine;
+using Zenlavik.DataController;
+
+namespace Zenlavik.WPF
+{
+}

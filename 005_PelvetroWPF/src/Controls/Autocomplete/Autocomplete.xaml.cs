@@ -1,0 +1,20 @@
+using System.Windows.Controls;
+using System.Windows;
+using Pelvetro.Controller;
+using Pelvetro.Core.Enums;
+
+namespace Pelvetro.WPF
+{
+    /// <summary>
+    /// Interaction logic for Autocomplete.xaml
+    /// </summary>
+    public partial class Autocomplete : UserControl
+    {
+        public Autocomplete()
+        {
+            InitializeComponent();
+        }
+
+
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Zenlavik.WPF
+{
+   public partial class CommandTestingView : UserControl
+   {
+      public CommandTestingView()
+      {
+         InitializeComponent();
+      }
+   }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Pelvetro.WPF
+{
+    /// <summary>
+    /// Interaction logic for ObjectModuleRenderingGroupView.xaml
+    /// </summary>
+    public partial class ObjectModuleRenderingGroupView : UserControl
+    {
+        public ObjectModuleRenderingGroupView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Zenlavik.DataController;
+using Zenlavik.Engine;
+
+namespace Zenlavik.WPF
+{
+    public class NotifyOpenOnlineDocCommand : NotifyCommand
+    {
+        public LibraryTreeNodeContent OnlineFileNode;
+        public NotifyOpenOnlineDocCommand(LibraryTreeNodeContent onlineFileNode)
+            : base(ActionCommandType.LoadOnlineDoc)
+        {
+            OnlineFileNode = onlineFileNode;
+        }
+    }
+}

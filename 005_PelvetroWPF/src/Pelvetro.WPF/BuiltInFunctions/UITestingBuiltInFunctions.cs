@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using Pelvetro.Engine;
+
+namespace Pelvetro.WPF;
+
+public static class UITestingBuiltInFunctions
+{
+    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    {
+        yield return new UITestFunction();
+    }
+}

@@ -1,0 +1,10 @@
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+
+namespace Pelvetro.WPF
+{
+    public class NotifyClearCacheCommand : NotifyCommand
+    {
+        public NotifyClearCacheCommand() : base(ActionCommandType.NotificationClearCache) { }
+    }
+}

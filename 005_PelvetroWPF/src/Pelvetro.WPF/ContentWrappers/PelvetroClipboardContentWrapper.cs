@@ -1,0 +1,184 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+
+namespace Pelvetro.WPF
+{
+    public class PelvetroClipboardContent : ModuleContentBase
+    {
+        private readonly ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent> itemList;
+
+        public ObservableCollection<PelvetroClipboardItemViewModel> Items { get => itemList.Items; }
+
+        public override ITypeComparer TypeComparer => DataProvider.TypeComparer;
+
+        public PelvetroClipboardContent(IDataProvider dataProvider) : base(null, dataProvider)
+        {
+            itemList = new ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent>();
+
+            ViewModel = new PelvetroClipboardViewModel(this);
+            container = new MemberContainer(new PelvetroClipboardMember());
+            IsFocusable = false;
+        }
+
+        public override void Shutdown()
+        {
+            itemList.Shutdown();
+            base.Shutdown();
+        }
+
+        internal override bool EscapeNoneBefore()
+        {
+            return false;
+        }
+
+        protected override void RebuildDisplay()
+        {
+            // Not used for clipboard since it doesn't retain expressions after a paste
+        }
+
+        protected override void SetupHighlight()
+        {
+            highlight = new PelvetroHighlightClipboard(this);
+        }
+
+        public override void ExternalCommandComplete(IActionCommand command)
+        {
+            base.ExternalCommandComplete(command);
+
+            if (command.Status == ActionCommandStatus.Completed)
+            {
+                switch (command.Command)
+                {
+                    case ActionCommandType.ClipboardClear:
+                        UpdateClipboard();
+                        break;
+                    case ActionCommandType.ClipboardDelete:
+                        itemList.Clear();
+                        break;
+                    case ActionCommandType.ClipboardInsert:                       
+                        UpdateClipboard();
+                        break;
+                    case ActionCommandType.ClipboardSelect:
+                        break;
+                    case ActionCommandType.ClipboardSelectShift:
+                        UpdateClipboard();
+                        BringSelectedIntoView();
+                        break;                      
+                }
+            }
+        }
+
+        private void UpdateClipboard()
+        {
+            itemList.Clear();
+            foreach (var item in PelvetroExpressionClipboard.Items)
+            {
+                if (item.Content == null)
+                    item.Content = new PelvetroClipboardItemContent(item, this);
+
+                itemList.Add(item.Content);
+            }
+        }
+
+        private void BringSelectedIntoView()
+        {
+            PelvetroClipboardItemContent first = itemList.FirstOrDefault(item => item.Item.Selected);
+            first?.BringIntoView();
+        }
+
+        internal override IEnumerable<MathExpressionContent> GetExpressionList()
+        {
+            foreach (var item in itemList)
+                yield return item.Expression;
+        }
+
+        internal override IEnumerable<ContentBase> GetContentList()
+        {
+            foreach (var item in itemList)
+                yield return item.Expression;
+        }
+
+        internal override int GetItemIndex(ContentBase nxtExpr)
+        {
+            return 0;
+        }
+
+        internal override bool CanPaste()
+        {
+            return false;
+        }
+
+        // Called from the ContentClickInfo when you select an item.
+        internal void Select(PelvetroExpressionClipboardItem item)
+        {
+            PelvetroExpressionClipboard.Select(item);
+            UpdateClipboard();
+        }
+
+        // Called from the ContentClickInfo when you control-select an item.
+        internal void SelectControl(PelvetroExpressionClipboardItem item)
+        {
+            PelvetroExpressionClipboard.SelectAdd(new List<PelvetroExpressionClipboardItem> { item });
+            UpdateClipboard();
+        }
+
+        // Called from the ContentClickInfo when you shift-select an item.
+        internal void SelectShift(PelvetroExpressionClipboardItem item)
+        {
+            int startIndex = -1;
+
+            PelvetroExpressionClipboardItem lastSelected = PelvetroExpressionClipboard.LastSelected();
+            if (lastSelected != null)
+            {
+                var startItem = itemList.Single(nxt => nxt.Item == lastSelected);
+                startIndex = itemList.IndexOf(startItem);
+            }
+
+            var endItem = itemList.First(i => i.Item == item);
+            int endIndex = itemList.IndexOf(endItem);
+
+            if (startIndex > endIndex)
+            {
+                int t = endIndex;
+                endIndex = startIndex;
+                startIndex = t - 1;
+            }
+
+            var list = new List<PelvetroExpressionClipboardItem>();
+            for (int i = startIndex + 1; i <= endIndex; i++)
+            {
+                list.Add(itemList[i].Item);
+            }
+
+            PelvetroExpressionClipboard.SelectAdd(list);
+            UpdateClipboard();
+        }
+
+        public override void SetKeyboardFocus()
+        {
+            
+        }
+
+        internal override void PreviewKeyDown(ProcessKeyGesture processGesture)
+        {
+            if (processGesture.Gesture.Key == Key.Delete && processGesture.Gesture.Modifiers == ModifierKeys.None)
+            {
+                var command = new DeleteClipboardCommand();
+                ProcessCommand(command);
+            }
+        }
+
+        internal override void MouseLeftDoubleClick(ContentClickInfo info)
+        {
+            var command = new PasteClipboardCommand();
+            ProcessCommand(command);
+        }        
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Pelvetro.WPF
+{
+    public enum TypeCategory
+    {
+        Object,
+        ExplicitType,
+        GenericType,
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace Zenlavik.WPF {
+
+    public partial class AddLibrary : Window {
+
+        public AddLibrary() {
+            InitializeComponent();
+        }
+
+    }
+
+}

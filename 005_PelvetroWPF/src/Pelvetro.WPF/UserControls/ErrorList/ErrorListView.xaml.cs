@@ -1,0 +1,10 @@
+namespace Pelvetro.WPF {
+    /// <summary>
+    /// ErrorListView
+    /// </summary>
+    public partial class ErrorListView : System.Windows.Controls.UserControl {
+        public ErrorListView() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Pelvetro.WPF;
+
+public partial class SymClipboardItemView : UserControl
+{
+    public SymClipboardItemView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Zenlavik.WPF
+{
+    public partial class TypeInferencerColumnView : UserControl
+    {
+        public TypeInferencerColumnView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+using System.Windows;
+using Pelvetro.Display;
+using System.Windows.Media.Animation;
+using Pelvetro.Media;
+
+namespace Pelvetro.WPF;
+
+/// <summary>
+/// Interaction logic for RenderingEditorDisplay.xaml
+/// </summary>
+public partial class RenderingEditorDisplay : UserControl
+{
+    private RenderingEditorViewModel data => DataContext as RenderingEditorViewModel;
+    
+
+    public RenderingEditorDisplay()
+    {
+        InitializeComponent();
+    }
+}

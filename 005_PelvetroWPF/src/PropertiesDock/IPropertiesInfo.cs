@@ -1,0 +1,11 @@
+using System;
+using System.Windows;
+using Zenlavik.WPF;
+
+namespace Zenlavik.WPF
+{
+    internal interface IPropertiesInfo
+    {
+        PropertiesInfoType Type { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenlavik.WPF
+{
+    public interface IPropertiesView
+    {
+        bool PropertiesVisible { get; set; }
+    }
+}

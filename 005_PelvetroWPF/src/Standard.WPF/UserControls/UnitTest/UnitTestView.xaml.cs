@@ -1,0 +1,29 @@
+using System.Windows.Controls;
+
+namespace Pelvetro.WPF
+{
+    //Interaction logic for UnitTestView.xaml
+    public partial class UnitTestView : UserControlProperties
+    {
+        private readonly ModuleViewModelBase data;
+
+        public UnitTestView(ModuleViewModelBase data)
+        {
+            this.data = data;
+
+            // enable access to data via code behind
+            DataContext = data;
+
+            // initialize featues displayed in user control
+            InitializeComponent();
+            primaryGrid = mainGrid;
+            unitTestItemsControl.LayoutTransform = data.Zoom;
+        }
+
+        private void UnitTestScrollViewer_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
+        {
+            data.ScrollOffsetHorizontal = unitTestScrollViewer.HorizontalOffset;
+            data.ScrollOffsetVertical = unitTestScrollViewer.VerticalOffset;
+        }
+    }
+}

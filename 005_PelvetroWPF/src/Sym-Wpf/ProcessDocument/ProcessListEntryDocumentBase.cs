@@ -1,0 +1,96 @@
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+using Pelvetro.VisualDisplay;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Pelvetro.WPF
+{
+	internal abstract class ProcessListEntryDocumentBase : ProcessEntryDocumentBase
+	{
+		protected readonly int objectNameId;
+		protected readonly List<ProcessEntryDocumentBase> entries = new List<ProcessEntryDocumentBase>();
+
+		internal override double AbsX => entries.FirstOrDefault()?.AbsX ?? 0;
+		internal override double AbsY => entries.FirstOrDefault()?.AbsY ?? 0;
+
+		internal ProcessListEntryDocumentBase(CommandFunctionInfo functionInfo, int objectNameId)
+			: base(functionInfo)
+		{
+			this.objectNameId = objectNameId;
+		}
+
+		internal void AddEntry(ProcessEntryDocumentBase newEntry)
+		{
+			entries.Add(newEntry);
+		}
+
+		internal override MathExpressionContent GetFirstContent()
+		{
+			return entries.FirstOrDefault()?.GetFirstContent();
+		}
+
+		internal override bool Contains(MathExpressionContent exprContent)
+		{
+			foreach (var entry in entries)
+			{
+				if (entry.Contains(exprContent))
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
+
+		protected bool ValidParameterCount(MathOnlyObj resultExpr)
+		{
+			int resultCount = 0;
+			foreach (var parameter in resultExpr)
+			{
+				if (parameter.NameID == NamesActiveDotRegions.Items || parameter.NameID == NamesActiveDotRegions.DeleteItems)
+				{
+					if (parameter.ParameterCount == 1)
+					{
+						int? numItems = MathCommon.GetInteger(parameter.Parameter(1));
+						if (numItems.HasValue)
+						{
+							resultCount += numItems.Value;
+							continue;
+						}
+						else //invalid Items or DeleteItems parameter
+						{
+							return false;
+						}
+					}
+				}
+				if (parameter.NameID != NamesActiveDotRegions.InsertItem)
+				{
+					resultCount++;
+				}
+			}
+
+			//if they don't match then the programmer has returned bad data
+			return resultCount == entries.Count;
+		}
+
+		internal override void Delete(ProcessInfo info)
+		{
+			foreach (var entry in entries)
+			{
+				entry.Delete(info);
+			}
+		}
+
+		internal override IEnumerable<ProcessEntryBase> GetHighlightedEntries()
+		{
+			foreach (var entry in entries)
+			{
+				foreach (var highlightedEntry in entry.GetHighlightedEntries())
+				{
+					yield return highlightedEntry;
+				}
+			}
+		}
+	}
+}

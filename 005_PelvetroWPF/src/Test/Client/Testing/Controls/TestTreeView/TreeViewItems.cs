@@ -1,0 +1,33 @@
+using Pelvetro.Engine;
+using SymShared;
+using System.Windows;
+
+namespace Pelvetro.WPF
+{
+	public class TestRoot : TreeViewItemBaseOld
+	{
+		public TestRoot(string displayName) : base(displayName)
+		{
+		}
+
+		public override IDataObject GetData()
+		{
+			return new DataObject();
+		}
+	}
+
+	public class TestFolder : TreeViewItemBaseOld
+	{
+		public override MemberType ContextMenuType => MemberType.FunctionNode;
+
+		public TestFolder(string displayName) : base(displayName)
+		{
+			ImageSource = "/Sym.WPF;component/Images/Folder.ico";
+		}
+
+		public override IDataObject GetData()
+		{
+			return new DataObject();
+		}
+	}
+}

@@ -1,0 +1,29 @@
+namespace Zenlavik.WPF
+{
+    internal class ExprPropertiesInfo : IPropertiesInfo
+    {
+        public MathExpressionContent OriginalExpression { get; private set; }
+
+        public Engine.MathInfo ExprInfo { get; private set; }
+        public Engine.MathInfo SubExprInfo { get; private set; }
+
+        public ExprPropertiesInfo(MathExpressionContent exprContent)
+        {
+            OriginalExpression = exprContent;
+            if (exprContent.SubExpr != null)
+            {
+                var comparer = exprContent.TypeComparer;
+                var exprInfo = new Engine.TypeInferenceConfig(OriginalExpression.GetRequiredType(OriginalExpression.TypeComparer), default(Engine.TypeInferenceProcessing));
+                ExprInfo = Engine.TypeInferencer.Inference(exprContent.HighlightExpression.MathExpr, comparer, exprInfo);
+
+                // Update the MathInfo at the subexpression location if needed.
+                var loc = Engine.MathLocation.Create(exprContent.HighlightExpression.MathExpr, exprContent.SubExpr.MathExpr);
+                SubExprInfo = loc != null ? loc.Get(ExprInfo) : ExprInfo;     
+            }
+            else
+                ExprInfo = null;
+        }
+
+        public PropertiesInfoType Type => PropertiesInfoType.Expression;
+    }
+}

@@ -1,0 +1,32 @@
+using System.Windows.Controls;
+
+namespace Zenlavik.WPF
+{
+    internal static class RenderingEditorSymbolContextMenu
+    {
+        static readonly MenuItem addEditScalingItem;
+
+        internal static ContextMenu Menu { get; private set; }
+
+        static RenderingEditorSymbolContextMenu()
+        {
+            Menu = new ContextMenu();
+            Menu.Items.Add(new MenuItem { Command = CommandList.EditSymbolCommand });
+            addEditScalingItem = new MenuItem { Command = CommandList.AddScalingCommand };
+            Menu.Items.Add(addEditScalingItem);
+            Menu.Items.Add(new Separator());
+            Menu.Items.Add(new MenuItem { Command = CommandList.AddSymbolCommand });
+            Menu.Items.Add(new MenuItem { Command = CommandList.AddLineCommand });
+            Menu.Items.Add(new Separator());
+            Menu.Items.Add(new MenuItem { Command = CommandList.DeleteCommand });
+        }
+
+        public static void Update(bool hasScaleNode)
+        {
+            if (hasScaleNode)
+                addEditScalingItem.Header = "Edit scaling";
+            else
+                addEditScalingItem.Header = "Add scaling";
+        }
+    }
+}

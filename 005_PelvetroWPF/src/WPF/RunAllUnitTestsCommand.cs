@@ -1,0 +1,21 @@
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+
+namespace Pelvetro.WPF
+{
+    public class RunAllUnitTestsCommand : ActionCommandBase
+    {
+        private readonly UnitTestRunnerContent runnerContent;
+
+        public RunAllUnitTestsCommand(UnitTestRunnerContent runnerContent) : base(ActionCommandType.RunAllUnitTests)
+        {
+            this.runnerContent = runnerContent;
+        }
+
+        public override void Execute()
+        {
+            runnerContent.RunAll();
+            Status = ActionCommandStatus.Executed;
+        }
+    }
+}

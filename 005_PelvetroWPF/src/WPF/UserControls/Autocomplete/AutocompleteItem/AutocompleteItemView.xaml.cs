@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Pelvetro.WPF
+{
+    /// <summary>
+    /// Interaction logic for AutocompleteItemView.xaml
+    /// </summary>
+    public partial class AutocompleteItemView : UserControl
+    {
+        public AutocompleteItemView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Pelvetro.WPF.ViewModel;
+
+namespace Pelvetro.WPF
+{
+    /// <summary>
+    /// Interaction logic for QuickAccessView.xaml
+    /// </summary>
+    public partial class QuickAccessView : UserControl
+    {
+        public QuickAccessView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Zenlavik.WPF
+{
+    using Zenlavik.DataController;
+    using Zenlavik.Engine;
+
+    /// <summary>
+    /// This class clears the clipboard items.
+    /// </summary>
+    public class ClearClipboardCommand : ActionCommandBase
+    {
+        public ClearClipboardCommand()
+            : base(ActionCommandType.ClearClipboard)
+        {
+            Result = ActionCommandResult.None;
+        }
+
+        public override void Execute()
+        {
+            SymExpressionClipboard.ClearExpressionList();
+            Status = ActionCommandStatus.CommandSuccessful;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Zenlavik.WPF
+{
+    using Zenlavik.DataController;
+    using Zenlavik.Engine;
+
+    /// <summary>
+    /// This class deletes the clipboard items that were selected.
+    /// </summary>
+    public class DeleteClipboardCommand : ActionCommandBase
+    {
+        public DeleteClipboardCommand()
+            : base(ActionCommandType.DeleteClipboard)
+        {
+            Result = ActionCommandResult.None;
+        }
+
+        public override void Execute()
+        {
+            SymExpressionClipboard.DeleteSelectedExpressionList();
+            Status = ActionCommandStatus.CommandSuccessful;
+        }
+    }
+}
