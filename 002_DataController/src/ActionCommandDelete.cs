@@ -54,7 +54,7 @@ namespace Zenlavik.DataController
       {
         if (!ValidateDelete())
         {
-          Status = ActionCommandStatus.CommandCanceled;
+          Status = ActionCommandStatus.Cancelled;
           return;
         }
 
@@ -66,7 +66,7 @@ namespace Zenlavik.DataController
           Controller.ProcessCommand(childDelete);
 
           // if command failed, quit processing
-          if (childDelete.Status != ActionCommandStatus.Complete)
+          if (childDelete.Status != ActionCommandStatus.Success)
           {
             Status = childDelete.Status;
             return;
@@ -76,7 +76,7 @@ namespace Zenlavik.DataController
 
       // then delete folder
       Controller.DeleteLink(Link);
-      Status = ActionCommandStatus.Complete;
+      Status = ActionCommandStatus.Success;
     }
 
     protected IActionCommand BuildDeleteChildCommand(MemberLink link)
@@ -108,14 +108,14 @@ namespace Zenlavik.DataController
   public class ActionCommandDeleteLink : ActionCommandDelete
   {
     public ActionCommandDeleteLink(MemberLink link)
-      : base(ActionCommandType.Undo__RedoDeleteModule, link)
+      : base(ActionCommandType.DeleteLink, link)
     {
       Link = link;
     }
 
     public override void Execute()
     {
-      Validation = Controller.CommandValidator.ValidDelete(Link, true);
+      Validation = CommandValidator.ValidDelete(Link, true);
       if (Validation.Valid)
       {
         // delete
@@ -136,13 +136,13 @@ namespace Zenlavik.DataController
         }
 
         Controller.IndexManager.DeleteFromIndexer(Container);
-        Status = ActionCommandStatus.Complete;
+        Status = ActionCommandStatus.Success;
       }
       else
       {
         if (Validation.Error)
         {
-          Status = ActionCommandStatus.CommandCanceled;
+          Status = ActionCommandStatus.Cancelled;
           System.Windows.MessageBox.Show(Validation.Message, "Invalid delete", 
                                          System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
         }

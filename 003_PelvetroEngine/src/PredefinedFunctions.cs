@@ -7,9 +7,9 @@ using System.Linq;
 /// Keeps track of predefined functions that can be used.
 /// </summary>
 public class PredefinedFunctions {
-  public IEnumerable<IPredefinedFunction> Items => list.Values;
+  public IEnumerable<IInternalFunction> Items => list.Values;
 
-  private readonly Dictionary<int, IPredefinedFunction> list = [];
+  private readonly Dictionary<int, IInternalFunction> list = [];
 
   /// <summary>
   /// Constructor.
@@ -21,7 +21,7 @@ public class PredefinedFunctions {
   /// Adds a user supplied predefined function.
   /// </summary>
   /// <param name="function">The function to add.</param>
-  public void Add(IPredefinedFunction function) {
+  public void Add(IInternalFunction function) {
     list.Add(function.NameID, function);
     }
 
@@ -29,8 +29,8 @@ public class PredefinedFunctions {
   /// Adds a user supplied list of predefined functions.
   /// </summary>
   /// <param name="functions">The functions to add.</param>
-  public void Add(IEnumerable<IPredefinedFunction> functions) {
-    foreach (IPredefinedFunction function in functions) {
+  public void Add(IEnumerable<IInternalFunction> functions) {
+    foreach (IInternalFunction function in functions) {
       list.Add(function.NameID, function);
       }
     }
@@ -40,8 +40,8 @@ public class PredefinedFunctions {
   /// </summary>
   /// <param name="functionNameId">The name of the function.</param>
   /// <returns>The predefined function, otherwise null.</returns>
-  public IPredefinedFunction GetBuiltInFunction(int functionNameId) {
-    _ = list.TryGetValue(functionNameId, out IPredefinedFunction function);
+  public IInternalFunction GetBuiltInFunction(int functionNameId) {
+    _ = list.TryGetValue(functionNameId, out IInternalFunction function);
     return function;
     }
 
@@ -51,8 +51,8 @@ public class PredefinedFunctions {
   /// <param name="group">The group to generate the definitions for.</param>
   /// <param name="dataProvider">The data provider used to access the supporting data.</param>
   /// <returns>A list of function definitions in evaluation order.</returns>
-  public IEnumerable<MathInfo> GetFunctionDefinitionList(PredefinedFunctionGroup group, IObjectDataProvider dataProvider, ITypeComparer typeComparer) {
-    foreach (IPredefinedFunction function in Items.Where(f => f.Group == group)) {
+  public IEnumerable<MathInfo> GetFunctionDefinitionList(InternalFunctionGroup group, IObjectDataProvider dataProvider, ITypeComparer typeComparer) {
+    foreach (IInternalFunction function in Items.Where(f => f.Group == group)) {
       foreach (IObjectDefinition item in function.GetObjectDefinitions(dataProvider)) {
         if (item != null) {
           yield return item.ToSym(typeComparer);

@@ -1,8 +1,7 @@
-using MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SymShared;
 
 namespace Pelvetro.Engine
 {
@@ -1166,7 +1165,7 @@ namespace Pelvetro.Engine
             {
                 if (typeVariable.UniqueType.IsSameAs(pair.RHSType.UniqueType))
                 {
-                    if (pair.LHSType.Category == TypeCategory.DefinedType)
+                    if (pair.LHSType.Category == TypeCategory.ExplicitType)
                     {
                         if (pairs == null)
                         {
@@ -1210,7 +1209,7 @@ namespace Pelvetro.Engine
             {
                 if (typeVariable.UniqueType.IsSameAs(pair.LHSType.UniqueType))
                 {
-                    if (pair.RHSType.Category == TypeCategory.DefinedType)
+                    if (pair.RHSType.Category == TypeCategory.ExplicitType)
                     {
                         if (pairs == null)
                         {
@@ -1754,11 +1753,11 @@ namespace Pelvetro.Engine
             {
                 TermPair pair = queue.Dequeue();
 
-                if ((pair.RHSType.Category == TypeCategory.DefinedType && pair.LHSType.Category == TypeCategory.MapType) ||
-                     (pair.RHSType.Category == TypeCategory.MapType && pair.LHSType.Category == TypeCategory.DefinedType) ||
+                if ((pair.RHSType.Category == TypeCategory.ExplicitType && pair.LHSType.Category == TypeCategory.MapType) ||
+                     (pair.RHSType.Category == TypeCategory.MapType && pair.LHSType.Category == TypeCategory.ExplicitType) ||
                      (pair.RHSType.Category == TypeCategory.MapType && pair.LHSType.Category == TypeCategory.MapType) ||
-                     (pair.RHSType.Category == TypeCategory.DefinedType && pair.LHSType.Category == TypeCategory.TypeFunction) ||
-                     (pair.RHSType.Category == TypeCategory.TypeFunction && pair.LHSType.Category == TypeCategory.DefinedType) ||
+                     (pair.RHSType.Category == TypeCategory.ExplicitType && pair.LHSType.Category == TypeCategory.TypeFunction) ||
+                     (pair.RHSType.Category == TypeCategory.TypeFunction && pair.LHSType.Category == TypeCategory.ExplicitType) ||
                      (pair.RHSType.Category == TypeCategory.TypeFunction && pair.LHSType.Category == TypeCategory.TypeFunction))
                 {
                     BuildCompoundPairs(pair, typeComparer);

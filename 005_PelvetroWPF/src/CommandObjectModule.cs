@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.DataController;
 using Zenlavik.VisualDisplay;

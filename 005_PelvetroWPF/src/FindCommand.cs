@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
-using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 using Zenlavik.DataController;

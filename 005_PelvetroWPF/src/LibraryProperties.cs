@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using Zenlavik.Core;
 using Zenlavik.Engine;
 
 namespace Zenlavik.WPF

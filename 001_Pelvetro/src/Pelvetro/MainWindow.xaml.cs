@@ -5,7 +5,7 @@ using System.Windows;
 using System.Xml.Linq;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
-using Zenlavik.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using Zenlavik.VisualDisplay;
 using Zenlavik.WPF;
 
@@ -22,7 +22,7 @@ namespace Pelvetro
         public MainWindow()
         {            
             InitializeComponent();
-            SymTextFormatter.UIThreadID = Thread.CurrentThread.ManagedThreadId;
+            PelvetroTextFormatter.UIThreadID = Thread.CurrentThread.ManagedThreadId;
             exHandler = new ExceptionHandler();
             controller = new DocumentController(exHandler);
             new UIManager(dockManager, controller, this);
@@ -89,7 +89,7 @@ namespace Pelvetro
                 {
                     if (UICommon.ScreenConfig.Length > 0) 
                     {
-                        controller.FormManager.LoadScreenConfigFromSetting(UICommon.ScreenConfig);
+                        controller.FormManager.LoadScreenLayoutFromSetting(UICommon.ScreenConfig);
                         UICommon.ScreenConfig = string.Empty;
                     }
                 }
@@ -135,7 +135,7 @@ namespace Pelvetro
             {
                 if (UICommon.Configuration.SaveLayout)
                 {
-                    Properties.Settings.Default.ScreenConfig = controller.FormManager.GetScreenConfigString();
+                    Properties.Settings.Default.ScreenConfig = controller.FormManager.GetScreenLayoutString();
                 }
                 XDocument document = new XDocument();
 

@@ -120,12 +120,12 @@ namespace Pelvetro.DataController {
       return def;
     }
 
-    internal IEnumerable<Pelvetro.Engine.MathInfo> GetTypeList(Pelvetro.Engine.ITypeComparer typeComparer)
+    internal IEnumerable<Pelvetro.Engine.MathInfo> GetTypeList(ITypeComparer typeComparer)
     {
       foreach (TypeDefinitionNode definition in flatList.Values)
       {
         if (definition.TypeExpr is null)
-          definition.TypeExpr = new Engine.MathInfo(definition.NameID, (IEnumerable<Engine.MathInfo>)null, (IEnumerable<Engine.IProperty>)null, Engine.Predefined.TypeType, typeComparer);
+          definition.TypeExpr = new Engine.MathInfo(definition.NameID, (IEnumerable<Engine.MathInfo>)null, (IEnumerable<IProperty>)null, Engine.Predefined.TypeType, typeComparer);
       }
 
       return this.flatList.Values.Select(t => t.TypeExpr);

@@ -1,4 +1,3 @@
-using Pelvetro.Core;
 using Pelvetro.Engine;
 using System.Collections.Generic;
 using System.Linq;

@@ -120,7 +120,7 @@ namespace Pelvetro.DataController
         }
         public static MathOnlyObj GetAllData(ITypeComparer typeComparer)
         {
-            CompareMathExpression eq = new CompareExecutableAndSettingsAndRegions(typeComparer);
+            ISymComparer eq = new CompareExecutableAndSettingsAndRegions(typeComparer);
 
             MathOnlyObj retVal = new MathOnlyObj(NamesClipboard.ClipboardList);
 

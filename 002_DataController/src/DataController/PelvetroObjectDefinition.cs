@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Pelvetro.Engine;
-using PelvetroShared;
 
 namespace Pelvetro.DataController;
 
@@ -12,10 +11,10 @@ public class PelvetroObjectDefinition : IObjectDefinition
 
   public int ID;
 
-  readonly List<PelvetroObjectItem> pelvetroItems = new();
+  readonly List<SymObjectItem> pelvetroItems = new();
   readonly List<ModuleItemContainer> moduleItems = new();
 
-  public IEnumerable<PelvetroObjectItem> PelvetroItems => pelvetroItems;
+  public IEnumerable<SymObjectItem> SymItems => pelvetroItems;
 
   public bool IsNamespace
     {
@@ -85,7 +84,7 @@ public class PelvetroObjectDefinition : IObjectDefinition
 
     foreach (ModuleItemContainer item in objDef.ModuleItems)
       {
-      PelvetroObjectItem pelvetroItem = new PelvetroObjectItem(item);
+      SymObjectItem pelvetroItem = new SymObjectItem(item);
       pelvetroItems.Add(pelvetroItem);
       moduleItems.Add(item);
       }
@@ -106,13 +105,13 @@ public class PelvetroObjectDefinition : IObjectDefinition
 
     TypeDefInfo = TypeInferencer.Inference(TypeDefinition.TypeDefinition, typeComparer);
 
-    PelvetroObjectItem pelvetroItem = new PelvetroObjectItem(properties);
+    SymObjectItem pelvetroItem = new SymObjectItem(properties, null);
     pelvetroItems.Add(pelvetroItem);
     }
 
   public IEnumerable<ObjectProperty> GetProperties()
     {
-    foreach (PelvetroObjectItem item in pelvetroItems)
+    foreach (SymObjectItem item in pelvetroItems)
       {
       foreach (ObjectProperty property in item.Properties)
         yield return property;
@@ -134,7 +133,7 @@ public class PelvetroObjectDefinition : IObjectDefinition
       if (!new MathOnlyObj(TypeDefInfo).IsSameAs(result))
         TypeDefInfo = TypeInferencer.Inference(result, typeComparer);
       }
-    else if (NameID == NamesPelvetro.IsSubtype)
+    else if (NameID == NamesSym.IsSubtype)
       {
       MathInfo innerType = new MathInfo(NamesTypes.To, new List<MathInfo>() { Predefined.TypeType, Predefined.TypeBool },
         null, Predefined.TypeType, typeComparer);
@@ -170,7 +169,7 @@ public class PelvetroObjectDefinition : IObjectDefinition
   return false;
   }
 
-  public MathInfo ToPelvetro(ITypeComparer typeComparer)
+  public MathInfo ToSym(ITypeComparer typeComparer)
     {
     MathOnlyObj defExpr = MathCommon.NewObjectName(NameID);
     MathOnlyObj objExpr = new MathOnlyObj(NamesCore.ObjectDefinition);
@@ -203,7 +202,7 @@ public class PelvetroObjectDefinition : IObjectDefinition
 
   private IEnumerable<MathInfo> GetClauseToPelvetro(ITypeComparer typeComparer)
     {
-    foreach (PelvetroClause clause in Clauses())
+    foreach (SymClause clause in Clauses())
       {
       if (clause.ClauseInfo is null)
         yield return TypeInferencer.Inference(clause.Clause, typeComparer);
@@ -212,32 +211,32 @@ public class PelvetroObjectDefinition : IObjectDefinition
       }
     }
 
-  private IEnumerable<PelvetroClause> Clauses()
+  private IEnumerable<SymClause> Clauses()
     {
-    foreach (PelvetroObjectItem item in pelvetroItems)
+    foreach (SymObjectItem item in pelvetroItems)
       {
-      foreach (PelvetroClause clause in item.Clauses)
+      foreach (SymClause clause in item.Clauses)
         yield return clause;
       }
     }
 
-  private IEnumerable<PelvetroObjectItem> GetItems(int ownerNameId)
+  private IEnumerable<SymObjectItem> GetItems(int ownerNameId)
     {
     return pelvetroItems.Where(i => i.OwnerNameID == ownerNameId);
     }
 
-  internal IEnumerable<PelvetroClause> GetClauses(int ownerNameId)
+  internal IEnumerable<SymClause> GetClauses(int ownerNameId)
     {
-    foreach (PelvetroObjectItem item in GetItems(ownerNameId))
+    foreach (SymObjectItem item in GetItems(ownerNameId))
       {
-      foreach (PelvetroClause clause in item.Clauses)
+      foreach (SymClause clause in item.Clauses)
         yield return clause;
       }
     }
 
   internal IEnumerable<ObjectProperty> GetFunctionProperties(int ownerNameId)
     {
-    foreach (PelvetroObjectItem item in GetItems(ownerNameId))
+    foreach (SymObjectItem item in GetItems(ownerNameId))
       {
       foreach (ObjectProperty property in item.Properties)
         yield return property;
@@ -246,9 +245,9 @@ public class PelvetroObjectDefinition : IObjectDefinition
 
   internal void ClearClauses()
     {
-    foreach (PelvetroObjectItem item in pelvetroItems)
+    foreach (SymObjectItem item in pelvetroItems)
       {
-      foreach (PelvetroClause clause in item.Clauses)
+      foreach (SymClause clause in item.Clauses)
         {
         clause.ClauseInfo = null;
         }
@@ -262,9 +261,9 @@ public class PelvetroObjectDefinition : IObjectDefinition
 
     MathInfo requiredType = TypeDefinition.GetRequiredType(typeComparer);
 
-    foreach (PelvetroObjectItem item in pelvetroItems)
+    foreach (SymObjectItem item in pelvetroItems)
       {
-      foreach (PelvetroClause clause in item.Clauses)
+      foreach (SymClause clause in item.Clauses)
         {
         if (clause.ClauseInfo is null)
           {
@@ -283,18 +282,18 @@ public class PelvetroObjectDefinition : IObjectDefinition
     if (typesTypeComparer)
       localComparer = dataProvider.StartupTypeComparer;
 
-    MathContext context = new MathContext(null, dataProvider, localComparer, ExecDetailStatus.SkipDetails);
+    MathContext context = new MathContext(null, dataProvider, localComparer, ExecDetailStatus.DetailsOff);
 
-    foreach (PelvetroObjectItem item in pelvetroItems)
+    foreach (SymObjectItem item in pelvetroItems)
       {
-      foreach (PelvetroClause clause in item.Clauses)
+      foreach (SymClause clause in item.Clauses)
         {
         if (IsBuildFunction())
           clause.ExeClauseInfo = clause.ClauseInfo;
         else if (buildFunctionExists)
           {
-          _ = PelvetroLogs.Elapsed;
-          MathInfo exeRunner = ExprBuilder.BuildClause(clause.ClauseInfo, context);
+          _ = SymLogs.Elapsed;
+          MathInfo exeRunner = ExprBuilder.BuildClause(clause.ClauseInfo, context, null);
           clause.BuildExeClauseList(exeRunner);
           }
         else

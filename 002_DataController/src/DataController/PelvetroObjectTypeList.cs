@@ -18,7 +18,7 @@ namespace Pelvetro.DataController;
     public BuildClausesProcessorTask BuildTask;
 
     private static int nextId = 0;
-    public PelvetroObjectStatus ClauseStatus
+    public SymObjectStatus ClauseStatus
       {
       get => objDef.ClauseStatus;
       set => objDef.ClauseStatus = value;
@@ -28,7 +28,7 @@ namespace Pelvetro.DataController;
       {
       this.objDef = objDef;
       NameID = objDef.NameID;
-      ClauseStatus = PelvetroObjectStatus.Clear;
+      ClauseStatus = SymObjectStatus.Uninitialized;
       ID = nextId++;
       }
 
@@ -80,7 +80,7 @@ namespace Pelvetro.DataController;
     public void GetClauses(List <MathInfo> exprParamTypes, MathFunction function, 
       List<int> documentOrder, ITypeComparer typeComparer)
       {
-      if (ClauseStatus == PelvetroObjectStatus.Built || ClauseStatus == PelvetroObjectStatus.BuiltError)
+      if (ClauseStatus == SymObjectStatus.SymTyped || ClauseStatus == SymObjectStatus.BuildError)
         {
         List<PelvetroObjectDefinition> baseObjectDefinitions = BuildMatchingDefinitionList(exprParamTypes, typeComparer);
         List<PelvetroObjectDefinition> overrideObjectDefinitions = new List<PelvetroObjectDefinition>();
@@ -116,7 +116,7 @@ namespace Pelvetro.DataController;
 
         if (objDef.IsListObject)
           baseObjectDefinitions.Add(objDef);
-        else if (typeComparer.WhichComparer == WhichTypeComparer.Application)
+        else if (typeComparer.WhichComparer == WhichTypeComparer.SymTypeCompare)
           baseObjectDefinitions.Add(objDef);
         else if (objDef.TypeDefinition.ParameterCount == exprParamTypes.Count)
           {
@@ -137,9 +137,9 @@ namespace Pelvetro.DataController;
       return BuildTypeExpr(exprParamTypes, newTypeExpr, typeComparer);
       }
 
-    public MathInfo ToPelvetro(ITypeComparer typeComparer)
+    public MathInfo ToSym(ITypeComparer typeComparer)
       {
-      IEnumerable<MathInfo> typeDefinitionList = Items.Select(objDef => objDef.ToPelvetro(typeComparer));
+      IEnumerable<MathInfo> typeDefinitionList = Items.Select(objDef => objDef.ToSym(typeComparer));
       return new MathInfo(NamesCode.List, typeDefinitionList, null, Predefined.TypeObject, typeComparer);
       }
 

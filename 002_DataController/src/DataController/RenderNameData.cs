@@ -108,8 +108,8 @@ namespace Pelvetro.DataController
             // Move of the items relating to the mirror group.
             MathOnlyObj reNew = new MathOnlyObj(renderingExpr);
 
-            MathOnlyObj childGroup = GetListGroup(reNew, MathGroupType.ListGroup);
-            MathOnlyObj mirrorGroup = GetListGroup(reNew, MathGroupType.MirrorGroup);
+            MathOnlyObj childGroup = GetListGroup(reNew, MathGroupType.List);
+            MathOnlyObj mirrorGroup = GetListGroup(reNew, MathGroupType.Mirror);
             if (childGroup != null && mirrorGroup != null)
             {
                 MathLocation loc = MathLocation.Create(reNew, mirrorGroup);
@@ -263,15 +263,15 @@ namespace Pelvetro.DataController
                 MathOnlyObj p = property.Parameter(1);
                 switch (groupType)
                 {
-                    case MathGroupType.NormalGroup:
+                    case MathGroupType.Normal:
                         if (p.NameID == NamesRenderingDefinition.NormalGroup)
                             return true;
                         break;
-                    case MathGroupType.ListGroup:
+                    case MathGroupType.List:
                         if (p.NameID == NamesRenderingDefinition.ListGroup)
                             return true;
                         break;
-                    case MathGroupType.MirrorGroup:
+                    case MathGroupType.Mirror:
                         if (p.NameID == NamesRenderingDefinition.MirrorGroup)
                             return true;
                         break;

@@ -6,7 +6,7 @@ namespace Pelvetro.DataController;
 
 public static class RenderingBuiltInFunctions
   {
-  public static IEnumerable<IPredefinedFunction> GetFunctions()
+  public static IEnumerable<IInternalFunction> GetFunctions()
     {
     yield return new GetValueFunction();
     yield return new GetRenderingFunction();

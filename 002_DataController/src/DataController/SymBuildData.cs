@@ -9,14 +9,14 @@ namespace Pelvetro.DataController
 {
     public class SymBuildData
     {
-        private readonly List<SymObjectTypeList> buildItemList = new List<SymObjectTypeList>();
-        private readonly List<SymObjectTypeList> symItemList = new List<SymObjectTypeList>();
-        private readonly Dictionary<int, SymObjectTypeList> itemList = new Dictionary<int, SymObjectTypeList>();
+        private readonly List<PelvetroObjectTypeList> buildItemList = new List<PelvetroObjectTypeList>();
+        private readonly List<PelvetroObjectTypeList> symItemList = new List<PelvetroObjectTypeList>();
+        private readonly Dictionary<int, PelvetroObjectTypeList> itemList = new Dictionary<int, PelvetroObjectTypeList>();
         private readonly IDataProvider dataProvider;
         private readonly ObjectIndexer objectIndexer;
         private readonly SymFunctionCallList fnCallList;
 
-        public IEnumerable<SymObjectTypeList> ObjectList
+        public IEnumerable<PelvetroObjectTypeList> ObjectList
         {
             get
             {
@@ -40,7 +40,7 @@ namespace Pelvetro.DataController
             dataProvider.BuildTypeComparer = new BuildTypeComparer(typeComparer);
             BuildClausesTask = new BuildClauseListTask(itemList.Values, dataProvider, whichBuild, cancel, SynchronizationContext.Current);       
             fnCallList = new SymFunctionCallList(objectIndexer);
-            bool all = (whichBuild == BuildType.All || whichBuild == BuildType.ImmutableTransformation);
+            bool all = (whichBuild == BuildType.All || whichBuild == BuildType.InitialBuild);
             bool addAll = all;
             if (!addAll)
             {
@@ -81,7 +81,7 @@ namespace Pelvetro.DataController
         {
             if (objTypeList.Changed && objTypeList.BuiltObject.BuildTask == null)
             {
-                SymObjectTypeList builtObject = objTypeList.Build();
+                PelvetroObjectTypeList builtObject = objTypeList.Build();
                 objTypeList.BuiltObject = builtObject;
                 builtObject.BuildTask = new BuildClausesProcessorTask(builtObject, dataProvider, BuildClausesTask, cancel);
                 if (objTypeList.IsFunction)
@@ -104,9 +104,9 @@ namespace Pelvetro.DataController
         private bool AddObjectDefinition(ObjectDefinitionTypeList objTypeList, bool all, Canceler cancel)
         {
             bool needSymFn = false;
-            if ((objTypeList.Changed || all || objTypeList.BuiltObject.ClauseStatus != SymObjectStatus.Complete))
+            if ((objTypeList.Changed || all || objTypeList.BuiltObject.ClauseStatus != SymObjectStatus.SymTyped))
             {
-                SymObjectTypeList builtObject = objTypeList.Build();
+                PelvetroObjectTypeList builtObject = objTypeList.Build();
                 objTypeList.BuiltObject = builtObject;
               
                 builtObject.BuildTask = new BuildClausesProcessorTask(builtObject, dataProvider, BuildClausesTask, cancel);
@@ -146,7 +146,7 @@ namespace Pelvetro.DataController
 
         internal IObjectTypeList GetObjectDefinitionList(int nameId)
         {
-            if(itemList.TryGetValue(nameId, out SymObjectTypeList typeList))
+            if(itemList.TryGetValue(nameId, out PelvetroObjectTypeList typeList))
             {
                 return typeList;
             }
@@ -160,9 +160,9 @@ namespace Pelvetro.DataController
                 dataProvider.Functions.Enabled = false;
 
                 //Have to replace all the Sym functions becasue the ExprBuilder caches functions
-                foreach (SymObjectTypeList item in buildItemList)
+                foreach (PelvetroObjectTypeList item in buildItemList)
                 {
-                    BuildItem(item, SymObjectStatus.FunctionDefStage);
+                    BuildItem(item, SymObjectStatus.SymInitialized);
                 }
 
                 foreach(IErrorMessage msg in Predefined.InitializePredefined(dataProvider.StartupTypeComparer))
@@ -171,21 +171,21 @@ namespace Pelvetro.DataController
                 }
 
                 //Second pass using built-in symbols
-                foreach (SymObjectTypeList item in symItemList)
+                foreach (PelvetroObjectTypeList item in symItemList)
                 {
-                    BuildItem(item, SymObjectStatus.FunctionDefStage);
+                    BuildItem(item, SymObjectStatus.SymInitialized);
                 }
 
                 TypeInferencer.ClearCache();
-                ExprBuilder eb = dataProvider.GetExprBuilder(ExprBuilderVersion.Unchecked);
+                ExprBuilder eb = dataProvider.GetExprBuilder(ExprBuilderVersion.Version5);
                 eb.FunctionCache.Clear();
 
                 dataProvider.UpdateTypeComparer();                              //rebuild again using type info.
 
-                foreach (SymObjectTypeList item in buildItemList)
+                foreach (PelvetroObjectTypeList item in buildItemList)
                 {
                     ClearObjectClauses(item);
-                    BuildItem(item, SymObjectStatus.Complete);
+                    BuildItem(item, SymObjectStatus.SymTyped);
                 }
 
                 foreach (IErrorMessage msg in Predefined.InitializePredefined(dataProvider.BuildTypeComparer))
@@ -194,11 +194,11 @@ namespace Pelvetro.DataController
                 }
 
                 //Second pass using built-in symbols
-                foreach (SymObjectTypeList item in symItemList)
+                foreach (PelvetroObjectTypeList item in symItemList)
                 {
                     ClearObjectClauses(item);
-                    BuildItem(item, SymObjectStatus.Complete);
-                    if(item.ClauseStatus == SymObjectStatus.Failed)
+                    BuildItem(item, SymObjectStatus.SymTyped);
+                    if(item.ClauseStatus == SymObjectStatus.BuildError)
                     {
                         break;
                     }
@@ -250,13 +250,13 @@ namespace Pelvetro.DataController
             return effectedList;
         }
 
-        private void BuildItem(SymObjectTypeList nxtObject, SymObjectStatus status)
+        private void BuildItem(PelvetroObjectTypeList nxtObject, SymObjectStatus status)
         {
             try
             {
                 BuildLogInfo logInfo = null;
                 ITypeComparer typeComparer = dataProvider.BuildTypeComparer;
-                if (status == SymObjectStatus.FunctionDefStage)
+                if (status == SymObjectStatus.SymInitialized)
                 {
                     typeComparer = dataProvider.StartupTypeComparer;
                 }
@@ -265,14 +265,14 @@ namespace Pelvetro.DataController
                 nxtObject.ClauseStatus = status;
 
                 bool wellknownObject = false;
-                if (status == SymObjectStatus.FunctionDefStage)
+                if (status == SymObjectStatus.SymInitialized)
                 {
                     wellknownObject = true;            //must be in Build or Sym namespace
                 }
 
                 foreach (var childItem in nxtObject.Items)
                 {
-                    if(childItem is SymObjectDefinition item)
+                    if(childItem is PelvetroObjectDefinition item)
                     {
                         item.BuildClauses(dataProvider, dataProvider.BuildTypeComparer, wellknownObject, logInfo);
                     }
@@ -281,23 +281,23 @@ namespace Pelvetro.DataController
             }
             catch (Exception ex)
             {
-                nxtObject.ClauseStatus = SymObjectStatus.Failed;
+                nxtObject.ClauseStatus = SymObjectStatus.BuildError;
                 var error = new ObjectListValidationError("Build", "Exception: " + ex.Message, nxtObject, ErrorMessageLevel.Error); 
                 dataProvider.AddErrorToErrorList(error);
             }          
         }
 
-        private static void ClearObjectClauses(SymObjectTypeList selectedObjDef)
+        private static void ClearObjectClauses(PelvetroObjectTypeList selectedObjDef)
         {
-            foreach (SymObjectDefinition expression in selectedObjDef.Items.Where((item) => item is SymObjectDefinition).Cast<SymObjectDefinition>())
+            foreach (PelvetroObjectDefinition expression in selectedObjDef.Items.Where((item) => item is PelvetroObjectDefinition).Cast<PelvetroObjectDefinition>())
             {
                 expression.ClearClauses();
             }
         }
 
-        private static void InitializeObjectClauses(SymObjectTypeList selectedObjDef, ITypeComparer typeComparer)
+        private static void InitializeObjectClauses(PelvetroObjectTypeList selectedObjDef, ITypeComparer typeComparer)
         {
-            foreach (SymObjectDefinition expression in selectedObjDef.Items.Where((item) => item is SymObjectDefinition).Cast<SymObjectDefinition>())
+            foreach (PelvetroObjectDefinition expression in selectedObjDef.Items.Where((item) => item is PelvetroObjectDefinition).Cast<PelvetroObjectDefinition>())
             {
                 expression.InitializeClauses(typeComparer, null);
             }
@@ -305,7 +305,7 @@ namespace Pelvetro.DataController
 
         internal BuildClausesProcessorTask Update(int objectNameId, INotifyTask parentTask, Canceler cancel)
         {
-            if(itemList.TryGetValue(objectNameId, out SymObjectTypeList oldTypeList))
+            if(itemList.TryGetValue(objectNameId, out PelvetroObjectTypeList oldTypeList))
             {
                 if(oldTypeList != null)
                 {
@@ -315,7 +315,7 @@ namespace Pelvetro.DataController
             }
 
             ObjectDefinitionTypeList objTypeList = (ObjectDefinitionTypeList)objectIndexer.GetObjectDefinitionList(objectNameId);
-            SymObjectTypeList builtObject = objTypeList.Build();
+            PelvetroObjectTypeList builtObject = objTypeList.Build();
             objTypeList.BuiltObject = builtObject;
             builtObject.BuildTask = new BuildClausesProcessorTask(builtObject, dataProvider, parentTask, cancel);
             itemList.Add(builtObject.NameID, builtObject);
@@ -336,7 +336,7 @@ namespace Pelvetro.DataController
             NotifyTask = notifyTask;
         }
 
-        public override SymTaskType TaskType => SymTaskType.BuildTypeInferenceModule;
+        public override SymTaskType TaskType => SymTaskType.TypeInference;
 
         public override void Run(SynchronizationContext uiContext)
         {
@@ -348,14 +348,14 @@ namespace Pelvetro.DataController
 
         public override void UpdateUIError(object state)
         {
-            var error = new ExceptionErrorMessage(ErrorMessageLevel.Fatal, "Build", Error);
+            var error = new ExceptionErrorMessage(ErrorMessageLevel.ApplicationException, "Build", Error);
             dataProvider.AddErrorToErrorList(error);
         }
     }
 
     public class BuildClausesProcessorTask : SymTaskBase
     {
-        private readonly SymObjectTypeList selectedObjDef;
+        private readonly PelvetroObjectTypeList selectedObjDef;
         private readonly IDataProvider dataProvider;
 
         public BuildLogInfo LogInfo;
@@ -365,7 +365,7 @@ namespace Pelvetro.DataController
             get { return selectedObjDef.NameID; }
         }
 
-        public BuildClausesProcessorTask(SymObjectTypeList selectedObjDef, IDataProvider dataProvider, INotifyTask notifyTask, Canceler cancel) :
+        public BuildClausesProcessorTask(PelvetroObjectTypeList selectedObjDef, IDataProvider dataProvider, INotifyTask notifyTask, Canceler cancel) :
             base(cancel)
         {
             this.selectedObjDef = selectedObjDef;
@@ -373,7 +373,7 @@ namespace Pelvetro.DataController
             NotifyTask = notifyTask;
         }
 
-        public override SymTaskType TaskType => SymTaskType.BuildObjectDefinition;
+        public override SymTaskType TaskType => SymTaskType.BuildItem;
 
         public override void Run(SynchronizationContext uiContext)
         {
@@ -382,30 +382,30 @@ namespace Pelvetro.DataController
                 return;
         }
 
-            if (selectedObjDef.ClauseStatus != SymObjectStatus.Complete)
+            if (selectedObjDef.ClauseStatus != SymObjectStatus.SymTyped)
             {
                 foreach(var childItem in selectedObjDef.Items)
                 {
-                    if(childItem is SymObjectDefinition item && item.IsValid)
+                    if(childItem is PelvetroObjectDefinition item && item.IsValid)
                     {
                         item.InitializeClauses(dataProvider.BuildTypeComparer, LogInfo);
                     }
                 }
                 if(BuildClauses(selectedObjDef))
                 {
-                    selectedObjDef.ClauseStatus = SymObjectStatus.Complete;
+                    selectedObjDef.ClauseStatus = SymObjectStatus.SymTyped;
                 }
             }
         }
 
-        private bool BuildClauses(SymObjectTypeList selectedObjDef)
+        private bool BuildClauses(PelvetroObjectTypeList selectedObjDef)
         {
             bool success = true;
             try
             {
                 foreach (var childItem in selectedObjDef.Items)
                 {
-                    if (childItem is SymObjectDefinition item)
+                    if (childItem is PelvetroObjectDefinition item)
                     {
                         if(item.IsValid)
                         {
@@ -433,7 +433,7 @@ namespace Pelvetro.DataController
 
         public override void UpdateUIError(object state)
         {
-            var error = new ExceptionErrorMessage(ErrorMessageLevel.Fatal, "Build", Error);
+            var error = new ExceptionErrorMessage(ErrorMessageLevel.ApplicationException, "Build", Error);
             dataProvider.AddErrorToErrorList(error);
         }
     }
@@ -441,12 +441,12 @@ namespace Pelvetro.DataController
     public class BuildClauseListTask : AggregatorTaskBase
     {
         private readonly IDataProvider dataProvider;
-        private readonly IEnumerable<SymObjectTypeList> objDefList;
+        private readonly IEnumerable<PelvetroObjectTypeList> objDefList;
         private readonly BuildType whichBuild;
 
-        public override SymTaskType TaskType => SymTaskType.BuildClausesParent;
+        public override SymTaskType TaskType => SymTaskType.BuildList;
 
-        public BuildClauseListTask(IEnumerable<SymObjectTypeList> objDefList, IDataProvider dataProvider,
+        public BuildClauseListTask(IEnumerable<PelvetroObjectTypeList> objDefList, IDataProvider dataProvider,
             BuildType whichBuild, Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel)
         {
             this.objDefList = objDefList;
@@ -457,9 +457,9 @@ namespace Pelvetro.DataController
 
         public override void Start()
         {
-            foreach (SymObjectTypeList selectedObjDef in objDefList)
+            foreach (PelvetroObjectTypeList selectedObjDef in objDefList)
             {
-                if (selectedObjDef.ClauseStatus != SymObjectStatus.Complete) 
+                if (selectedObjDef.ClauseStatus != SymObjectStatus.SymTyped) 
                 {  //if selected object has changed, then its task would be one of the changed objects
                     BuildClausesProcessorTask buildDefinitionTask = selectedObjDef.BuildTask;
                     if (buildDefinitionTask.NotifyTask == this)
@@ -497,7 +497,7 @@ namespace Pelvetro.DataController
             dataProvider.ProcessCommand(command);
 
             //The delete list is kept for an immutable transformation build
-            if (whichBuild != BuildType.ImmutableTransformation)
+            if (whichBuild != BuildType.InitialBuild)
             {
                 HashSet<int> tempSet = new HashSet<int>();
                 foreach (var completeItem in completedList.Values)
@@ -519,7 +519,7 @@ namespace Pelvetro.DataController
         private readonly SymBuild builder;
         private readonly IDataProvider dataProvider;
 
-        public override SymTaskType TaskType => SymTaskType.BuildAutoGeneratedPreBuildClauses;
+        public override SymTaskType TaskType => SymTaskType.BuildAutogenerated;
         public List<SymObjectModule> ObjectModuleList;
         
         public BuildAutogeneratedObjectsTask(SymBuild builder, AutogeneratedObjectBuilder objectBuilder,
@@ -551,13 +551,13 @@ namespace Pelvetro.DataController
     {
         private readonly SymBuild builder;
 
-        public override SymTaskType TaskType => SymTaskType.BuildAutoGeneratedTypeInferenceModules;
+        public override SymTaskType TaskType => SymTaskType.BuildAutogenerated;
 
         public BuildTypeInferenceModulesTask(SymBuild builder, ContainerDictionary moduleList,
             Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel) 
         {
             this.builder = builder;
-            whichQueue = ThreadedTaskProcessorQueue.Type;
+            whichQueue = ThreadedTaskProcessorQueue.Standard;
 
             foreach (var item in moduleList)
             {

@@ -22,10 +22,10 @@ namespace Pelvetro.DataController {
         }
 
         public IEnumerable<int> Build(List<ObjectDefinitionTypeList> objectGenerators) {
-            ObjectModuleList.RemoveAll(m => m.Status == SymObjectModuleStatus.Empty);
+            ObjectModuleList.RemoveAll(m => m.Status == PelvetroObjectModuleStatus.Empty);
             foreach (var module in ObjectModuleList) {
-                if (module.Status == SymObjectModuleStatus.Empty) {
-                    module.Status = SymObjectModuleStatus.Updated;
+                if (module.Status == PelvetroObjectModuleStatus.Empty) {
+                    module.Status = PelvetroObjectModuleStatus.Updated;
                 }
             }
 
@@ -41,7 +41,7 @@ namespace Pelvetro.DataController {
 
             foreach (var itemModule in ObjectModuleList.ToList()) {
                 if (itemModule.Module.Count == 0) {
-                    itemModule.Status = SymObjectModuleStatus.Empty;
+                    itemModule.Status = PelvetroObjectModuleStatus.Empty;
                 }
             }
 
@@ -50,7 +50,7 @@ namespace Pelvetro.DataController {
 
         private void BuildItem(MathInfo generator, List<int> generatedNameIdList) {
             try {
-                MathContext context = new MathContext(null, dataProvider, dataProvider.TypeComparer, ExecDetailStatus.Capture);
+                MathContext context = new MathContext(null, dataProvider, dataProvider.TypeComparer, ExecDetailStatus.DetailsOn);
 
                 var moduleName = GetDefaultModuleName(generator.NameID);
                 var symModule = GetTargetModule(moduleName);
@@ -73,7 +73,7 @@ namespace Pelvetro.DataController {
         private void BuildItem(ObjectDefinitionTypeList generator, List<int> generatedNameIdList) {
             int generatorNameId = generator.NameID;
             try {
-                MathContext context = new MathContext(null, dataProvider, dataProvider.TypeComparer, ExecDetailStatus.Capture);
+                MathContext context = new MathContext(null, dataProvider, dataProvider.TypeComparer, ExecDetailStatus.DetailsOn);
                 var moduleName = GetModuleName(generator);
                 var symModule = GetTargetModule(moduleName);
                 RemovePreviousObjects(generatorNameId);
@@ -209,8 +209,8 @@ namespace Pelvetro.DataController {
                 if (modItemsNamespace == null) {
                     modItemsNamespace = new ObjectModuleNamespace(newObjItem.Item.MemberNamespace, new List<ObjectModuleItem>());
                     symModule.Module.Insert(symModule.Module.Count, modItemsNamespace);
-                    if (symModule.Status == SymObjectModuleStatus.Empty) {
-                        symModule.Status = SymObjectModuleStatus.Updated;
+                    if (symModule.Status == PelvetroObjectModuleStatus.Empty) {
+                        symModule.Status = PelvetroObjectModuleStatus.Updated;
                     }
                 }
                 modItemsNamespace.Insert(modItemsNamespace.Count, newObjItem);

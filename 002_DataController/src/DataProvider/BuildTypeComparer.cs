@@ -9,7 +9,7 @@ namespace Pelvetro.DataController {
             Declarations = symTypeComparer.Declarations;
         }
 
-        public override WhichTypeComparer WhichComparer => WhichTypeComparer.Build;
+        public override WhichTypeComparer WhichComparer => WhichTypeComparer.BuildTypecomparer;
 
         public override void VerifyObjectBuildStatus(int exeFunctionNameId, IObjectTypeList objDef) { }
     }

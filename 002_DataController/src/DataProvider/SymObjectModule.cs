@@ -6,7 +6,7 @@ namespace Pelvetro.DataController {
         public ObjectModule Module;
         public MemberContainer Container;
         public MemberLink Link;
-        public SymObjectModuleStatus Status;
+        public PelvetroObjectModuleStatus Status;
 
         public SymObjectModule(ObjectModule module) {
             Module = module;

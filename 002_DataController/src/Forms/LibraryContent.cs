@@ -4,7 +4,7 @@ namespace Pelvetro.DataController
 {
   public class LibraryContent : Engine.XMLRegistered
   {
-    public Engine.ContainerDictionary ContainerList;
+    public ContainerDictionary ContainerList;
     public Engine.MemberLinkList LinkList;
 
     public LibraryContent()
@@ -12,18 +12,18 @@ namespace Pelvetro.DataController
 
     public LibraryContent(string fileName)
     {
-      ContainerList = new Pelvetro.Engine.ContainerDictionary("Pelvetro");
+      ContainerList = new ContainerDictionary("Pelvetro");
       LinkList = new Pelvetro.Engine.MemberLinkList();
 
       var rootNode = LinkList.BuildRootNode(null, 
-                                            new Pelvetro.Engine.MathFolder("References", Pelvetro.Engine.MemberType.Folder),
+                                            new Pelvetro.Engine.MathFolder("References", MemberType.Folder),
                                             0);
       ContainerList.AddContainer(rootNode);
     }
 
     public LibraryContent(Engine.MemberLinkList linkList, Engine.MemberContainer rootNode)
     {
-      ContainerList = new Pelvetro.Engine.ContainerDictionary(rootNode.Member.MemberNamespace);
+      ContainerList = new ContainerDictionary(rootNode.Member.MemberNamespace);
       LinkList = new Pelvetro.Engine.MemberLinkList();
       foreach (Engine.MemberLink rootLink in linkList.ChildrenOf(rootNode))
       {
@@ -39,7 +39,7 @@ namespace Pelvetro.DataController
       base.FromXml(xml);
 
       XElement ele = Engine.XMLHelper.GetElement("ContainerDictionary", xml);
-      this.ContainerList = Engine.XMLHelper.BuildObject<Engine.ContainerDictionary>(ele);
+      this.ContainerList = Engine.XMLHelper.BuildObject<ContainerDictionary>(ele);
       ele = Engine.XMLHelper.GetElement("MemberLinkList", xml);
       this.LinkList = Engine.XMLHelper.BuildObject<Engine.MemberLinkList>(ele);
     }

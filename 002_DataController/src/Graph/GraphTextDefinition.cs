@@ -1,11 +1,10 @@
 using Pelvetro.Engine;
-using Windows=System.Windows;
 
 namespace Pelvetro.DataController
 {
     internal class GraphTextDefinition : GraphTextDefinitionBase
     {
-        public Windows.Point Position;
+        public System.Windows.Point Position;
 
         public GraphTextDefinition(MathInfo textExpr, ITypeComparer typeComparer)
             : base(typeComparer)
@@ -17,16 +16,16 @@ namespace Pelvetro.DataController
             BuildProperties(propertyExpr);
         }
 
-        public GraphTextDefinition(string textStr, Windows.Point position, ITypeComparer typeComparer)
+        public GraphTextDefinition(string textStr, System.Windows.Point position, ITypeComparer typeComparer)
             : base(typeComparer)
         {
             Text = textStr;
             Position = position;
         }
 
-        private static Windows.Point BuildPosition(MathInfo positionExpr)
+        private static System.Windows.Point BuildPosition(MathInfo positionExpr)
         {
-            Windows.Point point = new();
+            System.Windows.Point point = new();
             if (positionExpr.NameID == NamesMath.Point && positionExpr.ParameterCount == 2)
             {
                 point.X = MathCommon.GetReal(new MathOnlyObj(positionExpr.Parameter(1))) ?? 0;

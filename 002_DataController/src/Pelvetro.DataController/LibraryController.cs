@@ -49,7 +49,7 @@ namespace Pelvetro.DataController
         {
             LibraryContent libraryContent = null;
 
-            if (libIdent.Status == ReferenceStatus.Unknown)
+            if (libIdent.Status == ReferenceStatus.NotLoaded)
             {
                 if (File.Exists(libIdent.FullFileName))
                 {
@@ -57,13 +57,13 @@ namespace Pelvetro.DataController
                     libraryContent = XMLHelper.LoadFile<LibraryContent>(libIdent.FullFileName, messages);
                     if (messages.Count > 0)
                     {
-                        libIdent.Status = ReferenceStatus.Error;
+                        libIdent.Status = ReferenceStatus.Missing;
                         libIdent.Error = messages.First();
                     }
                 }
                 else
                 {
-                    libIdent.Status = ReferenceStatus.NotFound;
+                    libIdent.Status = ReferenceStatus.Missing;
                     libIdent.Error = $"The library file \"{libIdent.FullFileName}\" was not found";
                 }
             }
@@ -119,7 +119,7 @@ namespace Pelvetro.DataController
             if (reference.LibraryId != null)
             {
                 LibraryIdentifier libIdent = MathCommon.Configuration.GetLibraryIdentifier(reference.LibraryId, document.Settings.Versions);
-                if (libIdent.Status != ReferenceStatus.NotFound)
+                if (libIdent.Status != ReferenceStatus.Missing)
                 {
                     // The libray file being reference may have already been loaded if this references was just added.
                     libIdent.Status = reference.Status;
@@ -127,7 +127,7 @@ namespace Pelvetro.DataController
                     MemberContainer libContainer = indexManager.LibraryIndex.Get(libIdent.FullFileName);
                     if (libContainer != null)
                     {
-                        libIdent.Status = ReferenceStatus.Success;
+                        libIdent.Status = ReferenceStatus.Loaded;
                         libIdent.TargetID = libContainer.ID;
                     }
                     else if (new FileInfo(libIdent.FullFileName).Exists)
@@ -143,7 +143,7 @@ namespace Pelvetro.DataController
                     }
                     else
                     {
-                        libIdent.Status = ReferenceStatus.NotFound;
+                        libIdent.Status = ReferenceStatus.Missing;
                         libIdent.Error = $"The library file \"{libIdent.FullFileName}\" was not found";
                     }
                 }
@@ -166,7 +166,7 @@ namespace Pelvetro.DataController
             string filename = libIdent.FullFileName;
             MemberLink libraryLink = this.AddPlugin(filename, document, libIdent);
             DocumentController.PluginManager.GetPlugin(filename);
-            libIdent.Status = ReferenceStatus.Success;
+            libIdent.Status = ReferenceStatus.Loaded;
             libIdent.TargetID = libraryLink.Child.ID;
             newLibraries.Add(libraryLink);
 
@@ -199,7 +199,7 @@ namespace Pelvetro.DataController
             LibraryContent libContent = GetLibraryContent(libIdent);
             if (libContent != null && libContent.ContainerList != null)
             {
-                libIdent.Status = ReferenceStatus.Success;
+                libIdent.Status = ReferenceStatus.Loaded;
                 libIdent.TargetID = libraryContainer.ID;
                 ReplaceIDNumbers(libContent, libraryContainer.ID, document);
                 libContent.SetParent(libraryContainer);

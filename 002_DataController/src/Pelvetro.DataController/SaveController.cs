@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Pelvetro.Core;
 using Pelvetro.Engine;
 using System;
 using System.Collections.Concurrent;
@@ -92,7 +91,7 @@ namespace Pelvetro.DataController
             {
                 SaveInProgress = true;
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(document.FileInfo.FileName);
-                string directory = NameManager.PelvetroDocumentsDirectory;
+                string directory = NameManager.SymDocumentsDirectory;
                 if (!document.FileInfo.OnlineDoc && fileInfo.Directory.Exists)
                 {
                     directory = fileInfo.Directory.FullName;
@@ -115,7 +114,7 @@ namespace Pelvetro.DataController
                         return status;
                     }
 
-                    document.FileInfo = new PelvetroFileInfo(dialog.FileName, false, string.Empty, "");
+                    document.FileInfo = new SymFileInfo(dialog.FileName, false, string.Empty, "");
                     MathCommon.Configuration.SetCurrentFile(document.FileInfo);
                 }
                 else
@@ -180,7 +179,7 @@ namespace Pelvetro.DataController
         public SaveStatus SaveLibraryAs(DocumentLinkList activeLinkList, MemberContainer libraryContainer)
         {
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(((LibraryMember)libraryContainer.Member).FileName);
-            string directory = NameManager.PelvetroDocumentsDirectory;
+            string directory = NameManager.SymDocumentsDirectory;
             int name = fileInfo.Name.Length - fileInfo.Extension.Length;
             string fileName = fileInfo.Name.Substring(0, name);
             SaveFileDialog dialog = new SaveFileDialog
@@ -315,7 +314,7 @@ namespace Pelvetro.DataController
             SaveStatus result = SaveDocFile(fileName);
             if (result == SaveStatus.Success)
             {
-                document.FileInfo = new PelvetroFileInfo(fileName, false, string.Empty, "");
+                document.FileInfo = new SymFileInfo(fileName, false, string.Empty, "");
             }
 
             return result;

@@ -21,7 +21,7 @@ namespace Zenlavik.DataController
     {
         private readonly IDataProvider dataProvider;
 
-        public readonly Zenlavik.VisualDisplay.SymCommand Command;
+        public readonly PelvetroCommand Command;
         private MathOnlyObj moduleSettings;                 // result from Value of ModuleSettings parameter
 
         private MathOnlyObj commandParameters;              // result from parameters in command MenuFunctionItem
@@ -32,7 +32,7 @@ namespace Zenlavik.DataController
 
         public int FunctionNameId { get; private set; } = -1;
 
-        public ExecDetailStatus CalculationDetailsStatus { get; set; } = ExecDetailStatus.NONE;
+        public ExecDetailStatus CalculationDetailsStatus { get; set; } = ExecDetailStatus.DetailsOff;
 
         public readonly bool SetHasChanged = true;
         public CommandFunctionError ErrorMessage = new CommandFunctionError();
@@ -40,7 +40,7 @@ namespace Zenlavik.DataController
         private ITypeComparer TypeComparer { get; }
         public ISymComparer Comparer { get; private set; }
 
-        public CommandFunctionInfo(Zenlavik.VisualDisplay.SymCommand command, IDataProvider dataProvider, ITypeComparer typeComparer)
+        public CommandFunctionInfo(PelvetroCommand command, IDataProvider dataProvider, ITypeComparer typeComparer)
         {
             this.dataProvider = dataProvider;
             TypeComparer = typeComparer;
@@ -53,7 +53,7 @@ namespace Zenlavik.DataController
                 SetHasChanged = command.SetHasChanged;
             }
 
-            if (command is Zenlavik.VisualDisplay.SymCommandFunction cmdFunction)
+            if (command is PelvetroCommandFunction cmdFunction)
             {
                 InitializeCommandFunction(cmdFunction, dataProvider);
             }
@@ -195,8 +195,8 @@ namespace Zenlavik.DataController
 
         private static void ClearSettingProperties(MathOnlyObj expr)
         {
-            expr.Properties.RemoveByType(PropertyType.PresentationSettings);
-            expr.Properties.RemoveByType(PropertyType.DisplaySettings);
+            expr.Properties.RemoveByType(PropertyType.Formatting);
+            expr.Properties.RemoveByType(PropertyType.Setting);
 
             foreach (var child in expr)
                 ClearSettingProperties(child);
@@ -208,7 +208,7 @@ namespace Zenlavik.DataController
                 return null;
 
             var editType = SettingExpressions.GetEditMode(moduleSettings);
-            if (editType == EditType.INFIX)
+            if (editType == EditType.Expression)
             {
                 return TypeInferencer.Inference(MathCommon.BuildHighlightObjects(expr, editType), TypeComparer, typeConfig);
             }
@@ -337,7 +337,7 @@ namespace Zenlavik.DataController
 
 
 
-        private void InitializeCommandFunction(Zenlavik.VisualDisplay.SymCommandFunction cmdFunction, IDataProvider dataProvider)
+        private void InitializeCommandFunction(PelvetroCommandFunction cmdFunction, IDataProvider dataProvider)
         {
             var funcExpr = cmdFunction.Function;
 
@@ -405,7 +405,7 @@ namespace Zenlavik.DataController
 
             calcEngine.ExecuteFunction(FunctionNameId, matchExpr);
 
-            if (calcEngine.Status == MathTaskStatus.ERROR)
+            if (calcEngine.Status == MathTaskStatus.Error)
             {
                 ProcessingFailed(calcEngine);
             }
@@ -440,11 +440,10 @@ namespace Zenlavik.DataController
         {
             switch (context.Status)
             {
-                case MathTaskStatus.TIMEOUT:
-                case MathTaskStatus.ABORTED:
+                case MathTaskStatus.NoResult:
                     break;
 
-                case MathTaskStatus.ERROR:
+                case MathTaskStatus.Error:
                     if (context.Error != null)
                     {
                         ErrorMessage.AddError($"     {context.Error.Text}\r\n\r\n");

@@ -22,8 +22,8 @@ namespace Pelvetro.DataController
             LibraryInfo info;
             switch (link.Child.MemberType)
             {
-                case Engine.MemberType.Library:
-                case Engine.MemberType.SystemLibrary:
+                case MemberType.Library:
+                case MemberType.SystemLibrary:
                     info = new LibraryInfo(link, locationId);
                     libraryList.Add(info.Library.FileName.ToLower(), info);
                     return;
@@ -34,8 +34,8 @@ namespace Pelvetro.DataController
         {
             switch (container.MemberType)
             {
-                case Engine.MemberType.Library:
-                case Engine.MemberType.SystemLibrary:
+                case MemberType.Library:
+                case MemberType.SystemLibrary:
                     string fileName = ((container.Member as Engine.LibraryMember).FileName).ToLower();
                     libraryList.Remove(fileName);
                     break;

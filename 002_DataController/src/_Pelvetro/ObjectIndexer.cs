@@ -25,7 +25,7 @@ namespace Pelvetro.DataController
             }
         }
 
-        private static bool IsClassName(Pelvetro.Engine.MathOnlyObj typeDefinition)
+        private static bool IsClassName(MathOnlyObj typeDefinition)
         {
             if (typeDefinition.ParameterCount == 1)
             {
@@ -161,7 +161,7 @@ namespace Pelvetro.DataController
 
         internal void Delete(Engine.MemberContainer container)
         {
-            if (container.Member.ExplorerNodeType != Engine.MemberType.SymbolLibrary) throw new ArgumentOutOfRangeException("container");
+            if (container.Member.ExplorerNodeType != MemberType.SymbolLibrary) throw new ArgumentOutOfRangeException("container");
             if (container.Member is ObjectModule module)
             {
                 foreach (ObjectModuleNamespace moduleNamespace in module.Items)
@@ -217,7 +217,7 @@ namespace Pelvetro.DataController
             typeIndex.RemoveProperty(item);
         }
 
-        public Engine.IObjectTypeList GetObjectDefinitionList(int nameId)
+        public IObjectTypeList GetObjectDefinitionList(int nameId)
         {
             return objectList.GetObjectDefinition(nameId);
         }

@@ -83,7 +83,7 @@ namespace Pelvetro.DataController
 
         public IEnumerable<MemberContainer> GetReferencesToLoad()
         {
-            return referenceList.Where(c => ((MathReference)c.Member).Status == ReferenceStatus.Unresolved).ToList();
+            return referenceList.Where(c => ((MathReference)c.Member).Status == ReferenceStatus.NotLoaded).ToList();
         }
 
         public void SetReferencesStatus(ReferenceStatus status)

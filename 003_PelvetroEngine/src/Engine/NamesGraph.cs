@@ -1,5 +1,4 @@
 using System.Numerics;
-using Sym.Core;
 
 namespace Pelvetro.Engine;
 

@@ -171,7 +171,7 @@ namespace Pelvetro.Engine
                                 {
                                     if (clauseResult.NameID != NamesCode.Null)
                                     {
-                                        if (function.ProcessingType == MathFunctionProcessingType.FirstMatch)
+                                        if (function.ProcessingType == MathFunctionProcessingType.BuildFirst)
                                         {
                                             exprResult = clauseResult;
                                             break;
@@ -219,7 +219,7 @@ namespace Pelvetro.Engine
             return exprResult;
         }
 
-        public MathInfo Build(MathInfo exprInfo, MathBindingList parentBindings, MathContext context, DetailBuilder details)
+        public MathInfo Build(MathInfo exprInfo, MathBindingList parentBindings, MathContext context, DetailBuilder details = null)
         {
             MathInfo buildResult = exprInfo;
             if (context.Cancel.Canceled) { return buildResult; }

@@ -398,8 +398,8 @@ namespace Pelvetro.Engine
                     MathInfo lHS = subtypeCondition.Parameter(1);
                     MathInfo rHS = subtypeCondition.Parameter(2);
 
-                    if (typeComparer.IsMapTri(lHS) == TriState.Unknown
-                        && typeComparer.IsMapTri(rHS) == TriState.Unknown
+                    if (typeComparer.IsMapTri(lHS) == TriState.Maybe
+                        && typeComparer.IsMapTri(rHS) == TriState.Maybe
                         && SameParameters(lHS, rHS))
                     {
                         // Swap to parameter variables

@@ -1,10 +1,3 @@
-using Sym.Construct;
-using Sym.FlowControl;
-using Sym.Formula;
-using Sym.IO;
-using Sym.Lambda;
-using Sym.ModuleControl;
-using Sym.Object;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Xml.Schema;
@@ -79,7 +72,7 @@ namespace Pelvetro.Engine
                 IObjectDefinition objDefInfo = declaredTypeList.GetObjectDefinition(expr);
 
                 if (objDefInfo is DeclaredObjectDefinition declaredObjDef &&
-                   (declaredObjDef.Status == DeclaredObjDefStatus.InitialValue || declaredObjDef.Status == DeclaredObjDefStatus.InProgess))
+                   (declaredObjDef.Status == DeclaredObjDefStatus.Pending || declaredObjDef.Status == DeclaredObjDefStatus.InProgess))
                 {
                     MathContext context = new(dataProvider, symTypeComparer);
                     declaredObjDef.Update(context, Declarations);

@@ -1,6 +1,4 @@
 using Pelvetro.Engine;
-using Sym.IO;
-using Sym.ObjectConstruction;
 
 namespace Pelvetro.Engine
 {

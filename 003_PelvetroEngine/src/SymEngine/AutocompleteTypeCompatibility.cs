@@ -1,4 +1,3 @@
-using Sym.Core;
 using System.Collections.Generic;
 using System.Linq;
 

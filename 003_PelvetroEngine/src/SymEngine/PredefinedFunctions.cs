@@ -1,16 +1,15 @@
-using Sym.Core;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Pelvetro.Engine
 {
-    public abstract class FunctionBase(int nameId) : IPredefinedFunction
+    public abstract class FunctionBase(int nameId) : IInternalFunction
     {
         public abstract MathInfo Execute(MathInfo exprInfo, MathBindingList bindings, MathContext context, DetailBuilder details);
 
         public int NameID { get; private set; } = nameId;
         public bool IsCached { get; protected set; } = true;
-        public PredefinedFunctionGroup Group { get; protected set; } = PredefinedFunctionGroup.BuiltIn;
+        public InternalFunctionGroup Group { get; protected set; } = InternalFunctionGroup.BuiltIn;
 
         public virtual IEnumerable<IObjectDefinition> GetObjectDefinitions(IObjectDataProvider dataProvider)
         {
@@ -81,7 +80,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 2)
             {
-                context.AddError(new("The ConvertToLetters function must have two parameters."));
+                context.AddError(new ErrorMessage("The ConvertToLetters function must have two parameters."));
                 return null;
             }
 
@@ -153,7 +152,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The ConvertToRomanNumeral function must have one parameter."));
+                context.AddError(new ErrorMessage("The ConvertToRomanNumeral function must have one parameter."));
                 return null;
             }
 
@@ -181,7 +180,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The ConvertToRomanNumeral function must have one parameter."));
+                context.AddError(new ErrorMessage("The ConvertToRomanNumeral function must have one parameter."));
                 return null;
             }
 
@@ -231,7 +230,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The GetNamespace function must have one parameter."));
+                context.AddError(new ErrorMessage("The GetNamespace function must have one parameter."));
                 return null;
             }
             MathInfo param = exprInfo.Parameter(1);
@@ -263,7 +262,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The GetObjectDefinition function must have one parameter."));
+                context.AddError(new ErrorMessage("The GetObjectDefinition function must have one parameter."));
                 return null;
             }
             MathInfo input = exprInfo.Parameter(1);
@@ -294,7 +293,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The GetObjectList function must have one parameter."));
+                context.AddError(new ErrorMessage("The GetObjectList function must have one parameter."));
                 return null;
             }
             MathInfo input = exprInfo.Parameter(1);
@@ -327,7 +326,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The GetSciNum function must have one parameter."));
+                context.AddError(new ErrorMessage("The GetSciNum function must have one parameter."));
                 return null;
             }
 
@@ -360,7 +359,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 2)
             {
-                context.AddError(new("The GetTerm function must have two parameters."));
+                context.AddError(new ErrorMessage("The GetTerm function must have two parameters."));
                 return null;
             }
 
@@ -384,7 +383,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 2)
             {
-                context.AddError(new("The GreatestPowerFactor function must have two parameters."));
+                context.AddError(new ErrorMessage("The GreatestPowerFactor function must have two parameters."));
                 return null;
             }
 
@@ -427,7 +426,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The HasTypeError function must have one parameter."));
+                context.AddError(new ErrorMessage("The HasTypeError function must have one parameter."));
                 return null;
             }
 
@@ -454,7 +453,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The HasValue function must have one parameter."));
+                context.AddError(new ErrorMessage("The HasValue function must have one parameter."));
                 return null;
             }
 
@@ -481,7 +480,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The Insert function must have one parameter."));
+                context.AddError(new ErrorMessage("The Insert function must have one parameter."));
                 return null;
             }
 
@@ -549,7 +548,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The IsDotType call must have one parameter."));
+                context.AddError(new ErrorMessage("The IsDotType call must have one parameter."));
                 return null;
             }
             MathInfo param = exprInfo.Parameter(1);
@@ -573,7 +572,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 1)
             {
-                context.AddError(new("The IsFunction call must have one parameter."));
+                context.AddError(new ErrorMessage("The IsFunction call must have one parameter."));
                 return null;
             }
             MathInfo param = exprInfo.Parameter(1);
@@ -598,7 +597,7 @@ namespace Pelvetro.Engine
         {
             if (exprInfo.ParameterCount != 2)
             {
-                context.AddError(new("The IsSameName call must have two parameters."));
+                context.AddError(new ErrorMessage("The IsSameName call must have two parameters."));
                 return null;
             }
 

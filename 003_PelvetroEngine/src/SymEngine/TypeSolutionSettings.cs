@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using SymShared;
 
 namespace Pelvetro.Engine;
 #pragma warning disable CS1591

@@ -1,4 +1,3 @@
-using SymShared;
 
 namespace Pelvetro.Engine;
 #pragma warning disable CS1591

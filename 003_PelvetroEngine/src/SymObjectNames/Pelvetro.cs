@@ -21,6 +21,7 @@ public static class NamesSym
   public static int SimplifyType;
   public static int GetDefinedTypeList;
   public static int GetDefinedType;
+  public static int DynamicTypeDefinition;
 
   private static MathNameList? internalNameList = null; 
 
@@ -46,6 +47,7 @@ public static class NamesSym
     SimplifyType = RegisterName("SimplifyType");
     GetDefinedTypeList = RegisterName("GetDefinedTypeList");
     GetDefinedType = RegisterName("GetDefinedType");
+    DynamicTypeDefinition = RegisterName("DynamicTypeDefinition");
   }
 }
 }

@@ -1,4 +1,3 @@
-using Sym.IO;
 using System.Xml.Linq;
 
 namespace Pelvetro.Engine

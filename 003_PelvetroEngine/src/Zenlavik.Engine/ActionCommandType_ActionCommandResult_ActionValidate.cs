@@ -197,7 +197,10 @@ namespace Zenlavik.Engine
         AddToContainer,
         RemoveFromContainer,
         ReplaceInContainer,
-        UpdateContainer
+        UpdateContainer,
+        NotifyBuildChanged,
+        NotifyModuleMoved,
+        NotifyQuickAccessUpdate
     }
 
     public enum ActionCommandResult 

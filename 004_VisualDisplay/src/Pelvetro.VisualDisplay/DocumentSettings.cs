@@ -44,7 +44,7 @@ namespace Pelvetro.VisualDisplay
 
         public PageMargins GetMargins(MemberType whichMember)
         {
-            if (whichMember == MemberType.ModuleDef)
+            if (whichMember == MemberType.DocumentModule)
             {
                 return documentModuleMargins;
             }

@@ -9,7 +9,7 @@ namespace Pelvetro.VisualDisplay
         public bool Enabled { get; set; }
         public const double AdornerWidth = 8;
         private readonly double height;
-        private readonly AlignmentType alignment = AlignmentType.MarginLeft;
+        private readonly AlignmentType alignment = AlignmentType.Left;
         private static readonly Pen linePen;
         private static readonly Brush fillBrush;
         public override bool HasChanged { get; set; } = true;
@@ -28,15 +28,15 @@ namespace Pelvetro.VisualDisplay
                 MathOnlyObj param = marginExpr.MathExpr.Parameter(1);
                 if(param.NameID == NamesHidden.Left)
                 {
-                    alignment = AlignmentType.MarginLeft;
+                    alignment = AlignmentType.Left;
                 }
                 else if (param.NameID == NamesHidden.Center)
                 {
-                    alignment = AlignmentType.Centered;
+                    alignment = AlignmentType.Center;
                 }
                 else if (param.NameID == NamesHidden.Right)
                 {
-                    alignment = AlignmentType.MarginRight;
+                    alignment = AlignmentType.Right;
                 }
             }
             height = element.RenderSize.Height + 1000;
@@ -57,13 +57,13 @@ namespace Pelvetro.VisualDisplay
                     double leftOffset;
                     switch (alignment)
                     {
-                        case AlignmentType.MarginLeft:
+                        case AlignmentType.Left:
                             leftOffset = -AdornerWidth;
                             break;
-                        case AlignmentType.Centered:
+                        case AlignmentType.Center:
                             leftOffset = -AdornerWidth / 2;
                             break;
-                        case AlignmentType.MarginRight:
+                        case AlignmentType.Right:
                             leftOffset = 0;
                             break;
                         default:

@@ -59,11 +59,11 @@ namespace Pelvetro.VisualDisplay
 
             switch (whichMargin)
             {
-                case AlignmentType.MarginLeft:
+                case AlignmentType.Left:
                     return fractPart + Left;
-                case AlignmentType.Centered:
+                case AlignmentType.Center:
                     return fractPart + Left + (PageWidth / 2);
-                case AlignmentType.MarginRight:
+                case AlignmentType.Right:
                     return fractPart + Left + PageWidth;
                 default:
                     return fractPart;
@@ -84,11 +84,12 @@ namespace Pelvetro.VisualDisplay
         public override void FromXml(XElement xml)
         {
             base.FromXml(xml);
-            Left = double.Parse(xml.Attribute("Left").Value);
-            Right = double.Parse(xml.Attribute("Right").Value);
-            Top = double.Parse(xml.Attribute("Top").Value);
-            Bottom = double.Parse(xml.Attribute("Bottom").Value);
-            totalWidth = double.Parse(xml.Attribute("TotalWidth").Value);
+            Left = double.Parse(xml.Element("Left").Value);
+            Right = double.Parse(xml.Element("Right").Value);
+            Top = double.Parse(xml.Element("Top").Value);
+            Bottom = double.Parse(xml.Element("Bottom").Value);
+            string totalWidthValue = xml.Element("TotalWidth")?.Value;
+            totalWidth = string.IsNullOrEmpty(totalWidthValue) ? null : double.Parse(totalWidthValue);
         }
     }
 }

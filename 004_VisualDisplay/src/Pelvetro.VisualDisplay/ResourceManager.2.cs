@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Pelvetro.Engine;
 using System.Windows;
 using System.Windows.Media;
-using Sym.Core;
 
 namespace Pelvetro.VisualDisplay
 {
@@ -246,22 +245,22 @@ namespace Pelvetro.VisualDisplay
         {
             switch (lineObj.LineType)
             {
-                case LineTypes.Default:
+                case LineTypes.Solid:
                     DrawSolidLine(dc, start, end, lineObj);
                     break;
-                case LineTypes.DashDotLine:
+                case LineTypes.DashDot:
                     DrawDashDotLine(dc, start, end, lineObj);
                     break;
-                case LineTypes.DashDotDotLine:
+                case LineTypes.DashDotDot:
                     DrawDashDotDotLine(dc, start, end, lineObj);
                     break;
-                case LineTypes.DottedLine:
+                case LineTypes.Dot:
                     DrawDottedLine(dc, start, end, lineObj);
                     break;
-                case LineTypes.DashedLine:
+                case LineTypes.Dash:
                     DrawDashedLine(dc, start, end, lineObj);
                     break;
-                case LineTypes.WavyLine:
+                case LineTypes.Wavy:
                     DrawWavyLine(dc, start, end, lineObj);
                     break;
             }

@@ -102,7 +102,7 @@ namespace Pelvetro.VisualDisplay
                 RenderGroup(dc, group);
                 return;
             }
-            if(child is SymLineObj line)
+            if(child is PelvetroLineObj line)
             {
                 RenderLine(dc, line);
                 return;
@@ -184,7 +184,7 @@ namespace Pelvetro.VisualDisplay
             timer.Stop();
         }
 
-        private void RenderLine(DrawingContext dc, SymLineObj lineObj)
+        private void RenderLine(DrawingContext dc, PelvetroLineObj lineObj)
         {
             PaintObj parent = lineObj.ParentObj;
             double xOffset = parent.AbsX - displayObject.AbsX;

@@ -73,7 +73,7 @@ namespace Pelvetro.VisualDisplay
 
 		private void SetMaxWidth()
 		{
-			double margin = GetMargins().EffectiveMargin(AbsX, AlignmentType.MathZone);
+			double margin = GetMargins().EffectiveMargin(AbsX, AlignmentType.Right);
 			int width = (int)Math.Max(200, margin - AbsX);
 			if (width != MaxWidth)
 			{
@@ -147,6 +147,13 @@ namespace Pelvetro.VisualDisplay
 		public override MathDispObj CloneMe()
 		{
 			return new ParagraphDispObj(this);
+		}
+
+		internal override MathOnlyObj ToExpression()
+		{
+			MathOnlyObj components = new MathOnlyObj(NamesRenderingDefinition.Components);
+			foreach (MathDispObj childObj in childList) components.Add(childObj.ToExpression());
+			return NamesRenderingDefinition.BuildParagraph(components, ToProperties());
 		}
 
 		internal void Draw(DrawingContext dc, Point point)

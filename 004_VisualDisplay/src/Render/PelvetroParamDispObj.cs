@@ -11,7 +11,7 @@ namespace Pelvetro.VisualDisplay
 	{
 		public int ParamIndex;
 		public MathLocation ParamLoc;
-		public PelvetroExpression MExpr;
+		public SymExpression MExpr;
 		public bool IsCopy;
 		public int CharacterPos;
 		public bool IsText { get; set; }
@@ -55,7 +55,7 @@ namespace Pelvetro.VisualDisplay
 					ParamIndex = (int)(number.Value.Value);
 				}
 
-				MExpr = new PelvetroExpression(BuildRenderingParam(ParamIndex)) { ParentObj = this };
+				MExpr = new SymExpression(BuildRenderingParam(ParamIndex)) { ParentObj = this };
 				FromRenderingDefinitionProperties(child);
 				styleSettings.Update(renderingExpr, classConverter);
 				BuildFormatExpression(GetStyleProperties(null, child));
@@ -76,7 +76,7 @@ namespace Pelvetro.VisualDisplay
 		public ParamDispObj(MathOnlyObj expr, int paramIndex)
 		{
 			ParamIndex = paramIndex;
-			MExpr = new PelvetroExpression(expr) { ParentObj = this };
+			MExpr = new SymExpression(expr) { ParentObj = this };
 		}
 
 		public ParamDispObj(ParamDispObj paramDispObj) : base((MathDispObj)paramDispObj)
@@ -86,13 +86,13 @@ namespace Pelvetro.VisualDisplay
 			{
 				ParamLoc = new MathLocation(paramDispObj.ParamLoc);
 			}
-			MExpr = new PelvetroExpression(new MathOnlyObj(paramDispObj.MExpr.MathExpr)) { ParentObj = this };
+			MExpr = new SymExpression(new MathOnlyObj(paramDispObj.MExpr.MathExpr)) { ParentObj = this };
 			IsCopy = paramDispObj.IsCopy;
 			IsText = paramDispObj.IsText;
 
 		}
 
-		public PelvetroExpression GetParameterAt(Point startPos, Point endPos)
+		public SymExpression GetParameterAt(Point startPos, Point endPos)
 		{
 			if(InBox(startPos) && InBox(endPos) )
 			{

@@ -24,7 +24,7 @@ namespace Pelvetro.VisualDisplay
 
 	public class ScaleObjList : XMLRegistered
 	{
-		protected List<PelvetroScaleObj> scaleList;
+		protected List<SymScaleObj> scaleList;
 
 		public int Count
 		{
@@ -38,7 +38,7 @@ namespace Pelvetro.VisualDisplay
 				double? width = null;
 				double? height = null;
 
-				foreach (PelvetroScaleObj scaleObj in scaleList)
+				foreach (SymScaleObj scaleObj in scaleList)
 				{
 					if (scaleObj.Dir == HorVerType.Horizontal)
 					{
@@ -96,7 +96,7 @@ namespace Pelvetro.VisualDisplay
 		{
 			get
 			{
-				PelvetroScaleObj scaleObject = scaleList.FirstOrDefault();
+				SymScaleObj scaleObject = scaleList.FirstOrDefault();
 				if (scaleObject == null)
 				{
 					return HorVerType.None;
@@ -106,7 +106,7 @@ namespace Pelvetro.VisualDisplay
 
 			set
 			{
-				foreach (PelvetroScaleObj scaleObject in scaleList)
+				foreach (SymScaleObj scaleObject in scaleList)
 				{
 					scaleObject.Dir = value;
 				}
@@ -117,7 +117,7 @@ namespace Pelvetro.VisualDisplay
 		{
 			get
 			{
-				foreach (PelvetroScaleObj scaleObject in scaleList)
+				foreach (SymScaleObj scaleObject in scaleList)
 				{
 					if (scaleObject.ScaleObj.SizeChanged)
 					{
@@ -131,7 +131,7 @@ namespace Pelvetro.VisualDisplay
 		internal void Validate(MathDispObj owner)
 		{
 			scaleList.RemoveAll(
-				(PelvetroScaleObj s) =>
+				(SymScaleObj s) =>
 				{
 					return s.ScaleObj == owner;
 				});
@@ -139,15 +139,15 @@ namespace Pelvetro.VisualDisplay
 
 		public ScaleObjList() : base()
 		{
-			scaleList = new List<PelvetroScaleObj>();
+			scaleList = new List<SymScaleObj>();
 		}
 
-		public IEnumerator<PelvetroScaleObj> GetEnumerator()
+		public IEnumerator<SymScaleObj> GetEnumerator()
 		{
 			return scaleList.GetEnumerator();
 		}
 
-		public void Add(PelvetroScaleObj scaleObj)
+		public void Add(SymScaleObj scaleObj)
 		{
 			scaleList.Add(scaleObj);
 		}
@@ -159,19 +159,19 @@ namespace Pelvetro.VisualDisplay
 
 		public bool Contains(MathDispObj displayObj)
 		{
-			return scaleList.Where((PelvetroScaleObj s) => { return s.ScaleObj == displayObj; }).Count() > 0;
+			return scaleList.Where((SymScaleObj s) => { return s.ScaleObj == displayObj; }).Count() > 0;
 		}
 
-		public bool Contains(PelvetroScaleObj scaleObj)
+		public bool Contains(SymScaleObj scaleObj)
 		{
 			return scaleList.Contains(scaleObj);
 		}
 
-		public PelvetroScaleObj Remove(MathDispObj displayObj)
+		public SymScaleObj Remove(MathDispObj displayObj)
 		{
 			if (displayObj != null)
 			{
-				PelvetroScaleObj SSO = scaleList.SingleOrDefault((PelvetroScaleObj s) => { return s.ScaleObj == displayObj; });
+				SymScaleObj SSO = scaleList.SingleOrDefault((SymScaleObj s) => { return s.ScaleObj == displayObj; });
 				if (SSO != null)
 				{
 					scaleList.Remove(SSO);
@@ -183,7 +183,7 @@ namespace Pelvetro.VisualDisplay
 		}
 		internal void CalculateSize()
 		{
-			foreach (PelvetroScaleObj scaleObject in scaleList)
+			foreach (SymScaleObj scaleObject in scaleList)
 			{
 				if (scaleObject.ScaleObj.SizeChanged)
 				{
@@ -193,7 +193,7 @@ namespace Pelvetro.VisualDisplay
 			}
 		}
 
-		public void Remove(PelvetroScaleObj pelvetroScaleObj)
+		public void Remove(SymScaleObj pelvetroScaleObj)
 		{
 			if (!scaleList.Remove(pelvetroScaleObj))
 			{

@@ -10,7 +10,7 @@ namespace Pelvetro.VisualDisplay
             if(mark1.Container == mark2.Container)
             {
                 retVal = MathLocation.Compare(mark1.ContainerLocation, mark2.ContainerLocation);
-                if(retVal == LocationCompare.Inside)
+                if(retVal == LocationCompare.Equal)
                 {
                     return Compare(mark1, mark2);
                 }

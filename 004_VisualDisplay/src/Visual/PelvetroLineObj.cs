@@ -9,7 +9,7 @@ namespace Pelvetro.VisualDisplay
 	/// <summary>
 	/// Draws a line.
 	/// </summary>
-	public class PelvetroLineObj : PelvetroObj, ILine
+	public class PelvetroLineObj : SymObj, ILine
     { public const int MinPelvetroSize = 2;
 
 		protected double xLengthScaled = 0;
@@ -338,7 +338,7 @@ namespace Pelvetro.VisualDisplay
 					lineType2.Add(new MathOnlyObj(NamesRenderingDefinition.Dot));
 					property = lineType2;
 					break;
-				case LineTypes.Dashed:
+				case LineTypes.Dash:
 					MathOnlyObj lineType4 = new MathOnlyObj(NamesRenderingDefinition.LineType);
 					lineType4.Add(new MathOnlyObj(NamesRenderingDefinition.Dash));
 					property = lineType4;

@@ -220,7 +220,7 @@ namespace Pelvetro.VisualDisplay
             {
                 switch(renderingState)
                 {
-                    case RenderType.ForceUpdate:
+                    case RenderType.Immediate:
                         UpdateVisuals();
                         break;
                     case RenderType.Background:
@@ -440,7 +440,7 @@ namespace Pelvetro.VisualDisplay
         {
             var location = GetContainerLocation(firstMark.Container, this);
             var newFirstMark = BuildUpdateHighlightMark(firstMark);
-            if(newFirstMark == null && MathLocation.Compare(firstMark.ContainerLocation, location) == LocationCompare.WayAfter)
+            if(newFirstMark == null && MathLocation.Compare(firstMark.ContainerLocation, location) == LocationCompare.GreaterThan)
             {
                 if(DisplayExpr.TextSource != null)
                 {
@@ -452,12 +452,12 @@ namespace Pelvetro.VisualDisplay
                 }
                 else
                 {
-                    newFirstMark = new HighlightMark(MathExpr, new MathLocation(), 0);
+                    newFirstMark = new HighlightMark(MathExpr, new MathLocation(), 0, MarkType.Default);
                 }
             }
 
             var newLastMark = BuildUpdateHighlightMark(lastMark);
-            if(newLastMark == null && MathLocation.Compare(location, lastMark.ContainerLocation) == LocationCompare.WayAfter)
+            if(newLastMark == null && MathLocation.Compare(location, lastMark.ContainerLocation) == LocationCompare.GreaterThan)
             {
                 if(DisplayExpr.TextSource != null)
                 {
@@ -470,7 +470,7 @@ namespace Pelvetro.VisualDisplay
                 }
                 else
                 {
-                    newLastMark = new HighlightMark(MathExpr, new MathLocation(), 1);
+                    newLastMark = new HighlightMark(MathExpr, new MathLocation(), 1, MarkType.Default);
                 }
             }
 

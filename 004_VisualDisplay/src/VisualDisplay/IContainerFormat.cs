@@ -16,7 +16,7 @@ namespace Pelvetro.VisualDisplay
     /// <summary>
     /// Expression that gets formatted.
     /// </summary>
-    PelvetroExpression DisplayExpression { get; }
+    SymExpression DisplayExpression { get; }
 
     /// <summary>
     /// Expression which changes the container format.
@@ -38,7 +38,7 @@ namespace Pelvetro.VisualDisplay
     /// <summary>
     /// Returns the margin object
     /// </summary>
-    PelvetroMargin GetPadding();
+    SymMargin GetPadding();
 
     void FromXml(XElement xml);
 

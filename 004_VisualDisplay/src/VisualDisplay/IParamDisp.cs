@@ -13,6 +13,6 @@ namespace Pelvetro.VisualDisplay
     /// <param name="startPos"></param>
     /// <param name="endPos"></param>
     /// <returns></returns>
-    PelvetroExpression GetParameterAt(Point startPos, Point endPos);
+    SymExpression GetParameterAt(Point startPos, Point endPos);
   }
 }

@@ -59,7 +59,7 @@ namespace Pelvetro.VisualDisplay
             result += typeDef.CountTypeErrors();
             if (Item.Function != null)
             {
-                var config = new TypeInferenceConfig(Item.TypeDefinition.GetRequiredType(typeComparer), TypeInferenceProcessing.BottomUp);
+                var config = new TypeInferenceConfig(Item.TypeDefinition.GetRequiredType(typeComparer), TypeInferenceProcessing.All);
                 foreach (var clause in Item.Function.GetClauses())
                 {
                     var fn = TypeInferencer.Inference(clause.Clause, typeComparer, config);

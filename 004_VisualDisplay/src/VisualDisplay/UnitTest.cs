@@ -23,7 +23,7 @@ namespace Pelvetro.VisualDisplay
         private const string unitTestListXmlElement = "UnitTestList";
         public List<UnitTestInfo> UnitTests;
 
-        public override MemberType ExplorerNodeType => MemberType.UnitTestModule;
+        public override MemberType ExplorerNodeType => MemberType.UnitTest;
 
         public override MathOnlyObj ParentTypeSetting { get { return parentTypeSetting; } }
 
@@ -111,7 +111,7 @@ namespace Pelvetro.VisualDisplay
                     var patInfInfo = TypeInferencer.Inference(tcExpr.Parameter(1), dataProvider.TypeComparer);
                     var valueInferencing = TypeInferencer.Inference(tcExpr.Parameter(2), dataProvider.TypeComparer);
                     var mathContext = new MathContext(dataProvider, dataProvider.TypeComparer);
-                    var exprBuilder = dataProvider.GetExprBuilder(ExprBuilderVersion.Version1);
+                    var exprBuilder = dataProvider.GetExprBuilder(ExprBuilderVersion.Version5);
                     var execExpr = ExprBuilder.BuildExecutableExpr(valueInferencing, mathContext);
                     var newVI = exprBuilder.Build(execExpr, null, mathContext);
                     if (newVI != null)
@@ -121,7 +121,7 @@ namespace Pelvetro.VisualDisplay
                     MathBinding t1 = new MathBinding(patInfInfo, valueInferencing);
                     if (letDeclarations == null)
                     {
-                        letDeclarations = new MathBindingList(dataProvider, dataProvider.TypeComparer);
+                        letDeclarations = new MathBindingList(dataProvider, dataProvider.TypeComparer, false);
                     }
                     letDeclarations.Add(t1);
                 }

@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
             };
             if (win.ShowDialog() == true)
             {
-                this.NewLocation = PelvetroLocation.CreateDevelopmentLocation(content.LocationName, content.LocationURL, content.DevelopmentDirectory);
+                this.NewLocation = SymLocation.CreateDevelopmentLocation(content.LocationName, content.LocationURL, content.DevelopmentDirectory);
 
                 this.NewLocation.Validate();
                 if (this.NewLocation.Status == LocationStatus.Valid)

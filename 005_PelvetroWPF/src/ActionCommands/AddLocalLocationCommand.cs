@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
             };
             if (win.ShowDialog() == true)
             {
-                this.NewLocation = PelvetroLocation.CreateLocalLocation(content.LocationName, content.Directory);
+                this.NewLocation = SymLocation.CreateLocalLocation(content.LocationName, content.Directory);
                 this.NewLocation.Validate();
                 if (this.NewLocation.Status == LocationStatus.Valid || this.NewLocation.Status == LocationStatus.NewLocation)
                 {

@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
             };
             if (win.ShowDialog() == true)
             {
-                this.NewLocation = PelvetroLocation.CreatePublicLocation(content.LocationName, content.LocationURL);
+                this.NewLocation = SymLocation.CreatePublicLocation(content.LocationName, content.LocationURL);
 
                 this.NewLocation.Validate();
                 if (this.NewLocation.Status == LocationStatus.Valid)

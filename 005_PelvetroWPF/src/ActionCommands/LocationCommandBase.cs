@@ -33,7 +33,7 @@ namespace Pelvetro.WPF
             LocationTreeItemContent treeItem = treeNode.ParentContent;
             while (treeItem is LibraryTreeNodeContent)
             {
-                treeItem = treeItem.ParentContent;
+                treeItem = (LocationTreeItemContent)treeItem.ParentContent;
             }
             return treeItem as LibraryLocationsItemContent;
         }

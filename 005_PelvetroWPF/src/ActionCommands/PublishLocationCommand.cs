@@ -17,7 +17,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            PelvetroLocation location = this.publishedLocation.Location;
+            SymLocation location = this.publishedLocation.Location;
             List<FileInfo> allFiles = PublishManager.GetLocationFiles(new DirectoryInfo(location.EditablePath)).ToList();
             
             try

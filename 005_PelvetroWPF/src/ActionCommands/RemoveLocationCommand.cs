@@ -5,9 +5,9 @@ namespace Pelvetro.WPF
 {
     public class RemoveLocationCommand : LocationCommandBase
     {
-        public readonly PelvetroLocation Location;
+        public readonly SymLocation Location;
 
-        public RemoveLocationCommand(ContentBase parentContent, PelvetroLocation location) : base(ActionCommandType.RemoveLocation, parentContent)
+        public RemoveLocationCommand(ContentBase parentContent, SymLocation location) : base(ActionCommandType.RemoveLocation, parentContent)
         {
             this.Location = location;
         }

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using Sym.Core;
-
 namespace Pelvetro.WPF
 {
     public static class ScrollContentDuringDrag

@@ -13,7 +13,7 @@ namespace Pelvetro.WPF
         public readonly Guid ID = Guid.NewGuid();
         public MathOnlyObj Expression;
         public int SelectedOrder;
-        public SymClipboardItemContent Content;
+        public PelvetroClipboardItemContent Content;
         public bool Selected { get {return SelectedOrder>=0;} }
         public SymExpressionClipboardItem(MathOnlyObj expr, int order)
         {
@@ -42,12 +42,12 @@ namespace Pelvetro.WPF
                         MathOnlyObj dup = new MathOnlyObj(item);
                         list.Add(dup);
                     }
-                    dataObject.SetData(SymClipboard.FormatName(SymClipboardFormat.Sym), list.ToXml().ToString());
+                    dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Sym), list.ToXml().ToString());
                 }
                 else
                 {
                     MathOnlyObj item = new MathOnlyObj(selectedList[0].Expression);
-                    dataObject.SetData(SymClipboard.FormatName(SymClipboardFormat.Sym), item.ToXml().ToString());
+                    dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Sym), item.ToXml().ToString());
                 }
             }
             Clipboard.SetDataObject(dataObject);
@@ -128,7 +128,7 @@ namespace Pelvetro.WPF
         }
         public static void Initialize()
         {
-            MathOnlyObj expression = SymClipboard.GetExpression();
+            MathOnlyObj expression = PelvetroClipboard.GetExpression();
             if (expression != null)
             {
                 if (expression.NameID == NamesClipboard.ClipboardList)
@@ -174,14 +174,14 @@ namespace Pelvetro.WPF
         {
             if (dataObject != null)
             {
-                if (dataObject.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.Sym)))
+                if (dataObject.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Sym)))
                 {
                     TrimExpressionList();
                     foreach (var item in expressionList)
                     {
                         item.SelectedOrder = -1;
                     }
-                    MathOnlyObj expr = SymClipboard.BuildExpression(dataObject);
+                    MathOnlyObj expr = PelvetroClipboard.BuildExpression(dataObject);
                     if (expr.NameID == NamesActiveDotRegions.ContentList ||
                          expr.NameID == NamesActiveDotRegions.ItemList)
                     {

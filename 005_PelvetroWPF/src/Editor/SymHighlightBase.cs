@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Zenlavik.Core;
 
 namespace Zenlavik.WPF
 {
@@ -60,7 +59,7 @@ namespace Zenlavik.WPF
 
         public bool ProcessSymCommandNameId(int cmdNameId, MathOnlyObj addedParameters = null)
         {
-            SymCommand command = DataProvider.GetCommand(cmdNameId);
+            PelvetroCommand command = DataProvider.GetCommand(cmdNameId);
             if (command != null)
                 return ProcessSymCommand(command, addedParameters);
 
@@ -68,7 +67,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        public bool ProcessSymCommand(SymCommand command, MathOnlyObj addedParameters = null)
+        public bool ProcessSymCommand(PelvetroCommand command, MathOnlyObj addedParameters = null)
         {
             if (AutoComplete != null && AutoComplete.HasPending)
                 throw new Exception("Autocomplete has pending results");
@@ -76,7 +75,7 @@ namespace Zenlavik.WPF
             return CanProcessCommand(command) && cmdProcessor.ProcessCommand(command, addedParameters);
         }
 
-        protected virtual bool CanProcessCommand(SymCommand command)
+        protected virtual bool CanProcessCommand(PelvetroCommand command)
         {
             return (AutoComplete == null || (!AutoComplete.IsOpen));
         }
@@ -411,7 +410,7 @@ namespace Zenlavik.WPF
         {
             if (CanProcessPreviewCommand(processGesture))
             {
-                SymCommand command = DataProvider.GetCommand(processGesture.Gesture);
+                PelvetroCommand command = DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command))
                     processGesture.Handled = true;
             }
@@ -640,12 +639,12 @@ namespace Zenlavik.WPF
         {
             SymTimer.ClearAll();
 
-            SymCommand symKeyCommand = DataProvider.GetCommand(processGesture.Gesture);
+            PelvetroCommand symKeyCommand = DataProvider.GetCommand(processGesture.Gesture);
 
             processGesture.Handled = ProcessKeyCommand(symKeyCommand);
         }
 
-        private bool ProcessKeyCommand(SymCommand command)
+        private bool ProcessKeyCommand(PelvetroCommand command)
         {
             if (command != null)
             {
@@ -658,7 +657,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        private bool ProcessBeforeCommand(SymCommand command)
+        private bool ProcessBeforeCommand(PelvetroCommand command)
         {
             if (command.Shortcut.Matches(KeyAssignments.gestureEscape))
                 return docContent.EscapeNoneBefore();
@@ -668,7 +667,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        private bool ProcessDefault(SymCommand command)
+        private bool ProcessDefault(PelvetroCommand command)
         {
             if (command.Shortcut.Matches(KeyAssignments.gestureBackspace))
             {
@@ -790,7 +789,7 @@ namespace Zenlavik.WPF
 
             if (!processGesture.Handled)
             {
-                SymCommand command = DataProvider.GetCommand(processGesture.Gesture);
+                PelvetroCommand command = DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command))
                     processGesture.Handled = true;
             }

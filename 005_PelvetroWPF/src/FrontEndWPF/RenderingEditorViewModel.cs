@@ -33,7 +33,7 @@ namespace Zenlavik.WPF
         /// </summary>
         public FontFamily HighlightedObjectFont => renderingContent.HighlightedObjectFont;
 
-        public VisualDisplay.REVisualBase VisualObject => renderingContent.VisualObject;
+        public REVisualBase VisualObject => renderingContent.VisualObject;
 
         /// <summary>
         /// Show if editor is in text or graphic mode

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
-using Sym.Core;
 using System.Windows.Input;
 using System.Windows;
 using System.Windows.Controls;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -450,12 +449,12 @@ namespace Zenlavik.WPF
         internal virtual void GenerateDisplay(bool normalPriority = true)
         {
         }
-        internal virtual IEnumerable<SymClipboardFormat> SupportedClipboardFormats()
+        internal virtual IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
         {
             if (GetExpressionList().Count(nxt => nxt.HasHighlight()) > 0)
             {
-                yield return SymClipboardFormat.MathObj;
-                yield return SymClipboardFormat.Html;
+                yield return PelvetroClipboardFormat.MathObj;
+                yield return PelvetroClipboardFormat.Html;
             }
         }
         internal virtual bool ReadyToRender()
@@ -465,7 +464,7 @@ namespace Zenlavik.WPF
         internal virtual void UpdateSize()
         {
         }
-        internal virtual string ClipboardData(SymClipboardFormat format)
+        internal virtual string ClipboardData(PelvetroClipboardFormat format)
         {
             return null;
         }
@@ -565,12 +564,12 @@ namespace Zenlavik.WPF
                 return null;
             return dataObject;
         }
-        bool AddCopyData(DataObject dataObject, SymClipboardFormat format)
+        bool AddCopyData(DataObject dataObject, PelvetroClipboardFormat format)
         {
             var data = ClipboardData(format);
             if (data != null)
             {
-                dataObject.SetData(Zenlavik.DataController.SymClipboard.FormatName(format), data);
+                dataObject.SetData(PelvetroClipboard.FormatName(format), data);
                 return true;
             }
             return false;

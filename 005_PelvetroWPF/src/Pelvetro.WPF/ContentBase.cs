@@ -8,8 +8,6 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using Pelvetro.VisualDisplay;
 using Pelvetro.DataController;
-using Sym.Core;
-using NoteItem = Sym.Core.NoteItem;
 
 
 namespace Pelvetro.WPF;
@@ -78,6 +76,8 @@ public abstract class ViewModelBase : MathNotifyBase, IEventProcessor
             View.LostFocus += LostFocus;
             View.GotKeyboardFocus += GotKeyboardFocus;
             View.LostKeyboardFocus += LostKeyboardFocus;
+            DragSource?.Attach(frameworkElement);
+            DropHandler?.Attach(frameworkElement);
 
             if (Content != null)
             {

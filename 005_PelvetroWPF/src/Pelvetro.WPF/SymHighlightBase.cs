@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -64,7 +63,7 @@ namespace Pelvetro.WPF
 
         public bool ProcessSymCommandNameId(int cmdNameId, MathOnlyObj addedParameters = null)
         {
-            SymCommand curCommand = DataProvider.GetCommand(cmdNameId);
+            PelvetroCommand curCommand = DataProvider.GetCommand(cmdNameId);
             if (curCommand != null)
                 return ProcessSymCommand(curCommand, addedParameters);
             else
@@ -74,7 +73,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        public bool ProcessSymCommand(SymCommand command, MathOnlyObj addedParameters = null)
+        public bool ProcessSymCommand(PelvetroCommand command, MathOnlyObj addedParameters = null)
         {
             if (AutoComplete != null && AutoComplete.HasPending)
                 throw new Exception("Autocomplete has pending results");
@@ -82,7 +81,7 @@ namespace Pelvetro.WPF
         }
 
 
-        protected virtual bool CanProcessCommand(SymCommand command)
+        protected virtual bool CanProcessCommand(PelvetroCommand command)
         {
             return (AutoComplete == null || !AutoComplete.IsOpen);
         }
@@ -392,7 +391,7 @@ namespace Pelvetro.WPF
         {
             if (this.CanProcessPreviewCommand(processGesture))
             {
-                SymCommand command = this.DataProvider.GetCommand(processGesture.Gesture);
+                PelvetroCommand command = this.DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command, null))
                     processGesture.Handled = true;
             }
@@ -604,11 +603,11 @@ namespace Pelvetro.WPF
         public virtual void KeyDown(ProcessKeyGesture processGesture)
         {
             SymTimer.ClearAll();
-            SymCommand command = this.DataProvider.GetCommand(processGesture.Gesture);
+            PelvetroCommand command = this.DataProvider.GetCommand(processGesture.Gesture);
             processGesture.Handled = ProcessKeyCommand(command);
         }
 
-        private bool ProcessKeyCommand(SymCommand command)
+        private bool ProcessKeyCommand(PelvetroCommand command)
         {
             if (command != null)
             {
@@ -622,7 +621,7 @@ namespace Pelvetro.WPF
             return false;
         }
 
-        private bool ProcessBeforeCommand(SymCommand command)
+        private bool ProcessBeforeCommand(PelvetroCommand command)
         {
             if (command.Shortcut.Matches(KeyAssignments.gestureEscape))
                 return docContent.EscapeNoneBefore();
@@ -633,7 +632,7 @@ namespace Pelvetro.WPF
             return false;
         }
 
-        private bool ProcessDefault(SymCommand command)
+        private bool ProcessDefault(PelvetroCommand command)
         {
             if (command.Shortcut.Matches(KeyAssignments.gestureBackspace))
                 return BackspaceNoneDefault();
@@ -726,7 +725,7 @@ namespace Pelvetro.WPF
             }
             if (!processGesture.Handled)
             {
-                SymCommand command = this.DataProvider.GetCommand(processGesture.Gesture);
+                PelvetroCommand command = this.DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command, null))
                     processGesture.Handled = true;
             }

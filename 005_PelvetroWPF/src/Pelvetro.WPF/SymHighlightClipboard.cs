@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 
@@ -27,7 +26,7 @@ namespace Pelvetro.WPF
         {
             if (this.docContent is SymClipboardContent clipboard && info.Direction == ClickDirection.Down)
             {
-                if (info.ClickedContent is SymClipboardItemContent clipboardContent)
+                if (info.ClickedContent is PelvetroClipboardItemContent clipboardContent)
                 {
                     if (info.ClickCount == 1)
                     {
@@ -51,7 +50,7 @@ namespace Pelvetro.WPF
         {
             if (this.docContent is SymClipboardContent clipboard)
             {
-                if (info.ClickedContent is SymClipboardItemContent clipboardContent)
+                if (info.ClickedContent is PelvetroClipboardItemContent clipboardContent)
                 {
                     clipboard.MouseLeftDoubleClick(info);
                 }

@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -368,7 +367,7 @@ namespace Zenlavik.WPF
             }
             else
             {
-               SymCommand command = DataProvider.GetCommand( processGesture.Gesture );
+               PelvetroCommand command = DataProvider.GetCommand( processGesture.Gesture );
                if ( ProcessSymCommand( command ) )
                {
                   processGesture.Handled = true;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Controls;
 using Pelvetro.Engine;
 using Pelvetro.DataController;
-using Sym.Core;
 using Pelvetro.VisualDisplay;
 using System.Windows.Threading;
 using Pelvetro;
@@ -320,20 +319,20 @@ namespace Pelvetro.WPF
             Mouse.OverrideCursor = cursor;
         }
 
-        internal override IEnumerable<SymClipboardFormat> SupportedClipboardFormats()
+        internal override IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
         {
-            yield return SymClipboardFormat.USER1;
-            yield return SymClipboardFormat.SYM;
+            yield return PelvetroClipboardFormat.USER1;
+            yield return PelvetroClipboardFormat.SYM;
             yield break;
         }
 
-        internal override string ClipboardData(SymClipboardFormat format)
+        internal override string ClipboardData(PelvetroClipboardFormat format)
         {
             switch (format)
             {
-                case SymClipboardFormat.USER1:
+                case PelvetroClipboardFormat.USER1:
                     return TestInfo.UnitTestExpression.ToXml().ToString();
-                case SymClipboardFormat.SYM:
+                case PelvetroClipboardFormat.SYM:
                     if (ActiveContent != this)
                         return ActiveContent.ClipboardData(format);
                     break;
@@ -352,7 +351,7 @@ namespace Pelvetro.WPF
 
         internal override bool CanPaste()
         {
-            return SymClipboard.ContainsData(SymClipboardFormat.USER1);
+            return PelvetroClipboard.ContainsData(PelvetroClipboardFormat.USER1);
         }
 
         internal override bool CopyDefault()

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
-using Sym.Bitmaps;
-using Sym.Core;
 using Pelvetro.VisualDisplay;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;

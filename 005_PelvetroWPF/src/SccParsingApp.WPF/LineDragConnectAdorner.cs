@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace Pelvetro.WPF
 {
-	public class LineDragConnectAdorner : Pelvetro.Core.DragDropAdornerBase
+	public class LineDragConnectAdorner : DragDropAdornerBase
 	{
 		// lines etc
 		private static Pen linePen = new Pen(Brushes.Black, 1);

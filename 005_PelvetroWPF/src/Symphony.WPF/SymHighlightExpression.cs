@@ -1,5 +1,4 @@
 using System.Linq;
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -274,7 +273,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                SymCommand command = DataProvider.GetCommand((SymGesture)processGesture.Gesture);
+                PelvetroCommand command = DataProvider.GetCommand((SymGesture)processGesture.Gesture);
                 if (ProcessSymCommand(command))
                 {
                     processGesture.Handled = true;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using RestEase;
-using Sym.Core.Base.Validation;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;

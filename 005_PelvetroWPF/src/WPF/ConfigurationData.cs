@@ -1,4 +1,3 @@
-using Pelvetro.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -155,8 +154,8 @@ namespace Pelvetro.WPF
         public string ScreenConfigDirectory = string.Empty;
         public string ExportDirectory = string.Empty;
 
-        public PelvetroLocationList PelvetroLocations { get; set; } = new PelvetroLocationList();
-        public List<PelvetroFileInfo> ExampleFiles = new List<PelvetroFileInfo>();
+        public SymLocationList PelvetroLocations { get; set; } = new SymLocationList();
+        public List<SymFileInfo> ExampleFiles = new List<SymFileInfo>();
         public List<LibraryKey> DefaultReferences = new List<LibraryKey>();
 
         public ConfigurationData()
@@ -183,27 +182,27 @@ namespace Pelvetro.WPF
 
         private void BuildDefaultLocations()
         {
-            PelvetroLocations.Add(PelvetroLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Libraries"));
-            PelvetroLocations.Add(PelvetroLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Documents"));
-            PelvetroLocations.Add(PelvetroLocation.CreateLocalLocation("Local", NameManager.PelvetroDocumentsDirectory));
+            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Libraries"));
+            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Documents"));
+            PelvetroLocations.Add(SymLocation.CreateLocalLocation("Local", NameManager.PelvetroDocumentsDirectory));
         }
 
         private void BuildExampleFileList()
         {
-            ExampleFiles.Add(new PelvetroFileInfo("GettingStarted.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("PelvetroCommands.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("MathExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("TrigExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("CalcExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("LinearAlgebraExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("GraphAndImageExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("MatrixExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("VectorExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("LaTeXExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("HTMLExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("ReferenceExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("TensorExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new PelvetroFileInfo("UnitsExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("GettingStarted.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("PelvetroCommands.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("MathExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("TrigExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("CalcExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("LinearAlgebraExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("GraphAndImageExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("MatrixExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("VectorExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("LaTeXExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("HTMLExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("ReferenceExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("TensorExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("UnitsExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
         }
 
         public LibraryIdentifier GetLibraryIdentifier(LibraryKey libraryId, LocationVersionList versions)
@@ -216,7 +215,7 @@ namespace Pelvetro.WPF
             {
                 LocationVersion location = versions.Get(nxtKey);
 
-                PelvetroLocation locationVersions = this.PelvetroLocations.GetLocation(nxtKey);
+                SymLocation locationVersions = this.PelvetroLocations.GetLocation(nxtKey);
                 if (locationVersions != null)
                 {
                     int testVersion = 0;
@@ -244,7 +243,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        public void SetCurrentFile(PelvetroFileInfo fileInfo)
+        public void SetCurrentFile(SymFileInfo fileInfo)
         {
             RecentList.SetCurrentFile(fileInfo);
 
@@ -398,7 +397,7 @@ namespace Pelvetro.WPF
             XElement locationListElement = XMLHelper.GetElement("PelvetroLocationList", xml);
             if (locationListElement != null)
             {
-                PelvetroLocations = XMLHelper.BuildObject<PelvetroLocationList>(locationListElement);
+                PelvetroLocations = XMLHelper.BuildObject<SymLocationList>(locationListElement);
             }
             else
             {

@@ -91,7 +91,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            NamedTimer timer = PelvetroTimer.Start("DocumentReplaceExpression - MakeReplacement");
+            NamedTimer timer = SymTimer.Start("DocumentReplaceExpression - MakeReplacement");
             var hlExpr = Replacement.ExprContent.HighlightExpression.MathExpr;
 
             Controller.IndexManager.DeleteExprFromIndexer(hlExpr, Container);

@@ -1,4 +1,3 @@
-using Pelvetro.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using System;
@@ -46,7 +45,7 @@ namespace Pelvetro.WPF
 
         public bool Rename(string newName)
         {
-            PelvetroLocation location = this.GetLocation();
+            SymLocation location = this.GetLocation();
 
             if (this.NodeType == LibraryTreeNodeType.Library)
             {
@@ -69,7 +68,7 @@ namespace Pelvetro.WPF
 
             return false;
         }
-        public PelvetroLocation GetLocation()
+        public SymLocation GetLocation()
         {
             return UICommon.Configuration.PelvetroLocations.Items.FirstOrDefault(loc => loc.Key == this.LocationKey);
         }
@@ -94,7 +93,7 @@ namespace Pelvetro.WPF
 
         private void ValidateDocumentReferences()
         {
-            PelvetroLocation location = GetLocation();
+            SymLocation location = GetLocation();
             string fileName = System.IO.Path.Combine(location.EditablePath, this.RelativeName);
             var loadedObject = XMLHelper.LoadFile<ActiveDocument>(fileName, ErrorList);
 
@@ -114,7 +113,7 @@ namespace Pelvetro.WPF
 
         private void ValidateLibraryReferences()
         {
-            PelvetroLocation location = GetLocation();
+            SymLocation location = GetLocation();
             string fileName = System.IO.Path.Combine(location.EditablePath, this.RelativeName);
             if (this.Versions.Contains(location.DevelopmentVersion))
             {

@@ -1,10 +1,8 @@
 using Exceptionless;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
-using Zenlavik.WPF.Utilities;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,7 +23,7 @@ namespace Zenlavik.WPF
 
         #region ctor
 
-        public MainMenuContent(Zenlavik.DataController.IContentEditor controller)
+        public MainMenuContent(IContentEditor controller)
             : base(null)
         {
             this.controller = controller;
@@ -227,7 +225,7 @@ namespace Zenlavik.WPF
                         var loc = UICommon.Configuration.PelvetroLocations.GetLocation(keyUri);
                         if (loc == null)
                         {
-                            loc = PelvetroLocation.CreatePublicLocation("Vendor Documents", "http://vendor.example/Locations/Published/Documents");
+                            loc = SymLocation.CreatePublicLocation("Vendor Documents", "http://vendor.example/Locations/Published/Documents");
                             loc.Initialize();
                             UICommon.Configuration.PelvetroLocations.Add(loc);
                         }
@@ -430,7 +428,7 @@ namespace Zenlavik.WPF
                     var fileClose = new FileClose();
                     controller.ProcessCommand(fileClose);
 
-                    var fileNewTask = new FileNewTask(new PelvetroFileInfo(dialog.FileName, false, string.Empty, string.Empty), controller, new Canceler());
+                    var fileNewTask = new FileNewTask(new SymFileInfo(dialog.FileName, false, string.Empty, string.Empty), controller, new Canceler());
                     fileNewTask.QueueTask(0);
                 }
             }
@@ -459,7 +457,7 @@ namespace Zenlavik.WPF
                     dialog.InitialDirectory = initialPath;
                     if (dialog.ShowDialog() == true)
                     {
-                        var file = new PelvetroFileInfo(dialog.FileName, false, string.Empty, string.Empty);
+                        var file = new SymFileInfo(dialog.FileName, false, string.Empty, string.Empty);
                         var close = new FileClose();
                         controller.ProcessCommand(close);
 
@@ -1027,7 +1025,7 @@ namespace Zenlavik.WPF
 
         private void ExecuteClearTimers(object sender, ExecutedRoutedEventArgs e)
         {
-            PelvetroTimer.ClearAll();
+            SymTimer.ClearAll();
         }
 
         private void ExecuteTypeInferenceLog(object sender, ExecutedRoutedEventArgs e)
@@ -1039,7 +1037,7 @@ namespace Zenlavik.WPF
         {
             if (PerformanceLogChecked)
             {
-                controller.Logging = new PelvetroLog();
+                controller.Logging = new SymLog();
             }
             ViewModel.OnPropertyChanged("PerformanceLogChecked");
         }
@@ -1194,7 +1192,7 @@ namespace Zenlavik.WPF
         #region Clipboard
         private void CanExecuteDeleteClipboard(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = PelvetroExpressionClipboard.Items.Count(i => i.Selected) > 0;
+            e.CanExecute = SymExpressionClipboard.Items.Count(i => i.Selected) > 0;
             e.Handled = true;
         }
         private void ExecuteDeleteClipboard(object sender, ExecutedRoutedEventArgs e)
@@ -1204,7 +1202,7 @@ namespace Zenlavik.WPF
         }
         private void CanExecuteClearClipboard(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = PelvetroExpressionClipboard.Items.Count() > 0;
+            e.CanExecute = SymExpressionClipboard.Items.Count() > 0;
             e.Handled = true;
         }
         private void ExecuteClearClipboard(object sender, ExecutedRoutedEventArgs e)
@@ -1214,7 +1212,7 @@ namespace Zenlavik.WPF
         }
         private void CanExecuteSortClipboard(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = PelvetroExpressionClipboard.Items.Count() > 1 && PelvetroExpressionClipboard.Items.Count(i => i.Selected) > 0;
+            e.CanExecute = SymExpressionClipboard.Items.Count() > 1 && SymExpressionClipboard.Items.Count(i => i.Selected) > 0;
             e.Handled = true;
         }
         private void ExecuteSortClipboard(object sender, ExecutedRoutedEventArgs e)

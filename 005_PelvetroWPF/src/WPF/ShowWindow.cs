@@ -21,7 +21,7 @@ namespace Pelvetro.WPF
                     formManager.ShowForm("DocumentExplorer");
                     break;
                 case FormType.Clipboard:
-                    formManager.ShowForm("PelvetroClipboard");
+                    formManager.ShowForm(UIManager.SymClipboardId);
                     break;
                 case FormType.UnitTestRunner:
                     formManager.ShowForm("UnitTestRunner");

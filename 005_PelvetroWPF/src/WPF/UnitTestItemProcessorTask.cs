@@ -12,7 +12,7 @@ namespace Pelvetro.WPF
   {
     protected readonly UnitTestItemContent item;
 
-    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.ProcessUnitTestItem; } }
+    public override SymTaskType TaskType { get { return SymTaskType.ProcessUnitTestItem; } }
 
     public UnitTestItemProcessorTask(UnitTestItemContent item, MathContext context, UnitTestConfiguration config, IObjectDataProvider dataProvider, INotifyTask notifyTask) : base(item.TestInfo, context, config, dataProvider, notifyTask)
     {

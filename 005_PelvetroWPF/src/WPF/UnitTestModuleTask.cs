@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
     private readonly UnitTestContent content;
     private readonly IEnumerable<UnitTestItemContent> items;
 
-    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.UnitTestModuleTask; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestModuleTask; } }
 
     public UnitTestModuleTask(UnitTestContent content, bool selectedOnly, SynchronizationContext uiContext) : base(uiContext, content.Cancel)
     {

@@ -7,7 +7,7 @@ using Pelvetro.VisualDisplay;
 
 namespace Pelvetro.WPF
 {
-    internal class UnitTestProcessorTask : PelvetroTaskBase
+    internal class UnitTestProcessorTask : SymTaskBase
     {
       protected UnitTestConfiguration config;
       protected IObjectDataProvider dataProvider;
@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
       public ExecutionDetailUnitTest Details;
       public List<OverflowEntry> OverflowStack;
 
-      public override PelvetroTaskType TaskType { get { return PelvetroTaskType.ProcessUnitTest; } }
+      public override SymTaskType TaskType { get { return SymTaskType.ProcessUnitTest; } }
 
       public UnitTestProcessorTask(UnitTestInfo info, MathContext context, UnitTestConfiguration config, IObjectDataProvider dataProvider, INotifyTask notifyTask) : base(context.Cancel)
       {

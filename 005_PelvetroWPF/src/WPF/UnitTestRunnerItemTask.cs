@@ -14,7 +14,7 @@ namespace Pelvetro.WPF
   {
     private readonly UnitTestRunnerItemContent content;
 
-    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.UnitTestRunnerItemTask; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestRunnerItemTask; } }
 
     public UnitTestRunnerItemTask(UnitTestRunnerItemContent content, INotifyTask notifyTask, Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel)
     {

@@ -15,7 +15,7 @@ namespace Pelvetro.WPF
     private readonly Stopwatch timer;
     private readonly UnitTestRunnerContent content;
 
-    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.UnitTestRunnerTask; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestRunnerTask; } }
 
     public UnitTestRunnerTask(UnitTestRunnerContent content, IEnumerable<UnitTestRunnerItemContent> itemList, Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel)
     {
@@ -34,7 +34,7 @@ namespace Pelvetro.WPF
     public override void Start()
     {
       count = taskList.Count;
-      Status = PelvetroTaskStatus.Running;
+      Status = SymTaskStatus.Running;
       timer.Start();
       foreach (IPelvetroTask task in taskList.Values.OrderBy(task => task.ID))
       {

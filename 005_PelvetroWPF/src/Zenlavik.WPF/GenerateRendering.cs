@@ -8,11 +8,11 @@ using System.Windows.Threading;
 
 namespace Zenlavik.WPF
 {
-  public class GenerateRenderingTask : PelvetroTaskBase
+  public class GenerateRenderingTask : SymTaskBase
   {
 
     public ContentBase Content { get; private set; }
-    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.GenerateRendering; } }
+    public override SymTaskType TaskType { get { return SymTaskType.GenerateRendering; } }
 
     List<ContentBase> pendingList;
     readonly DispatcherPriority priority;
@@ -41,7 +41,7 @@ namespace Zenlavik.WPF
     public override void Run(SynchronizationContext uiContext)
     {
 
-      NamedTimer timer = PelvetroTimer.Start("RenderingTask");
+      NamedTimer timer = SymTimer.Start("RenderingTask");
 
       try
       {

@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
         {
             var theOwner = mainForm;
             var vm = new PelvetroMessageBoxContent(message, caption, dataProvider) { Button1String = button1, Button2String = button2 };
-            var theDialog = new PelvetroMessageBox() { DataContext = vm.ViewModel, WindowStartupLocation = WindowStartupLocation.CenterScreen, Owner = theOwner };
+            var theDialog = new SymMessageBox() { DataContext = vm.ViewModel, WindowStartupLocation = WindowStartupLocation.CenterScreen, Owner = theOwner };
             return theDialog.ShowDialog() ?? false;
         }
 

@@ -13,7 +13,7 @@ namespace Zenlavik.WPF
     bool shutdown = false;
     readonly EditableContentBase module;
 
-    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.ModuleRendering; } }
+    public override SymTaskType TaskType { get { return SymTaskType.ModuleRendering; } }
 
     readonly List<ContentBase> pendingList = new List<ContentBase>();
 

@@ -1,6 +1,6 @@
 using System.Linq;
 using Zenlavik.Engine;
-using Zenlavik.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using System.Collections.Generic;
 
 namespace Zenlavik.DataController
@@ -9,9 +9,9 @@ namespace Zenlavik.DataController
    {
       const string validatorName = "BuiltInFunctionValidator";
 
-      readonly PelvetroBuildData buildData;
+      readonly SymBuildData buildData;
 
-      public BuiltInFunctionValidator(PelvetroBuildData buildData)
+      public BuiltInFunctionValidator(SymBuildData buildData)
       {
          this.buildData = buildData;
       }

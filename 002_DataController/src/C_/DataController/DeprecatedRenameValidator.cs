@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using Zenlavik.Engine;
-using Zenlavik.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using System.Linq;
 
 namespace Zenlavik.DataController
 {
    class DeprecatedRenameValidator : DeprecatedObjectValidatorBase
    {
-      readonly PelvetroBuildData buildData;
+      readonly SymBuildData buildData;
       readonly List<DeprecatedRenameObject> deprecatedObjects = new List<DeprecatedRenameObject>();
       static readonly string validatorName = "Deprecated Rename Object Validator";
 
-      public DeprecatedRenameValidator(PelvetroBuildData buildData, IDataProvider dataProvider) : base(dataProvider)
+      public DeprecatedRenameValidator(SymBuildData buildData, IDataProvider dataProvider) : base(dataProvider)
       {
          this.buildData = buildData;
          BuildDeprecatedObjectList();
@@ -144,9 +144,9 @@ namespace Zenlavik.DataController
                         PelvetroObjectDefinition pelvetroObjDef = objDef as PelvetroObjectDefinition;
                         if (pelvetroObjDef != null)
                         {
-                           foreach (PelvetroObjectItem nxtItem in pelvetroObjDef.PelvetroItems)
+                           foreach (SymObjectItem nxtItem in pelvetroObjDef.PelvetroItems)
                            {
-                              foreach (PelvetroClause nxtClause in nxtItem.Clauses)
+                              foreach (SymClause nxtClause in nxtItem.Clauses)
                               {
                                  if (nxtClause.Clause.ContainsChangedName(deprecatedNames))
                                  {

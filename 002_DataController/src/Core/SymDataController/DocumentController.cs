@@ -29,7 +29,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
     private TypesTypeComparer startupTypeComparer;
     private SymTypeComparer symTypeComparer;
     private ITypeComparer standardTypeComparer;
-    private readonly Dictionary<SymGesture, SymCommand> commandPanelList = [];
+    private readonly Dictionary<PelvetroGesture, PelvetroCommand> commandPanelList = [];
 
     public int MaxStackDepth => 1000;
     public ExecDetailStatus CalculationDetailsStatus { get; set; }
@@ -53,14 +53,14 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
 
     private void ShrinkMemoizer(Object? sender, ElapsedEventArgs e)
     {
-        new TrimMemoizerTask(this.exprBuilderV5.FunctionCache, this).QueueTask(ThreadedTaskProcessorQueue.background);
+        new TrimMemoizerTask(this.exprBuilderV5.FunctionCache, this).QueueTask(ThreadedTaskProcessorQueue.Background);
     }
 
     private void Setup()
     {
         Doc = null;
-        CalculationDetailsStatus = ExecDetailStatus.disabled;
-        RenderingDetailsStatus = ExecDetailStatus.disabled;
+        CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
+        RenderingDetailsStatus = ExecDetailStatus.DetailsOff;
         build.Clear();
         startupTypeComparer = new TypesTypeComparer(this, build);
         symTypeComparer = new SymTypeComparer(this, build);
@@ -124,12 +124,12 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
             return null;
         }
 
-        return new SymObjectDefinition(nameId, defType, TypeComparer, properties, false, false, false, false, false);
+        return new PelvetroObjectDefinition(nameId, defType, TypeComparer, properties, false, false, false, false, false);
     }
 
     public MathOnlyObj? GetClipboard()
     {
-        var definition = SymClipboard.GetAllData(TypeComparer);
+        var definition = PelvetroClipboard.GetAllData(TypeComparer);
         return definition;
     }
 
@@ -188,9 +188,9 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         commandProcessors.TryRemove(commandSource, out var _);
     }
 
-    public SymCommand? GetCommand(SymGesture gesture)
+    public PelvetroCommand? GetCommand(PelvetroGesture gesture)
     {
-        SymGesture? candidate = commandPanelList.Keys.FirstOrDefault(nxt => nxt.Matches(gesture));
+        PelvetroGesture? candidate = commandPanelList.Keys.FirstOrDefault(nxt => nxt.Matches(gesture));
         if (candidate != null)
         {
             return commandPanelList[candidate];
@@ -199,13 +199,13 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         return IndexManager.GetCommand(gesture);
     }
 
-    public SymCommand? GetCommand(int nameId)
+    public PelvetroCommand? GetCommand(int nameId)
     {
         var command = IndexManager.GetCommand(nameId);
         return command;
     }
 
-    public void UpdateCommandPanelList(Dictionary<SymGesture, SymCommand> cmdList)
+    public void UpdateCommandPanelList(Dictionary<PelvetroGesture, PelvetroCommand> cmdList)
     {
         commandPanelList.Clear();
         foreach (var cmd in cmdList)
@@ -214,7 +214,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         }
     }
 
-    public IEnumerable<SymGesture> GetAvailableShortcuts(MemberContainer owner, SymGesture current)
+    public IEnumerable<PelvetroGesture> GetAvailableShortcuts(MemberContainer owner, PelvetroGesture current)
     {
         var allGestures = GestureManager.ToList();
         foreach (var gesture in IndexManager.GetAllCommands().Where(cmd => cmd.Shortcut != null).Select(cmd => cmd.Shortcut!))
@@ -243,7 +243,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         MathInfo? defExpr = null;
         try
         {
-            defExpr = c.Builder.Build(query, null, c, context: null);
+            defExpr = c.Builder.Build(query, null, c, details: null);
         }
         catch (SymStackOverflowException) { } // This should only happen during startup.
         var ex = defExpr ?? Predefined.CoreNone;
@@ -257,7 +257,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         {
             var validateFcn = new CommandFunctionInfo(cmd, this, TypeComparer);
             validateFcn.UpdateModuleSettings(moduleSettings);
-            validateFcn.CalculationDetailsStatus = ExecDetailStatus.disabled;
+            validateFcn.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
             var result = validateFcn.ProcessExpression(new MathOnlyObj(expr), this);
             if (validateFcn.ErrorMessage.HasError || validateFcn.ErrorMessage.HasWarnings)
             {
@@ -318,7 +318,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         return classConverters.GetOrAdd(notationId, nId => new ClassExprConverter(nId, this));
     }
 
-    public SymGesture? GetShortcut(SymGesture mathGesture)
+    public PelvetroGesture? GetShortcut(PelvetroGesture mathGesture)
     {
         return GestureManager.ToList().SingleOrDefault(g => g.Matches(mathGesture));
     }
@@ -348,11 +348,11 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         return new ObjectDefinitionTypeList(objDef);
     }
 
-    public ExprBuilder GetExprBuilder(ExprBuilderVersion whichExprBuilder = ExprBuilderVersion.active)
+    public ExprBuilder GetExprBuilder(ExprBuilderVersion whichExprBuilder = ExprBuilderVersion.Version5)
     {
         return whichExprBuilder switch
         {
-            ExprBuilderVersion.active => exprBuilderV5,
+            ExprBuilderVersion.Version5 => exprBuilderV5,
             _ => throw new NotImplementedException()
         };
     }
@@ -458,10 +458,10 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
     public void ProcessCommand(IActionCommand command)
     {
         BeginCommand(command);
-        if (command.Processing == ActionCommandProcessing.RunOnController)
+        if (command.Processing == ActionCommandProcessing.Execute)
         {
             command.Execute();
-            if (command.Status == ActionCommandStatus.completed)
+            if (command.Status == ActionCommandStatus.Success)
             {
                 command.CommandSource?.CommandComplete(command); // Source may be null.
 
@@ -475,7 +475,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
                 }
                 UpdateHasChanged(command);
             }
-            else if (command.Status == ActionCommandStatus.undefined)
+            else if (command.Status == ActionCommandStatus.Pending)
             {
                 throw new ApplicationException("Invalid command status");
             }
@@ -536,16 +536,16 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
             
         switch (change)
         {
-            case HasChangedType.set:
+            case HasChangedType.SetHasChanged:
                 if (!changed.HasChanged)
                 {
-                    command = new ActionCommandHasChanged(owner, HasChangedType.set);
+                    command = new ActionCommandHasChanged(owner, HasChangedType.SetHasChanged);
                 }
                 break;
-            case HasChangedType.clear:
+            case HasChangedType.ClearHasChanged:
                 if (changed.HasChanged)
                 {
-                    command = new ActionCommandHasChanged(owner, HasChangedType.clear);
+                    command = new ActionCommandHasChanged(owner, HasChangedType.ClearHasChanged);
                 }
                 break;
         }
@@ -678,7 +678,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
 
     public void BuildCode(BuildType whichBuild)
     {
-        if (whichBuild == BuildType.cancel)
+        if (whichBuild == BuildType.Cancel)
         {
             build.CancelBuild();
             return;
@@ -743,7 +743,7 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
     /// <param name="removedLibraries">Any libraries that are removed by this are added to the list of removedLibraries</param>
     public void UpdateChangedLibraries(List<MemberLink> removedLibraries, List<MemberLink> newLibraries)
     {
-        IndexManager.LibraryReferenceIndex.SetReferencesStatus(ReferenceStatus.reload);
+        IndexManager.LibraryReferenceIndex.SetReferencesStatus(ReferenceStatus.NotLoaded);
         RemoveUnusedLibraries(removedLibraries);
         LoadLibraries(newLibraries);
     }

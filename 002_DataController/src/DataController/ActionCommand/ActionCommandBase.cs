@@ -12,27 +12,27 @@ namespace Pelvetro.DataController
         public bool HasUndo { get; set; } = true;
         public ActionCommandBase()
         {
-            Processing = ActionCommandProcessing.Immediate;
+            Processing = ActionCommandProcessing.Execute;
             ParentCommand = null;
-            Status = ActionCommandStatus.Processing;
+            Status = ActionCommandStatus.Pending;
         }
         public ActionCommandBase(ActionCommandType command)
         {
-            Processing = ActionCommandProcessing.Immediate;
+            Processing = ActionCommandProcessing.Execute;
             Command = command;
             ParentCommand = null;
-            Status = ActionCommandStatus.Processing;
+            Status = ActionCommandStatus.Pending;
             SetHasChanged = true;
-            Result = ActionCommandResult.DocumentChanged;
+            Result = ActionCommandResult.Update;
         }
         public ActionCommandBase(ActionCommandType command, IMathCommandSource completedProcessor)
         {
-            Processing = ActionCommandProcessing.Immediate;
+            Processing = ActionCommandProcessing.Execute;
             Command = command;
             CommandSource = completedProcessor;
             ParentCommand = null;
-            Status = ActionCommandStatus.Processing;
-            Result = ActionCommandResult.DocumentChanged;
+            Status = ActionCommandStatus.Pending;
+            Result = ActionCommandResult.Update;
         }
         public ActionCommandProcessing Processing { get; protected set; }
         public ActionCommandType Command { get; protected set; }
@@ -52,9 +52,9 @@ namespace Pelvetro.DataController
         {
             get
             {
-                if (Result == ActionCommandResult.DocumentChanged)
+                if (Result == ActionCommandResult.Update)
                 {
-                    return HasChangedType.HasChanged;
+                    return HasChangedType.SetHasChanged;
 
                 }
                 return HasChangedType.None;

@@ -25,7 +25,7 @@ namespace Pelvetro.DataController
         public IContentEditor Controller { get; set; }
         protected List<int> exprNameList;
 
-        public ActionCommandChangeParent(MemberLink link, MemberContainer newParent, int newIndex) : base(ActionCommandType.ChangeParent)
+        public ActionCommandChangeParent(MemberLink link, MemberContainer newParent, int newIndex) : base(ActionCommandType.UpdateChangeParent)
         {
             Link = link;
             NewParent = newParent;
@@ -54,7 +54,7 @@ namespace Pelvetro.DataController
             {
                 Controller.IndexManager.AddToIndexer(Link.Child, NewOwner);
             }
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
             if (Undo == null)
             {
                 ActionCommandChangeParent cmd = new ActionCommandChangeParent(Link, OriginalParent, oldIndex) { CommandSource = CommandSource };

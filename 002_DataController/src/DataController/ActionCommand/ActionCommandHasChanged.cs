@@ -22,7 +22,7 @@ namespace Pelvetro.DataController
         {
             Container = hasChangedContainer;
             ChangedSetting = changedSetting;
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
             NewUndoGroup = false;
         }
 
@@ -32,11 +32,11 @@ namespace Pelvetro.DataController
             {
                 case HasChangedType.None:
                     throw new ArgumentOutOfRangeException("ChangedSetting");
-                case HasChangedType.HasChanged:
+                case HasChangedType.SetHasChanged:
                     if (hasChangedMember.CanSetHasChanged())
                     {
                         hasChangedMember.HasChanged = true;
-                        Status = ActionCommandStatus.Complete;
+                        Status = ActionCommandStatus.Success;
                     }
                     else
                     {
@@ -44,9 +44,9 @@ namespace Pelvetro.DataController
                     }
 
                     break;
-                case HasChangedType.NotChanged:
+                case HasChangedType.ClearHasChanged:
                     hasChangedMember.HasChanged = false;
-                    Status = ActionCommandStatus.Complete;
+                    Status = ActionCommandStatus.Success;
                     break;
                 default:
                     break;

@@ -37,7 +37,7 @@ namespace Pelvetro.DataController
             {
                 if (Validation.Error)
                 {
-                    Status = ActionCommandStatus.Invalid;
+                    Status = ActionCommandStatus.Error;
                     _ = System.Windows.MessageBox.Show(Validation.Message, "Invalid name", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 }
             }
@@ -49,7 +49,7 @@ namespace Pelvetro.DataController
         readonly IEnumerable<string> usedNames;
         public bool NewMember;
 
-        public ActionCommandRenameMember(MemberContainer container, string newName, IEnumerable<string> usedNames, bool newMember) : base(ActionCommandType.RenameMember, container, newName)
+        public ActionCommandRenameMember(MemberContainer container, string newName, IEnumerable<string> usedNames, bool newMember) : base(ActionCommandType.UpdateMemberName, container, newName)
         {
             NewMember = newMember;
             this.usedNames = usedNames;
@@ -59,7 +59,7 @@ namespace Pelvetro.DataController
 
             string oldName = Container.Member.Name;
             Controller.ChangeName(Container, NewName);
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
             return new ActionCommandRenameMember(Container, oldName, null, false) { CommandSource = CommandSource };
         }
         protected override ChangeValidInfo ValidRename()

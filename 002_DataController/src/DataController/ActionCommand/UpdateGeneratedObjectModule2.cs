@@ -6,16 +6,16 @@ namespace Pelvetro.DataController
 {
     public class UpdateGeneratedObjectModules : ActionCommandBase, IActionCommandController
     {
-        public IEnumerable<PelvetroObjectModule> Modules;
+        public IEnumerable<SymObjectModule> Modules;
         public MemberContainer Parent;
 
         public IContentEditor Controller { get; set; }
 
-        public UpdateGeneratedObjectModules(MemberContainer parent, List<PelvetroObjectModule> modules) : base(ActionCommandType.UpdateGeneratedObjectModules)
+        public UpdateGeneratedObjectModules(MemberContainer parent, List<SymObjectModule> modules) : base(ActionCommandType.UpdateDynamicObjectModules)
         {
             Parent = parent;
             Modules = modules;
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
         }
 
         public override void Execute()
@@ -27,7 +27,7 @@ namespace Pelvetro.DataController
                     case PelvetroObjectModuleStatus.Empty:
                         if (module.Link == null)
                         {
-                            throw new ApplicationException("Invalid PelvetroObjectModule in UpdateGeneratedObjectModule.Execute");
+                            throw new ApplicationException("Invalid SymObjectModule in UpdateGeneratedObjectModule.Execute");
                         }
                         Controller.DeleteLink(module.Link);
                         break;
@@ -38,7 +38,7 @@ namespace Pelvetro.DataController
                         break;
                 }
             }
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
 
         }
 

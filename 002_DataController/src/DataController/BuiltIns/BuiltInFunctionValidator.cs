@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Pelvetro.Engine;
-using Pelvetro.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Pelvetro.DataController
 {
@@ -23,7 +23,7 @@ namespace Pelvetro.DataController
             {
                foreach (var nxtObjDef in objDefList.Items)
                {
-                  var symObjDef = (SymObjectDefinition)nxtObjDef;
+                  var symObjDef = (PelvetroObjectDefinition)nxtObjDef;
                   foreach(var definiton in symObjDef.SymItems)
                   {
                      if(definiton.Clauses.Count() > 0)

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Pelvetro.Engine;
-using Pelvetro.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Pelvetro.DataController
 {
@@ -19,7 +19,7 @@ namespace Pelvetro.DataController
 
       private void BuildDeprecatedObjectList(SymBuildData buildData)
       {
-         foreach (SymObjectTypeList nxtTypeList in buildData.ObjectList)
+         foreach (PelvetroObjectTypeList nxtTypeList in buildData.ObjectList)
          {
             foreach (IObjectDefinition nxtItem in nxtTypeList.Items)
             {
@@ -83,7 +83,7 @@ namespace Pelvetro.DataController
                yield return error;
             }
          }
-         DeprecatedData.DeprecatedObjects = deprecatedObjects;
+         MathCommon.DeprecatedData.DeprecatedObjects = deprecatedObjects;
       }
 
       private int UseCount(DeprecatedObject unused, MathOnlyObj expr, bool isProperty)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Pelvetro.Engine;
-using Pelvetro.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Pelvetro.DataController
 {

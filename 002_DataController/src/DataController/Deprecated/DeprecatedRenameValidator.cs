@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Pelvetro.Engine;
-using Pelvetro.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Pelvetro.DataController
 {
@@ -20,7 +20,7 @@ namespace Pelvetro.DataController
       private void BuildDeprecatedObjectList()
       {
          //look for the void rename system function
-         foreach (SymObjectTypeList nxtTypeList in buildData.ObjectList)
+         foreach (PelvetroObjectTypeList nxtTypeList in buildData.ObjectList)
          {
             foreach (IObjectDefinition nxtItem in nxtTypeList.Items)
             {
@@ -139,13 +139,13 @@ namespace Pelvetro.DataController
             foreach (IObjectTypeList nxtTypeList in dataProvider.ObjectList)
             {
                bool foundClause = false;
-               if (nxtTypeList is SymObjectTypeList symTypeList)
+               if (nxtTypeList is PelvetroObjectTypeList symTypeList)
                {
                   foreach (IObjectDefinition nxtDef in symTypeList.Items)
                   {
                      if (nxtDef.IsFunction)
                      {
-                        if (nxtDef is SymObjectDefinition symFunc)
+                        if (nxtDef is PelvetroObjectDefinition symFunc)
                         {
                            foreach (SymObjectItem nxtItem in symFunc.SymItems)
                            {

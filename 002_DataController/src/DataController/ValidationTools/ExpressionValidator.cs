@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Sym.Core;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
 

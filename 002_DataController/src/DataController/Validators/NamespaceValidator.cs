@@ -18,7 +18,7 @@ namespace Pelvetro.DataController
         public IEnumerable<IErrorMessage> Validate()
         {
             //validate each object list
-            foreach (SymObjectTypeList nxtObjDef in buildData.ObjectList)
+            foreach (PelvetroObjectTypeList nxtObjDef in buildData.ObjectList)
             {
                 int itemCount = 0;
                 bool isNamespace = false;
@@ -26,7 +26,7 @@ namespace Pelvetro.DataController
                 string namespaceName = MathCommon.NameList.GetName(nxtObjDef.NameID);
                 foreach (IObjectDefinition nxtDef in nxtObjDef.Items)
                 {
-                    SymObjectDefinition symObjDef = (SymObjectDefinition)nxtDef;
+                    PelvetroObjectDefinition symObjDef = (PelvetroObjectDefinition)nxtDef;
                     itemCount += symObjDef.SymItems.Count();
                     if (symObjDef.IsNamespace)
                     {

@@ -33,7 +33,7 @@ namespace Pelvetro.DataController
         {
             HashSet<string> undefinedSet = new HashSet<string>();
 
-            foreach (SymObjectTypeList nxtObjDef in buildData.ObjectList)
+            foreach (PelvetroObjectTypeList nxtObjDef in buildData.ObjectList)
             {
                 if (HasMultipleDefinitions(nxtObjDef))
                 {
@@ -62,7 +62,7 @@ namespace Pelvetro.DataController
 
         }
 
-        private bool HasMultipleDefinitions(SymObjectTypeList objDefList)
+        private bool HasMultipleDefinitions(PelvetroObjectTypeList objDefList)
         {
             bool result = false;
 
@@ -70,7 +70,7 @@ namespace Pelvetro.DataController
 
             foreach (IObjectDefinition nxtObject in objDefList.Items)
             {
-                if (nxtObject is SymObjectDefinition symObjDef)
+                if (nxtObject is PelvetroObjectDefinition symObjDef)
                 {
                     if (ObjDefCount(symObjDef) > 0)
                     {
@@ -93,7 +93,7 @@ namespace Pelvetro.DataController
 
         }
 
-        private int ObjDefCount(SymObjectDefinition symObjDef)
+        private int ObjDefCount(PelvetroObjectDefinition symObjDef)
         {
             int result = 0;
 
@@ -134,13 +134,13 @@ namespace Pelvetro.DataController
             Dictionary<string, int> owners = new Dictionary<string, int>();
             int localNamespaceCount = 0;
             //validate each object list
-            foreach (SymObjectTypeList nxtObjDef in buildData.ObjectList)
+            foreach (PelvetroObjectTypeList nxtObjDef in buildData.ObjectList)
             {
                 if (MathCommon.NameList.GetNamespaceName(nxtObjDef.NameID) == "Local")
                 {
                     foreach (IObjectDefinition nxtDef in nxtObjDef.Items)
                     {
-                        if (nxtDef is SymObjectDefinition symObjDef)
+                        if (nxtDef is PelvetroObjectDefinition symObjDef)
                         {
                             foreach (ModuleItemContainer moduleItem in symObjDef.ModuleItems)
                             {

@@ -1,4 +1,3 @@
-using Sym.Core;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
 using System;
@@ -64,7 +63,7 @@ namespace Pelvetro.DataController
                 {
                     message = $"{disabledGraphCount} clauses in the Sym.Subtypes function have been disabled because subtype relationships can't be circular";
                 }
-                yield return new ObjectValidationError(validatorName, message, objTypeList.Items.FirstOrDefault(), ErrorMessageLevel.WarningYellow);
+                yield return new ObjectValidationError(validatorName, message, objTypeList.Items.FirstOrDefault(), ErrorMessageLevel.Warning);
             }
             if ((disabledCount + disabledGraphCount) > 0)
             {
@@ -152,7 +151,7 @@ namespace Pelvetro.DataController
             {
                 string errorMessage = $"Invalid clause in Sym.Subtypes function, all clauses in the Sym.Subtypes function must be " +
                     "subtype relationship objects with two parameters.";
-                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.WarningYellow);
+                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.Warning);
                 yield break;
             }
             MathOnlyObj p1 = subtypeExpr.Parameter(1);
@@ -160,7 +159,7 @@ namespace Pelvetro.DataController
             if (p1.IsSameAs(p2))
             {
                 string errorMessage = $"Invalid clause in Sym.Subtypes function, both sides of the subtype expression are the same.";
-                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.WarningYellow);
+                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.Warning);
                 yield break;
             }
             foreach (IErrorMessage nxtError in ValidateSubtypeParameter(p1, objDef))
@@ -190,13 +189,13 @@ namespace Pelvetro.DataController
             {
                 string errorMessage = $"Invalid clause in Sym.Subtypes function, the object definition of \"{subtypeParam.Name}\" must be in the " +
                     "Types namespace in order to be considered a valid type.";
-                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.WarningYellow);
+                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.Warning);
             }
             if (TypeFunctions.CalculateMapOrder(subtypeParam) > 0)
             {
                 string errorMessage = $"Invalid clause in Sym.Subtypes function, map types (TypeA -> TypeB, for example) are not allowed in subtype expressions - " +
                     $"\"{subtypeParam}\"";
-                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.WarningYellow);
+                yield return new ObjectValidationError(validatorName, errorMessage, objDef, ErrorMessageLevel.Warning);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Pelvetro.DataController
         public SymBuildValidator(IDataProvider dataProvider, BuildType whichBuild)
         {
             this.dataProvider = dataProvider;
-            if (whichBuild != BuildType.NormalIgnoreBuild)
+            if (whichBuild != BuildType.InitialBuild)
             {
                 NotifyClearErrorsCommand cmd = new NotifyClearErrorsCommand();
                 this.dataProvider.ProcessCommand(cmd);
@@ -64,7 +64,7 @@ namespace Pelvetro.DataController
             }
             catch (Exception ex)
             {
-                ExceptionErrorMessage err = new ExceptionErrorMessage(ErrorMessageLevel.InternalError, "Validate", ex);
+                ExceptionErrorMessage err = new ExceptionErrorMessage(ErrorMessageLevel.ApplicationException, "Validate", ex);
                 this.dataProvider.AddErrorToErrorList(err);
             }
             MathCommon.DeprecatedData.DeprecatedResults = buildData.DeprecatedResults;

@@ -33,38 +33,38 @@ namespace Pelvetro.DataController
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.ApplyTextStyle);
             }
-            SymCommand cmd = dataProvider.GetCommand(NamesCommands.Backspace);
-            if (cmd is SymCommandDefault)
+            PelvetroCommand cmd = dataProvider.GetCommand(NamesCommands.Backspace);
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Backspace);
             }
             cmd = dataProvider.GetCommand(NamesCommands.Copy);
-            if (cmd is SymCommandDefault)
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Copy);
             }
             cmd = dataProvider.GetCommand(NamesCommands.Cut);
-            if (cmd is SymCommandDefault)
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Cut);
             }
             cmd = dataProvider.GetCommand(NamesCommands.Delete);
-            if (cmd is SymCommandDefault)
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Delete);
             }
             cmd = dataProvider.GetCommand(NamesCommands.Enter);
-            if (cmd is SymCommandDefault)
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Enter);
             }
             cmd = dataProvider.GetCommand(NamesCommands.Insert);
-            if (cmd is SymCommandDefault)
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Insert);
             }
             cmd = dataProvider.GetCommand(NamesCommands.Paste);
-            if (cmd is SymCommandDefault)
+            if (cmd is PelvetroCommandDefault)
             {
                 yield return BuildRequiredCommandErrorMessage(NamesCommands.Paste);
             }
@@ -81,14 +81,14 @@ namespace Pelvetro.DataController
         }
         private IEnumerable<IErrorMessage> ValidateCommandNames()
         {
-            foreach (SymObjectTypeList objDefList in buildData.ObjectList)
+            foreach (PelvetroObjectTypeList objDefList in buildData.ObjectList)
             {
-                SymCommand cmd = this.dataProvider.GetCommand(objDefList.NameID);
+                PelvetroCommand cmd = this.dataProvider.GetCommand(objDefList.NameID);
                 if (cmd != null)
                 {
-                    if (cmd is SymCommandError cmdError)
+                    if (cmd is PelvetroCommandError cmdError)
                     {
-                        SymCmdValidation validationResult = cmdError.Update();
+                        PelvetroCmdValidation validationResult = cmdError.Update();
                         string itemName = MathCommon.NameList.GetName(cmd.NameID);
                         string message = GetErrorMessage(validationResult, itemName);
                         yield return new ErrorMessage(validatorName, message);
@@ -100,7 +100,7 @@ namespace Pelvetro.DataController
                 }
             }
         }
-        private IErrorMessage BuildInvalidShortcutErrorMessage(SymCommand cmd)
+        private IErrorMessage BuildInvalidShortcutErrorMessage(PelvetroCommand cmd)
         {
             string objName = MathCommon.NameList.GetNamespaceName(cmd.NameID);
             string cmdName = MathCommon.NameList.GetName(cmd.NameID);
@@ -108,42 +108,42 @@ namespace Pelvetro.DataController
                 $"application.";
             return new ErrorMessage(validatorName, message);
         }
-        public string GetErrorMessage(SymCmdValidation validation, string itemName)
+        public string GetErrorMessage(PelvetroCmdValidation validation, string itemName)
         {
             string message = string.Empty;
             switch (validation)
             {
-                case SymCmdValidation.CommandHasMultipleFunctions:
+                case PelvetroCmdValidation.MoreThanOneFunction:
                     message = "The command {0} is invalid, a command can only have one Function property";
                     break;
-                case SymCmdValidation.ObjectDefinitionIsNull:
+                case PelvetroCmdValidation.InvalidItem:
                     message = "The command {0} is invalid, the object definition is null";
                     break;
-                case SymCmdValidation.CommandFunctionPassAppResult:
+                case PelvetroCmdValidation.InvalidFunction:
                     message = "The command {0} is invalid, the Function property is invalid";
                     break;
-                case SymCmdValidation.CommandHasMultipleParameters:
+                case PelvetroCmdValidation.MoreThanOneCommandParameters:
                     message = "The command {0} is invalid, a command can only have one CommandParameters property";
                     break;
-                case SymCmdValidation.CommandHasInvalidParameters:
+                case PelvetroCmdValidation.InvalidCommandParameter:
                     message = "The command {0} is invalid, the CommandParameters property is invalid";
                     break;
-                case SymCmdValidation.InvalidCommand:
+                case PelvetroCmdValidation.InvalidCommand:
                     message = "The command {0} is invalid";
                     break;
-                case SymCmdValidation.CommandHasMultipleExprTypes:
+                case PelvetroCmdValidation.MoreThanOneExpressionType:
                     message = "The command {0} is invalid, a command can only have one ExpressionType property";
                     break;
-                case SymCmdValidation.CommandHasInvalidExprType:
+                case PelvetroCmdValidation.InvalidExpressionType:
                     message = "The command {0} is invalid, the ExpressionType property is invalid";
                     break;
-                case SymCmdValidation.CommandExprTypeParameterInvalid:
+                case PelvetroCmdValidation.InvalidExpressionTypeParameter:
                     message = "The command {0} is invalid, the parameter of the ExpressionType property is invalid";
                     break;
-                case SymCmdValidation.CommandHasMultipleTargets:
+                case PelvetroCmdValidation.MoreThanOneCommandTarget:
                     message = "The command {0} is invalid, a command can only have one CommandTarget property";
                     break;
-                case SymCmdValidation.CommandTargetParameterInvalid:
+                case PelvetroCmdValidation.InvalidCommandTarget:
                     message = "The command {0} is invalid, the parameter of the CommandTarget property is invalid";
                     break;
             }

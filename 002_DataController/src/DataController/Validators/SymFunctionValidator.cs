@@ -14,7 +14,7 @@ namespace Pelvetro.DataController
         }
         public IEnumerable<IErrorMessage> Validate()
         {
-            foreach (SymObjectTypeList nxtObjDefList in buildData.ObjectList)
+            foreach (PelvetroObjectTypeList nxtObjDefList in buildData.ObjectList)
             {
                 if (IsSymFunction(nxtObjDefList))
                 {
@@ -30,7 +30,7 @@ namespace Pelvetro.DataController
         }
         private IEnumerable<IErrorMessage> GetSymFunctionErrors(IObjectDefinition objDefItem)
         {
-            SymObjectDefinition objDef = objDefItem as SymObjectDefinition;
+            PelvetroObjectDefinition objDef = objDefItem as PelvetroObjectDefinition;
             if (objDef != null)
             {
                 foreach (ModuleItemContainer nxtModuleItem in objDef.ModuleItems)
@@ -90,14 +90,14 @@ namespace Pelvetro.DataController
         }
         private bool IsFunction(MathOnlyObj clauseExpr)
         {
-            SymObjectTypeList query = buildData.ObjectList.Where(item => item.NameID == clauseExpr.NameID).FirstOrDefault();
+            PelvetroObjectTypeList query = buildData.ObjectList.Where(item => item.NameID == clauseExpr.NameID).FirstOrDefault();
             if (query != null)
             {
                 return query.IsFunction;
             }
             return false;
         }
-        private bool IsSymFunction(SymObjectTypeList nxtObjDefList)
+        private bool IsSymFunction(PelvetroObjectTypeList nxtObjDefList)
         {
             return (MathCommon.NameList.GetNamespaceName(nxtObjDefList.NameID) == "Sym") && nxtObjDefList.IsFunction;
         }

@@ -40,7 +40,7 @@ namespace Pelvetro.DataController {
         }
 
         internal void StartBuild(SymTypeComparer typeComparer, BuildType whichBuild, ObjectIndexer objectIndexer) {
-            bool hasPopupMessage = whichBuild == BuildType.BuildAll || buildData.InferencingChanged;
+            bool hasPopupMessage = whichBuild == BuildType.All || buildData.InferencingChanged;
 
             // Let userInterface know the build has started
             var notifyBuildProgressCommand = new NotifyBuildProgressCommand(0, BuildProgress.Starting, true) {
@@ -110,13 +110,13 @@ namespace Pelvetro.DataController {
         internal void CancelBuild() {
             BuildCancel.Cancel();
             var cancelComplete = true;
-            if ((buildData != null) && (buildData.BuildClausesTask != null) && (buildData.BuildClausesTask.Status != SymTaskStatus.Complete)) {
+            if ((buildData != null) && (buildData.BuildClausesTask != null) && (buildData.BuildClausesTask.Status != SymTaskStatus.Completed)) {
                 cancelComplete = false;
             }
-            if (autoTask != null && autoTask.Status != SymTaskStatus.Complete) {
+            if (autoTask != null && autoTask.Status != SymTaskStatus.Completed) {
                 cancelComplete = false;
             }
-            if (inferenceTask != null && inferenceTask.Status != SymTaskStatus.Complete) {
+            if (inferenceTask != null && inferenceTask.Status != SymTaskStatus.Completed) {
                 cancelComplete = false;
             }
 

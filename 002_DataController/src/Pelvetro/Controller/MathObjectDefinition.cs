@@ -153,9 +153,9 @@ namespace Pelvetro.DataController
                 modItem.Validate(nameId);
         }
 
-        internal SymObjectDefinition Build()
+        internal PelvetroObjectDefinition Build()
         {
-            return new SymObjectDefinition(this);
+            return new PelvetroObjectDefinition(this);
         }
 
         public override string ToString()

@@ -11,7 +11,7 @@ namespace Pelvetro.DataController
         readonly ObjectName objName;
         bool changed = true;
 
-        public SymObjectTypeList BuiltObject;
+        public PelvetroObjectTypeList BuiltObject;
 
         public int NameID => objName.NameID;
 
@@ -35,7 +35,7 @@ namespace Pelvetro.DataController
 
         public ObjectDefinitionTypeList(ModuleItemContainer indexerItem)
         {
-            ClauseStatus = SymObjectStatus.Unprocessed;
+            ClauseStatus = SymObjectStatus.Uninitialized;
             this.objName = new ObjectName(indexerItem.Item.NameID);
 
             Add(indexerItem);
@@ -43,7 +43,7 @@ namespace Pelvetro.DataController
 
         public ObjectDefinitionTypeList(IObjectDefinition objectDefinition)
         {
-            ClauseStatus = SymObjectStatus.Unprocessed;
+            ClauseStatus = SymObjectStatus.Uninitialized;
             this.objName = new ObjectName(objectDefinition.NameID);
             MathTypeKey key = new MathTypeKey(objectDefinition.TypeDefInfo);
             this.objectList.Add(key, objectDefinition);
@@ -141,9 +141,9 @@ namespace Pelvetro.DataController
             return null;
         }
 
-        internal SymObjectTypeList Build()
+        internal PelvetroObjectTypeList Build()
         {
-            SymObjectTypeList result = new SymObjectTypeList(this);
+            PelvetroObjectTypeList result = new PelvetroObjectTypeList(this);
 
             foreach (IObjectDefinition objDef in this.Items)
                 if (objDef is MathObjectDefinition mathDef)

@@ -6,7 +6,7 @@ namespace Pelvetro.DataController
     {
         void Close();
         void CloseDocuments(bool clear);
-        void SetTitle(PelvetroFileInfo fileInfo, bool changed = false);
+        void SetTitle(SymFileInfo fileInfo, bool changed = false);
         void ShowForm(string contentId);
         void ObjectBrowserSearch(string objectName);
         void ShowFindReplace(FindReplaceMode mode,MathOnlyObj findExpr);

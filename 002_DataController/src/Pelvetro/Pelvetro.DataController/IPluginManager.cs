@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Pelvetro.VisualDisplay;
-using PelvetroShared;
 
 namespace Pelvetro.DataController
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Windows = System.Windows;
 
 namespace Pelvetro.DataController
 {
@@ -8,7 +7,7 @@ namespace Pelvetro.DataController
         public double[] X;
         public double[] Y;
 
-        internal GraphData(List<Windows.Point>? pointList)
+        internal GraphData(List<System.Windows.Point>? pointList)
         {
             if (pointList != null && pointList.Count > 0)
             {

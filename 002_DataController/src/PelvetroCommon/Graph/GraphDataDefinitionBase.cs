@@ -1,7 +1,6 @@
 using Pelvetro.Engine;
 using ScottPlot;
 using System.Collections.Generic;
-using Windows = System.Windows;
 using Media = System.Windows.Media;
 
 namespace Pelvetro.DataController
@@ -21,7 +20,7 @@ namespace Pelvetro.DataController
 
         protected static GraphData BuildData(MathInfo dataExpr)
         {
-            List<Windows.Point> pointList = new();
+            List<System.Windows.Point> pointList = new();
             if (dataExpr.NameID == NamesGraph.PointList)
             {
                 foreach (var point in dataExpr)
@@ -39,13 +38,13 @@ namespace Pelvetro.DataController
             return new GraphData(pointList);
         }
 
-        private static void AddPoint(MathInfo pointExpr, List<Windows.Point> pointList)
+        private static void AddPoint(MathInfo pointExpr, List<System.Windows.Point> pointList)
         {
             if (pointExpr.NameID == NamesMath.Point && pointExpr.ParameterCount == 2)
             {
                 double x = MathCommon.GetReal(new MathOnlyObj(pointExpr.Parameter(1))) ?? 0;
                 double y = MathCommon.GetReal(new MathOnlyObj(pointExpr.Parameter(2))) ?? 0;
-                pointList.Add(new Windows.Point(x, y));
+                pointList.Add(new System.Windows.Point(x, y));
             }
         }
 

@@ -2,7 +2,6 @@ using Pelvetro.Engine;
 using ScottPlot;
 using System;
 using System.Collections.Generic;
-using Windows=System.Windows;
 
 namespace Pelvetro.DataController
 {

@@ -1,7 +1,6 @@
 using Pelvetro.Engine;
 using System;
 using System.Collections.Generic;
-using Windows=System.Windows;
 
 namespace Pelvetro.DataController
 {
@@ -47,7 +46,7 @@ namespace Pelvetro.DataController
         public override IEnumerable<GraphData> GetGraphData()
         {
             List<GraphData> dataList = new();
-            List<Windows.Point> pointList = new();
+            List<System.Windows.Point> pointList = new();
             if (equation.NameID == NamesLogic.Equal && equation.ParameterCount == 2)
             {
                 var leftSide = ParseLeftSide(equation.Parameter(1));
@@ -86,7 +85,7 @@ namespace Pelvetro.DataController
                             }
                             if (xNumExpr != null && resolvedExpr != null)
                             {
-                                Windows.Point point = new()
+                                System.Windows.Point point = new()
                                 {
                                     X = MathCommon.GetReal(new MathOnlyObj(xNumExpr)) ?? 0,
                                     Y = MathCommon.GetReal(new MathOnlyObj(resolvedExpr)) ?? 0

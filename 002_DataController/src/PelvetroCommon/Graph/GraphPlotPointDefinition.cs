@@ -1,13 +1,12 @@
 using Pelvetro.Engine;
 using ScottPlot;
-using Windows = System.Windows;
 using Media = System.Windows.Media;
 
 namespace Pelvetro.DataController
 {
     internal class GraphPlotPointDefinition : GraphDefinitionBase
     {
-        public Windows.Point Position;
+        public System.Windows.Point Position;
         public MarkerShape MarkerShape = MarkerShape.filledCircle;
         public double MarkerSize = 5;
         public Media.Color? Color = null;
@@ -23,7 +22,7 @@ namespace Pelvetro.DataController
                 {
                     var x = MathCommon.GetReal(new MathOnlyObj(pointExpr.Parameter(1))) ?? 0;
                     var y = MathCommon.GetReal(new MathOnlyObj(pointExpr.Parameter(2))) ?? 0;
-                    Position = new Windows.Point(x, y);
+                    Position = new System.Windows.Point(x, y);
                 }
 
                 MathInfo propertyExpr = plotPointExpr.Parameter(2);

@@ -238,20 +238,20 @@ namespace Zenlavik.DataController
             LibraryIdList.Add(libraryContainer.ID);
         }
 
-        public IEnumerable<SymCommand> GetAllCommands()
+        public IEnumerable<PelvetroCommand> GetAllCommands()
         {
-            IEnumerable<SymCommand> commands = commandIndex.GetCommands();
+            IEnumerable<PelvetroCommand> commands = commandIndex.GetCommands();
             foreach (var command in commands)
             {
                 yield return command;
             }
         }
 
-        internal SymCommand GetCommand(SymGesture gesture)
+        internal PelvetroCommand GetCommand(PelvetroGesture gesture)
         {
             return commandIndex.GetCommand(gesture);
         }
-        internal SymCommand GetCommand(int nameId)
+        internal PelvetroCommand GetCommand(int nameId)
         {
             return commandIndex.GetCommand(nameId);
         }

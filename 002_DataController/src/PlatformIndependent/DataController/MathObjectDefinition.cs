@@ -181,9 +181,9 @@ namespace Zenlavik.DataController
                 item.Validate(nameId);
             }
         }
-        internal SymObjectDefinition Build()
+        internal PelvetroObjectDefinition Build()
         {
-            return new SymObjectDefinition(this);
+            return new PelvetroObjectDefinition(this);
         }
         public override string ToString()
         {

@@ -8,12 +8,12 @@ namespace Pelvetro.DataController
 {
     internal class TypeDefinitionValidator : IBuildValidator
     {
-        readonly PelvetroBuildData buildData;
+        readonly SymBuildData buildData;
         readonly IDataProvider dataProvider;
         readonly HashSet<int> isTypeObjectList = new HashSet<int>();
         readonly HashSet<int> isNotTypeObjectList = new HashSet<int>();
 
-        public TypeDefinitionValidator(PelvetroBuildData buildData, IDataProvider dataProvider)
+        public TypeDefinitionValidator(SymBuildData buildData, IDataProvider dataProvider)
         {
             this.buildData = buildData;
             this.dataProvider = dataProvider;

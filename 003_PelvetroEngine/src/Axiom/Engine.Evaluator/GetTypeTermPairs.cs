@@ -1,9 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Sym.Core;
-using Sym.Object;
-using Sym.Structure;
-using Sym.Tree;
 
 namespace Pelvetro.Engine
 {

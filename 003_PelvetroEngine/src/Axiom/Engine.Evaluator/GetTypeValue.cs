@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Sym.Core;
-using Sym.Structure;
-using Sym.Tree;
 
 namespace Pelvetro.Engine
 {

@@ -1,4 +1,3 @@
-using SymCore;
 
 namespace Pelvetro.Engine;
 

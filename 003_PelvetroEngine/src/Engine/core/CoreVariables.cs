@@ -73,6 +73,8 @@ public static class NamesCore
     public static int GetRefinedTermPairsPartialWithDeclarations;
     public static int GetRefineOrder;
     public static int GetRefineResults;
+    public static int GetRefineCompound;
+    public static int GetTypeLogged;
     public static int GetTypeID;
     public static int GetTypeWithRequiredType;
     public static int GetTypeWithDeclarations;
@@ -130,6 +132,8 @@ public static class NamesCore
         GetRefinedTermPairsPartialWithDeclarations = RegisterName("GetRefinedTermPairsPartialWithDeclarations");
         GetRefineOrder = RegisterName("GetRefineOrder");
         GetRefineResults = RegisterName("GetRefineResults");
+        GetRefineCompound = RegisterName("GetRefineCompound");
+        GetTypeLogged = RegisterName("GetTypeLogged");
 
         GetTypeID = RegisterName("GetType");
         GetTypeWithRequiredType = RegisterName("GetTypeWithRequiredType");

@@ -1,4 +1,3 @@
-using SymCore;
 using System.Xml.Linq;
 
 namespace Pelvetro.Engine;

@@ -1,4 +1,3 @@
-using SymCore;
 using System.Collections.Generic;
 using System.Xml.Linq;
 namespace Pelvetro.Engine;
@@ -10,7 +9,7 @@ public class ModuleItem : Member
     readonly ObjectProperties properties = new();
     public IEnumerable<ObjectProperty> Properties { get { return properties; } }
     public ObjectFunction Function { get; set; }
-    public IPredefinedFunction BuiltInFunction { get { return MathCommon.BuiltInFunctions.GetBuiltInFunction(NameID); } }
+    public IInternalFunction BuiltInFunction { get { return MathCommon.BuiltInFunctions.GetBuiltInFunction(NameID); } }
     public MathOnlyObj MathExpr { get { return new(NameID, NumberOfParameters); } }
     public MathTypeDefinition TypeDefinition { get; set; }
     public int NumberOfParameters { get { return TypeDefinition.ParameterCount; } }

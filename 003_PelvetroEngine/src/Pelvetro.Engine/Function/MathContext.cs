@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using Sym.Config;
-using Sym.Parse;
-using Sym.UnitTesting;
 
 namespace Pelvetro.Engine
 {
@@ -16,6 +13,7 @@ namespace Pelvetro.Engine
 		public int StackDepth;
 		public List<IErrorMessage> ErrorMessages { get; private set; } = new List<IErrorMessage>();
 		public bool HasError { get { return ErrorMessages.Count > 0; } }
+		public IErrorMessage Error { get { return ErrorMessages.FirstOrDefault(); } }
 		public bool Processing;
 		public bool Aborted;
 		public MathTaskStatus Status;
@@ -143,7 +141,7 @@ namespace Pelvetro.Engine
 
 		private void ExecuteMatchFunction(MathFunction function, MathInfo matchExpr)
 		{
-			if (DetailsStatus == ExecDetailStatus.DetailsOff) Details = new DetailBuilder();
+			if (DetailsStatus == ExecDetailStatus.DetailsOff) Details = new DetailBuilder(null);
 			try
 			{
 				if (Details == null)
@@ -178,7 +176,7 @@ namespace Pelvetro.Engine
 				return;
 			}
 
-			Status = (Result != null) ? MathTaskStatus.Ok : MathTaskStatus.NoResult;
+			Status = (Result != null) ? MathTaskStatus.Completed : MathTaskStatus.NoResult;
 			return;
 		}
 
@@ -195,6 +193,7 @@ namespace Pelvetro.Engine
 
 		public void AddError(IErrorMessage errMsg)
 		{
+			ErrorMessages.Add(errMsg);
 			DataProvider.AddErrorToErrorList(errMsg);
 			Status = MathTaskStatus.Error;
 		}
@@ -284,7 +283,7 @@ namespace Pelvetro.Engine
 	{
 		private readonly List<SymClause> clauseList;
 		public IEnumerable<SymClause> Clauses => clauseList;
-		public IPredefinedFunction BuiltInFunction => Key.Info.PredefinedFunction;
+		public IInternalFunction BuiltInFunction => Key.Info.BuiltInFunction;
 		public bool IsCallByName { get; private set; }
 		public bool IsCached
 		{
@@ -825,7 +824,7 @@ namespace Pelvetro.Engine
 		private readonly Memoizer memoizer;
 		private readonly IObjectDataProvider dataProvider;
 
-		public TrimMemoizerTask(Memoizer memoizer, IObjectDataProvider dataProvider) : base()
+		public TrimMemoizerTask(Memoizer memoizer, IObjectDataProvider dataProvider) : base(null)
 		{
 			this.memoizer = memoizer;
 			this.dataProvider = dataProvider;

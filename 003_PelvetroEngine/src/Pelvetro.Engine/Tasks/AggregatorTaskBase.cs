@@ -40,7 +40,7 @@ namespace Pelvetro.Engine
             foreach (var taskKey in keys)
             {
                 var task = taskList[taskKey];
-                if (task.Status == SymTaskStatus.NotStarted)
+                if (task.Status == SymTaskStatus.New)
                 {
                     task.QueueTask(whichQueue);
                 }

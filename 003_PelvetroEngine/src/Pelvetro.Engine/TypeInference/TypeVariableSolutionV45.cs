@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Pelvetro;
-using Sym.Declaration;
 
 namespace Pelvetro.Engine
 {
@@ -1058,7 +1057,7 @@ namespace Pelvetro.Engine
                 if (result != null)
                 {
 #if DEBUG
-                    Logger.AddStatusFile("Partial Setting: " + nxtKey.ToString(this.typeComparer));
+                    Logger.AddStatusFile("Partial Setting: " + nxtKey.ToString());
                     Logger.Show(result, "result", typeComparer);
 #endif
 
@@ -1073,7 +1072,7 @@ namespace Pelvetro.Engine
                     }
 
 #if DEBUG
-                    Logger.AddStatusFile("Complete Setting: " + nxtKey.ToString(this.typeComparer));
+                    Logger.AddStatusFile("Complete Setting: " + nxtKey.ToString());
                     Logger.Show(result, typeComparer);
 #endif
                 }
@@ -1422,7 +1421,7 @@ namespace Pelvetro.Engine
             List<TermPair> pairList = null;
             foreach (TermPair term in pairsList.Pairs)
             {
-                if (typeVariable.UniqueType.IsSameAs(term.RHSType.UniqueType) && term.LHSType.Category == TypeCategory.Explicit)
+                if (typeVariable.UniqueType.IsSameAs(term.RHSType.UniqueType) && term.LHSType.Category == TypeCategory.ExplicitType)
                 {
                     if (pairList == null)
                         pairList = new List<TermPair>();
@@ -1463,7 +1462,7 @@ namespace Pelvetro.Engine
             List<TermPair> pairList = null;
             foreach (TermPair term in pairsList.Pairs)
             {
-                if (typeVariable.UniqueType.IsSameAs(term.LHSType.UniqueType) && term.RHSType.Category == TypeCategory.Explicit)
+                if (typeVariable.UniqueType.IsSameAs(term.LHSType.UniqueType) && term.RHSType.Category == TypeCategory.ExplicitType)
                 {
                     if (pairList == null)
                         pairList = new List<TermPair>();
@@ -2048,12 +2047,12 @@ namespace Pelvetro.Engine
             {
                 TermPair nxtPair = pairQueue.Dequeue();
 
-                bool refine = (nxtPair.RHSType.Category == TypeCategory.Explicit && (nxtPair.LHSType.Category == TypeCategory.MapType))
-                    || (nxtPair.RHSType.Category == TypeCategory.MapType && (nxtPair.LHSType.Category == TypeCategory.Explicit))
+                bool refine = (nxtPair.RHSType.Category == TypeCategory.ExplicitType && (nxtPair.LHSType.Category == TypeCategory.MapType))
+                    || (nxtPair.RHSType.Category == TypeCategory.MapType && (nxtPair.LHSType.Category == TypeCategory.ExplicitType))
                     || ((nxtPair.RHSType.Category == TypeCategory.MapType) && (nxtPair.LHSType.Category == TypeCategory.MapType));
 
-                bool refine2 = (nxtPair.RHSType.Category == TypeCategory.Explicit && (nxtPair.LHSType.Category == TypeCategory.TypeFunction))
-                    || (nxtPair.RHSType.Category == TypeCategory.TypeFunction && (nxtPair.LHSType.Category == TypeCategory.Explicit))
+                bool refine2 = (nxtPair.RHSType.Category == TypeCategory.ExplicitType && (nxtPair.LHSType.Category == TypeCategory.TypeFunction))
+                    || (nxtPair.RHSType.Category == TypeCategory.TypeFunction && (nxtPair.LHSType.Category == TypeCategory.ExplicitType))
                     || ((nxtPair.RHSType.Category == TypeCategory.TypeFunction) && (nxtPair.LHSType.Category == TypeCategory.TypeFunction));
 
                 if (refine || refine2)

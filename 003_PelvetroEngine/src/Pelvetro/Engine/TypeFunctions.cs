@@ -266,7 +266,7 @@ namespace Pelvetro.Engine
             }
         }
 
-        public static IEnumerable<MathInfo> GetTypeVariables(MathInfo expr)
+        public static IEnumerable<MathInfo> GetTypeVariables(this MathInfo expr)
         {
             if (expr.IsTypeVariable)
             {
@@ -965,7 +965,7 @@ namespace Pelvetro.Engine
                     }
                     foreach (var unionType in param.Parameters)
                     {
-                        var newParam1 = new MathInfo(NamesCore.TypeIntersection, Pelvetro.MathCommon.GetParameters(beforeType, unionType, afterType), null, setting.ExpressionType, typeComparer);
+                        var newParam1 = new MathInfo(NamesCore.TypeIntersection, MathCommon.GetParameters(beforeType, unionType, afterType), null, setting.ExpressionType, typeComparer);
                         newParam1 = ConvertIntersectionOfUnion(newParam1, typeComparer);
                         params1.Add(newParam1.Flatten());
                     }

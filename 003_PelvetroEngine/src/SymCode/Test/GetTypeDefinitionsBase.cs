@@ -1,8 +1,6 @@
 #nullable disable
 using System.Collections.Generic;
 using System.Linq;
-using Sym.Core;
-using Sym.Symbols;
 
 namespace Pelvetro.Engine;
 

@@ -1,13 +1,11 @@
 #nullable disable
 using System.Collections.Generic;
-using Sym.Core;
-using Sym.Symbols;
 
 namespace Pelvetro.Engine;
 
 public static class RenderingTestFunctions
 {
-    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    public static IEnumerable<IInternalFunction> GetFunctions()
     {
         yield return new ConvertToUniqueExpr();
         yield return new ConvertFromUniqueExpr();

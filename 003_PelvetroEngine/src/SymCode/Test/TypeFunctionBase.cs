@@ -1,7 +1,5 @@
 #nullable disable
 using System.Collections.Generic;
-using Sym.Core;
-using Sym.Symbols;
 
 namespace Pelvetro.Engine;
 
@@ -12,7 +10,7 @@ internal abstract class TypeFunctionBase : FunctionBase
     protected TypeFunctionBase(int nameId)
         : base(nameId)
     {
-        Group = PredefinedFunctionGroup.TypeInferenceTest;
+        Group = InternalFunctionGroup.TypeInferenceTest;
         IsCached = false;
     }
 
@@ -45,6 +43,18 @@ internal abstract class TypeFunctionBase : FunctionBase
         var termList = new TermListV45(expr, typeComparer, config);
 
         return termList;
+    }
+
+    protected TermListV45 GetTermList(MathInfo exprInfo, MathContext context, TypeInferenceConfig config)
+    {
+        MathInfo expr = exprInfo.Parameter(1);
+
+        if (!HasUnknownTypes(expr))
+        {
+            expr = expr.ClearTypes();
+        }
+
+        return new TermListV45(expr, context.TypeComparer, config);
     }
 
     protected TermListV44 GetTermListOld(MathInfo exprInfo, MathContext context)

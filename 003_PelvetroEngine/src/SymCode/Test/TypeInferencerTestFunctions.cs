@@ -1,13 +1,11 @@
 #nullable disable
 using System.Collections.Generic;
-using Sym.Core;
-using Sym.Symbols;
 
 namespace Pelvetro.Engine;
 
 public static class TypeInferencerTestFunctions
 {
-    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    public static IEnumerable<IInternalFunction> GetFunctions()
     {
         yield return new GetTypeDefinitionsFunction();
         yield return new GetTermPairsFunction();

@@ -1,7 +1,5 @@
 #nullable disable
 using System.Collections.Generic;
-using Sym.Core;
-using Sym.Symbols;
 
 namespace Pelvetro.Engine;
 

@@ -1,6 +1,4 @@
 #nullable disable
-using Sym.Core;
-using Sym.Symbols;
 
 namespace Pelvetro.Engine;
 

@@ -1,4 +1,3 @@
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {

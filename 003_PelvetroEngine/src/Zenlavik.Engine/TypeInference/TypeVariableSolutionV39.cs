@@ -115,7 +115,7 @@ namespace Zenlavik.Engine
          this.BuildPairs(defined.Values, defined.RequiredDefinedType, typeComparer);
 
          this.BuildVariableList(defined.Values);
-         pairsList.RemoveUnneededTermPairsV36(Config);
+         pairsList.RemoveUnneededTermPairs();
          timer.Stop();
 
          if (Config.Done(TypeInferenceProcessing.TermPairs))
@@ -134,7 +134,7 @@ namespace Zenlavik.Engine
          RefineObjectOrder();
          RefineSingleInstanceGenericTypes();
 
-         pairsList.RemoveUnneededTermPairsV36(Config);
+         pairsList.RemoveUnneededTermPairs();
 
          pairsList.RefineCompoundPairs(genericTypes, Config, typeComparer);
          timer.Stop();
@@ -170,7 +170,7 @@ namespace Zenlavik.Engine
                }
             stepTimer.Stop();
 
-            Config.Step(TypeVariableFunction.Refine);
+            Config.Step();
             if (Config.Done())
                {
                return false;
@@ -188,7 +188,7 @@ namespace Zenlavik.Engine
                }
             stepTimer.Stop();
 
-            Config.Step(TypeVariableFunction.Refine);
+            Config.Step();
             if (Config.Done())
                {
                return false;
@@ -202,7 +202,7 @@ namespace Zenlavik.Engine
             stepTimer.Stop();
 
 
-            Config.Step(TypeVariableFunction.Refine);
+            Config.Step();
             if (Config.Done())
                {
                return false;
@@ -219,7 +219,7 @@ namespace Zenlavik.Engine
                }
             stepTimer.Stop();
 
-            Config.Step(TypeVariableFunction.Refine);
+            Config.Step();
             if (Config.Done())
                {
                return false;
@@ -237,13 +237,13 @@ namespace Zenlavik.Engine
                }
             stepTimer.Stop();
 
-            Config.Step(TypeVariableFunction.Refine);
+            Config.Step();
             if (Config.Done())
                {
                return false;
                }
             }
-         while (doBreak && (OrderSubsitutionCount < TypeInferenceConfig.MaxOrderSubstitution));
+         while (doBreak && (OrderSubsitutionCount < TypeInferencerLimits.MaxOrderSubstitution));
 
          if (OrderSubsitutionCount > maxOrderSubstitutionFound)
             {
@@ -493,13 +493,13 @@ namespace Zenlavik.Engine
             if (intersectionSplit.ProcessExpr != null)
                {
                HashSet<MathInfo> remainingVars = this.GetRemainingTypeVariables(intersectionSplit.ProcessExpr, resultTypeCategories);
-               if (intersectionSplit.TypeVariables.Count > 0 && intersectionSplit.RemainingExpr != null)
+               if (intersectionSplit.TypeVariables.Count > 0 && intersectionSplit.NewSettingExpr != null)
                   {
                   foreach (MathInfo nxtVariable in remainingVars)
                      {
-                     if (!intersectionSplit.RemainingExpr.Contains(nxtVariable) && TypeVariableProvider.IsDotRVariable(nxtVariable))
+                     if (!intersectionSplit.NewSettingExpr.Contains(nxtVariable) && TypeVariableProvider.IsDotRVariable(nxtVariable))
                         {
-                        if (RefineDotRVariable(nxtVariable, intersectionSplit.RemainingExpr))
+                        if (RefineDotRVariable(nxtVariable, intersectionSplit.NewSettingExpr))
                            {
                            isSetChanged = true;
                            }
@@ -529,11 +529,11 @@ namespace Zenlavik.Engine
             SplitUnionIntersection intersectionSplit = new SplitUnionIntersection(valueExpr, replaceCategories, settings, typeComparer);
             if (intersectionSplit.TypeVariables.Count > 0)
                {
-               if (intersectionSplit.RemainingExpr != null)
+               if (intersectionSplit.NewSettingExpr != null)
                   {
                   foreach (MathInfo typeVariable in intersectionSplit.TypeVariables)
                      {
-                     if (!intersectionSplit.RemainingExpr.Contains(typeVariable))
+                     if (!intersectionSplit.NewSettingExpr.Contains(typeVariable))
                         {
                         if (settings.ContainsKey(typeVariable))
                            {
@@ -542,9 +542,9 @@ namespace Zenlavik.Engine
                            settings.Remove(typeVariable);
                            }
 
-                        pairsList.AddPair(new TermPair(intersectionSplit.RemainingExpr, typeVariable, typeComparer));
+                        pairsList.AddPair(new TermPair(intersectionSplit.NewSettingExpr, typeVariable, typeComparer));
 
-                        this.settings[key] = valueExpr.ReplaceMatching(intersectionSplit.ProcessExpr, intersectionSplit.RemainingExpr);
+                        this.settings[key] = valueExpr.ReplaceMatching(intersectionSplit.ProcessExpr, intersectionSplit.NewSettingExpr);
                         isSettingSplit = true;
                         }
                      }
@@ -586,7 +586,7 @@ namespace Zenlavik.Engine
          List<TermPair> partialSolutionTerms = null;
          foreach (TermPair nxtTermPair in this.pairsList.Pairs)
             {
-            if (typeVariable.UniqueType.IsSameAs(nxtTermPair.RHSType.UniqueType) && nxtTermPair.LHSType.Category == TypeCategory.Explicit)
+            if (typeVariable.UniqueType.IsSameAs(nxtTermPair.RHSType.UniqueType) && nxtTermPair.LHSType.Category == TypeCategory.ExplicitType)
                {
                if (partialSolutionTerms == null)
                   {
@@ -625,7 +625,7 @@ namespace Zenlavik.Engine
          List<TermPair> partialSolutionTerms = null;
          foreach (TermPair nxtTermPair in this.pairsList.Pairs)
             {
-            if (typeVariable.UniqueType.IsSameAs(nxtTermPair.LHSType.UniqueType) && nxtTermPair.RHSType.Category == TypeCategory.Explicit)
+            if (typeVariable.UniqueType.IsSameAs(nxtTermPair.LHSType.UniqueType) && nxtTermPair.RHSType.Category == TypeCategory.ExplicitType)
                {
                if (partialSolutionTerms == null)
                   {
@@ -1142,16 +1142,16 @@ namespace Zenlavik.Engine
             {
             TermPair nxtPair = termPairList.Dequeue();
 
-            if ((nxtPair.RHSType.Category == TypeCategory.Explicit && nxtPair.LHSType.Category == TypeCategory.MapType)
-               || (nxtPair.RHSType.Category == TypeCategory.MapType && nxtPair.LHSType.Category == TypeCategory.Explicit)
+            if ((nxtPair.RHSType.Category == TypeCategory.ExplicitType && nxtPair.LHSType.Category == TypeCategory.MapType)
+               || (nxtPair.RHSType.Category == TypeCategory.MapType && nxtPair.LHSType.Category == TypeCategory.ExplicitType)
                || (nxtPair.RHSType.Category == TypeCategory.MapType && nxtPair.LHSType.Category == TypeCategory.MapType)
-               || (nxtPair.RHSType.Category == TypeCategory.Explicit && nxtPair.LHSType.Category == TypeCategory.TypeFunction)
-               || (nxtPair.RHSType.Category == TypeCategory.TypeFunction && nxtPair.LHSType.Category == TypeCategory.Explicit)
+               || (nxtPair.RHSType.Category == TypeCategory.ExplicitType && nxtPair.LHSType.Category == TypeCategory.TypeFunction)
+               || (nxtPair.RHSType.Category == TypeCategory.TypeFunction && nxtPair.LHSType.Category == TypeCategory.ExplicitType)
                || (nxtPair.RHSType.Category == TypeCategory.TypeFunction && nxtPair.LHSType.Category == TypeCategory.TypeFunction))
                {
                BuildCompoundPairs(nxtPair, typeComparer);
                this.pairsList.RemovePair(nxtPair);
-               Config.Step(TypeVariableFunction.RefineCompoundPairs);
+               Config.Step();
                }  
             if(Config.Done())
                {

@@ -16,6 +16,7 @@ namespace Zenlavik.Engine
         }
         public bool IsFunction { get { return false; } }
         public bool IsDynamic { get { return false; } }
+        public bool IsValid { get { return objDef.IsValid; } }
         public int Count
         {
             get
@@ -45,9 +46,14 @@ namespace Zenlavik.Engine
             return typeKey == null || !object.Equals(objDef.Key, typeKey) ? null : objDef;
         }
 
-        public IEnumerable<IObjectDefinition> ConsistentObjectDefinitions(MathInfo expr)
+        public IObjectDefinition GetObjectDefinition(MathInfo expr)
         {
-            if (!objDef.IsValid || objDef.IsInstanceExtension || objDef.IsDeprecated)
+            return ConsistentObjectDefinitions(expr).FirstOrDefault();
+        }
+
+        public IEnumerable<IObjectDefinition> ConsistentObjectDefinitions(MathInfo expr, bool includeDeprecated = false)
+        {
+            if (!objDef.IsValid || objDef.IsInstanceExtension || (objDef.IsDeprecated && !includeDeprecated))
             {
                 yield break;
             }
@@ -59,7 +65,7 @@ namespace Zenlavik.Engine
         }
 
         public void GetClauses(List<MathInfo> exprParamTypes, MathFunction function,
-            List<int> documentOrder, ITypeComparer typeComparer, bool executingTypeComparerFunction)
+            List<int> documentOrder, ITypeComparer typeComparer)
         {
         }
 
@@ -134,6 +140,7 @@ namespace Zenlavik.Engine
             IsDeprecated = objDef.IsDeprecated;
             IsFunction = objDef.IsFunction;
             IsType = objDef.IsType;
+            IsVariable = objDef.IsVariable;
             IsValid = true;
             Key = null;
         }
@@ -172,6 +179,7 @@ namespace Zenlavik.Engine
         public bool IsDeprecated { get; private set; }
         public bool IsFunction { get; private set; }
         public bool IsType { get; private set; }
+        public bool IsVariable { get; private set; }
         public bool IsInstanceExtension { get; private set; }
         public MathTypeDefinition TypeDefinition { get; private set; }
         public MathInfo TypeDefInfo { get; private set; }

@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using Zenlavik;
-using Zenlavik.Core.BuiltIn;
-using Zenlavik.Core.Output;
-using Zenlavik.Environment.BuiltIn;
-using Zenlavik.Log;
 
 namespace Zenlavik.Engine
 {

@@ -1,5 +1,3 @@
-using Zenlavik.Core.Output;
-using Zenlavik.Log;
 
 namespace Zenlavik.Engine
 {
@@ -7,7 +5,7 @@ namespace Zenlavik.Engine
     {
         public GetRefineCompoundFunction() : base(NamesCore.GetRefineCompound)
         {
-            processingSetting = TypeInferenceProcessing.RefineCompound;
+            processing = TypeInferenceProcessing.RefineCompound;
             functionName = "GetRefineCompound";
         }
     }
@@ -16,7 +14,7 @@ namespace Zenlavik.Engine
     {
         public GetRefineResultsFunction() : base(NamesCore.GetRefineResults)
         {
-            processingSetting = TypeInferenceProcessing.RefineResults;
+            processing = TypeInferenceProcessing.RefineResults;
             functionName = "GetRefineResults";
         }
     }

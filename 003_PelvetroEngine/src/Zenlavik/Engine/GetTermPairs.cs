@@ -17,7 +17,7 @@ namespace Zenlavik.Engine
                 return null;
             }
 
-            return ExecuteGetTermPairs(exprInfo, context);
+            return ExecuteGetTermPairs(exprInfo, context.TypeComparer);
         }
 
     }

@@ -17,7 +17,7 @@ namespace Zenlavik.Engine
                 return null;
             }
 
-            return ExecuteGetType(exprInfo, context);
+            return ExecuteGetType(exprInfo, context.TypeComparer);
         }
 
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Zenlavik.Engine;
-using Zenlavik.Log;
 
 namespace Zenlavik.Engine
 {
@@ -73,7 +72,7 @@ namespace Zenlavik.Engine
 
             foreach (var parameter in expr)
             {
-                var typeDef = typeComparer.GetTypeDefinition(parameter);
+                var typeDef = typeComparer.GetTypeDefinition(parameter, null);
                 if (typeDef == null)
                 {
                     var lookup = typeComparer.GetObjectDefinitionList(parameter.NameID);
@@ -194,8 +193,8 @@ namespace Zenlavik.Engine
                 declarations
             };
 
-            var dynamicTypeDef = typeComparer.ExecuteFunction(sym,
-                NamesSym.DynamicTypeDefinition, details);
+            var dynamicTypeDef = typeComparer.ExecuteFunction(
+                NamesSym.DynamicTypeDefinition, sym, details);
 
             if (!IsTypeDefinition(dynamicTypeDef))
             {

@@ -1,5 +1,3 @@
-using Zenlavik.Core.Output;
-using Zenlavik.Log;
 
 namespace Zenlavik.Engine
 {

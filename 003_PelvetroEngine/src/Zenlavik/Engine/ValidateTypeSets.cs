@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zenlavik.Core;
-using Zenlavik.Log;
 
 namespace Zenlavik.Engine
 {

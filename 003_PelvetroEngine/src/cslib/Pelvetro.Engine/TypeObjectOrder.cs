@@ -1,6 +1,3 @@
-using Sym.Core;
-using Pelvetro.Engine.Terms;
-using static Pelvetro.Engine.PossibleProofStep;
 namespace Pelvetro.Engine;
 
 internal class TypeObjectOrder

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Pelvetro.Engine
 {

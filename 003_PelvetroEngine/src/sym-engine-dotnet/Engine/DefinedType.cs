@@ -1,4 +1,4 @@
-using MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using System.Collections.Generic;
 
 namespace Pelvetro.Engine
@@ -26,7 +26,7 @@ namespace Pelvetro.Engine
             {
                 return TypeCategory.MapType;
             }
-            if (typeExpr.ContainsVariables && typeComparer.IsMapTri(typeExpr) == Trinary.TRUE)
+            if (typeExpr.ContainsVariables && typeComparer.IsMapTri(typeExpr) == TriState.Yes)
             {
                 return TypeCategory.MapType;
             }

@@ -45,6 +45,7 @@ namespace Pelvetro.Engine
 
         static Predefined()
         {
+            _ = MathCommon.NameList;    // the Names* ids are registered when the name list is made
             predefinedList = new Dictionary<int, MathInfo>();
 
             TypeType = MathInfo.BuildTypesType();

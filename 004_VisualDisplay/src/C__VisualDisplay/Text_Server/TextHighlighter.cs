@@ -372,7 +372,7 @@ namespace Pelvetro.VisualDisplay
 				int caretPosition = TextSource.GetCharacterPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(caretPosition);
 				lineNumber--;
-				SymTextLine line = TextSource.GetLine(lineNumber);
+				PelvetroTextLine line = TextSource.GetLine(lineNumber);
 				if (line != null)
 				{
 					Point p = new Point(caretXPos - TextSource.AbsX, line.Y + line.Baseline);
@@ -390,7 +390,7 @@ namespace Pelvetro.VisualDisplay
 				int caretPosition = TextSource.GetCharacterPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(caretPosition);
 				lineNumber++;
-				SymTextLine line = TextSource.GetLine(lineNumber);
+				PelvetroTextLine line = TextSource.GetLine(lineNumber);
 				if (line != null)
 				{
 					Point p = new Point(caretXPos - TextSource.AbsX, line.Y + line.Baseline);
@@ -410,7 +410,7 @@ namespace Pelvetro.VisualDisplay
 				if (lineNumber > 0)
 				{
 					lineNumber--;
-					SymTextLine line = TextSource.GetLine(lineNumber);
+					PelvetroTextLine line = TextSource.GetLine(lineNumber);
 					Point p = new Point(caretXPos - TextSource.AbsX, line.Y + line.Baseline);
 					int position = TextSource.GetCaretPosition(p);
 					return ShiftHighlight(position);
@@ -426,7 +426,7 @@ namespace Pelvetro.VisualDisplay
 				int caretPosition = TextSource.GetCharacterPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(caretPosition);
 				lineNumber++;
-				if (TextSource.GetLine(lineNumber) is SymTextLine line)
+				if (TextSource.GetLine(lineNumber) is PelvetroTextLine line)
 				{
 					Point p = new Point(caretXPos - TextSource.AbsX, line.Y + line.Baseline);
 					int position = TextSource.GetCaretPosition(p);
@@ -442,7 +442,7 @@ namespace Pelvetro.VisualDisplay
 			{
 				int cp = TextSource.GetCaretPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(cp);
-				SymTextLine line = TextSource.GetLine(lineNumber);
+				PelvetroTextLine line = TextSource.GetLine(lineNumber);
 				if (line != null)
 				{
 					return Highlight(line.CPFirst);
@@ -457,7 +457,7 @@ namespace Pelvetro.VisualDisplay
 			{
 				int cp = TextSource.GetCaretPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(cp);
-				SymTextLine line = TextSource.GetLine(lineNumber);
+				PelvetroTextLine line = TextSource.GetLine(lineNumber);
 				if (line != null)
 				{
 					return Highlight(line.CPFirst + line.Length - 1);
@@ -472,7 +472,7 @@ namespace Pelvetro.VisualDisplay
 			{
 				int cp = TextSource.GetCaretPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(cp);
-				SymTextLine line = TextSource.GetLine(lineNumber);
+				PelvetroTextLine line = TextSource.GetLine(lineNumber);
 				if (line != null)
 				{
 					return ShiftHighlight(line.CPFirst);
@@ -487,7 +487,7 @@ namespace Pelvetro.VisualDisplay
 			{
 				int cp = TextSource.GetCaretPosition(highlightExpr.MathExpr);
 				int lineNumber = TextSource.LineNumber(cp);
-				SymTextLine line = TextSource.GetLine(lineNumber);
+				PelvetroTextLine line = TextSource.GetLine(lineNumber);
 				if (line != null)
 				{
 					return ShiftHighlight(line.CPFirst + line.Length - 1);

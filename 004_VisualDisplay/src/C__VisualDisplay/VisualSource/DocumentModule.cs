@@ -22,7 +22,7 @@ namespace Pelvetro.VisualDisplay
 		public ModuleSettings ModuleSettings => moduleSettings;
 
 		public override MathOnlyObj ParentTypeSetting => parentTypeSetting;
-		public override MemberType ExplorerNodeType => MemberType.Document;
+		public override MemberType ExplorerNodeType => MemberType.DocumentModule;
 
 		public DocumentModule() { }
 

@@ -281,7 +281,7 @@ namespace Zenlavik.VisualDisplay
             {
                 return new VisualInfoSymbol(symbolText);
             }
-            if (displayObj is SymLineObj symbolLine)
+            if (displayObj is PelvetroLineObj symbolLine)
             {
                 return new VisualInfoLine(symbolLine);
             }
@@ -516,7 +516,7 @@ namespace Zenlavik.VisualDisplay
 
         #endregion
         #region Construction
-        public VisualInfoLine(SymLineObj symbolLine)
+        public VisualInfoLine(PelvetroLineObj symbolLine)
         {
             Update(symbolLine);
         }
@@ -526,7 +526,7 @@ namespace Zenlavik.VisualDisplay
         public override bool Update(VisualPaintObj displayObject)
         {
             if (!base.Update(displayObject)) { return false; }
-            if (displayObject is SymLineObj lineVisual)
+            if (displayObject is PelvetroLineObj lineVisual)
             {
                 XLength = lineVisual.XLength;
                 YLength = lineVisual.YLength;
@@ -537,7 +537,7 @@ namespace Zenlavik.VisualDisplay
 
         public override bool HasChanged(VisualPaintObj displayObject)
         {
-            if (displayObject is SymLineObj lineVisual)
+            if (displayObject is PelvetroLineObj lineVisual)
             {
                 if (base.HasChanged(displayObject))
                 {

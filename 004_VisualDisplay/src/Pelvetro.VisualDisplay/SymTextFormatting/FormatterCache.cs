@@ -4,7 +4,7 @@ namespace Pelvetro.VisualDisplay
 {
     public class FormatterKey
     {
-        private readonly List<SymParagraphSegment> segments = [];
+        private readonly List<PelvetroParagraphSegment> segments = [];
         private int hashCode;
 
         public FormatterKey(ITextSource source)
@@ -34,8 +34,8 @@ namespace Pelvetro.VisualDisplay
             if (segments.Count != key.segments.Count) return false;
             for (int i = 0; i < segments.Count; i++)
             {
-                SymParagraphSegment mine = segments[i];
-                SymParagraphSegment other = key.segments[i];
+                PelvetroParagraphSegment mine = segments[i];
+                PelvetroParagraphSegment other = key.segments[i];
                 if (!mine.Equals(other)) return false;
             }
             return true;
@@ -48,23 +48,23 @@ namespace Pelvetro.VisualDisplay
         internal static long CacheRequests = 0;
         internal static long CacheHits = 0;
 
-        private static readonly Dictionary<FormatterKey, SymTextFormatter> cache = [];
+        private static readonly Dictionary<FormatterKey, PelvetroTextFormatter> cache = [];
 
         public static void ClearCache()
         {
             cache.Clear();
         }
 
-        public static SymTextFormatter Get(ITextSource segments)
+        public static PelvetroTextFormatter Get(ITextSource segments)
         {
             CacheRequests++;
             FormatterKey key = new FormatterKey(segments);
-            if (cache.TryGetValue(key, out SymTextFormatter formatter))
+            if (cache.TryGetValue(key, out PelvetroTextFormatter formatter))
             {
                 CacheHits++;
                 return formatter;
             }
-            formatter = new SymTextFormatter(segments);
+            formatter = new PelvetroTextFormatter(segments);
             formatter.Build();
             cache.Add(key, formatter);
             return formatter;

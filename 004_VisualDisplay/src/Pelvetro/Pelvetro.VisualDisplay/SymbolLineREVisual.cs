@@ -8,7 +8,7 @@ namespace Pelvetro.VisualDisplay
 	/// </summary>
 	public class SymbolLineREVisual : REVisualBase
     {
-        public SymbolLineREVisual(SymLineObj line) : base(line)
+        public SymbolLineREVisual(PelvetroLineObj line) : base(line)
         {
         }
 
@@ -21,7 +21,7 @@ namespace Pelvetro.VisualDisplay
 
         protected override void Render()
         {
-            SymLineObj lineObj = displayObject as SymLineObj;
+            PelvetroLineObj lineObj = displayObject as PelvetroLineObj;
             if (lineObj != null)
             {
                 using (DrawingContext dc = RenderOpen())

@@ -1,19 +1,17 @@
 using System.Xml.Linq;
-using Pelvetro.Core.Interfaces;
 using Pelvetro.Engine;
-using PelvetroShared;
 
 namespace Pelvetro.VisualDisplay
 {
    public class ContainerBorder : XMLRegistered, IContainerFormat
    {
       public ContainerFormatting ParentObj { get; set; }
-      public PelvetroExpression DisplayExpression { get { return null; } }
+      public SymExpression DisplayExpression { get { return null; } }
 
       bool sizeChanged = true;
       public bool SizeChanged { get { return sizeChanged; } }
 
-      readonly PelvetroMargin margin = new PelvetroMargin();
+      readonly SymMargin margin = new SymMargin();
 
       public ContainerBorder()
       {
@@ -33,7 +31,7 @@ namespace Pelvetro.VisualDisplay
       {
       }
 
-      public PelvetroMargin GetPadding()
+      public SymMargin GetPadding()
       {
          return margin;
       }

@@ -1,17 +1,15 @@
 using System;
 using System.Xml.Linq;
-using Pelvetro.Core.Interfaces;
 using Pelvetro.Engine;
-using PelvetroShared;
 
 namespace Pelvetro.VisualDisplay
 {
    public class ContainerBullet : XMLRegistered, IContainerFormat
    {
-      private PelvetroExpression bulletExpr; 
+      private SymExpression bulletExpr; 
 
       public ContainerFormatting ParentObj { get; set; }
-      public PelvetroExpression DisplayExpression { get { return bulletExpr; }  }
+      public SymExpression DisplayExpression { get { return bulletExpr; }  }
 
       public bool SizeChanged { get { return bulletExpr.SizeChanged; } }
 
@@ -25,7 +23,7 @@ namespace Pelvetro.VisualDisplay
          if (formattingExpr.NameID == NamesRegions.BulletFormat && formattingExpr.ParameterCount == 1)
          {
             MathOnlyObj bulletMath = formattingExpr.Parameter(1);
-            bulletExpr = new PelvetroExpression(bulletMath);
+            bulletExpr = new SymExpression(bulletMath);
          }
          ParentObj = parentObj;
       }
@@ -40,9 +38,9 @@ namespace Pelvetro.VisualDisplay
          bulletExpr?.LocateAt(x, y, corner);
       }
 
-      public PelvetroMargin GetPadding()
+      public SymMargin GetPadding()
       {
-         PelvetroMargin margin = new PelvetroMargin();
+         SymMargin margin = new SymMargin();
 
          if (bulletExpr is not null)
             margin.Left = Math.Max(bulletExpr.XSize + 6, 30);
@@ -63,9 +61,9 @@ namespace Pelvetro.VisualDisplay
       {
          base.FromXml(xml);
 
-         XElement bulletXML = XMLHelper.GetElement("PelvetroExpression", xml);
+         XElement bulletXML = XMLHelper.GetElement("SymExpression", xml);
          if (bulletXML is not null)
-            bulletExpr = XMLHelper.BuildObject<PelvetroExpression>(bulletXML);
+            bulletExpr = XMLHelper.BuildObject<SymExpression>(bulletXML);
       }
 
       public override XElement ToXml()

@@ -1,17 +1,15 @@
 using System.Xml.Linq;
-using Pelvetro.Core.Interfaces;
 using Pelvetro.Engine;
-using PelvetroShared;
 
 namespace Pelvetro.VisualDisplay
 {
    public class ContainerIndent : XMLRegistered, IContainerFormat
    {
       const string marginXMLName = "Margin";
-      private PelvetroMargin margin;
+      private SymMargin margin;
 
       public ContainerFormatting ParentObj { get; set; }
-      public PelvetroExpression DisplayExpression { get { return null; } }
+      public SymExpression DisplayExpression { get { return null; } }
 
       bool sizeChanged = true;
       public bool SizeChanged { get { return sizeChanged; } }
@@ -47,7 +45,7 @@ namespace Pelvetro.VisualDisplay
                bottom = (int)valueProperty3.Value;
 
          }
-         margin = new PelvetroMargin() { Left = left, Right = right, Top = top, Bottom = bottom };
+         margin = new SymMargin() { Left = left, Right = right, Top = top, Bottom = bottom };
          ParentObj = parentObj;
       }
 
@@ -61,7 +59,7 @@ namespace Pelvetro.VisualDisplay
 
       }
 
-      public PelvetroMargin GetPadding()
+      public SymMargin GetPadding()
       {
          return margin;
       }
@@ -101,7 +99,7 @@ namespace Pelvetro.VisualDisplay
             double top = double.Parse(marginXML.Attribute("Top").Value);
             double right = double.Parse(marginXML.Attribute("Right").Value);
             double bottom = double.Parse(marginXML.Attribute("Bottom").Value);
-            margin = new PelvetroMargin() { Left = left, Right = right, Top = top, Bottom = bottom };
+            margin = new SymMargin() { Left = left, Right = right, Top = top, Bottom = bottom };
          }
       }
    }

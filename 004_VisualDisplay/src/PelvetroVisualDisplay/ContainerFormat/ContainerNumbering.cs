@@ -1,17 +1,15 @@
 using System.Xml.Linq;
-using Pelvetro.Core.Interfaces;
 using Pelvetro.Engine;
-using PelvetroShared;
 
 namespace Pelvetro.VisualDisplay
 {
    public class ContainerNumbering : XMLRegistered, IContainerFormat
    {
       private MathOnlyObj formattingExpr;
-      private PelvetroExpression numberExpr;
+      private SymExpression numberExpr;
 
       public ContainerFormatting ParentObj { get; set; }
-      public PelvetroExpression DisplayExpression { get { return numberExpr; } }
+      public SymExpression DisplayExpression { get { return numberExpr; } }
       public bool SizeChanged { get { return numberExpr.SizeChanged; } }
 
       public ContainerNumbering()
@@ -23,7 +21,7 @@ namespace Pelvetro.VisualDisplay
       {
          this.formattingExpr = formattingExpr;
          ParentObj = parentObj;
-         numberExpr = new PelvetroExpression(MathCommon.NewText("1"));
+         numberExpr = new SymExpression(MathCommon.NewText("1"));
       }
 
       public void CalculateSize()
@@ -36,9 +34,9 @@ namespace Pelvetro.VisualDisplay
          numberExpr.LocateAt(x, y, corner);
       }
 
-      public PelvetroMargin GetPadding()
+      public SymMargin GetPadding()
       {
-         PelvetroMargin margin = new () { Left = numberExpr.XSize + 6 };
+         SymMargin margin = new () { Left = numberExpr.XSize + 6 };
          return margin;
       }
 
@@ -92,11 +90,11 @@ namespace Pelvetro.VisualDisplay
          XElement formatExprXML = XMLHelper.GetElement("MathOnlyObj", xml);
          formattingExpr = XMLHelper.BuildObject<MathOnlyObj>(formatExprXML);
 
-         XElement numericValueXML = XMLHelper.GetElement("PelvetroExpression", xml);
+         XElement numericValueXML = XMLHelper.GetElement("SymExpression", xml);
          if (numericValueXML is not null)
-            numberExpr = XMLHelper.BuildObject<PelvetroExpression>(numericValueXML);
+            numberExpr = XMLHelper.BuildObject<SymExpression>(numericValueXML);
          else
-            numberExpr = new PelvetroExpression(MathCommon.NewText("1"));
+            numberExpr = new SymExpression(MathCommon.NewText("1"));
       }
 
       public override XElement ToXml()

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Linq;
-using PelvetroShared;
 using Pelvetro.Engine;
-using Pelvetro.Core.Interfaces;
 
 namespace Pelvetro.VisualDisplay
 {
@@ -13,7 +11,7 @@ namespace Pelvetro.VisualDisplay
       readonly List<IContainerFormat> containerFormats = new List<IContainerFormat>();
       readonly PaintObj parentObj = null;
 
-      public IEnumerable<PelvetroExpression> DisplayExpressions
+      public IEnumerable<SymExpression> DisplayExpressions
       {
          get
          {
@@ -109,9 +107,9 @@ namespace Pelvetro.VisualDisplay
          sizeChanged = false;
       }
 
-      internal PelvetroMargin GetPadding()
+      internal SymMargin GetPadding()
       {
-         PelvetroMargin padding = new PelvetroMargin();
+         SymMargin padding = new SymMargin();
          foreach (IContainerFormat containerFormat in containerFormats)
             padding.Combine(containerFormat.GetPadding());
          return padding;

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using System.Xml.Linq;
 
-using Pelvetro.Core;
 using System.Globalization;
 
 namespace Pelvetro.VisualDisplay

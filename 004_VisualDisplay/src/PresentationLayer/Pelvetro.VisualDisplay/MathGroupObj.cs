@@ -34,13 +34,13 @@ namespace Pelvetro.VisualDisplay
                 {
                     childList[childIndex].OffsetObj = offsetList.Lookup(childObj.OffsetObj);
                 }
-                if (childObj is PelvetroStrObj || childObj is PelvetroLineObj)
+                if (childObj is SymStrObj || childObj is PelvetroLineObj)
                 {
-                    PelvetroObj? oldChildObj = childObj as PelvetroObj;
-                    PelvetroObj newChildObj = (PelvetroObj)childList[childIndex];
-                    foreach (PelvetroScaleObj oldScale in oldChildObj.ScalesTo)
+                    SymObj? oldChildObj = childObj as SymObj;
+                    SymObj newChildObj = (SymObj)childList[childIndex];
+                    foreach (SymScaleObj oldScale in oldChildObj.ScalesTo)
                     {
-                        var scaleObj = new PelvetroScaleObj(offsetList.Lookup(oldScale.ScaleObj), oldScale.Dir);
+                        var scaleObj = new SymScaleObj(offsetList.Lookup(oldScale.ScaleObj), oldScale.Dir);
                         newChildObj.ScalesTo.Add(scaleObj);
                     }
                 }
@@ -191,8 +191,8 @@ namespace Pelvetro.VisualDisplay
                 if (childObj.OffsetObj == null && listObj != null && childObj.TestConnect(listObj))
                 {
                     childObj.OffsetObj = listObj;
-                    childObj.RefOffsetCorner = listObj is PelvetroObj ? DispBoxCorner.TextRight : DispBoxCorner.BotRight;
-                    childObj.MyOffsetCorner = childObj is PelvetroObj ? DispBoxCorner.TextTopLeft : DispBoxCorner.BotTopLeft;
+                    childObj.RefOffsetCorner = listObj is SymObj ? DispBoxCorner.CR : DispBoxCorner.BR;
+                    childObj.MyOffsetCorner = childObj is SymObj ? DispBoxCorner.CL : DispBoxCorner.BL;
                     childObj.XOffset = 2;
                     childObj.YOffset = 0;
                 }
@@ -228,9 +228,9 @@ namespace Pelvetro.VisualDisplay
                     childObj.XOffset = 0;
                     childObj.YOffset = 0;
                 }
-                if (childObj is PelvetroObj)
+                if (childObj is SymObj)
                 {
-                    (childObj as PelvetroObj)!.ScalesTo.Remove(deletedChild);
+                    (childObj as SymObj)!.ScalesTo.Remove(deletedChild);
                 }
             }
             if (childList.Count == 0)
@@ -547,9 +547,9 @@ namespace Pelvetro.VisualDisplay
         {
             foreach (var childObj in childList)
             {
-                if (childObj is PelvetroObj)
+                if (childObj is SymObj)
                 {
-                    var pelvetroObj = childObj as PelvetroObj;
+                    var pelvetroObj = childObj as SymObj;
                     if (pelvetroObj!.ScalesTo.Count > 0)
                     {
                         foreach (var item in pelvetroObj.ScalesTo)
@@ -566,7 +566,7 @@ namespace Pelvetro.VisualDisplay
         {
             foreach (MathDispObj child in childList)
             {
-                if (child is PelvetroObj pelvetroObj)
+                if (child is SymObj pelvetroObj)
                 {
                     foreach (var scaleObj in pelvetroObj.ScalesTo)
                     {

@@ -705,7 +705,7 @@ public abstract class PositionedPaintObj : VisualPaintObj {
         SetPositionChanged(false);
     }
 
-    public virtual PelvetroExpression GetHyperlink(Point scrolledPosition) {
+    public virtual SymExpression GetHyperlink(Point scrolledPosition) {
         return null;
     }
 

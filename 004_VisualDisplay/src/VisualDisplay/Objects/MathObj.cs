@@ -81,7 +81,7 @@ namespace Pelvetro.VisualDisplay
         }
 
         public IHighlightTextSource TextSource => Group.GetChildren<IHighlightTextSource>().FirstOrDefault();
-        public PelvetroMargin Margin { get; private set; } = new()
+        public SymMargin Margin { get; private set; } = new()
         {
             Left = 0,
             Top = 0
@@ -107,7 +107,7 @@ namespace Pelvetro.VisualDisplay
         public override void Clear()
         {
             RenderTransparentBackground = false;
-            Margin = new PelvetroMargin
+            Margin = new SymMargin
             {
                 Left = 0,
                 Top = 0
@@ -157,14 +157,14 @@ namespace Pelvetro.VisualDisplay
             NameID = expr.NameID;
             if (expr.ParameterCount > 0)
             {
-                Group.AddChild(new PelvetroStrObj(NameList.GetName(expr.NameID)));
-                Group.AddChild(new PelvetroStrObj("("));
+                Group.AddChild(new SymStrObj(NameList.GetName(expr.NameID)));
+                Group.AddChild(new SymStrObj("("));
                 BuildParameters(expr, ",");
-                Group.AddChild(new PelvetroStrObj(")"));
+                Group.AddChild(new SymStrObj(")"));
             }
             else
             {
-                Group.AddChild(new PelvetroStrObj(NameList.GetName(expr.NameID)));
+                Group.AddChild(new SymStrObj(NameList.GetName(expr.NameID)));
             }
             Group.InitConnects();
         }
@@ -178,7 +178,7 @@ namespace Pelvetro.VisualDisplay
                 Group.AddChild(new ParamDispObj(new MathOnlyObj(param), i));
                 if (i < parameterCount)
                 {
-                    Group.AddChild(new PelvetroStrObj(pelvetroChar));
+                    Group.AddChild(new SymStrObj(pelvetroChar));
                 }
             }
         }
@@ -392,7 +392,7 @@ namespace Pelvetro.VisualDisplay
             }
         }
 
-        public PelvetroExpression GetParameterAt(Point startPos, Point endPos)
+        public SymExpression GetParameterAt(Point startPos, Point endPos)
         {
             if (InBox(startPos) && InBox(endPos))
             {

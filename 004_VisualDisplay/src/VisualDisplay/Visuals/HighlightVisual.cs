@@ -31,7 +31,7 @@ namespace Pelvetro.VisualDisplay
           foreach (HighlightRect highlight in BuildHighlightList(expr))
             RenderHighlightRect(dc, highlight);
 
-          if (expr.ParentObj is PelvetroExpression { PositionAdorners: true })
+          if (expr.ParentObj is SymExpression { PositionAdorners: true })
             RenderPositionAdorners(dc);
           RenderAdorners(dc, expr);
         }

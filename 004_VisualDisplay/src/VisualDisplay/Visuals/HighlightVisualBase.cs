@@ -9,7 +9,7 @@ namespace Pelvetro.VisualDisplay
     private static readonly Brush  marginFillBrush;
     private static readonly Pen    marginOutlinePen;
     private const           double marginAdornerWidth = 6;
-    private                 PelvetroExpression marginExpr;
+    private                 SymExpression marginExpr;
 
     static HighlightVisualBase()
     {
@@ -88,7 +88,7 @@ namespace Pelvetro.VisualDisplay
         UpdateMarginExprAlignment(container);
       if (displayObject is MathObj)
       {
-        if (displayObject.ParentObj is PelvetroExpression expr)
+        if (displayObject.ParentObj is SymExpression expr)
           UpdateMarginExprAlignment(expr);
       }
     }

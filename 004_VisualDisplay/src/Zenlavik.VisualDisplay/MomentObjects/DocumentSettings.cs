@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using Zenlavik.Engine;
-using Zenlavik.Engine.Moments;
 using System.Xml.Linq;
 
 #endregion Using Directives

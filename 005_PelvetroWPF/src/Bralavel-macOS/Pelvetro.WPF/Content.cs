@@ -8,7 +8,6 @@ using Pelvetro.VisualDisplay;
 using Pelvetro.Engine;
 using System.Collections.Generic;
 using Pelvetro.DataController;
-using Sym.Core;
 using System.Linq;
 
 namespace Pelvetro.WPF 
@@ -304,7 +303,7 @@ namespace Pelvetro.WPF
 
         protected MathOnlyObj ValidateExpression(MathOnlyObj expr)
         {
-            SymCommand validate = DataProvider.GetCommand(NamesCommands.Validate);
+            PelvetroCommand validate = DataProvider.GetCommand(NamesCommands.Validate);
             if (validate != null)
             {
                 MathOnlyObj settings = BuildModuleSettings();
@@ -566,12 +565,12 @@ namespace Pelvetro.WPF
 
         #region Clipboard
 
-        internal virtual IEnumerable<SymClipboardFormat> SupportedClipboardFormats()
+        internal virtual IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
         {
             if (GetExpressionList().Count(nxt => nxt.HasHighlight()) > 0)
             {
-                yield return SymClipboardFormat.SymText;
-                yield return SymClipboardFormat.SymData;
+                yield return PelvetroClipboardFormat.SymText;
+                yield return PelvetroClipboardFormat.SymData;
             }
         }
 
@@ -584,7 +583,7 @@ namespace Pelvetro.WPF
         {
         }
 
-        internal virtual string ClipboardData(SymClipboardFormat format)
+        internal virtual string ClipboardData(PelvetroClipboardFormat format)
         {
             return null;
         }
@@ -694,7 +693,7 @@ namespace Pelvetro.WPF
         {
             bool hasData = false;
             DataObject dataObject = new DataObject();
-            foreach (SymClipboardFormat nxt in SupportedClipboardFormats())
+            foreach (PelvetroClipboardFormat nxt in SupportedClipboardFormats())
             {
                 if (AddCopyData(dataObject, nxt))
                     hasData = true;
@@ -702,12 +701,12 @@ namespace Pelvetro.WPF
             return hasData ? dataObject : null;
         }
 
-        private bool AddCopyData(DataObject dataObject, SymClipboardFormat format)
+        private bool AddCopyData(DataObject dataObject, PelvetroClipboardFormat format)
         {
             string data = ClipboardData(format);
             if (data != null)
             {
-                dataObject.SetData(SymClipboard.FormatName(format), data);
+                dataObject.SetData(PelvetroClipboard.FormatName(format), data);
                 return true;
             }
             return false;

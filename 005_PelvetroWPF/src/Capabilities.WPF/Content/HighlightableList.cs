@@ -46,7 +46,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        public string ClipboardData(SymClipboardFormat format)
+        public string ClipboardData(PelvetroClipboardFormat format)
         {
             foreach (var item in this)
             {

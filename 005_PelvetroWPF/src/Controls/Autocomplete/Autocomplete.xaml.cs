@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using Pelvetro.Controller;
-using Pelvetro.Core.Enums;
 
 namespace Pelvetro.WPF
 {

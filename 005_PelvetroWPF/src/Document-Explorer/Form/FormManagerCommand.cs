@@ -1,6 +1,5 @@
 using Zenlavik.Engine;
 using Zenlavik.DataController;
-using Zenlavik.WPF.Properties;
 
 namespace Zenlavik.WPF
 {

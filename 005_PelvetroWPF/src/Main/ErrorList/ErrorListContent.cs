@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Pelvetro.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 

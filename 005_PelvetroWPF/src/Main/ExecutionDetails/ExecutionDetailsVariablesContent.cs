@@ -52,7 +52,7 @@ namespace Pelvetro.WPF
         protected MathExpressionContent BuildExpression(MathOnlyObj exprOnly)
         {
             exprOnly.ClearHighlight();
-            var pelvetroExpr = new PelvetroExpression(exprOnly);
+            var pelvetroExpr = new SymExpression(exprOnly);
             var expr = new MathExpressionContent(pelvetroExpr, this);
             expr.GenerateDisplay(true);
             expr.RenderVisuals(RenderType.Normal);

@@ -6,7 +6,7 @@ namespace Zenlavik.WPF
 {
     public class RecentFile : XMLRegistered
     {
-        public PelvetroFileInfo FileInfo { get; private set; }
+        public SymFileInfo FileInfo { get; private set; }
 
         public string FileName
         {
@@ -66,14 +66,14 @@ namespace Zenlavik.WPF
         {
         }
 
-        public RecentFile(PelvetroFileInfo fileInfo)
+        public RecentFile(SymFileInfo fileInfo)
         {
             FileInfo = fileInfo;
         }
 
         public RecentFile(string fileName)
         {
-            FileInfo = new PelvetroFileInfo(fileName, false, String.Empty, "");
+            FileInfo = new SymFileInfo(fileName, false, String.Empty, "");
         }
 
         public override XElement ToXml()
@@ -117,7 +117,7 @@ namespace Zenlavik.WPF
             {
                 version = versionAttr.Value;
             }
-            FileInfo = new PelvetroFileInfo(fileName, onlineDoc, url, version);
+            FileInfo = new SymFileInfo(fileName, onlineDoc, url, version);
         }
 
         public override string ToString()

@@ -92,7 +92,7 @@ namespace Zenlavik.WPF
                 {
                     return "Symbol";
                 }
-                else if (displayObject is SymLineObj)
+                else if (displayObject is PelvetroLineObj)
                 {
                     return "Line";
                 }
@@ -580,7 +580,7 @@ namespace Zenlavik.WPF
 
     public class PropertiesLineBase : PropertiesSymbol
     {
-        private SymLineObj Line => displayObject as SymLineObj;
+        private PelvetroLineObj Line => displayObject as PelvetroLineObj;
         public PropertiesLineBase(RenderingEditorContent content) : base(content)
         {
         }

@@ -5,7 +5,7 @@ namespace Pelvetro.WPF;
 
 public static class UITestingBuiltInFunctions
 {
-    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    public static IEnumerable<IInternalFunction> GetFunctions()
     {
         yield return new UITestFunction();
     }

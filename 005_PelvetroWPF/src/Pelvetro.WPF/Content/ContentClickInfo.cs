@@ -1,4 +1,3 @@
-using Sym.Core;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
 using System;

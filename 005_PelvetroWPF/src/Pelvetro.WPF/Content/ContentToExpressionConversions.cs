@@ -1,7 +1,6 @@
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
-using Sym.Core;
 
 namespace Pelvetro.WPF
 {

@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     public class PelvetroClipboardViewModel : ModuleViewModelBase
     {
         private readonly PelvetroClipboardContent docContent;
-        private PelvetroClipboardView clipboardDoc;
+        private SymClipboardView clipboardDoc;
 
         public ObservableCollection<PelvetroClipboardItemViewModel> Items
         {
@@ -40,7 +40,7 @@ namespace Pelvetro.WPF
             if (frameworkElement.Name == "pelvetroClipboardUserControl")
             {
                 base.Connect(frameworkElement);
-                clipboardDoc = frameworkElement as PelvetroClipboardView;
+                clipboardDoc = frameworkElement as SymClipboardView;
 
                 frameworkElement.TextInput += TextInput;
                 frameworkElement.PreviewKeyDown += PreviewKeyDown;

@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
             itemList = new ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent>();
 
             ViewModel = new PelvetroClipboardViewModel(this);
-            container = new MemberContainer(new PelvetroClipboardMember());
+            container = new MemberContainer(new SymClipboardMember());
             IsFocusable = false;
         }
 
@@ -45,7 +45,7 @@ namespace Pelvetro.WPF
 
         protected override void SetupHighlight()
         {
-            highlight = new PelvetroHighlightClipboard(this);
+            highlight = new SymHighlightClipboard(this);
         }
 
         public override void ExternalCommandComplete(IActionCommand command)
@@ -78,7 +78,7 @@ namespace Pelvetro.WPF
         private void UpdateClipboard()
         {
             itemList.Clear();
-            foreach (var item in PelvetroExpressionClipboard.Items)
+            foreach (var item in SymExpressionClipboard.Items)
             {
                 if (item.Content == null)
                     item.Content = new PelvetroClipboardItemContent(item, this);
@@ -116,25 +116,25 @@ namespace Pelvetro.WPF
         }
 
         // Called from the ContentClickInfo when you select an item.
-        internal void Select(PelvetroExpressionClipboardItem item)
+        internal void Select(SymExpressionClipboardItem item)
         {
-            PelvetroExpressionClipboard.Select(item);
+            SymExpressionClipboard.Select(item);
             UpdateClipboard();
         }
 
         // Called from the ContentClickInfo when you control-select an item.
-        internal void SelectControl(PelvetroExpressionClipboardItem item)
+        internal void SelectControl(SymExpressionClipboardItem item)
         {
-            PelvetroExpressionClipboard.SelectAdd(new List<PelvetroExpressionClipboardItem> { item });
+            SymExpressionClipboard.SelectAdd(new List<SymExpressionClipboardItem> { item });
             UpdateClipboard();
         }
 
         // Called from the ContentClickInfo when you shift-select an item.
-        internal void SelectShift(PelvetroExpressionClipboardItem item)
+        internal void SelectShift(SymExpressionClipboardItem item)
         {
             int startIndex = -1;
 
-            PelvetroExpressionClipboardItem lastSelected = PelvetroExpressionClipboard.LastSelected();
+            SymExpressionClipboardItem lastSelected = SymExpressionClipboard.LastSelected();
             if (lastSelected != null)
             {
                 var startItem = itemList.Single(nxt => nxt.Item == lastSelected);
@@ -151,13 +151,13 @@ namespace Pelvetro.WPF
                 startIndex = t - 1;
             }
 
-            var list = new List<PelvetroExpressionClipboardItem>();
+            var list = new List<SymExpressionClipboardItem>();
             for (int i = startIndex + 1; i <= endIndex; i++)
             {
                 list.Add(itemList[i].Item);
             }
 
-            PelvetroExpressionClipboard.SelectAdd(list);
+            SymExpressionClipboard.SelectAdd(list);
             UpdateClipboard();
         }
 

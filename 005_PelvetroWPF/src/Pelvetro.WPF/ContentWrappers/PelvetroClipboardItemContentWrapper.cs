@@ -13,7 +13,7 @@ namespace Pelvetro.WPF
         /// <summary>
         /// The clipboard item shown by this content.
         /// </summary>
-        public PelvetroExpressionClipboardItem Item;
+        public SymExpressionClipboardItem Item;
 
         /// <summary> 
         /// The ImageSource for the copy button (UI Element).
@@ -38,7 +38,7 @@ namespace Pelvetro.WPF
         /// </summary>
         /// <param name="item">The mathematic expression stored in the clipboard.</param> 
         /// <param name="parentContent">The content which contains the Math Clipboard Item Content.</param> 
-        public PelvetroClipboardItemContent(PelvetroExpressionClipboardItem item, ContentBase parentContent) : base(parentContent)
+        public PelvetroClipboardItemContent(SymExpressionClipboardItem item, ContentBase parentContent) : base(parentContent)
         {
             Item = item;
 

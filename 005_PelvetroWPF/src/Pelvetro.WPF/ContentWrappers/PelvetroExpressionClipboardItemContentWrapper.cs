@@ -26,7 +26,7 @@ namespace Pelvetro.WPF
             MathOnlyObj clone = new MathOnlyObj(expr) ;
             clone.ClearHighlight();
 
-            HighlightExpression = new PelvetroExpression(clone);
+            HighlightExpression = new SymExpression(clone);
 
             ViewModel = new PelvetroClipboardExpressionViewModel(this);
             SubExpr = HighlightExpression;

@@ -5,7 +5,7 @@ namespace Pelvetro.WPF;
 
 public static class WPFBuiltInFunctions
 {
-    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    public static IEnumerable<IInternalFunction> GetFunctions()
     {
         yield return new BuildTextFunction();
         yield return new GetTypeDefinitionFunction();

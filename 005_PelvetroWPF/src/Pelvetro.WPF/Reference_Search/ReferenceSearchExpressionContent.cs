@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Sym.Core;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
 

@@ -70,7 +70,7 @@ namespace Pelvetro.WPF
 
         internal void RenderGroupList(Dictionary<AutocompleteItemKey, AutocompleteItemContent> itemDict, Canceler cancel)
         {
-            var timer = PelvetroTimer.Start("RenderGroupList");
+            var timer = SymTimer.Start("RenderGroupList");
 
             if (Status == AutocompleteStatus.Building) {
                 Status = AutocompleteStatus.Rendering;
@@ -88,7 +88,7 @@ namespace Pelvetro.WPF
                                 break;
                             }
                             if (IsEntryIncluded(nxtEntry) && nxtEntry.BuiltExpression != null) {
-                                var builtExpression = new PelvetroExpression(nxtEntry.BuiltExpression);
+                                var builtExpression = new SymExpression(nxtEntry.BuiltExpression);
                                 var itemKey = new AutocompleteItemKey(nxtGroup.Name, nxtEntry.BuiltExpression);
                                 AutocompleteItemContent childContent;
                                 if (itemDict.ContainsKey(itemKey)) {
@@ -244,7 +244,7 @@ namespace Pelvetro.WPF
         {
             var validCount = 0;
 
-            var timer = PelvetroTimer.Start("BuildResultList1");
+            var timer = SymTimer.Start("BuildResultList1");
             config = new TypeInferenceConfig();
             var rootInfo = TypeInferencer.Inference(expr, typeComparer, config);
             var exprMathInfo = MathLocation.Create(expr, subExpr).Get(rootInfo);
@@ -255,7 +255,7 @@ namespace Pelvetro.WPF
             var objList = exprContent.DataProvider.GetAutocompleteList(subExpr.Name).ToList();
             timer.Stop();
 
-            timer = PelvetroTimer.Start("BuildResultList2");
+            timer = SymTimer.Start("BuildResultList2");
             foreach (var nxtObj in objList)
             {
                 foreach (var nxtGroup in nxtObj.Item.Items)

@@ -1,6 +1,4 @@
-using Zenlavik.Core;
 using Zenlavik.Engine;
-using Zenlavik.WPF.Virtual;
 using System;
 using System.Collections.Generic;
 using System.IO;

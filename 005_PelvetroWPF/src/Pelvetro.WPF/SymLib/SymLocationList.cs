@@ -1,5 +1,4 @@
 using Zenlavik.Engine;
-using Zenlavik.WPF.Virtual;
 using System.Collections.Generic;
 using System.Xml.Linq;
 

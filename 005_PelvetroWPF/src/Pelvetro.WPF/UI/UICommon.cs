@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
 	using System.Windows.Threading;
 	using Zenlavik.DataController;
 	using Zenlavik.Engine;
-	using Zenlavik.Engine.MathCommon;
+	using static Pelvetro.Engine.MathCommon;
 	using Zenlavik.VisualDisplay;
 	using Microsoft.WindowsAPICodePack.Dialogs;
 

@@ -12,7 +12,7 @@ namespace Pelvetro.WPF
 
         protected override MathInfo ExecuteValid(IDataProvider dataProvider, SynchronizationContext uiContext)
         {
-            PelvetroTimer.ClearAll();
+            SymTimer.ClearAll();
             return expr; // return the expression so Pelvetro considers the UITest correct
         }
 

@@ -30,7 +30,7 @@ namespace Pelvetro.WPF
         {
             var exprToCopy = state as MathInfo;
             if (exprToCopy != null)
-                PelvetroExpressionClipboard.SetDataObject(BuildDataObject(exprToCopy));
+                SymExpressionClipboard.SetDataObject(BuildDataObject(exprToCopy));
         }
 
         private DataObject BuildDataObject(MathInfo exprInfo)

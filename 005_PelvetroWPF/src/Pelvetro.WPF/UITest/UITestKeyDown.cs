@@ -46,7 +46,7 @@ namespace Pelvetro.WPF
 
         protected void ExecuteKeyDown(object state)
         {
-            var uiTimer = PelvetroTimer.Start(TimerName);
+            var uiTimer = SymTimer.Start(TimerName);
             try
             {
                 var gesture = state as ProcessKeyGesture;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using Pelvetro.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -64,7 +63,7 @@ namespace Pelvetro.WPF
 
         protected virtual void ExecuteMouseClick(object state)
         {
-            var uiTimer = PelvetroTimer.Start(TimerName);
+            var uiTimer = SymTimer.Start(TimerName);
             try
             {
                 var content = state as ContentBase;

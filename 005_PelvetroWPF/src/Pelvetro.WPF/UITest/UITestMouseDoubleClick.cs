@@ -1,5 +1,4 @@
 using System;
-using Pelvetro.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -15,7 +14,7 @@ namespace Pelvetro.WPF
 
         protected override void ExecuteMouseClick(object state)
         {
-            var uiTimer = PelvetroTimer.Start(TimerName);
+            var uiTimer = SymTimer.Start(TimerName);
             try
             {
                 var content = state as ContentBase;

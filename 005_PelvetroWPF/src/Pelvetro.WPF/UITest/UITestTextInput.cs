@@ -53,7 +53,7 @@ namespace Pelvetro.WPF
 
         private void ExecuteTextInput(object state)
         {
-            var uiTimer = PelvetroTimer.Start(TimerName);
+            var uiTimer = SymTimer.Start(TimerName);
             try
             {
                 var gesture = state as ProcessCharGesture;
@@ -62,7 +62,7 @@ namespace Pelvetro.WPF
                     var activeContent = UICommon.FocusedContent as EditableContentBase;
                     if (activeContent != null)
                     {
-                        var contentTimer = PelvetroTimer.Start("editableContent - TextInput");
+                        var contentTimer = SymTimer.Start("editableContent - TextInput");
                         activeContent.TextInput(gesture);
                         contentTimer.Stop();
 

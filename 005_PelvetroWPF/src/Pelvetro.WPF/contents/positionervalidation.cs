@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
             var validationMessages = new List<ErrorMessage>();
 
             var containers = new List<ExpressionContainer>();
-            var allExpressions = new List<PelvetroExpression>();
+            var allExpressions = new List<SymExpression>();
 
             foreach (var content in contentList)
             {
@@ -104,7 +104,7 @@ namespace Zenlavik.WPF
                 foreach (var po in container)
                 {
                     hashDuplicates.Add(po);
-                    if (po is PelvetroExpression e)
+                    if (po is SymExpression e)
                     {
                         if (!allExpressions.Contains(e))
                         {

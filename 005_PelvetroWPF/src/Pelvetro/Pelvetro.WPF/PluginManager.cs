@@ -1,14 +1,11 @@
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
-using SymShared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using UICommon.Configuration;
 
 namespace Pelvetro.WPF
 {

@@ -67,7 +67,7 @@ namespace Pelvetro.WPF
 
     protected void KeyDown(object sender, KeyEventArgs e)
     {
-      NamedTimer t = PelvetroTimer.Start("KeyDown");
+      NamedTimer t = SymTimer.Start("KeyDown");
       var gesture = new ProcessKeyGesture(e);
       editableContent.KeyDown(gesture);
       e.Handled = gesture.Handled || IsHandled(gesture.Gesture);

@@ -13,7 +13,7 @@ namespace Pelvetro.WPF
   {
     public ExpressionContainer ExprContainer { get; private set; }
     public ContextMenu CurrentMenu { get { return menu; } }
-    protected new PelvetroContextMenu menu;
+    protected new SymContextMenu menu;
     public string ToolTip { get; set; }
     public override PositionedPaintObj PositionedObject { get { return ExprContainer; } }
     public override bool PositionChanged { get { return ExprContainer.PositionChanged; } }
@@ -86,7 +86,7 @@ namespace Pelvetro.WPF
     internal override void GenerateDisplay(bool normalPriority = true)
     {
       DocumentSettingInfo settingInfo = new DocumentSettingInfo(BuildModuleSettings(), null);
-      foreach (PelvetroExpression displayExpr in ExprContainer.Formatting.DisplayExpressions)
+      foreach (SymExpression displayExpr in ExprContainer.Formatting.DisplayExpressions)
       {
         Generator.Update(displayExpr, settingInfo, TypeComparer);
         displayExpr.BuildVisuals();
@@ -102,7 +102,7 @@ namespace Pelvetro.WPF
       if (DataProvider != null)
       {
         DocumentSettingInfo settingInfo = new DocumentSettingInfo(BuildModuleSettings(), null);
-        foreach (PelvetroExpression displayExpr in ExprContainer.Formatting.DisplayExpressions)
+        foreach (SymExpression displayExpr in ExprContainer.Formatting.DisplayExpressions)
           Generator.Update(displayExpr, settingInfo, TypeComparer);
         SetRenderingChanged(false);
       }

@@ -122,7 +122,7 @@ namespace Zenlavik.WPF
             bool? result = dialog.ShowDialog();
             if (result != null && result.Value == true)
             {
-                PelvetroLocationList list = UICommon.Configuration.PelvetroLocations;
+                SymLocationList list = UICommon.Configuration.PelvetroLocations;
                 XDocument xml = new XDocument();
                 xml.Add(list.ToXml());
                 xml.Save(dialog.FileName);
@@ -140,7 +140,7 @@ namespace Zenlavik.WPF
             if (result != null && result.Value == true)
             {
                 List<string> errors = new List<string>();
-                PelvetroLocationList list = XMLHelper.LoadFile<PelvetroLocationList>(dialog.FileName, errors);
+                SymLocationList list = XMLHelper.LoadFile<SymLocationList>(dialog.FileName, errors);
                 if (errors.Count == 0)
                 {
                     UICommon.Configuration.PelvetroLocations = list;

@@ -188,8 +188,8 @@ namespace Pelvetro.WPF
             // ProcessCopyItems expects this built content to be in an item list
             //
 
-            SymCommand cmd = this.DataProvider.GetCommand(NamesCommands.Copy);
-            if (cmd is SymCommandFunction cmdFuncInfo)
+            PelvetroCommand cmd = this.DataProvider.GetCommand(NamesCommands.Copy);
+            if (cmd is PelvetroCommandFunction cmdFuncInfo)
                 {
                 var cmdInfo = new CommandFunctionInfo(cmdFuncInfo, this.DataProvider, this.TypeComparer);
                 cmdInfo.CalculationDetailsStatus = ExecDetailStatus.On;

@@ -51,7 +51,7 @@ namespace Pelvetro.WPF
 
         private void ProcessCopyCommand(MathOnlyObj expr)
         {
-            if (DataProvider.GetCommand(NamesCommands.Copy) is SymCommandFunction command)
+            if (DataProvider.GetCommand(NamesCommands.Copy) is PelvetroCommandFunction command)
             {
                 // Indicate copy command is expressionless.
                 CommandFunctionInfo info = new CommandFunctionInfo(command, DataProvider, TypeComparer)

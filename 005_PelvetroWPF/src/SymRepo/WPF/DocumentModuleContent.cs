@@ -1,5 +1,4 @@
 using Exceptionless;
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -317,38 +316,38 @@ namespace Pelvetro.WPF
                 content.BringIntoView();
             }
         }
-        internal override IEnumerable<SymClipboardFormat> SupportedClipboardFormats()
+        internal override IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
         {
             if (GetHighlightedItems().Count(nxt => nxt is MathExpressionContent) > 0)
             {
-                yield return SymClipboardFormat.Expression;
-                yield return SymClipboardFormat.ExpressionList;
+                yield return PelvetroClipboardFormat.Expression;
+                yield return PelvetroClipboardFormat.ExpressionList;
             }
         }
         internal DataObject BuildDragDataObject()
         {
             var anyFormats = false;
             var output = new DataObject();
-            if (AddDragData(output, SymClipboardFormat.DraggedExpressionList))
+            if (AddDragData(output, PelvetroClipboardFormat.DraggedExpressionList))
             {
                 anyFormats = true;
             }
             if (!anyFormats) return null;
             return output;
         }
-        private bool AddDragData(DataObject dataObject, SymClipboardFormat format)
+        private bool AddDragData(DataObject dataObject, PelvetroClipboardFormat format)
         {
             var data = GetDragData(format);
             if (data != null)
             {
-                dataObject.SetData(SymClipboard.FormatName(format), data);
+                dataObject.SetData(PelvetroClipboard.FormatName(format), data);
                 return true;
             }
             return false;
         }
-        private string GetDragData(SymClipboardFormat format)
+        private string GetDragData(PelvetroClipboardFormat format)
         {
-            if (format == SymClipboardFormat.DraggedExpressionList)
+            if (format == PelvetroClipboardFormat.DraggedExpressionList)
             {
                 var content = new DraggedExpressionListClipboardData(this);
                 if (content.ExprList.Count > 0) return content.ToXml().ToString();
@@ -775,7 +774,7 @@ namespace Pelvetro.WPF
             SetMargin(NamesHidden.RightMargin);
             toolbarContent.ClosePopups();
         }
-        private static Pelvetro.Engine.AlignmentType LookupAlignment(SymExpression marginExpr)
+        private static AlignmentType LookupAlignment(SymExpression marginExpr)
         {
             if (marginExpr.MathExpr.NameID == NamesHidden.LeftMargin) return AlignmentType.Left;
             if (marginExpr.MathExpr.NameID == NamesHidden.CenterMargin) return AlignmentType.Center;

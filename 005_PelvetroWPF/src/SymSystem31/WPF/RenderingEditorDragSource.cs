@@ -1,5 +1,4 @@
 using Pelvetro;
-using Sym.Core;
 using System;
 using Pelvetro.DataController;
 using Pelvetro.VisualDisplay;
@@ -143,21 +142,21 @@ namespace Pelvetro.WPF
 
             MathDispObj sel = docData.SelectedChild(position);
             if (sel != null && docData.HighlightChild == sel)
-                retval = new System.Windows.DataObject(SymClipboard.FormatName(SymClipboardFormat.symClipboardChildFormat), docData.HighlightChild);
+                retval = new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardChildFormat), docData.HighlightChild);
             return retval;
         }
         private System.Windows.IDataObject GetDataConnectMode(Point position)
         {
             if (docData.InConnectBox(position, out var connectType))
-                if (connectType == ConnectType.ctMy)
-                    return new System.Windows.DataObject(SymClipboard.FormatName(SymClipboardFormat.symMyConnectFormat), docData.HighlightChild);
+                if (connectType == ConnectType.MyConnect)
+                    return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symMyConnectFormat), docData.HighlightChild);
                 else
-                    return new System.Windows.DataObject(SymClipboard.FormatName(SymClipboardFormat.symRefConnectFormat), docData.HighlightChild);
+                    return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symRefConnectFormat), docData.HighlightChild);
             return GetDataNormalMode(position);
         }
         private System.Windows.IDataObject GetDataLine(Point position)
         {
-            return new System.Windows.DataObject(SymClipboard.FormatName(SymClipboardFormat.symClipboardLinePointFormat), position);
+            return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardLinePointFormat), position);
         }
     }
 }

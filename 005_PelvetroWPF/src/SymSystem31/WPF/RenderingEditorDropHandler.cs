@@ -1,7 +1,6 @@
 using Pelvetro.DataController;
 using System;
 using System.Windows;
-using Sym.Core;
 using Pelvetro.VisualDisplay;
 
 namespace Pelvetro.WPF
@@ -30,7 +29,7 @@ namespace Pelvetro.WPF
 
             startPosition = e.GetPosition(this.element);
 
-            MathDispObj mathDisplay = e.Data.GetData(SymClipboard.FormatName(SymClipboardFormat.symClipboardChildFormat)) as MathDispObj;
+            MathDispObj mathDisplay = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardChildFormat)) as MathDispObj;
             Rect positionRect = mathDisplay.GetDispRect();
 
             isMoveable = !HasSingleDisconnectedElement(mathDisplay) || mathDisplay.OffsetObj != null;
@@ -100,7 +99,7 @@ namespace Pelvetro.WPF
             this.element = (element as FrameworkElement).FindName(RenderingEditorDragSource.RenderingCanvasName) as UIElement;
             this.data = data;
 
-            MathDispObj mathDisplayObj = e.Data.GetData(SymClipboard.FormatName(SymClipboardFormat.symMyConnectFormat)) as MathDispObj;
+            MathDispObj mathDisplayObj = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symMyConnectFormat)) as MathDispObj;
             Point groupOffset = data.GetGroupOffset();
             Point startPoint = new Point
             {
@@ -145,7 +144,7 @@ namespace Pelvetro.WPF
             this.element = (element as FrameworkElement).FindName(RenderingEditorDragSource.RenderingCanvasName) as UIElement;
             this.data = data;
 
-            MathDispObj mathDisplayObj = e.Data.GetData(SymClipboard.FormatName(SymClipboardFormat.symRefConnectFormat)) as MathDispObj;
+            MathDispObj mathDisplayObj = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symRefConnectFormat)) as MathDispObj;
             Point groupOffset = data.GetGroupOffset();
             Point startPoint = new Point
             {
@@ -203,7 +202,7 @@ namespace Pelvetro.WPF
         //------------------------------------------------------------------------
         public override void Drop(object sender, DragEventArgs e)
         {
-            Point start = (Point)e.Data.GetData(SymClipboard.FormatName(SymClipboardFormat.symClipboardLinePointFormat));
+            Point start = (Point)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardLinePointFormat));
             Point dropPosition = e.GetPosition(canvasElement);
             base.Drop(sender, e);
 
@@ -240,13 +239,13 @@ namespace Pelvetro.WPF
 
         protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.symClipboardChildFormat)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardChildFormat)))
                 return new MathDispObjDropProcessor((UIElement)sender, e, data);
-            else if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.symMyConnectFormat)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symMyConnectFormat)))
                 return new MyConnectDropProcessor((UIElement)sender, e, data);
-            else if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.symRefConnectFormat)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symRefConnectFormat)))
                 return new RefConnectDropProcessor((UIElement)sender, e, data);
-            else if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.symClipboardLinePointFormat)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardLinePointFormat)))
                 return new AddLineDropProcessor((UIElement)sender, e, data);
             else
                 return base.GenerateDropProcessor(sender, e);

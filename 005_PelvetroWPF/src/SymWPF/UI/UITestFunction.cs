@@ -1,10 +1,5 @@
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
-using Pelvetro.Engine.Output;
-using Sym.Linker;
-using Pelvetro.VisualDisplay.AdornedControl;
-using Pelvetro.WPF.AdornedControl;
 using System;
 using System.Collections.Generic;
 using System.Windows;

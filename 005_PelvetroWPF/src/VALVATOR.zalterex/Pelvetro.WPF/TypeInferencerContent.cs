@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using Pelvetro.Engine;
 using Pelvetro.DataController;
-using Sym.Core;
 using Exceptionless;
 
 namespace Pelvetro.WPF

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Sym.Core;
 using Pelvetro.Engine ;
 
 namespace Pelvetro.WPF

@@ -1,6 +1,5 @@
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
-using Pelvetro.VisualDisplay.WpfEditor;
 
 namespace Pelvetro.WPF
 {

@@ -1,5 +1,5 @@
 using Zenlavik.Engine;
-using static Zenlavik.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Zenlavik.WPF
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using Zenlavik.Engine;
 using Zenlavik.DataController;
 using System.Windows;
-using static Zenlavik.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Zenlavik.WPF
 {

@@ -1,7 +1,7 @@
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 using Zenlavik.DataController;
-using static Zenlavik.Engine.MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using System.Windows;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using System.Windows;
 
 namespace Zenlavik.WPF

@@ -1,4 +1,3 @@
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -248,7 +247,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        protected override bool CanProcessCommand(SymCommand command)
+        protected override bool CanProcessCommand(PelvetroCommand command)
         {
             return ActiveContent is MathExpressionContent || ActiveContent is ExpressionContainerContent;
         }

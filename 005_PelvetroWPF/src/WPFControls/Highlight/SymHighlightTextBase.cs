@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Sym.Core;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
 

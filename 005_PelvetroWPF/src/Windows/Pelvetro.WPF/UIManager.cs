@@ -12,7 +12,6 @@ using System.Xml.Linq;
 using Exceptionless;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
-using Pelvetro.Engine.Properties;
 using Xceed.Wpf.AvalonDock;
 using Xceed.Wpf.AvalonDock.Controls;
 using Xceed.Wpf.AvalonDock.Layout;
@@ -189,7 +188,7 @@ namespace Pelvetro.WPF
                     case ActionCommandType.UpdateGeneratedObjectModules:
                         var generatedCmd = (UpdateGeneratedObjectModules)command;
                         foreach (var module in generatedCmd.Modules)
-                            if (module.Status == SymObjectModuleStatus.Deleted)
+                            if (module.Status == PelvetroObjectModuleStatus.Deleted)
                             {
                                 var form = this.FindView(module.Link.Child);
                                 form?.Close();

@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using Pelvetro.Locations;
-using Zenlavik.WPF.Resources;
 
 namespace Zenlavik.WPF
 {
@@ -9,7 +7,7 @@ namespace Zenlavik.WPF
     {
         private readonly bool isOnline;
 
-        public PelvetroLocation Location { get; private set; }
+        public SymLocation Location { get; private set; }
 
         public string DisplayName => Location.LocationName;
 
@@ -17,7 +15,7 @@ namespace Zenlavik.WPF
 
         public int Index { get; private set; }
 
-        public StrtLocationItemContent(PelvetroLocation location, int index, bool isOnline, ContentBase parentContent)
+        public StrtLocationItemContent(SymLocation location, int index, bool isOnline, ContentBase parentContent)
             : base(parentContent)
         {
             this.Location = location;

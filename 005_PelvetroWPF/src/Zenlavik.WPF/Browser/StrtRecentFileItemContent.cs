@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using Pelvetro.Locations;
-using Zenlavik.WPF.Resources;
 
 namespace Zenlavik.WPF
 {

@@ -1,7 +1,5 @@
 using System.Windows;
 using Pelvetro.WPF;
-using Pelvetro.Locations;
-using Zenlavik.WPF.Resources;
 
 namespace Zenlavik.WPF
 {

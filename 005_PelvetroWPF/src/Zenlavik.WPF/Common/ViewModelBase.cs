@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 
@@ -143,7 +142,7 @@ namespace Zenlavik.WPF
 
         protected virtual void MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var namedTimer = PelvetroTimer.Start("MouseLeftButtonUp");
+            var namedTimer = SymTimer.Start("MouseLeftButtonUp");
             if (!e.Handled&& Content.DataProvider.Doc != null)
             {
                 var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Released);

@@ -44,7 +44,7 @@ namespace Zenlavik.WPF
             Menu.Items.Add(scalingDirItem);
         }
 
-        public static void Update(bool addRemove, VisualDisplay.HorVerType direction)
+        public static void Update(bool addRemove, HorVerType direction)
         {
             AddRemove = addRemove;
             addRemoveItem.Header = addRemove ? "Add to scaling" : "Remove from scaling";
@@ -97,7 +97,7 @@ namespace Zenlavik.WPF
             Menu.Items.Add(scalingDirItem);
         }
 
-        public static void Update(bool addRemove, VisualDisplay.HorVerType direction)
+        public static void Update(bool addRemove, HorVerType direction)
         {
             AddRemove = addRemove;
             addRemoveItem.Header = addRemove ? "Add to scaling" : "Remove from scaling";
@@ -145,7 +145,7 @@ namespace Zenlavik.WPF
             Menu.Items.Add(new MenuItem() { Command = CommandList.PasteCommand });
         }
 
-        internal static void Update(VisualDisplay.HorVerType direction)
+        internal static void Update(HorVerType direction)
         {
             switch (direction)
             {
@@ -180,7 +180,7 @@ namespace Zenlavik.WPF
             Menu.Items.Add(new MenuItem() { Command = CommandList.PasteCommand });
         }
 
-        internal static void Update(VisualDisplay.HorVerType direction)
+        internal static void Update(HorVerType direction)
         {
             switch (direction)
             {

@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using Zenlavik.DataController;
 
 namespace Zenlavik.WPF
@@ -14,7 +13,7 @@ namespace Zenlavik.WPF
         public override DragType CanDrag(ClickInfo info)
         {
             RETreeItemViewModel item = (RETreeItemViewModel)SourceItem;
-            return item != null && item.CanDrag(info.ScrolledPosition) ? DragType.Copy : DragType.DontDrag;
+            return item != null && item.CanDrag(info.ScrolledPosition) ? DragType.Copy : DragType.None;
         }
 
         public override System.Windows.IDataObject GetData(ClickInfo info)

@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +23,7 @@ namespace Zenlavik.WPF
 
         protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.RETreeItemContent)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent)))
             {
                 return new RenderingEditorDropProcessor((UIElement)sender, e, content);
             }
@@ -51,10 +50,10 @@ namespace Zenlavik.WPF
 
         public override void Drop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboardFormat.RETreeItemContent)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent)))
             {
                 RETreeItemViewModel targetItem = (RETreeItemViewModel)locator.DropTarget;
-                RETreeItemContent movedContent = (RETreeItemContent)e.Data.GetData(SymClipboard.FormatName(SymClipboardFormat.RETreeItemContent));
+                RETreeItemContent movedContent = (RETreeItemContent)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent));
                 RETreeItemContent targetContent = (RETreeItemContent)targetItem.Content;
                 RETreeItemContent movedParent = (RETreeItemContent)movedContent.ParentContent;
                 if (movedContent is REDisplayTextContent)
@@ -75,13 +74,13 @@ namespace Zenlavik.WPF
                     int insertIndex = locator.InsertIndex;
                     switch (locator.InsertPosition)
                     {
-                        case RelativeInsertPosition.After:
+                        case RelativeInsertPosition.AfterTargetItem:
                             targetContent = (RETreeItemContent)targetContent.ParentContent;
                             break;
-                        case RelativeInsertPosition.Before:
+                        case RelativeInsertPosition.BeforeTargetItem:
                             targetContent = (RETreeItemContent)targetContent.ParentContent;
                             break;
-                        case RelativeInsertPosition.Append:
+                        case RelativeInsertPosition.TargetItemCenter:
                             insertIndex = 0;
                             break;
                     }

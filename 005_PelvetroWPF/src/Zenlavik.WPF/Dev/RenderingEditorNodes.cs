@@ -1,5 +1,4 @@
 using Zenlavik.VisualDisplay;
-using Zenlavik.WPF.Framework;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -73,7 +72,7 @@ namespace Zenlavik.WPF
                 {
                     return RETreeItemType.SymbolString;
                 }
-                if (DisplayObject is SymLineObj)
+                if (DisplayObject is PelvetroLineObj)
                 {
                     return RETreeItemType.SymbolLine;
                 }
@@ -123,7 +122,7 @@ namespace Zenlavik.WPF
         internal virtual IDataObject GetData()
         {
             IDataObject data = new DataObject();
-            data.SetData(DataController.SymClipboard.FormatName(DataController.SymClipboardFormat.RETreeItemContent), this);
+            data.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent), this);
             return data;
         }
         public bool Remove(RETreeItemContent child) { return items.Remove(child); }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;

@@ -1,5 +1,4 @@
 using Zenlavik.Engine;
-using Zenlavik.Engine.Interfaces;
 using Zenlavik.VisualDisplay;
 using System.Windows;
 using System.Windows.Controls;
@@ -78,7 +77,7 @@ namespace Zenlavik.WPF
 
         protected void KeyDown(object sender, KeyEventArgs e)
         {
-            var namedTimer = PelvetroTimer.Start("KeyDown");
+            var namedTimer = SymTimer.Start("KeyDown");
             var gesture = new ProcessKeyGesture(e);
 
            

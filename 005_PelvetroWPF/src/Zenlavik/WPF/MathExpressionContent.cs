@@ -832,15 +832,15 @@ namespace Zenlavik.WPF
                     if (Editable)
                     {
 
-                        if (SymClipboard.ContainsData(SymClipboardFormat.SymExpressionDataFormat))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.SymExpressionDataFormat))
                         {
                             return true;
                         }
-                        if (SymClipboard.ContainsData(SymClipboardFormat.MathMLDataFormat))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathMLDataFormat))
                         {
                             return true;
                         }
-                        if (SymClipboard.ContainsData(SymClipboardFormat.InkMLDataFormat))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.InkMLDataFormat))
                         {
                             return true;
                         }

@@ -1,6 +1,4 @@
-using Sym.Core;
 using System.Windows.Controls;
-using static Pelvetro.Core.StyleCollection;
 
 namespace Pelvetro.WPF;
 

@@ -9,14 +9,14 @@ namespace Zenlavik.WPF
 {
 	public class SymClipboardContent : ModuleContentBase
 	{
-		private readonly ViewModelList<SymClipboardItemViewModel, SymClipboardItemContent> itemList;
+		private readonly ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent> itemList;
 
-		public ObservableCollection<SymClipboardItemViewModel> Items => itemList.Items;
+		public ObservableCollection<PelvetroClipboardItemViewModel> Items => itemList.Items;
 		public override ITypeComparer TypeComparer { get { return ((IObjectDataProvider)DataProvider).TypeComparer; } }
 
 		public SymClipboardContent (IDataProvider dataProvider) : base (null, dataProvider, null)
 		{
-			itemList = new ViewModelList<SymClipboardItemViewModel, SymClipboardItemContent>();
+			itemList = new ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent>();
 			ViewModel = new SymClipboardViewModel(this);
 			container = new MemberContainer (new SymClipboardMember());
 			IsFocusable = false;	// Not automatically part of the keyboard navigation
@@ -74,7 +74,7 @@ namespace Zenlavik.WPF
 			{
 				if (actionStep.Content == null)
 				{
-					actionStep.Content = new SymClipboardItemContent(actionStep, this);
+					actionStep.Content = new PelvetroClipboardItemContent(actionStep, this);
 				}
 
 				itemList.Add(actionStep.Content);

@@ -34,7 +34,7 @@ namespace Zenlavik.DataController
                         {
                             if (fileMem.IsEditable)
                             {
-                                yield return new OwnerChanged(owner, HasChangedType.FileChange);
+                                yield return new OwnerChanged(owner, HasChangedType.SetHasChanged);
                             }
                         }
                     }
@@ -42,7 +42,7 @@ namespace Zenlavik.DataController
                     {
                         if (!rootMem.HasChanged)
                         {
-                            yield return new OwnerChanged(owner, HasChangedType.FileChange);
+                            yield return new OwnerChanged(owner, HasChangedType.SetHasChanged);
                         }
                     }
                 }
@@ -55,8 +55,8 @@ namespace Zenlavik.DataController
 
         public override void Execute()
         {
-            Result = ActionCommandResult.Complete;
-            Status = ActionCommandStatus.Finished;
+            Result = ActionCommandResult.Update;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -196,7 +196,7 @@ namespace Pelvetro.DataController
             if (propertyValue is not null)
             {
                 EvalResult evalResult = Evaluator.EvaluateExpression(propertyValue, typeComparer);
-                if (evalResult.Valid && evalResult.Status == EvaluateStatus.NoError)
+                if (evalResult.Valid && evalResult.Status == EvaluateStatus.Numeric)
                 {
                     return evalResult.Value;
                 }
@@ -210,7 +210,7 @@ namespace Pelvetro.DataController
             if (propertyValue is not null && propertyValue.NameID != NamesMath.Num)
             {
                 EvalResult evalResult = Evaluator.EvaluateExpression(propertyValue, typeComparer);
-                if (evalResult.Valid && evalResult.Status == EvaluateStatus.NoError)
+                if (evalResult.Valid && evalResult.Status == EvaluateStatus.Numeric)
                 {
                     return (int)Math.Round(evalResult.Value);
                 }

@@ -21,10 +21,10 @@ namespace Pelvetro.DataController
         {
             ITypeComparer typeComparer = dataProvider.TypeComparer;
             ExprBuilder exprBuilder = dataProvider.GetExprBuilder();
-            MathContext ctx = new MathContext(null, dataProvider, typeComparer);
-            IPelvetroComparer regionTranslationDefinition = new CompareExecutableAndSettingsAndRegions(typeComparer);
+            MathContext ctx = new MathContext(dataProvider, typeComparer);
+            ISymComparer regionTranslationDefinition = new CompareExecutableAndSettingsAndRegions(typeComparer);
             expr = expr.FromDataNamespace(regionTranslationDefinition);
-            MathInfo expr2 = exprBuilder.Build(expr, bindings: null, ctx, parent: null) ?? expr;
+            MathInfo expr2 = exprBuilder.Build(expr, parentBindings: null, ctx, details: null) ?? expr;
             GraphDefinition graphDef = new GraphDefinition(expr2, typeComparer);
             if (graphDef.Valid)
             {

@@ -60,7 +60,7 @@ namespace Pelvetro.DataController
 
         private void BuildDeprecatedObjectList()
         {
-            foreach (SymObjectTypeList nxt in buildData.ObjectList)
+            foreach (PelvetroObjectTypeList nxt in buildData.ObjectList)
             {
                 foreach (IObjectDefinition nextItem in nxt.Items)
                 {

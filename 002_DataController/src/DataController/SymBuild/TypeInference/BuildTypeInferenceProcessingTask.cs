@@ -8,13 +8,13 @@ namespace Zenlavik.DataController
     {
         private readonly SymBuild builder;
 
-        public override SymTaskType TaskType { get { return SymTaskType.BuildTypeInferenceListTask; } }
+        public override SymTaskType TaskType { get { return SymTaskType.BuildInferenceList; } }
 
         public BuildTypeInferenceListTask(SymBuild builder, List<ExprIndexerItem> expressionList, ITypeComparer typeComparer, Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel)
         {
             this.builder = builder;
 
-            whichQueue = ThreadedTaskProcessorQueue.UnlimitedPriority2Tasks;
+            whichQueue = ThreadedTaskProcessorQueue.Prioritized;
 
             foreach( ExprIndexerItem item in expressionList)
             {

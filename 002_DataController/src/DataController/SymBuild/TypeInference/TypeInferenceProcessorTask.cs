@@ -8,7 +8,7 @@ namespace Zenlavik.DataController
         readonly ITypeComparer typeComparer;
         readonly ExprIndexerItem item;
 
-        public override SymTaskType TaskType { get { return SymTaskType.TypeInferenceProcessorTask; } }
+        public override SymTaskType TaskType { get { return SymTaskType.TypeInference; } }
 
         public TypeInferenceProcessorTask(ExprIndexerItem item, ITypeComparer typeComparer, INotifyTask notifyTask, Canceler cancel) : base(cancel)
         {
@@ -28,7 +28,7 @@ namespace Zenlavik.DataController
 
         public override void UpdateUIError(object state)
         {
-            ExceptionErrorMessage eMsg = new ExceptionErrorMessage(ErrorMessageLevel.Critical, "Build", Error);
+            ExceptionErrorMessage eMsg = new ExceptionErrorMessage(ErrorMessageLevel.ApplicationException, "Build", Error);
             MathCommon.ErrorManager.Add(eMsg);
         }
     }

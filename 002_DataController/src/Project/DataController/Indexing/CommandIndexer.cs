@@ -9,8 +9,8 @@ namespace Pelvetro.DataController
 {
     public class CommandIndexer
     {
-        private readonly List<SymCommand> commandList = new List<SymCommand>();
-        private readonly List<SymCommand> defaultCommands = new List<SymCommand>();
+        private readonly List<PelvetroCommand> commandList = new List<PelvetroCommand>();
+        private readonly List<PelvetroCommand> defaultCommands = new List<PelvetroCommand>();
 
         public CommandIndexer()
         {
@@ -19,18 +19,18 @@ namespace Pelvetro.DataController
 
         private void BuildDefaultCommands()
         {
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Backspace, new SymKeyGesture(Key.Back, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Enter, new SymKeyGesture(Key.Enter, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Delete, new SymKeyGesture(Key.Delete, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Escape, new SymKeyGesture(Key.Escape, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Insert, new SymKeyGesture(Key.Insert, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Tab, new SymKeyGesture(Key.Tab, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.ShiftTab, new SymKeyGesture(Key.Tab, ModifierKeys.Shift)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.CtrlDelete, new SymKeyGesture(Key.Delete, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.CtrlInsert, new SymKeyGesture(Key.Insert, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Cut, new SymKeyGesture(Key.X, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Copy, new SymKeyGesture(Key.C, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Paste, new SymKeyGesture(Key.V, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Backspace, new PelvetroKeyGesture(Key.Back, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Enter, new PelvetroKeyGesture(Key.Enter, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Delete, new PelvetroKeyGesture(Key.Delete, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Escape, new PelvetroKeyGesture(Key.Escape, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Insert, new PelvetroKeyGesture(Key.Insert, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Tab, new PelvetroKeyGesture(Key.Tab, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.ShiftTab, new PelvetroKeyGesture(Key.Tab, ModifierKeys.Shift)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.CtrlDelete, new PelvetroKeyGesture(Key.Delete, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.CtrlInsert, new PelvetroKeyGesture(Key.Insert, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Cut, new PelvetroKeyGesture(Key.X, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Copy, new PelvetroKeyGesture(Key.C, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Paste, new PelvetroKeyGesture(Key.V, ModifierKeys.Control)));
         }
 
         public void Add(MemberContainer container,
@@ -54,7 +54,7 @@ namespace Pelvetro.DataController
             MemberContainer owner)
         {
             if (item.IsCommand) {
-                SymCommand command = SymCommand.CreateCommand(item, owner);
+                PelvetroCommand command = PelvetroCommand.CreateCommand(item, owner);
                 if (command != null) {
                     commandList.Add(command);
                 }
@@ -96,7 +96,7 @@ namespace Pelvetro.DataController
             MemberContainer owner)
         {
             if (item.IsCommand) {
-                SymCommand existingCommand = commandList.FirstOrDefault(nxt => nxt.Item == item);
+                PelvetroCommand existingCommand = commandList.FirstOrDefault(nxt => nxt.Item == item);
                 if (existingCommand != null) {
                     if (RemoveCommand(existingCommand)) {
                         owner = existingCommand.Owner;
@@ -111,21 +111,21 @@ namespace Pelvetro.DataController
             }
         }
 
-        private bool RemoveCommand(SymCommand cmd)
+        private bool RemoveCommand(PelvetroCommand cmd)
         {
-            SymCmdValidation validation = cmd.Update();
-            if (validation != SymCmdValidation.OK && cmd is not SymCommandError) {
+            PelvetroCmdValidation validation = cmd.Update();
+            if (validation != PelvetroCmdValidation.Valid && cmd is not PelvetroCommandError) {
                 return true;
             }
-            if (validation == SymCmdValidation.OK && cmd is SymCommandError) {
+            if (validation == PelvetroCmdValidation.Valid && cmd is PelvetroCommandError) {
                 return true;
             }
             return false;
         }
 
-        internal SymCommand GetCommand(SymGesture gesture)
+        internal PelvetroCommand GetCommand(PelvetroGesture gesture)
         {
-            List<SymCommand> gestureCommands = commandList.Where(nxt =>
+            List<PelvetroCommand> gestureCommands = commandList.Where(nxt =>
                 nxt.Shortcut.Matches(gesture)).ToList();
 
             if (gestureCommands.Count == 0) {
@@ -135,13 +135,13 @@ namespace Pelvetro.DataController
                 return gestureCommands.First();
             }
             else {
-                return new SymCommandMultiple(gestureCommands);
+                return new PelvetroCommandMultiple(gestureCommands);
             }
         }
 
-        internal SymCommand GetCommand(int nameId)
+        internal PelvetroCommand GetCommand(int nameId)
         {
-            SymCommand command = commandList.FirstOrDefault(nxt => nxt.NameID == nameId);
+            PelvetroCommand command = commandList.FirstOrDefault(nxt => nxt.NameID == nameId);
             if (command == null) {
                 command = defaultCommands.FirstOrDefault(nxt => nxt.NameID == nameId);
             }
@@ -149,7 +149,7 @@ namespace Pelvetro.DataController
             return command;
         }
 
-        internal IEnumerable<SymCommand> GetCommands()
+        internal IEnumerable<PelvetroCommand> GetCommands()
         {
             return commandList;
         }

@@ -152,7 +152,7 @@ namespace Pelvetro.DataController
         public void AddReferences(MemberLinkList linkList,
             MemberContainer owner)
         {
-            List<MemberLink> referenceLinks = linkList.GetReferences(owner);
+            List<MemberLink> referenceLinks = linkList.GetReferences(owner).ToList();
             foreach (MemberLink nxtLink in referenceLinks) {
                 LibraryReferenceIndex.Add(nxtLink, owner);
             }
@@ -242,19 +242,19 @@ namespace Pelvetro.DataController
             libraryIdList.Add(libraryContainer.ID);
         }
 
-        public IEnumerable<SymCommand> GetAllCommands()
+        public IEnumerable<PelvetroCommand> GetAllCommands()
         {
-            foreach(SymCommand nxt in commandIndex.GetCommands()) {
+            foreach(PelvetroCommand nxt in commandIndex.GetCommands()) {
                 yield return nxt;
             }
         }
 
-        internal SymCommand GetCommand(SymGesture gesture)
+        internal PelvetroCommand GetCommand(PelvetroGesture gesture)
         {
             return commandIndex.GetCommand(gesture);
         }
 
-        internal SymCommand GetCommand(int nameId)
+        internal PelvetroCommand GetCommand(int nameId)
         {
             return commandIndex.GetCommand(nameId);
         }

@@ -21,7 +21,7 @@ namespace Zenlavik.DataController
 
         private readonly Dictionary<MathTypeKey, IObjectDefinition> objectList = new Dictionary<MathTypeKey, IObjectDefinition>();
         private readonly ObjectName objName;
-        public SymObjectTypeList BuiltObject;
+        public PelvetroObjectTypeList BuiltObject;
         private bool changed = true;
 
 
@@ -165,9 +165,9 @@ namespace Zenlavik.DataController
             return null;
         }
 
-        internal SymObjectTypeList Build()
+        internal PelvetroObjectTypeList Build()
         {
-            SymObjectTypeList result = new SymObjectTypeList(this);
+            PelvetroObjectTypeList result = new PelvetroObjectTypeList(this);
 
             foreach (var objectDef in Items)
             {

@@ -1,4 +1,3 @@
-using Zenlavik.Common;
 using System;
 using System.Linq;
 using System.Xml.Linq;

@@ -1,5 +1,4 @@
-using MathCommon;
-using Zenlavik.Core;
+using static Pelvetro.Engine.MathCommon;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -104,7 +103,7 @@ namespace Zenlavik.Engine
 			NamedTimer timer = SymTimer.Start("BuildTermPairs");
 			BuildPairs(defined.Values, defined.RequiredDefinedType, typeComparer);
 			BuildVariableList(defined.Values);
-			pairsList.RemoveUnneededTermPairsV36(Config);
+			pairsList.RemoveUnneededTermPairs();
 			timer.Stop();
 
 			if (Config.Done(TypeInferenceProcessing.TermPairs))
@@ -121,7 +120,7 @@ namespace Zenlavik.Engine
 			RefineObjectOrder();
 			RefineSingleInstanceGenericTypes();
 
-			pairsList.RemoveUnneededTermPairsV36(Config);
+			pairsList.RemoveUnneededTermPairs();
 			pairsList.RefineCompoundPairs(genericTypes, Config, typeComparer);
 			timer.Stop();
 
@@ -152,7 +151,7 @@ namespace Zenlavik.Engine
 				}
 				timer3.Stop();
 
-				Config.Step(TypeVariableFunction.Refine);
+				Config.Step();
 				if (Config.Done())
 				{
 					return false;
@@ -169,7 +168,7 @@ namespace Zenlavik.Engine
 				}
 				timer4.Stop();
 
-				Config.Step(TypeVariableFunction.Refine);
+				Config.Step();
 				if (Config.Done())
 				{
 					return false;
@@ -182,7 +181,7 @@ namespace Zenlavik.Engine
 				}
 				timer5.Stop();
 
-				Config.Step(TypeVariableFunction.Refine);
+				Config.Step();
 				if (Config.Done())
 				{
 					return false;
@@ -199,7 +198,7 @@ namespace Zenlavik.Engine
 				}
 				timer6.Stop();
 
-				Config.Step(TypeVariableFunction.Refine);
+				Config.Step();
 				if (Config.Done())
 				{
 					return false;
@@ -216,13 +215,13 @@ namespace Zenlavik.Engine
 				}
 				timer7.Stop();
 
-				Config.Step(TypeVariableFunction.Refine);
+				Config.Step();
 				if (Config.Done())
 				{
 					return false;
 				}
 
-			} while (addedOrderSubs && OrderSubsitutionCount < TypeInferenceConfig.MaxOrderSubstitution);
+			} while (addedOrderSubs && OrderSubsitutionCount < TypeInferencerLimits.MaxOrderSubstitution);
 
 			if (OrderSubsitutionCount > maxOrderSubstitutionFound)
 				maxOrderSubstitutionFound = OrderSubsitutionCount;
@@ -435,12 +434,12 @@ namespace Zenlavik.Engine
 				if (splitExpr.ProcessExpr != null)
 				{
 					HashSet<MathInfo> remainingVariables = GetRemainingTypeVariables(splitExpr.ProcessExpr, categories);
-					if (splitExpr.TypeVariables.Count > 0 && splitExpr.RemainingExpr != null)
+					if (splitExpr.TypeVariables.Count > 0 && splitExpr.NewSettingExpr != null)
 					{
 						foreach (MathInfo nxtVariable in remainingVariables)
 						{
-							if (!splitExpr.RemainingExpr.Contains(nxtVariable) &&
-								TypeVariableProvider.IsDotRVariable(nxtVariable) && RefineDotRVariable(nxtVariable, splitExpr.RemainingExpr))
+							if (!splitExpr.NewSettingExpr.Contains(nxtVariable) &&
+								TypeVariableProvider.IsDotRVariable(nxtVariable) && RefineDotRVariable(nxtVariable, splitExpr.NewSettingExpr))
 							{
 								refined = true;
 							}
@@ -474,11 +473,11 @@ namespace Zenlavik.Engine
 				SplitUnionIntersection splitExpr = new SplitUnionIntersection(expr, categories, settings, typeComparer);
 				if (splitExpr.TypeVariables.Count > 0)
 				{
-					if (splitExpr.RemainingExpr != null)
+					if (splitExpr.NewSettingExpr != null)
 					{
 						foreach (MathInfo nxtVariable in splitExpr.TypeVariables)
 						{
-							if (!splitExpr.RemainingExpr.Contains(nxtVariable))
+							if (!splitExpr.NewSettingExpr.Contains(nxtVariable))
 							{
 								if (settings.ContainsKey(nxtVariable))
 								{
@@ -486,8 +485,8 @@ namespace Zenlavik.Engine
 									pairsList.AddPair(new TermPair(priorConstraint, nxtVariable, typeComparer));
 									settings.Remove(nxtVariable);
 								}
-								pairsList.AddPair(new TermPair(splitExpr.RemainingExpr, nxtVariable, typeComparer));
-								settings[variable] = expr.ReplaceMatching(splitExpr.ProcessExpr, splitExpr.RemainingExpr);
+								pairsList.AddPair(new TermPair(splitExpr.NewSettingExpr, nxtVariable, typeComparer));
+								settings[variable] = expr.ReplaceMatching(splitExpr.ProcessExpr, splitExpr.NewSettingExpr);
 								refined = true;
 							}
 						}
@@ -525,7 +524,7 @@ namespace Zenlavik.Engine
 			List<TermPair> leftPairs = null;
 			foreach (TermPair pair in pairsList.Pairs)
 			{
-				if (typeVariable.UniqueType.IsSameAs(pair.RHSType.UniqueType) && pair.LHSType.Category == TypeCategory.ConditionalType)
+				if (typeVariable.UniqueType.IsSameAs(pair.RHSType.UniqueType) && pair.LHSType.Category == TypeCategory.ExplicitType)
 				{
 					if (leftPairs == null)
 					{
@@ -563,7 +562,7 @@ namespace Zenlavik.Engine
 			List<TermPair> rightPairs = null;
 			foreach (TermPair pair in pairsList.Pairs)
 			{
-				if (typeVariable.UniqueType.IsSameAs(pair.LHSType.UniqueType) && pair.RHSType.Category == TypeCategory.ConditionalType)
+				if (typeVariable.UniqueType.IsSameAs(pair.LHSType.UniqueType) && pair.RHSType.Category == TypeCategory.ExplicitType)
 				{
 					if (rightPairs == null)
 					{
@@ -1021,16 +1020,16 @@ namespace Zenlavik.Engine
 			{
 				TermPair nxtPair = pairQueue.Dequeue();
 				bool refine = ((nxtPair.RHSType.Category == TypeCategory.MapType && nxtPair.LHSType.Category == TypeCategory.MapType) ||
-							   (nxtPair.RHSType.Category == TypeCategory.MapType && nxtPair.LHSType.Category == TypeCategory.ConditionalType) ||
-							   (nxtPair.RHSType.Category == TypeCategory.ConditionalType && nxtPair.LHSType.Category == TypeCategory.MapType));
+							   (nxtPair.RHSType.Category == TypeCategory.MapType && nxtPair.LHSType.Category == TypeCategory.ExplicitType) ||
+							   (nxtPair.RHSType.Category == TypeCategory.ExplicitType && nxtPair.LHSType.Category == TypeCategory.MapType));
 				bool refineF = ((nxtPair.RHSType.Category == TypeCategory.TypeFunction && nxtPair.LHSType.Category == TypeCategory.TypeFunction) ||
-							   (nxtPair.RHSType.Category == TypeCategory.TypeFunction && nxtPair.LHSType.Category == TypeCategory.ConditionalType) ||
-							   (nxtPair.RHSType.Category == TypeCategory.ConditionalType && nxtPair.LHSType.Category == TypeCategory.TypeFunction));
+							   (nxtPair.RHSType.Category == TypeCategory.TypeFunction && nxtPair.LHSType.Category == TypeCategory.ExplicitType) ||
+							   (nxtPair.RHSType.Category == TypeCategory.ExplicitType && nxtPair.LHSType.Category == TypeCategory.TypeFunction));
 				if (refine || refineF)
 				{
 					BuildCompoundPairs(nxtPair, typeComparer);
 					pairsList.RemovePair(nxtPair);
-					Config.Step(TypeVariableFunction.RefineCompoundPairs);
+					Config.Step();
 				}
 				if (Config.Done())
 				{

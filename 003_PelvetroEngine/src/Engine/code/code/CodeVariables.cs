@@ -1,4 +1,3 @@
-using SymCore;
 using System.Dynamic;
 
 namespace Pelvetro.Engine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Sym.Core;
 
 namespace Pelvetro.Engine;
 
@@ -11,7 +10,7 @@ public static class TypeInferencerBuiltInFunctions
     /// <summary>
     /// Gets the type inferencer functions.
     /// </summary>
-    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    public static IEnumerable<IInternalFunction> GetFunctions()
     {
         yield return new TypeInferenceFunction();
         yield return new TypeInference1Function();

@@ -1,7 +1,6 @@
 namespace Pelvetro.Engine;
 
 using System.Collections.Generic;
-using Sym.Core;
 
 /// <summary>
 /// Used to check the convert type to list functions.
@@ -11,7 +10,7 @@ public static class TypeInferencerTestFunctions2
     /// <summary>
     /// Build the functions.
     /// </summary>
-    public static IEnumerable<IPredefinedFunction> GetFunctions()
+    public static IEnumerable<IInternalFunction> GetFunctions()
     {
         yield return new TypeEvaluate();
         yield return new ConvertTypeIntersectionToUnionFunction();

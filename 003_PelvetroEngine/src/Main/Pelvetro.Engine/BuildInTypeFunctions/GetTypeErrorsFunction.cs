@@ -1,4 +1,3 @@
-using Sym.Core;
 
 namespace Pelvetro.Engine;
 
@@ -27,5 +26,33 @@ internal partial class GetTypeErrorsFunction
                
         var nxt = GetTypeErrorList(result);
         return nxt;
+    }
+
+    /// <summary>
+    /// Lists the sub-expressions (the expression included) that hold a type error.
+    /// </summary>
+    private static MathInfo GetTypeErrorList(MathInfo expr)
+    {
+        var result = new MathInfo(NamesCode.List, NamesTypes.Object);
+        foreach (MathInfo errorExpr in GetTypeErrorExpressions(expr))
+        {
+            result = result.Add(errorExpr);
+        }
+        return result;
+    }
+
+    private static IEnumerable<MathInfo> GetTypeErrorExpressions(MathInfo expr)
+    {
+        if (expr.TypeErrorMsg != null)
+        {
+            yield return expr;
+        }
+        foreach (MathInfo subExpr in expr)
+        {
+            foreach (MathInfo errorExpr in GetTypeErrorExpressions(subExpr))
+            {
+                yield return errorExpr;
+            }
+        }
     }
 }

@@ -2,7 +2,6 @@ namespace Pelvetro.Engine;
 
 using System.Collections.Generic;
 using System.Linq;
-using Sym.Core;
 
 /// <summary>
 /// Function to validate the type solution.

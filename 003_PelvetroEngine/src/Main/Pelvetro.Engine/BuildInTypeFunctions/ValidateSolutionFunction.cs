@@ -1,6 +1,5 @@
 namespace Pelvetro.Engine;
 
-using Sym.Core;
 
 /// <summary>
 /// Function to validate the type solution.

@@ -1,5 +1,4 @@
 using System.Linq;
-using Sym.Core;
 
 namespace Pelvetro.Engine;
 

@@ -61,7 +61,7 @@ namespace Zenlavik.Engine
           timer3.Stop();
         }
 
-        if (this.BaseSolution.OrderSubsitutionCount >= TypeInferenceConfig.MaxOrderSubstitution)
+        if (this.BaseSolution.OrderSubsitutionCount >= TypeInferencerLimits.MaxOrderSubstitution)
         {
           throw new SymTimeoutException(
             string.Format("Order substitution reached maximum allowed", expr.ToString()));
@@ -321,7 +321,7 @@ namespace Zenlavik.Engine
       {
         isExplicit = false;
       }
-      else if (typeComparer.IsMapTri(typeExpr) == TriState.True)
+      else if (typeComparer.IsMapTri(typeExpr) == TriState.Yes)
       {
         foreach (var parameter in typeExpr.Parameters)
         {
@@ -340,13 +340,13 @@ namespace Zenlavik.Engine
       MathInfo mostSpecific = null;
       foreach (var param in typeExpr.Parameters)
       {
-        if (typeComparer.IsSubTypeTri(unionType, param) == TriState.True)
+        if (typeComparer.IsSubTypeTri(unionType, param) == TriState.Yes)
         {
           if (mostSpecific == null)
           {
             mostSpecific = param;
           }
-          else if (typeComparer.IsSubTypeTri(param, mostSpecific) == TriState.True)
+          else if (typeComparer.IsSubTypeTri(param, mostSpecific) == TriState.Yes)
           {
             mostSpecific = param;
           }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pelvetro.Common;
 
 namespace Pelvetro.Engine
 {
@@ -39,11 +38,11 @@ namespace Pelvetro.Engine
                 }
                 if (config.Limits.OrderSubstitutionCount >= TypeInferencerLimits.MaxOrderSubstitution)
                 {
-                    throw new PelvetroTimeoutException("Order substitution reached maximum allowed");
+                    throw new SymTimeoutException("Order substitution reached maximum allowed");
                 }
                 if (config.Limits.CurrentStepIndex >= TypeInferencerLimits.MaxStepIndex)
                 {
-                    throw new PelvetroTimeoutException("Type inference steps reached maximum allowed");
+                    throw new SymTimeoutException("Type inference steps reached maximum allowed");
                 }
             }
         }
@@ -59,7 +58,7 @@ namespace Pelvetro.Engine
             }
         }
 
-        private void BuildTypeSolution(PelvetroSettingList solution, DefinedType requiredDefinedType, ITypeComparer typeComparer)
+        private void BuildTypeSolution(SymSettingList solution, DefinedType requiredDefinedType, ITypeComparer typeComparer)
         {
             requiredDefinedType ??= new DefinedType(Predefined.TypeObject);
             MathInfo assignedType = BuildAssignedType(requiredDefinedType.UniqueType, solution, typeComparer);
@@ -123,7 +122,7 @@ namespace Pelvetro.Engine
             {
                 isAllExplicit = false;
             }
-            else if (typeComparer.IsMapTri(typeExpr) == TriState.True)
+            else if (typeComparer.IsMapTri(typeExpr) == TriState.Yes)
             {
                 foreach (MathInfo param in typeExpr.Parameters)
                 {
@@ -141,13 +140,13 @@ namespace Pelvetro.Engine
             MathInfo self = null;
             foreach (MathInfo param in typeExpr.Parameters)
             {
-                if (typeComparer.IsSubTypeTri(unionType, param) == TriState.True)
+                if (typeComparer.IsSubTypeTri(unionType, param) == TriState.Yes)
                 {
                     if (self == null)
                     {
                         self = param;
                     }
-                    else if (typeComparer.IsSubTypeTri(param, self) == TriState.True)
+                    else if (typeComparer.IsSubTypeTri(param, self) == TriState.Yes)
                     {
                         self = param;
                     }
@@ -156,7 +155,7 @@ namespace Pelvetro.Engine
             return self;
         }
 
-        private void BuildTypeResults(MathInfo expr, MathInfo requiredType, Dictionary<int, TypeResult> assignedTypes, PelvetroSettingList solution, ITypeComparer typeComparer)
+        private void BuildTypeResults(MathInfo expr, MathInfo requiredType, Dictionary<int, TypeResult> assignedTypes, SymSettingList solution, ITypeComparer typeComparer)
         {
             TermTypeInfo term = defined[expr.ID];
             MathInfo assignedType = solution[term.DefinedTypes.ResultType.UniqueType];
@@ -179,7 +178,7 @@ namespace Pelvetro.Engine
             }
         }
 
-        private static MathInfo GetRequiredType(int paramIndex, TermTypeInfo term, PelvetroSettingList solution)
+        private static MathInfo GetRequiredType(int paramIndex, TermTypeInfo term, SymSettingList solution)
         {
             MathInfo requiredType = Predefined.TypeObject;
             if (term.DefinedTypes.Count > paramIndex)
@@ -190,7 +189,7 @@ namespace Pelvetro.Engine
             return requiredType;
         }
 
-        private MathInfo BuildAssignedType(MathInfo typeExpr, PelvetroSettingList solution, ITypeComparer typeComparer)
+        private MathInfo BuildAssignedType(MathInfo typeExpr, SymSettingList solution, ITypeComparer typeComparer)
         {
             if (!typeExpr.ContainsTypeVariables)
             {

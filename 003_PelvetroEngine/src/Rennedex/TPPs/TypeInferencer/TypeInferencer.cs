@@ -1,5 +1,3 @@
-using SymShared;
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {

@@ -91,7 +91,9 @@ public class RegisteredTypeList
 
     private void RegisterAssemblyTypes(System.Reflection.Assembly currentAssembly)
     {
-        var types = currentAssembly.GetTypes();
+        Type[] types;
+        try { types = currentAssembly.GetTypes(); }
+        catch (System.Reflection.ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
         foreach (var myType in types.Where(myType => (myType.IsClass) && !myType.IsAbstract))
             if (myType.GetInterfaces().Contains(typeof(IXMLRegistered)))
                 RegisterType(myType);
@@ -349,7 +351,7 @@ public static class XMLHelper
         return o;
     }
 
-    public static T BuildObject<T>(XElement xml) where T : IXMLRegistered
+    public static T BuildObject<T>(this XElement xml) where T : IXMLRegistered
     {
         T o = default;
         System.Type objectType = GetObjectTypeFromXML(xml);

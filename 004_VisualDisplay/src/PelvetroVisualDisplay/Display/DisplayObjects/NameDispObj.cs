@@ -1,5 +1,4 @@
 using Pelvetro.Engine;
-using Pelvetro.VisualDisplay.TextFormatter;
 
 using Math = System.Math;
 
@@ -35,7 +34,7 @@ namespace Pelvetro.VisualDisplay
 
     public override void UpdateEditMode(EditType editMode)
     {
-      PositionCaretAsText = editMode == EditType.Linear;
+      PositionCaretAsText = editMode == EditType.Text;
     }
 
     internal override MathOnlyObj ToExpression()

@@ -1,7 +1,6 @@
 using System;
 
 using Pelvetro.Engine;
-using Pelvetro.VisualDisplay.TextFormatter;
 
 using Math = System.Math;
 

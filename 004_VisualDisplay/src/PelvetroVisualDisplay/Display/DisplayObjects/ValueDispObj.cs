@@ -1,5 +1,4 @@
 using Pelvetro.Engine;
-using Pelvetro.VisualDisplay.TextFormatter;
 
 namespace Pelvetro.VisualDisplay
 {
@@ -26,7 +25,7 @@ namespace Pelvetro.VisualDisplay
 
     public override void UpdateEditMode(EditType editMode)
     {
-      PositionCaretAsText = editMode == EditType.Linear;
+      PositionCaretAsText = editMode == EditType.Text;
     }
 
     internal override MathOnlyObj ToExpression()

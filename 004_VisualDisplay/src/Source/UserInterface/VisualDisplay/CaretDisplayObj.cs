@@ -7,7 +7,7 @@ namespace Pelvetro.VisualDisplay
     public class CaretDisplayObj : PelvetroLineObj
     {
         private int charPos;
-        public PelvetroExpression Owner;
+        public SymExpression Owner;
         public double XPos { get; set; }
 
         private CaretMode caretMode;
@@ -36,7 +36,7 @@ namespace Pelvetro.VisualDisplay
 
         private CaretVisual visual;
 
-        public PelvetroVisualBase VisualObject { get { return visual; } }
+        public SymVisualBase VisualObject { get { return visual; } }
 
         public CaretDisplayObj()
         {
@@ -45,7 +45,7 @@ namespace Pelvetro.VisualDisplay
             X = 0;
             Y = YLength / 2.0;
             WhichCorner = DispBoxCorner.MM;
-            LineType = LineTypes.Line;
+            LineType = LineTypes.Solid;
 
             visual = new CaretVisual(this);
         }
@@ -69,7 +69,7 @@ namespace Pelvetro.VisualDisplay
             Owner = null;
         }
 
-        public void SetNewOwner(PelvetroExpression textObj)
+        public void SetNewOwner(SymExpression textObj)
         {
             if (Owner != textObj)
             {
@@ -110,7 +110,7 @@ namespace Pelvetro.VisualDisplay
             CalculateSize();
         }
 
-        private static Point GetCaretPositionFromCharacter(PelvetroExpression owner, int charNumber)
+        private static Point GetCaretPositionFromCharacter(SymExpression owner, int charNumber)
         {
             if (owner != null)
             {

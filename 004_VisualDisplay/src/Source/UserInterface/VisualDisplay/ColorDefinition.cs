@@ -1,5 +1,4 @@
 using System;
-using Pelvetro.Core;
 using System.Windows.Media;
 
 namespace Pelvetro.VisualDisplay

@@ -1,4 +1,3 @@
-using Pelvetro.Core;
 using Pelvetro.Engine;
 using System.Collections.Generic;
 
@@ -66,6 +65,13 @@ namespace Pelvetro.VisualDisplay
         public override MathDispObj CloneMe()
         {
             return new GridDispObj(this);
+        }
+
+        internal override MathOnlyObj ToExpression()
+        {
+            MathOnlyObj components = new MathOnlyObj(NamesRenderingDefinition.Components);
+            foreach (MathDispObj childObj in childList) components.Add(childObj.ToExpression());
+            return NamesRenderingDefinition.BuildGrid(components, ToProperties());
         }
 
         internal override void Validate()

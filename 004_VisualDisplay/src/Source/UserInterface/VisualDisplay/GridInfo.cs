@@ -164,7 +164,7 @@ namespace Pelvetro.VisualDisplay
 
         private IEnumerable<ParamDispObj> GetRowParameters(ParamDispObj row)
         {
-            if (((MathNameObj)row.MExpr.MathExpr).NameID != GridRowObjNameId)
+            if (((MathOnlyObj)row.MExpr.MathExpr).NameID != GridRowObjNameId)
             {
                 yield return row;
             }

@@ -1,4 +1,3 @@
-using Pelvetro.Core;
 using Pelvetro.Engine;
 using System;
 using System.Windows;
@@ -82,11 +81,13 @@ namespace Pelvetro.VisualDisplay
         public double YImagePos => 2;
         public double XImageSize { get; private set; }
         public double YImageSize { get; private set; }
+        private readonly MathOnlyObj imageExpr;
 
         public ImageDispObj(MathOnlyObj renderingExpr, IClassConverter classConverter,
                             PaintObj parentObj)
         {
             ParentObj = parentObj;
+            imageExpr = new MathOnlyObj(renderingExpr);
             Application.Current?.Dispatcher.Invoke(() =>
             {
                 BuildImage(renderingExpr);
@@ -98,6 +99,7 @@ namespace Pelvetro.VisualDisplay
 
         public ImageDispObj(ImageDispObj original)
         {
+            imageExpr = original.imageExpr;
             Application.Current?.Dispatcher.Invoke(() =>
             {
                 CopyImage(original);
@@ -181,6 +183,11 @@ namespace Pelvetro.VisualDisplay
         public override MathDispObj CloneMe()
         {
             return new ImageDispObj(this);
+        }
+
+        internal override MathOnlyObj ToExpression()
+        {
+            return new MathOnlyObj(imageExpr);
         }
 
         internal override void Validate()

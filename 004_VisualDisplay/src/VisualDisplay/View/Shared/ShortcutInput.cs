@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlavik.Core;
 
 namespace Zenlavik.VisualDisplay
 {

@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using Zenlavik.Engine;
 using System;
 using System.Xml.Linq;

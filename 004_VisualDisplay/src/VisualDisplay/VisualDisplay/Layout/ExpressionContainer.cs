@@ -299,14 +299,14 @@ namespace Pelvetro.VisualDisplay
             }
         }
 
-        private static double CalculateDefaultBaseline(PelvetroExpression expr)
+        private static double CalculateDefaultBaseline(SymExpression expr)
         {
             return (expr.YSize-VisualPaintObj.DefaultTextSize)/2 + VisualPaintObj.DefaultBaseline;
         }
 
         private double GetExprBaseline()
         {
-            var expr = exprList.FirstOrDefault() as PelvetroExpression;
+            var expr = exprList.FirstOrDefault() as SymExpression;
 
             if (expr != null)
             {
@@ -400,7 +400,7 @@ namespace Pelvetro.VisualDisplay
 
             switch (renderingState)
             {
-                case RenderType.Positions:
+                case RenderType.Immediate:
                     foreach (var nextVisual in Visuals)
                     {
                         if (nextVisual.HasChanged)
@@ -458,7 +458,7 @@ namespace Pelvetro.VisualDisplay
 
         public override PositionedPaintObj AdjustHighlightToEditMode(EditType newEditMode)
         {
-            if (newEditMode == EditType.Active)
+            if (newEditMode == EditType.Expression)
             {
                 ContainerExpr.ClearHighlight();
                 SetRenderingChanged(true);
@@ -609,7 +609,7 @@ namespace Pelvetro.VisualDisplay
 
         private void SetBackgroundColor(EditType editMode)
         {
-            if (ContainerExpr.HasHighlightProperty() && editMode == EditType.Format)
+            if (ContainerExpr.HasHighlightProperty() && editMode == EditType.Text)
             {
                 styleSettings.SetColor(ColorLocation.CurrentBackground, 
                     ResourceManager.GetDefaultColor(ColorLocation.ExprHighlightBackground));
@@ -828,7 +828,7 @@ namespace Pelvetro.VisualDisplay
             {
                 if (expr.InBox(inPoint))
                 {
-                    var inexpr = expr as PelvetroExpression;
+                    var inexpr = expr as SymExpression;
                     if (inexpr != null)
                     {
                         var mark = inexpr.BuildHighlightMark(inexpr, inPoint);

@@ -28,7 +28,7 @@ namespace Pelvetro.WPF
 
 			cmdNameId = MathCommon.NameList.RootNamespace(cmdNameId);
 
-			if (DataProvider.GetCommand(cmdNameId) is SymCommand command)
+			if (DataProvider.GetCommand(cmdNameId) is PelvetroCommand command)
 			{
 				return Process(command, addedParameters);
 			}
@@ -37,7 +37,7 @@ namespace Pelvetro.WPF
 			return false;
 		}
 
-		public bool ProcessCommand(SymCommand command, MathOnlyObj addedParameters)
+		public bool ProcessCommand(PelvetroCommand command, MathOnlyObj addedParameters)
 		{
 			if (Process(command, addedParameters))
 			{
@@ -59,7 +59,7 @@ namespace Pelvetro.WPF
 			return false;
 		}
 
-		private static bool ShouldGoToDefaultCommandGroup(SymCommand command)
+		private static bool ShouldGoToDefaultCommandGroup(PelvetroCommand command)
 		{
 			if (command.NameID == NamesCommands.TextInput)
 			{
@@ -69,7 +69,7 @@ namespace Pelvetro.WPF
 			return true;
 		}
 
-		private bool Process(SymCommand command, MathOnlyObj addedParameters = null)
+		private bool Process(PelvetroCommand command, MathOnlyObj addedParameters = null)
 		{
 			if ((clipExpressions?.HasClipboardData).GetValueOrDefault(false))
 			{
@@ -78,7 +78,7 @@ namespace Pelvetro.WPF
 
 			CommandFunctionInfo functionInfo = BuildCommandInfo(command, addedParameters);
 
-			if (functionInfo.Command is SymCommandFunction commandFunction)
+			if (functionInfo.Command is PelvetroCommandFunction commandFunction)
 			{
 				if (commandFunction.CommandTarget == NamesProperties.CommandList || commandFunction.CommandTarget == NamesProperties.CommandGroups)
 				{
@@ -89,9 +89,9 @@ namespace Pelvetro.WPF
 					return ProcessObject(functionInfo);
 				}
 			}
-			else if (functionInfo.Command is SymCommandMultiple multipleCommand)
+			else if (functionInfo.Command is PelvetroCommandMultiple multipleCommand)
 			{
-				foreach (SymCommand subCommand in multipleCommand.GetCommandList(DataProvider.GetLibraryContainers().ToList()))
+				foreach (PelvetroCommand subCommand in multipleCommand.GetCommandList(DataProvider.GetLibraryContainers().ToList()))
 				{
 					if (Process(subCommand))
 					{
@@ -122,7 +122,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		private CommandFunctionInfo BuildCommandInfo(SymCommand command, MathOnlyObj addedParameters)
+		private CommandFunctionInfo BuildCommandInfo(PelvetroCommand command, MathOnlyObj addedParameters)
 		{
 			CommandFunctionInfo functionInfo = new CommandFunctionInfo(command, DataProvider, moduleContent.TypeComparer);
 

@@ -1,7 +1,5 @@
 using RestEase;
-using Sym.Core;
 using Pelvetro.Engine;
-using SymShared;
 using System.IO;
 using System.IO.Compression;
 using System.Windows;

@@ -18,7 +18,7 @@ namespace Zenlavik.WPF
             {
                 content.Location.Validate();
                 SelectedItem = content.Version;
-                PelvetroLocation location = content.Location;
+                SymLocation location = content.Location;
                 foreach (var version in location.Versions)
                 {
                     if (treeType != LocationTreeType.Server || version != location.DevelopmentVersion)

@@ -1,5 +1,4 @@
 using Microsoft.WindowsAPICodePack.Dialogs;
-using SymShared;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,13 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
-using Pelvetro.WPF.Infrastructure;
-using Pelvetro.Engine.API;
-using Sym.Controller;
-using Server.API;
-using Pelvetro.WPF.ViewModel;
-using Pelvetro.WPF.AvalonEditor;
-
 namespace Pelvetro.WPF
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using Pelvetro.WPF.Interfaces;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using Sym.Tools.TypeInferencer;
 using System.Windows;
 using System.Windows.Controls;
 

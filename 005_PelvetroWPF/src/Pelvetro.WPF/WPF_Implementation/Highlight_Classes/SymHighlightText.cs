@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
-using Sym.Core;
 
 namespace Pelvetro.WPF
 {

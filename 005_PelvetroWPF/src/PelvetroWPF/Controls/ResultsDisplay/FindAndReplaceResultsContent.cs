@@ -18,7 +18,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		private Pelvetro.Engine.Canceler cancelSearch;
+		private Canceler cancelSearch;
 		public bool SearchInProgess
 		{
 			get
@@ -27,7 +27,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		public Pelvetro.Engine.FindAndReplaceStatus Status = Engine.FindAndReplaceStatus.Find;
+		public FindAndReplaceStatus Status = Engine.FindAndReplaceStatus.Find;
 
 		private FindReplaceMode mode;
 		public FindReplaceMode Mode
@@ -122,7 +122,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		public override Pelvetro.Engine.MathOnlyObj BuildModuleSettings()
+		public override MathOnlyObj BuildModuleSettings()
 		{
 			return new Pelvetro.Engine.MathOnlyObj(Pelvetro.Engine.NamesCode.List);
 		}
@@ -145,7 +145,7 @@ namespace Pelvetro.WPF
 			task.QueueTask(Pelvetro.Engine.ThreadedTaskProcessorQueue.FindReplace);			
 		}
 
-		internal void DisplaySearchResults(FindReplaceMode mode, IEnumerable<Pelvetro.Engine.FindItem> results)
+		internal void DisplaySearchResults(FindReplaceMode mode, IEnumerable<FindItem> results)
 		{
 			try
 			{

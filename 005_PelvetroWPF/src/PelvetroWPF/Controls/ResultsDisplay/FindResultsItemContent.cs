@@ -6,8 +6,8 @@ namespace Pelvetro.WPF
 {
 	public abstract class FindResultsItemContent : ContentBase
 	{
-		protected Pelvetro.Engine.FindReplaceMode mode;
-		public virtual Pelvetro.Engine.FindReplaceMode Mode
+		protected FindReplaceMode mode;
+		public virtual FindReplaceMode Mode
 		{
 			get
 			{
@@ -162,7 +162,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		public FindResultsItemContent(Pelvetro.Engine.FindReplaceMode mode, ContentBase parentContent) : base(parentContent)
+		public FindResultsItemContent(FindReplaceMode mode, ContentBase parentContent) : base(parentContent)
 		{
 			this.mode = mode;
 			items = new ViewModelList<FindResultsItemViewModel, FindResultsItemContent>();
@@ -179,7 +179,7 @@ namespace Pelvetro.WPF
 			items.Add(child);
 		}
 
-		internal virtual IEnumerable<Pelvetro.Engine.FindItem> GetSelected()
+		internal virtual IEnumerable<FindItem> GetSelected()
 		{
 			foreach (FindResultsItemContent item in items)
 			{
@@ -190,7 +190,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		internal virtual IEnumerable<Pelvetro.Engine.FindItem> GetAll()
+		internal virtual IEnumerable<FindItem> GetAll()
 		{
 			foreach (FindResultsItemContent item in items)
 			{

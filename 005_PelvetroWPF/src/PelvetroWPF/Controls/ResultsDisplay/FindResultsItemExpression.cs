@@ -10,7 +10,7 @@ namespace Pelvetro.WPF
 		public MathExpressionContent ExpressionContent;
 		public MathExpressionContent ReplaceContent;
 
-		private readonly Pelvetro.Engine.FindItem item;
+		private readonly FindItem item;
 		public override string Name
 		{
 			get
@@ -90,12 +90,12 @@ namespace Pelvetro.WPF
 
 		public void Build()
 		{
-			ExpressionContent = new MathExpressionContent(item.Expression, (PelvetroContextMenu)null, this);
+			ExpressionContent = new MathExpressionContent(item.Expression, (SymContextMenu)null, this);
 			ExpressionContent.SetEditable(false);
 
 			if (Mode == FindReplaceMode.Replace)
 			{
-				ReplaceContent = new MathExpressionContent(item.ReplaceExpression, (PelvetroContextMenu)null, this);
+				ReplaceContent = new MathExpressionContent(item.ReplaceExpression, (SymContextMenu)null, this);
 				ReplaceContent.SetEditable(false);
 			}
 			UpdateRendering();

@@ -1,8 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
-using Pelvetro.Display;
 using System.Windows.Media.Animation;
-using Pelvetro.Media;
 
 namespace Pelvetro.WPF;
 

@@ -227,16 +227,16 @@ public class ObjectModuleContent : ModuleContentBase
         }
     }
 
-    internal override IEnumerable<SymClipboardFormat> SupportedClipboardFormats()
+    internal override IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
     {
-        yield return SymClipboardFormat.ObjectModuleNamespace;
-        yield return SymClipboardFormat.ObjectModuleItem;
-        yield return SymClipboardFormat.ObjectModuleProperty;
-        yield return SymClipboardFormat.MathObject;
+        yield return PelvetroClipboardFormat.ObjectModuleNamespace;
+        yield return PelvetroClipboardFormat.ObjectModuleItem;
+        yield return PelvetroClipboardFormat.ObjectModuleProperty;
+        yield return PelvetroClipboardFormat.MathObject;
         yield break;
     }
 
-    internal override string? ClipboardData(SymClipboardFormat format)
+    internal override string? ClipboardData(PelvetroClipboardFormat format)
     {
         foreach (ObjectModuleNamespaceContent nxt in itemList)
         {
@@ -606,15 +606,15 @@ public class ObjectModuleContent : ModuleContentBase
 
     internal override bool CanPaste()
     {
-        if (SymClipboard.ContainsData(SymClipboardFormat.ObjectModuleNamespace))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleNamespace))
             return true;
-        if (SymClipboard.ContainsData(SymClipboardFormat.ObjectModuleItem))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleItem))
             return true;
-        if (SymClipboard.ContainsData(SymClipboardFormat.ObjectModuleProperty))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleProperty))
             return true;
-        if (SymClipboard.ContainsData(SymClipboardFormat.MathObject))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathObject))
             return true;
-        if (SymClipboard.ContainsData(SymClipboardFormat.MathSource))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathSource))
             return true;
         return false;
     }
@@ -623,9 +623,9 @@ public class ObjectModuleContent : ModuleContentBase
     {
         if (Editable)
         {
-            if (SymClipboard.ContainsData(SymClipboardFormat.ObjectModuleNamespace))
+            if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleNamespace))
             {
-                ObjectModuleNamespaceContent namespaceItemContent = new ObjectModuleNamespaceContent(SymClipboard.GetObjectModuleNamespace(), this);
+                ObjectModuleNamespaceContent namespaceItemContent = new ObjectModuleNamespaceContent(PelvetroClipboard.GetObjectModuleNamespace(), this);
                 ObjectModuleNamespaceContent? contentNamespace = GetHighlightedItems().Where(nxt => nxt is ObjectModuleNamespaceContent).Cast<ObjectModuleNamespaceContent>().LastOrDefault();
                 int index = Module.Count;
                 if (contentNamespace != null)

@@ -1,6 +1,5 @@
 using Pelvetro.Engine;
 using Pelvetro.DataController;
-using SymShared;
 
 namespace Pelvetro.WPF
 {

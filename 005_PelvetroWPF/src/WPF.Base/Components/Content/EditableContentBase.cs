@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -827,11 +826,11 @@ namespace Zenlavik.WPF
             {
                 if (ActiveContent == null)
                 {
-                    if (SymClipboard.ContainsData(SymClipboardFormat.MathOnlyObject))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathOnlyObject))
                     {
                         return true;
                     }
-                    if (SymClipboard.ContainsData(SymClipboardFormat.XML))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.XML))
                     {
                         return true;
                     }

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -1027,9 +1026,9 @@ namespace Pelvetro.WPF
             {
                 if (ActiveContent == null)
                 {
-                    if (SymClipboard.ContainsData(SymClipboardFormat.ExpressionDoc))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ExpressionDoc))
                         return true;
-                    if (SymClipboard.ContainsData(SymClipboardFormat.ContentDoc))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ContentDoc))
                         return true;
                 }
             else

@@ -21,7 +21,7 @@ namespace Zenlavik.WPF
 
         internal override bool CanPaste()
         {
-            return Editable && this.SubExpr != null && SymClipboard.ContainsData(SymClipboardFormat.ExpressionProto);
+            return Editable && this.SubExpr != null && PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ExpressionProto);
         }
 
         internal override bool PasteDefault()
@@ -32,9 +32,9 @@ namespace Zenlavik.WPF
             }
             else
             {
-                if (SymClipboard.ContainsData(SymClipboardFormat.ExpressionProto))
+                if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ExpressionProto))
                 {
-                    MathOnlyObj expr = SymClipboard.GetExpression();
+                    MathOnlyObj expr = PelvetroClipboard.GetExpression();
                     if (expr.NameID.IsTypeDefinition(expr.ParameterCount))
                     {
                         this.ReplaceHighlightExpression(expr, null);

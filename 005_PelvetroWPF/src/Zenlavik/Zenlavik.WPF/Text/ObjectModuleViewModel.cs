@@ -3,11 +3,7 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using Pelvetro.WPF;
-using Pelvetro.WPF.Edit;
-using Pelvetro.Locations;
-using Pelvetro.Engine.Interface;
 using System.Windows.Controls;
-using Pelvetro.WPF.Controls;
 
 namespace Zenlavik.WPF
 {

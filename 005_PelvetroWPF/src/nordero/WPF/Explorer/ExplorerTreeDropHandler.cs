@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using System;
@@ -27,7 +26,7 @@ namespace Zenlavik.WPF
 		protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
 		{
 			IDropProcessor result;
-			if (!e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboard.ExplorerModuleFormat)))
+			if (!e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboard.ExplorerModuleFormat)))
 				result = new DoNothingDropProcessor();
 			else
 				result = new ExplorerDropProcessor((UIElement)sender, e, content);
@@ -60,12 +59,12 @@ namespace Zenlavik.WPF
 		// Moves an element within the Explorer Tree
 		public override void Drop(object sender, DragEventArgs e)
 		{
-			if (e.Data.GetDataPresent(SymClipboard.FormatName(SymClipboard.ExplorerModuleFormat)))
+			if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboard.ExplorerModuleFormat)))
 			{
 				//returns the drop target module. The module where the hovering mouse is over with the mouse pointer
 				var dropTarget = (ExplorerTreeItemViewModel)locator.DropTarget;
 				//returns the selected item/source item. (Module in the ModueSet explorer, e.g. Math Equations)
-				var sourceItem = (ExplorerTreeItemContent)e.Data.GetData(SymClipboard.FormatName(SymClipboard.ExplorerModuleFormat));
+				var sourceItem = (ExplorerTreeItemContent)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboard.ExplorerModuleFormat));
 				//Creates a content representing the Module over which the mouse is Hovering
 				var parentContent = (ExplorerTreeItemContent)dropTarget.Content;
 				// Creates a content representing the selected (source) item

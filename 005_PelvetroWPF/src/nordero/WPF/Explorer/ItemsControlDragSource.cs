@@ -1,5 +1,3 @@
-using Zenlavik.Core;
-using Zenlavik.Core.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +41,7 @@ namespace Zenlavik.WPF
 		// I.e. if source item is still part of the selected Item)
 		public override void InitializeDrag(object sender, MouseButtonEventArgs e)
 		{
-			DragStartInfo = new ClickInfo(e, VisualSource, ClickDirection.Right);
+			DragStartInfo = new ClickInfo(e, VisualSource, ClickDirection.Down);
 
 			//converts the sender object to an item control
 			if (sender is ItemsControl itemsControl)

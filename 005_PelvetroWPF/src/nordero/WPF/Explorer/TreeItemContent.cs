@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using System.Collections.ObjectModel;
 using System.Linq;
 

@@ -3,7 +3,6 @@ using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
 using System.Collections.Generic;
 using System.Linq;
-using Sym.Core;
 using System.Windows.Media.Imaging;
 using System;
 

@@ -4,13 +4,13 @@ namespace Pelvetro.DataController
   {
   public class ValidationList
     {
-    readonly Dictionary<Engine.ActionValidateType, IActionValidated> validateList = new();
+    readonly Dictionary<ActionValidateType, IActionValidated> validateList = new();
     public void Add(IActionValidated validation)
       {
       validateList.Add(validation.ValidateType, validation);
       }
 
-    public bool Contains(Engine.ActionValidateType whichAction)
+    public bool Contains(ActionValidateType whichAction)
       {
       return validateList.ContainsKey(whichAction);
       }

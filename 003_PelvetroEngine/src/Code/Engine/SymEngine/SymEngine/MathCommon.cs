@@ -1,5 +1,3 @@
-using Sym.Core;
-using SymShared;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -224,7 +222,7 @@ namespace Pelvetro.Engine
             return result;
         }
 
-        public static MathOnlyObj NewTypeExpression(int typeNameId, int numParam)
+        public static MathOnlyObj NewTypeExpression(int typeNameId, int numParam = 0)
         {
             MathOnlyObj result = new(NamesCode.TypeDefinition);
             var nextSubexpression = result;
@@ -370,7 +368,7 @@ namespace Pelvetro.Engine
         {
             var result = new MathInfo(NamesCode.Exception, NamesTypes.Null);
             int nameId = NameList.RegisterName(name, "Local");
-            return result.Add(new(nameId, null, null, Predefined.TypeObject, typeComparer));
+            return result.Add(new MathInfo(nameId, null, null, Predefined.TypeObject, typeComparer));
         }
 
         public static MathOnlyObj NewImage(string imageStr, double imageWidth)
@@ -543,7 +541,7 @@ namespace Pelvetro.Engine
                 {
                     if (nxtToken.NameID == NamesText.Token)
                     {
-                        builder.Append(nxtToken.Properties.GetText());
+                        builder.Append(nxtToken.Parameter(1).Properties.GetText());
                     }
                     else if (nxtToken.NameID == NamesText.TokenCR)
                     {

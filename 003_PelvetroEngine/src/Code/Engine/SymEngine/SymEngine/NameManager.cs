@@ -1,5 +1,3 @@
-using Sym.Core;
-using SymShared;
 using System;
 using System.Linq;
 using System.IO;

@@ -8,6 +8,7 @@ namespace Pelvetro.Engine
         protected bool mostGeneral;
         internal MathInfo ProcessExpr;
         internal MathInfo NewSettingExpr;
+        internal List<TermPair> NewTermPairs;     // term pairs a split adds; shown by the debug trace
         internal HashSet<MathInfo> TypeVariables = [];
 
         internal SplitUnionIntersectionNewBase(bool newIsSubtype, Dictionary<MathInfo, MathInfo> settings, TypeConditionList conditionList)
@@ -177,7 +178,7 @@ namespace Pelvetro.Engine
                 {
                     if (remainingExpr.Count == 1)
                         NewSettingExpr = remainingExpr.First();
-                    else NewSettingExpr = new MathInfo(exprNameId, remainingExpr, typeComparer: typeComparer);
+                    else NewSettingExpr = new MathInfo(exprNameId, remainingExpr, null, Predefined.TypeType, typeComparer);
                     return;
                 }
                 ProcessExpr = null;
@@ -242,7 +243,7 @@ namespace Pelvetro.Engine
                 {
                     if (remainingExpr.Count == 1)
                         NewSettingExpr = remainingExpr.First();
-                    else NewSettingExpr = new MathInfo(exprNameId, remainingExpr, typeComparer: typeComparer);
+                    else NewSettingExpr = new MathInfo(exprNameId, remainingExpr, null, Predefined.TypeType, typeComparer);
                     return;
                 }
                 ProcessExpr = null;
@@ -307,7 +308,7 @@ namespace Pelvetro.Engine
             {
                 if (remaining.Count == 1)
                     NewSettingExpr = remaining.First();
-                else NewSettingExpr = new MathInfo(exprNameId, remaining, typeComparer: typeComparer);
+                else NewSettingExpr = new MathInfo(exprNameId, remaining, null, Predefined.TypeType, typeComparer);
                 return;
             }
             ProcessExpr = null;
@@ -381,7 +382,7 @@ namespace Pelvetro.Engine
             TypeVariables.RemoveWhere(variable => remaining.Contains(variable));
             if (remaining.Count == 1)
                 NewSettingExpr = remaining.First();
-            else NewSettingExpr = new MathInfo(NamesCore.TypeIntersection, remaining, typeComparer: typeComparer);
+            else NewSettingExpr = new MathInfo(NamesCore.TypeIntersection, remaining, null, Predefined.TypeType, typeComparer);
         }
 
         private static bool MapContains(MathInfo typeVar, MathInfo expr, ITypeComparer typeComparer)
@@ -457,7 +458,7 @@ namespace Pelvetro.Engine
             TypeVariables.RemoveWhere(variable => remaining.Contains(variable));
             if (remaining.Count == 1)
                 NewSettingExpr = remaining.First();
-            else NewSettingExpr = new MathInfo(NamesCore.TypeUnion, remaining, typeComparer: typeComparer);
+            else NewSettingExpr = new MathInfo(NamesCore.TypeUnion, remaining, null, Predefined.TypeType, typeComparer);
         }
 
         private static bool MapContains(MathInfo typeVar, MathInfo expr, ITypeComparer typeComparer)

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {
 	internal abstract class CodeFunctionBase : FunctionBase
 	{
-		public CodeFunctionBase(int nameId) : base(nameId) { Group = PredefinedFunctionGroup.Code; }
+		public CodeFunctionBase(int nameId) : base(nameId) { Group = InternalFunctionGroup.Code; }
 	}
 
 	internal class AssertFunction : CodeFunctionBase

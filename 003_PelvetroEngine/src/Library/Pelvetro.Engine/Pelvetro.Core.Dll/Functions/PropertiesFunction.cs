@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Sym.Core;
-using Sym.Shared;
 
 namespace Pelvetro.Engine
 {

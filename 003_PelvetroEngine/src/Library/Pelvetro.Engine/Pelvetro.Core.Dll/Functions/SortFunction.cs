@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sym.Core;
 
 namespace Pelvetro.Engine
 {

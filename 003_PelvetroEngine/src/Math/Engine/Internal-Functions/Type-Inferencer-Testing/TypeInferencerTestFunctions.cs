@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MathCommon;
+using static Pelvetro.Engine.MathCommon;
 
 namespace Zenlavik.Engine
 {

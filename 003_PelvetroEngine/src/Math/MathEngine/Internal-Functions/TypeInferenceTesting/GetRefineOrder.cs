@@ -1,4 +1,4 @@
-using MathCommon;
+using static Pelvetro.Engine.MathCommon;
 using System.Collections.Generic;
 using System.Linq;
 

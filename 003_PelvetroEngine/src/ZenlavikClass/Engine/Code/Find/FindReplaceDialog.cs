@@ -6,5 +6,8 @@ namespace Zenlavik.Engine
         Find,
         Replace,
         Advanced,
+        FindInEach,
+        FindReplace,
+        ReplaceInObjectModule,
     }
 }

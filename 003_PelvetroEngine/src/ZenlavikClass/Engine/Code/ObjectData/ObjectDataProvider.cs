@@ -49,6 +49,8 @@ namespace Zenlavik.Engine
                 
         void SubmitException(System.Exception ex);
 
+        void AddErrorToErrorList(IErrorMessage error);
+
         void SubmitEvent(string eventString);
 
         bool IsEditable(MemberContainer container);

@@ -17,6 +17,8 @@ namespace Zenlavik.Engine
 
         bool IsFunction { get; }
 
+        bool IsDynamic => false;
+
         bool IsValid { get; }
 
         int Count { get; }

@@ -11,6 +11,7 @@ namespace Zenlavik.Engine
         RefineTermPairs2,
         RefineTermPairs3,
         RefineTermPairsPartial,
+        RefineResults,
         TypeSets,               // Does GenerateTypSets
     }
 

@@ -14,7 +14,7 @@ namespace Zenlavik.VisualDisplay
 		private bool isActive = true;
 
 		private TextPropertyList propertyList;
-		private SymTextFormatter formatter;
+		private PelvetroTextFormatter formatter;
 		public override double? Baseline
     {
       get
@@ -150,7 +150,7 @@ namespace Zenlavik.VisualDisplay
 					formatter = FormatterCache.Get(this);
 		
 				ScalesTo.CalculateSize();
-				SymSizeDifference maxDifference = ScalesTo.MaxDifference;
+				PelvetroSizeDifference maxDifference = ScalesTo.MaxDifference;
 
 				Size newSize = new Size(defaultSize.Width + maxDifference.Width, defaultSize.Height + maxDifference.Height);
 				XScale = newSize.Width / defaultSize.Width;
@@ -215,14 +215,14 @@ namespace Zenlavik.VisualDisplay
 			return formatter.LineNumber(caretPos);
 		}
 
-		public SymTextLine GetLine(int lineNum)
+		public PelvetroTextLine GetLine(int lineNum)
 		{
 			return formatter.GetLine(lineNum);
 		}
 
-		public IEnumerable<SymParagraphSegment> GetTextSegments()
+		public IEnumerable<PelvetroParagraphSegment> GetTextSegments()
 		{
-			yield return new SymTextSegment(DisplayText, new TextSettingData(this));
+			yield return new PelvetroTextSegment(DisplayText, new TextSettingData(this));
 		}
 
 		public Point GetCaretPosFromCharacter(int caretCharacter)

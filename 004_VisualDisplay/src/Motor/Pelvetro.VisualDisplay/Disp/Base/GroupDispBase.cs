@@ -337,7 +337,7 @@ namespace Pelvetro.VisualDisplay
          else
          if (NamesRenderingDefinition.IsLine(component))
          {  //Create Line Object
-            newObj = new SymLineObj(component, classConverter, this);
+            newObj = new PelvetroLineObj(component, classConverter, this);
          }
          else
          if (NamesRenderingDefinition.IsSymbolString(component))

@@ -54,7 +54,7 @@ namespace Pelvetro.VisualDisplay
       /// <summary>
       /// gets and sets the size difference between the size of this object and its default object
       /// </summary>
-      public SymSizeDifference SizeDifference
+      public PelvetroSizeDifference SizeDifference
       {
          get
          {
@@ -114,7 +114,7 @@ namespace Pelvetro.VisualDisplay
       /// <summary>
       /// this object's difference between it's size and default size
       /// </summary>
-      private readonly SymSizeDifference sizeDiff = new SymSizeDifference();
+      private readonly PelvetroSizeDifference sizeDiff = new PelvetroSizeDifference();
 
       /// <summary>
       /// Constructor
@@ -596,6 +596,6 @@ namespace Pelvetro.VisualDisplay
       /// converts this object to a rendering definition expression.  
       /// </summary>
       /// <returns>RenderingDef(definition) or null if nothing specified</returns>
-      internal abstract Pelvetro.Engine.MathOnlyObj ToExpression();
+      internal abstract MathOnlyObj ToExpression();
    }
 }

@@ -47,7 +47,7 @@ namespace Pelvetro.VisualDisplay
 
     public override void CalculateSize()
     {
-      var t = Pelvetro.Engine.PelvetroTimer.Start("DefaultSizeTextSource.CalculateSize");
+      var t = SymTimer.Start("DefaultSizeTextSource.CalculateSize");
       XSize = formatter.Width * Scale;
       YSize = formatter.Height * Scale;
       THYSize = formatter.CenterLine * Scale;

@@ -33,7 +33,7 @@ namespace Pelvetro.VisualDisplay
             double x = displayObj.GetCornerX(DispBoxCorner.TL);
             double y = displayObj.GetCornerY(DispBoxCorner.TL);
             dc.DrawRectangle(null, pen, new Rect(x, y, displayObj.XSize, displayObj.YSize));
-            for (DispBoxCorner corner = DispBoxCorner.TL; corner <= DispBoxCorner.TI; ++corner)
+            for (DispBoxCorner corner = DispBoxCorner.TL; corner <= DispBoxCorner.CR; ++corner)
             {
                 double cornerX = displayObj.GetCornerX(corner);
                 double cornerY = displayObj.GetCornerY(corner);

@@ -235,7 +235,7 @@ namespace Pelvetro.WPF
           int pos = 0;
           for (int i = 0; i < textObj.NumberOfLines; i++)
           {
-            SymTextLine textLine = textObj.GetLine(i);
+            PelvetroTextLine textLine = textObj.GetLine(i);
             int length = System.Math.Min(textLine.Length, textObj.DisplayText.Length - pos);
             string text = textObj.DisplayText.Substring(pos, length);
             var textOnly = new MathOnlyObj(NamesText.Text);

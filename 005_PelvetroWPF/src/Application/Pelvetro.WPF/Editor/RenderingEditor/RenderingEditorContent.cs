@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Sym.Core;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -203,7 +202,7 @@ namespace Pelvetro.WPF
             return new PropertiesSymbolString2(this);
          }
 
-         if (selected is SymLineObj)
+         if (selected is PelvetroLineObj)
          {
             HighlightedObjectType = "Line:";
             HighlightedObjectName = string.Empty;
@@ -366,7 +365,7 @@ namespace Pelvetro.WPF
          childObj.CalculateDefaultSize();
          myParent.AddChild(childObj);
          myParent.InitConnects();
-         if (childObj is SymLineObj)
+         if (childObj is PelvetroLineObj)
             childObj.UpdateOffsets();
          EditedObject.CalculateSize();
          childObj.BuildREVisual();
@@ -395,7 +394,7 @@ namespace Pelvetro.WPF
       #endregion
       internal void AddLine(System.Windows.Point start, System.Windows.Point end)
       {
-         SymLineObj newLine = new SymLineObj(start, end);
+         PelvetroLineObj newLine = new PelvetroLineObj(start, end);
          newLine.CalculateSize();
          AddChild(newLine);
          Mode = prevMode;
@@ -643,7 +642,7 @@ namespace Pelvetro.WPF
             return DragType.Object;
          }
 
-         return DragType.Nothing;
+         return DragType.None;
       }
 
       internal bool InConnectBox(System.Windows.Point location, out ConnectType whichConnect)
@@ -1113,12 +1112,12 @@ namespace Pelvetro.WPF
                ViewModel.CurrentMenu = rightClickObject == HighlightChild ? RenderingEditorScalingSymbolContextMenu.Menu : null;
                RenderingEditorScalingSymbolContextMenu.Update(s.ScalesTo.Direction);
                break;
-            case SymLineObj l when rightClickObject == highlightChild:
+            case PelvetroLineObj l when rightClickObject == highlightChild:
                ViewModel.CurrentMenu = rightClickObject == HighlightChild ? RenderingEditorScalingSymbolContextMenu.Menu : null;
                RenderingEditorScalingSymbolContextMenu.Update(l.ScalesTo.Direction);
                break;
             case SymStrObj:
-            case SymLineObj:
+            case PelvetroLineObj:
                break;
             case ParamDispObj:
                ViewModel.CurrentMenu = RenderingEditorScaleParameterContextMenu.Menu;
@@ -1144,7 +1143,7 @@ namespace Pelvetro.WPF
                ViewModel.CurrentMenu = RenderingEditorSymbolContextMenu.Menu;
                RenderingEditorSymbolContextMenu.Update(EditorTree.HasScalingNode(s));
                break;
-            case SymLineObj l:
+            case PelvetroLineObj l:
                ViewModel.CurrentMenu = RenderingEditorLineContextMenu.Menu;
                RenderingEditorLineContextMenu.Update(EditorTree.HasScalingNode(l));
                break;

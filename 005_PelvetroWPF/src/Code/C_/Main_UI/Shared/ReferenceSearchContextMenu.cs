@@ -1,4 +1,3 @@
-using Zenlavik.WPF.Platform.CommonUI;
 using System.Windows.Controls;
 
 namespace Zenlavik.WPF

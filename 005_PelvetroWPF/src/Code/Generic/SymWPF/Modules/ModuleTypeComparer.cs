@@ -53,7 +53,7 @@ namespace Zenlavik.WPF {
 
     private MathInfo BuildDefinedTypes() {
       MathInfo definedType              = null;
-      SymCommand command                = content.DataProvider.GetCommand(NamesCommands.DefinedTypes);
+      PelvetroCommand command                = content.DataProvider.GetCommand(NamesCommands.DefinedTypes);
 
       if(command != null) {
         CommandFunctionInfo exec        = new CommandFunctionInfo(command, content.DataProvider, this);

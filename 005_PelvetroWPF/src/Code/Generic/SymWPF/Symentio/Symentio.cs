@@ -28,12 +28,12 @@ namespace Zenlavik.WPF {
       BuildTypeComparer typeComparer= new BuildTypeComparer((SymTypeComparer)context.TypeComparer);
       TypeInferencer.ClearCache();
 
-      SymObjectTypeList typeList    = (SymObjectTypeList)context.TypeComparer.GetObjectDefinitionList(parameterExpr.NameID);
+      PelvetroObjectTypeList typeList    = (PelvetroObjectTypeList)context.TypeComparer.GetObjectDefinitionList(parameterExpr.NameID);
       if(typeList != null) {
         double typeStart            = SymLogs.Elapsed;
 
         foreach(IObjectDefinition item in typeList.Items) {
-          SymObjectDefinition obj   = item as SymObjectDefinition;
+          PelvetroObjectDefinition obj   = item as PelvetroObjectDefinition;
           if(obj != null) {
             obj.InitializeClauses(typeComparer, logInfo);
           }
@@ -41,7 +41,7 @@ namespace Zenlavik.WPF {
         logInfo.InitializeTime      = SymLogs.Elapsed - typeStart;
 
         foreach(IObjectDefinition item in typeList.Items) {
-          SymObjectDefinition obj   = item as SymObjectDefinition;
+          PelvetroObjectDefinition obj   = item as PelvetroObjectDefinition;
           if(obj != null) {
             obj.BuildClauses(context.DataProvider, typeComparer, false, logInfo);
           }

@@ -134,11 +134,11 @@ namespace Zenlavik.WPF
                var parentContent = objectRoot.Find(objectModulesCmd.Parent);
                if (parentContent != null)
                {
-                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == SymObjectModuleStatus.added))
+                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.added))
                   {
                      parentContent.Add(module.Link);
                   }
-                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == SymObjectModuleStatus.deleted))
+                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.deleted))
                   {
                      var itemToRemove = objectRoot.Find(module.Link.Child);
                      parentContent.Remove(itemToRemove);

@@ -10,13 +10,9 @@ namespace Zenlavik.WPF
     using System.Windows.Media.Animation;
     using System.Windows.Shapes;
     using System.Windows.Threading;
-    using Zenlavik.Core;
     using Zenlavik.VisualDisplay;
     using Exceptionless;
-
-    using DataController;
-    using Engine;
-    using Engine.MathCommon;
+    using static Pelvetro.Engine.MathCommon;
 
     using Point = System.Windows.Point;
     using MessageBox = System.Windows.MessageBox;
@@ -210,7 +206,7 @@ namespace Zenlavik.WPF
                 }
                 return new PropertiesSymbolString(this);
             }
-            if (selected is SymLineObj) {
+            if (selected is PelvetroLineObj) {
                 HighlightedObjectType = "Line:";
                 HighlightedObjectName = string.Empty;
                 if (!(selected.OffsetObj is ParamDispObj) && !(selected.OffsetObj is MathGroupObj)) {
@@ -365,7 +361,7 @@ namespace Zenlavik.WPF
             childObj.CalculateDefaultSize();
             parentGroup.AddChild(childObj);
             parentGroup.InitConnects();
-            if (childObj is SymLineObj) {
+            if (childObj is PelvetroLineObj) {
                 childObj.UpdateOffsets();
             }
             editedObject.CalculateSize();
@@ -390,7 +386,7 @@ namespace Zenlavik.WPF
 
         internal void AddLine(Point start, Point end)
         {
-            var lineObj = new SymLineObj(start, end);
+            var lineObj = new PelvetroLineObj(start, end);
             lineObj.CalculateSize();
             AddChild(lineObj);
             Mode = prevMode;
@@ -1067,7 +1063,7 @@ namespace Zenlavik.WPF
                     RenderingEditorScalingSymbolContextMenu.Update(symStr.ScalesTo.Direction);
                 }
             } else {
-                var symLine = rightClickObject as SymLineObj;
+                var symLine = rightClickObject as PelvetroLineObj;
                 if (symLine != null) {
                     if (rightClickObject == highlightChild) {
                         ViewModel.CurrentMenu = (rightClickObject == HighlightChild) ? RenderingEditorScalingSymbolContextMenu.Menu : null;
@@ -1096,7 +1092,7 @@ namespace Zenlavik.WPF
                 RenderingEditorSymbolContextMenu.Update (EditorTree.HasScalingNode(symStr));
                 return;
             }
-            var symLine = rightClickObject as SymLineObj;
+            var symLine = rightClickObject as PelvetroLineObj;
             if (symLine != null) {
                 ViewModel.CurrentMenu = RenderingEditorLineContextMenu.Menu;
                 RenderingEditorLineContextMenu.Update (EditorTree.HasScalingNode(symLine));

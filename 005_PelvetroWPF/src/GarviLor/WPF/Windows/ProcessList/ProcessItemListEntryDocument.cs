@@ -4,7 +4,7 @@ namespace Zenlavik.WPF
 {
     class ProcessItemListEntryDocument : ProcessListEntryDocumentBase
     {
-        internal override VisualDisplay.PositionedPaintObj OriginalObject
+        internal override PositionedPaintObj OriginalObject
         {
             get {
                 return null; 
@@ -127,7 +127,7 @@ namespace Zenlavik.WPF
             }
         }
 
-        internal override VisualDisplay.ExpressionContainer GetParentContainer()
+        internal override ExpressionContainer GetParentContainer()
         {
             // ItemLists are top Level...
             return null;

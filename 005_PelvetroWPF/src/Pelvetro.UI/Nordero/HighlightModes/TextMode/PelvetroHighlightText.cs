@@ -13,7 +13,7 @@ namespace Zenlavik.WPF
     /// <summary>
     /// The highlight on the UI for TextMode
     /// </summary>
-    public class PelvetroHighlightText : PelvetroHighlightTextBase
+    public class PelvetroHighlightText : SymHighlightTextBase
     {
         /// <summary>
         /// Mode edit type
@@ -24,14 +24,14 @@ namespace Zenlavik.WPF
         /// constructors with previous highlight element
         /// </summary>
         /// <param name="previousHighlight">previous highlight element</param>
-        public PelvetroHighlightText(PelvetroHighlightBase previousHighlight)
+        public PelvetroHighlightText(SymHighlightBase previousHighlight)
             :
             base(previousHighlight)
         {
             if ((ExprContent != null) && (ExprContent.SubExpr != null))
             {
-                PelvetroExpression subExpr = ExprContent.SubExpr;
-                if (!PelvetroExpression.CanBeTextMode(subExpr))
+                SymExpression subExpr = ExprContent.SubExpr;
+                if (!SymExpression.CanBeTextMode(subExpr))
                 {
                     subExpr = GetFirstChildTextItem(subExpr) ?? GetFirstParentTextItem(subExpr);
                 }
@@ -66,9 +66,9 @@ namespace Zenlavik.WPF
             }
         }
 
-        private PelvetroExpression GetFirstParentTextItem(PelvetroExpression subExpr)
+        private SymExpression GetFirstParentTextItem(SymExpression subExpr)
         {
-            PelvetroExpression parentExpression = ExprContent.HighlightExpression.Parent(subExpr);
+            SymExpression parentExpression = ExprContent.HighlightExpression.Parent(subExpr);
             if (parentExpression == null)
             {
                 return subExpr;
@@ -82,7 +82,7 @@ namespace Zenlavik.WPF
             return parentExpression;
         }
 
-        private PelvetroExpression GetFirstChildTextItem(PelvetroExpression subExpr)
+        private SymExpression GetFirstChildTextItem(SymExpression subExpr)
         {
             foreach (var parameter in subExpr.DisplayExpr.Parameters)
             {
@@ -101,7 +101,7 @@ namespace Zenlavik.WPF
             return null;
         }
 
-        private bool IsTextItem(PelvetroExpression expr)
+        private bool IsTextItem(SymExpression expr)
         {
             return expr.IsText || expr.MathExpr.NameID == NamesRegions.Paragraph;
         }
@@ -143,7 +143,7 @@ namespace Zenlavik.WPF
                     PositionedPaintObj endObj = docContent.GetNearestContent(endPoint);
                     if(startObj == endObj)
                     {
-                        if(startObj is PelvetroExpression expr)
+                        if(startObj is SymExpression expr)
                         {
                             Point startPos = expr.GetNearestPointInExpr(startPoint);
                             Point endPos = expr.GetNearestPointInExpr(endPoint);
@@ -183,15 +183,15 @@ namespace Zenlavik.WPF
         /// <param name="startPoint">Located mouse point for the left highlight point</param>
         /// <param name="endPoint">Located mouse point for the right highlight point</param>
         /// <param name="expr">The selected expression</param>
-        private void UpdateExpressionTextHighlight(Point startPoint, Point endPoint, PelvetroExpression expr)
+        private void UpdateExpressionTextHighlight(Point startPoint, Point endPoint, SymExpression expr)
         {
-            PelvetroExpression startExpr = expr.GetSubExprAtTextMode(startPoint);
+            SymExpression startExpr = expr.GetSubExprAtTextMode(startPoint);
             if (startExpr != null)
             {
                 HighlightMark startHighlightMark = expr.BuildHighlightMark(startExpr, startPoint);
                 startHighlightMark.WhichMark = MarkType.ExprInputMarker;
 
-                PelvetroExpression endExpr = expr.GetSubExprAtTextMode(endPoint);
+                SymExpression endExpr = expr.GetSubExprAtTextMode(endPoint);
                 HighlightMark endHighlightMark = expr.BuildHighlightMark(endExpr, endPoint);
 
                 expr.MathExpr.UpdateTextHighlight(startHighlightMark, endHighlightMark, expr.MathExpr);
@@ -275,7 +275,7 @@ namespace Zenlavik.WPF
         }
 
         #region Container navigation
-        private HighlightContainerMark GetNextHighlightMark(PelvetroExpression subExpr, HighlightKey whichHighlight)
+        private HighlightContainerMark GetNextHighlightMark(SymExpression subExpr, HighlightKey whichHighlight)
         {
             if (subExpr == null)
             {
@@ -321,7 +321,7 @@ namespace Zenlavik.WPF
             MathLocation containerLocation = new MathLocation();
             containerLocation = containerLocation.Add(index - 1);
 
-            PelvetroExpression textExpr = previousObj as PelvetroExpression;
+            SymExpression textExpr = previousObj as SymExpression;
             if (textExpr == null)
             {
                 //  Walk down to the last item of nested containers
@@ -330,7 +330,7 @@ namespace Zenlavik.WPF
                     containerLocation = containerLocation.Add(childContainer.Count - 1);
                     previousObj = childContainer[childContainer.Count - 1];
                 }
-                textExpr = previousObj as PelvetroExpression;
+                textExpr = previousObj as SymExpression;
             }
 
             if (textExpr == null)
@@ -359,7 +359,7 @@ namespace Zenlavik.WPF
             MathLocation containerLocation = new MathLocation();
             containerLocation = containerLocation.Add(index + 1);
 
-            PelvetroExpression textExpr = nextObj as PelvetroExpression;
+            SymExpression textExpr = nextObj as SymExpression;
             if (textExpr == null)
             {
                 //  Walk down to the first item of nested containers
@@ -368,7 +368,7 @@ namespace Zenlavik.WPF
                     containerLocation = containerLocation.Add(0);
                     nextObj = childContainer[0];
                 }
-                textExpr = nextObj as PelvetroExpression;
+                textExpr = nextObj as SymExpression;
             }
 
             if (textExpr == null)
@@ -381,7 +381,7 @@ namespace Zenlavik.WPF
         /// <summary>
         /// Builds the caret mark in the container for the text expression
         /// </summary>
-        private HighlightContainerMark BuildTextItemMark(ExpressionContainer container, MathLocation containerLocation, PelvetroExpression textExpr, HighlightKey whichHighlight)
+        private HighlightContainerMark BuildTextItemMark(ExpressionContainer container, MathLocation containerLocation, SymExpression textExpr, HighlightKey whichHighlight)
         {
             int caretPosition = GetNewCaretPosition(textExpr, whichHighlight);
             HighlightMark caretMark;
@@ -404,7 +404,7 @@ namespace Zenlavik.WPF
             };
         }
 
-        internal virtual PelvetroExpression GetFirstTextItemAfter(PelvetroExpression subExpr)
+        internal virtual SymExpression GetFirstTextItemAfter(SymExpression subExpr)
         {
             ExpressionContainer container = subExpr.ParentObj as ExpressionContainer;
             if (container != null)
@@ -413,7 +413,7 @@ namespace Zenlavik.WPF
                 if (container.Count > index + 1)
                 {
                     PositionedPaintObj nextObj = container[index + 1];
-                    PelvetroExpression nextExpr = nextObj as PelvetroExpression;
+                    SymExpression nextExpr = nextObj as SymExpression;
                     if (nextExpr != null)
                     {
                         return nextExpr;
@@ -423,13 +423,13 @@ namespace Zenlavik.WPF
                     {
                         nextObj = childContainer[0];
                     }
-                    return nextObj as PelvetroExpression;
+                    return nextObj as SymExpression;
                 }
             }
             return null;
         }
 
-        internal virtual PelvetroExpression GetLastTextItemBefore(PelvetroExpression subExpr)
+        internal virtual SymExpression GetLastTextItemBefore(SymExpression subExpr)
         {
             ExpressionContainer container = subExpr.ParentObj as ExpressionContainer;
             if (container != null)
@@ -438,7 +438,7 @@ namespace Zenlavik.WPF
                 if (index > 0)
                 {
                     PositionedPaintObj previousObj = container[index - 1];
-                    PelvetroExpression previousExpr = previousObj as PelvetroExpression;
+                    SymExpression previousExpr = previousObj as SymExpression;
                     if (previousExpr != null)
                     {
                         return previousExpr;
@@ -448,7 +448,7 @@ namespace Zenlavik.WPF
                     {
                         previousObj = childContainer[childContainer.Count - 1];
                     }
-                    return previousObj as PelvetroExpression;
+                    return previousObj as SymExpression;
                 }
             }
             return null;
@@ -654,7 +654,7 @@ namespace Zenlavik.WPF
             return ShiftHighlightNewTerm(HighlightKey.Right);
         }
 
-        private int GetNewCaretPosition(PelvetroExpression newSubExpr, HighlightKey whichHighlight)
+        private int GetNewCaretPosition(SymExpression newSubExpr, HighlightKey whichHighlight)
         {
             switch (whichHighlight)
             {
@@ -685,7 +685,7 @@ namespace Zenlavik.WPF
             return 0;
         }
 
-        private PelvetroExpression GetExpression(ExpressionContainer container, MathLocation containerLocation)
+        private SymExpression GetExpression(ExpressionContainer container, MathLocation containerLocation)
         {
             PositionedPaintObj newExpr = container;
             for (int cntr = 0; cntr < containerLocation.Count; ++cntr)
@@ -700,7 +700,7 @@ namespace Zenlavik.WPF
                     throw new Exception("Invalid container location");
                 }
             }
-            return newExpr as PelvetroExpression;
+            return newExpr as SymExpression;
         }
         private bool HighlightNewTerm(HighlightKey whichKey)
         {
@@ -710,7 +710,7 @@ namespace Zenlavik.WPF
                 HighlightContainerMark exprMark = new HighlightContainerMark(nextMark, MarkType.ExprInputMarker);
                 nextMark.Container.UpdateTextHighlight(exprMark, nextMark);
 
-                PelvetroExpression newExpr = GetExpression(nextMark.Container, nextMark.ContainerLocation);
+                SymExpression newExpr = GetExpression(nextMark.Container, nextMark.ContainerLocation);
                 if (newExpr != null)
                 {
                     MathExpressionContent exprContent = docContent.GetExpressionContent(newExpr);
@@ -746,7 +746,7 @@ namespace Zenlavik.WPF
 
         private bool HighlightNewTermExpr(HighlightKey whichKey)
         {
-            PelvetroExpression newExpr = GetRightLeftExprText(ExprContent.SubExpr, whichKey);
+            SymExpression newExpr = GetRightLeftExprText(ExprContent.SubExpr, whichKey);
             if (newExpr != null)
             {
                 int newPosition = GetNewCaretPosition(newExpr, whichKey);
@@ -768,7 +768,7 @@ namespace Zenlavik.WPF
 
         private bool ShiftHighlightNewTermExpr(HighlightKey whichKey)
         {
-            PelvetroExpression newExpr = GetRightLeftExprText(ExprContent.SubExpr, whichKey);
+            SymExpression newExpr = GetRightLeftExprText(ExprContent.SubExpr, whichKey);
             if (newExpr != null)
             {
                 int newPosition = GetNewCaretPosition(newExpr, whichKey);
@@ -793,14 +793,14 @@ namespace Zenlavik.WPF
 
         }
 
-        private PelvetroExpression GetRightLeftExprText(PelvetroExpression subExpr, HighlightKey whichHighlight)
+        private SymExpression GetRightLeftExprText(SymExpression subExpr, HighlightKey whichHighlight)
         {
             if (subExpr == null)
             {
                 return null;
             }
 
-            PelvetroExpression nextExpr = null;
+            SymExpression nextExpr = null;
             switch (whichHighlight)
             {
                 case HighlightKey.Left:
@@ -823,10 +823,10 @@ namespace Zenlavik.WPF
                    GetRightLeftExprText(ExprContent.HighlightExpression.Parent(subExpr), whichHighlight);
         }
 
-        private PelvetroExpression GetFirstTextItemAfterExpr(PelvetroExpression subExpr)
+        private SymExpression GetFirstTextItemAfterExpr(SymExpression subExpr)
         {
             // find first text expression after the current highlighted expr
-            PelvetroExpression parentExpr = ExprContent.HighlightExpression.Parent(subExpr);
+            SymExpression parentExpr = ExprContent.HighlightExpression.Parent(subExpr);
             if (parentExpr == null)
             {
                 return null;
@@ -846,7 +846,7 @@ namespace Zenlavik.WPF
             return parentExpr == null ? null : GetFirstTextItemAfter(parentExpr);
         }
 
-        private PelvetroExpression GetFirstTextItem(ParamDispObj parameter)
+        private SymExpression GetFirstTextItem(ParamDispObj parameter)
         {
             if (parameter == null)
             {
@@ -854,7 +854,7 @@ namespace Zenlavik.WPF
             }
             foreach (var item in parameter.MExpr.DisplayExpr.Parameters)
             {
-                PelvetroExpression expr = GetFirstTextItem(item);
+                SymExpression expr = GetFirstTextItem(item);
                 if (expr != null)
                 {
                     return expr;
@@ -869,9 +869,9 @@ namespace Zenlavik.WPF
         }
 
 
-        private PelvetroExpression GetLastTextItemBeforeExpr(PelvetroExpression subExpr)
+        private SymExpression GetLastTextItemBeforeExpr(SymExpression subExpr)
         {
-            PelvetroExpression parentExpr = ExprContent.HighlightExpression.Parent(subExpr);
+            SymExpression parentExpr = ExprContent.HighlightExpression.Parent(subExpr);
             if (parentExpr == null)
             {
                 return null;
@@ -892,7 +892,7 @@ namespace Zenlavik.WPF
             return parentExpr == null ? null : GetLastTextItemBefore(parentExpr);
         }
 
-        private PelvetroExpression GetLastTextItem(ParamDispObj parameter)
+        private SymExpression GetLastTextItem(ParamDispObj parameter)
         {
             if (parameter == null)
             {
@@ -900,7 +900,7 @@ namespace Zenlavik.WPF
             }
             foreach (var item in parameter.MExpr.DisplayExpr.Parameters.Reverse())
             {
-                PelvetroExpression expr = GetLastTextItem(item);
+                SymExpression expr = GetLastTextItem(item);
                 if (expr != null)
                 {
                     return expr;
@@ -922,7 +922,7 @@ namespace Zenlavik.WPF
         /// </summary>
         /// <param name="currentExpr">The expression to start the search</param>
         /// <returns>The locations of all of the text within the parameter</returns>
-        private IEnumerable<MathLocation> BuildParameterTextLocations(PelvetroExpression currentExpr)
+        private IEnumerable<MathLocation> BuildParameterTextLocations(SymExpression currentExpr)
         {
             foreach (var nxtParam in currentExpr.DisplayExpr.Parameters)
             {
@@ -933,7 +933,7 @@ namespace Zenlavik.WPF
                     yield return nxtChild;
                 }
 
-                if (!childText && PelvetroExpression.CanBeTextMode(nxtParam.MExpr))
+                if (!childText && SymExpression.CanBeTextMode(nxtParam.MExpr))
                 {
                     foreach (var textLocation in BuildExpressionTextLocations(nxtParam.MExpr))
                     {
@@ -948,7 +948,7 @@ namespace Zenlavik.WPF
         /// </summary>
         /// <param name="currentExpr">The expression to build the locations for</param>
         /// <returns>All of the text locations</returns>
-        private IEnumerable<MathLocation> BuildExpressionTextLocations(PelvetroExpression currentExpr)
+        private IEnumerable<MathLocation> BuildExpressionTextLocations(SymExpression currentExpr)
         {
             var paramLoc = MathLocation.Create(ExprContent.HighlightExpression.MathExpr, currentExpr.MathExpr);
             if (currentExpr.DisplayExpr.TextSource != null)
@@ -1032,7 +1032,7 @@ namespace Zenlavik.WPF
 
         public override void TextInput(ProcessCharGesture processGesture)
         {
-            NamedTimer timer = PelvetroTimer.Start("TextInput");
+            NamedTimer timer = SymTimer.Start("TextInput");
 
             if ((ExprContent != null) && ExprContent.Editable && ExprContent.SubExpr != null && !processGesture.Handled)
             {
@@ -1119,7 +1119,7 @@ namespace Zenlavik.WPF
 
         private static void SetHighlightAtPosition(MathExpressionContent exprContent, Point position)
         {
-            PelvetroExpression highlightSubExpr = exprContent.HighlightExpression.GetSubExprAtTextMode(position);
+            SymExpression highlightSubExpr = exprContent.HighlightExpression.GetSubExprAtTextMode(position);
             if (highlightSubExpr != null)
             {
                 HighlightMark leftHighlightMark = exprContent.HighlightExpression.BuildHighlightMark(highlightSubExpr,
@@ -1176,7 +1176,7 @@ namespace Zenlavik.WPF
         /// </summary>
         /// <param name="clickedExpr">The selected PelvetroExpression for current highlight</param>
         /// <returns>True if it can be highlighted by word; otherwise false</returns>
-        private bool CanHighlightWord(PelvetroExpression clickedExpr)
+        private bool CanHighlightWord(SymExpression clickedExpr)
         {
             return (clickedExpr != null &&
                 clickedExpr.DisplayExpr.TextSource != null &&

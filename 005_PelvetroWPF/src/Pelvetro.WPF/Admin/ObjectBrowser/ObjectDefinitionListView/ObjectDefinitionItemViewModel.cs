@@ -1,6 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
-using Pelvetro.WPF.Common;
-using Pelvetro.WPF.Workspace;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

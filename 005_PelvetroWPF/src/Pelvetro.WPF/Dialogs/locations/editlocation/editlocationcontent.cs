@@ -9,7 +9,7 @@ namespace Zenlavik.WPF
     public class EditLocationContent : ContentBase
     {
         private bool selectShowing = false;
-        private readonly PelvetroLocation location;
+        private readonly SymLocation location;
 
         public string LocationName;
         public string LocationUri;
@@ -20,7 +20,7 @@ namespace Zenlavik.WPF
             get => RedirectUri != null && RedirectUri.Length > 0;
         }
 
-        public EditLocationContent(PelvetroLocation location)
+        public EditLocationContent(SymLocation location)
             : base(null)
         {
             this.location = location;

@@ -1,5 +1,3 @@
-using Pelvetro.WPF.Helpers;
-using Pelvetro.WPF.UserControls.ValuePropertyItem;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using Pelvetro.DataController.ModelBindings;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using Pelvetro.DataController.ModelBindings;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;

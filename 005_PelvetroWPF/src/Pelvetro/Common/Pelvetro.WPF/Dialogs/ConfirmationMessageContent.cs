@@ -2,7 +2,7 @@ namespace Pelvetro.WPF
 {
     using System.Windows;
     using System.Windows.Input;
-    using Pelvetro.Engine.MathCommon;
+    using static Pelvetro.Engine.MathCommon;
 
     ///
     /// The ConfirmationMessageContent content model

@@ -7,9 +7,8 @@ namespace Pelvetro.WPF
     using System.Windows;
     using System.Windows.Input;
     using Pelvetro.DataController;
-    using Pelvetro.DataController.Doc;
     using Pelvetro.Engine;
-    using Pelvetro.Engine.MathCommon;
+    using static Pelvetro.Engine.MathCommon;
     using Pelvetro.VisualDisplay;    
 
     public class DocumentOptionsContent : ContentBase

@@ -15,7 +15,7 @@ namespace Pelvetro.WPF
         private bool editable = true;
         private readonly MathOnlyObj originalExpr;
 
-        protected PelvetroContextMenu menu;
+        protected SymContextMenu menu;
 
         public override bool Editable
         {
@@ -70,11 +70,11 @@ namespace Pelvetro.WPF
             return false;
         }
 
-        public PelvetroExpression HighlightExpression { get; protected set; }
+        public SymExpression HighlightExpression { get; protected set; }
 
-        public PelvetroExpression SubExpr { get; protected set; }
+        public SymExpression SubExpr { get; protected set; }
 
-        public PelvetroExpression BorderedExpr { get; protected set; }
+        public SymExpression BorderedExpr { get; protected set; }
 
         public override bool RenderingChanged
         {
@@ -140,13 +140,13 @@ namespace Pelvetro.WPF
         {
         }
 
-        public MathExpressionContent(MathOnlyObj expr, PelvetroContextMenu menu, ContentBase parentContent)
+        public MathExpressionContent(MathOnlyObj expr, SymContextMenu menu, ContentBase parentContent)
             : base(parentContent)
         {
             if (expr != null)
             {
                 this.originalExpr = expr;
-                PelvetroExpression expression = new PelvetroExpression(expr);
+                SymExpression expression = new SymExpression(expr);
                 expression.Owner = this;
                 this.HighlightExpression = expression;
             }
@@ -155,7 +155,7 @@ namespace Pelvetro.WPF
             this.ViewModel = new MathExpressionViewModel(this) { CurrentMenu = menu };
         }
 
-        public MathExpressionContent(PelvetroExpression saveExpr, ContentBase parentContent)
+        public MathExpressionContent(SymExpression saveExpr, ContentBase parentContent)
             : base(parentContent)
         {
             this.originalExpr = saveExpr.MathExpr;
@@ -235,7 +235,7 @@ namespace Pelvetro.WPF
         internal override void RenderVisuals(RenderType whichRender)
         {
             this.HighlightExpression.UpdateHighlightDisplay(this.EditMode);
-            var timeRenderVisuals = PelvetroTimer.Start("MathExpressionContent - RenderVisuals");
+            var timeRenderVisuals = SymTimer.Start("MathExpressionContent - RenderVisuals");
             this.HighlightExpression.RenderVisuals(whichRender);
             timeRenderVisuals.Stop();
         }
@@ -247,7 +247,7 @@ namespace Pelvetro.WPF
                 return false;
             }
 
-            return PelvetroExpression.IsUndefined(this.SubExpr, 0, typeComparer) || PelvetroExpression.IsEmptyText(this.SubExpr) || PelvetroExpression.IsNumWithValue(this.SubExpr);
+            return SymExpression.IsUndefined(this.SubExpr, 0, typeComparer) || SymExpression.IsEmptyText(this.SubExpr) || SymExpression.IsNumWithValue(this.SubExpr);
         }
 
         public override void SetRenderingChanged(bool changed)
@@ -460,7 +460,7 @@ namespace Pelvetro.WPF
 
         internal override void GenerateDisplayInTask(System.Windows.Threading.DispatcherPriority priority)
         {
-            var genDisplay = PelvetroTimer.Start("GenerateDisplayInTask");
+            var genDisplay = SymTimer.Start("GenerateDisplayInTask");
             if(this.DataProvider != null) 
             {
                 this.Validate(this.HighlightExpression.MathExpr);
@@ -472,7 +472,7 @@ namespace Pelvetro.WPF
 
         internal override void GenerateDisplay(bool normalPriority = true)
         {
-            var timeValidate = PelvetroTimer.Start("Validate");
+            var timeValidate = SymTimer.Start("Validate");
             this.Validate(this.HighlightExpression.MathExpr);
             timeValidate.Stop();
             DocumentSettingInfo settings = new DocumentSettingInfo(this.BuildModuleSettings(), this.GetRequiredType(this.TypeComparer));
@@ -506,7 +506,7 @@ namespace Pelvetro.WPF
 
         public override void CommandComplete(IActionCommand command)
         {
-            var commandComplete = PelvetroTimer.Start("MathExpressionContent-CommandComplete");
+            var commandComplete = SymTimer.Start("MathExpressionContent-CommandComplete");
             DocumentReplaceExpression replaceCommand = command as DocumentReplaceExpression;
             if (replaceCommand != null)
             {
@@ -570,14 +570,14 @@ namespace Pelvetro.WPF
             return new ExprPropertiesInfo(this);
         }
 
-        internal override bool CanProcess(PelvetroGesture gesture)
+        internal override bool CanProcess(SymGesture gesture)
         {
             if (!this.Editable)
             {
                 return false;
             }
 
-            var keyGesture = gesture as PelvetroKeyGesture;
+            var keyGesture = gesture as SymKeyGesture;
             if (keyGesture != null)
             {
                 if (keyGesture.Modifiers == ModifierKeys.None)
@@ -620,7 +620,7 @@ namespace Pelvetro.WPF
             return "MathExpressionContent - " + this.HighlightExpression.MathExpr.ToString();
         }
 
-        public override MathInfo ToPelvetro()
+        public override MathInfo ToSym()
         {
             return TypeInferencer.Inference(this.HighlightExpression.MathExpr, this.TypeComparer);
         }
@@ -665,7 +665,7 @@ namespace Pelvetro.WPF
             this.SetHighlightSubExpr(this.HighlightExpression);
         }
 
-        internal void SetHighlightSubExpr(PelvetroExpression expr)
+        internal void SetHighlightSubExpr(SymExpression expr)
         {
             if (expr != null)
             {
@@ -682,7 +682,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        internal void AddHighlightSubExpr(PelvetroExpression clickedExpr)
+        internal void AddHighlightSubExpr(SymExpression clickedExpr)
         {
             if (clickedExpr != null)
             {
@@ -699,7 +699,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        internal void ClearHighlightSubExpr(PelvetroExpression clickedExpr)
+        internal void ClearHighlightSubExpr(SymExpression clickedExpr)
         {
             if (clickedExpr != null)
             {
@@ -718,7 +718,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        internal void SetHighlightText(PelvetroExpression subExpr)
+        internal void SetHighlightText(SymExpression subExpr)
         {
             if (this.IsExpanded)
             {

@@ -14,7 +14,7 @@ namespace Pelvetro.WPF
             get { return this.exprContent; }
         }
 
-        public PelvetroExpression Expression
+        public SymExpression Expression
         {
             get { return this.exprContent.HighlightExpression; }
         }

@@ -46,7 +46,7 @@ namespace Pelvetro.WPF
 
                 AddScalingNodes(symStr);
             }
-            else if (displayObj is SymLineObj symLine)
+            else if (displayObj is PelvetroLineObj symLine)
             {
                 displayName = "Line";
                 imageSource = UICommon.GetImageString(ImageType.RenderingLine);

@@ -68,7 +68,7 @@ namespace Pelvetro.WPF
                 LibraryTreeNodeContent nodeContent = TreeContent.ActiveContent as LibraryTreeNodeContent;
                 if (nodeContent != null)
                 {
-                    PelvetroLocation location = GetLocation(nodeContent);
+                    SymLocation location = GetLocation(nodeContent);
                     if (nodeContent.NodeType == LibraryTreeNodeType.Folder && location != null &&
                         location.EditableNew(nodeContent.Version))
                         e.CanExecute = true;
@@ -78,7 +78,7 @@ namespace Pelvetro.WPF
             e.Handled = true;
         }
 
-        private static PelvetroLocation GetLocation(ContentBase treeContent)
+        private static SymLocation GetLocation(ContentBase treeContent)
         {
             if (treeContent == null)
                 return null;
@@ -114,7 +114,7 @@ namespace Pelvetro.WPF
                 LibraryTreeNodeContent nodeContent = TreeContent.ActiveContent as LibraryTreeNodeContent;
                 if (nodeContent != null)
                 {
-                    PelvetroLocation location = GetLocation(nodeContent);
+                    SymLocation location = GetLocation(nodeContent);
                     if (nodeContent.NodeType == LibraryTreeNodeType.Folder && location != null &&
                         location.EditableNew(nodeContent.Version))
                         e.CanExecute = true;
@@ -168,7 +168,7 @@ namespace Pelvetro.WPF
             {
                 if (nodeContent.NodeType == LibraryTreeNodeType.Library)
                 {
-                    PelvetroLocation location = nodeContent.GetLocation();
+                    SymLocation location = nodeContent.GetLocation();
                     if (location != null)
                     {
                         LibraryKey libraryKey = new LibraryKey(location.LocationUri, nodeContent.RelativeName,

@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
 {
     public class LocationsTreeContent : ContentBase
     {
-        private readonly IEnumerable<PelvetroLocation> locations;
+        private readonly IEnumerable<SymLocation> locations;
         private readonly ViewModelList<LibraryLocationsItemViewModel, LocationTreeItemContent> items;
         private readonly IDataProvider dataProvider;
         private readonly LocationTreeType treeType;
@@ -22,7 +22,7 @@ namespace Pelvetro.WPF
         public override ContentBase ActiveContent => ActiveItem;
 
         public LocationsTreeContent(ContentBase parentContent,
-            IEnumerable<PelvetroLocation> locations,
+            IEnumerable<SymLocation> locations,
             LocationTreeType treeType,
             IDataProvider dataProvider) : base(parentContent)
         {
@@ -43,7 +43,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        internal LibraryLocationsItemViewModel FindLocation(PelvetroLocation location)
+        internal LibraryLocationsItemViewModel FindLocation(SymLocation location)
         {
             foreach (LocationTreeItemContent itemContent in items)
             {
@@ -70,7 +70,7 @@ namespace Pelvetro.WPF
             if (UICommon.Configuration != null)
             {
                 items.Clear();
-                foreach (PelvetroLocation location in locations.OrderBy(loc => loc.LocationName))
+                foreach (SymLocation location in locations.OrderBy(loc => loc.LocationName))
                 {
                     if (location.Status == LocationStatus.Unknown)
                         location.Validate();
@@ -89,7 +89,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        private string LocationVersion(PelvetroLocation location)
+        private string LocationVersion(SymLocation location)
         {
             switch (treeType)
             {
@@ -120,7 +120,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        private bool IsIncluded(PelvetroLocation location)
+        private bool IsIncluded(SymLocation location)
         {
             switch (treeType)
             {

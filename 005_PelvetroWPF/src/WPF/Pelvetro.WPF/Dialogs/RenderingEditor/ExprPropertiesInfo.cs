@@ -4,8 +4,8 @@ namespace Zenlavik.WPF
     {
         public MathExpressionContent OriginalExpression { get; private set; }
 
-        public Engine.MathInfo ExprInfo { get; private set; }
-        public Engine.MathInfo SubExprInfo { get; private set; }
+        public MathInfo ExprInfo { get; private set; }
+        public MathInfo SubExprInfo { get; private set; }
 
         public ExprPropertiesInfo(MathExpressionContent exprContent)
         {

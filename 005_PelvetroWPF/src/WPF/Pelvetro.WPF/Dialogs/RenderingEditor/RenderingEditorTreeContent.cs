@@ -12,11 +12,11 @@ namespace Zenlavik.WPF
         public RETreeItemContent Selected { get; private set; }
         public RETreeItemContent RightClicked { get; private set; }
 
-        public VisualDisplay.MathObj EditedObject { get; }
+        public MathObj EditedObject { get; }
 
         public System.Collections.ObjectModel.ObservableCollection<RETreeItemViewModel> Items => items.Items;
 
-        public RenderingEditorTreeContent(VisualDisplay.MathObj mathObject, ContentBase parentContent) : base(parentContent)
+        public RenderingEditorTreeContent(MathObj mathObject, ContentBase parentContent) : base(parentContent)
         {
             this.EditedObject = mathObject;
             items = new ViewModelList<RETreeItemViewModel, RETreeItemContent>();
@@ -38,7 +38,7 @@ namespace Zenlavik.WPF
             }
         }
 
-        internal void Update(VisualDisplay.MathDispObj displayObject)
+        internal void Update(MathDispObj displayObject)
         {
             RETreeItemContent item = Nodes().Single(node => node.DisplayObject == displayObject);
             item.Update();
@@ -68,7 +68,7 @@ namespace Zenlavik.WPF
                 parentContent.SelectedItemChanged(viewModel.DisplayObject);
         }
 
-        internal void Add(VisualDisplay.MathDispObj newDisplayObject)
+        internal void Add(MathDispObj newDisplayObject)
         {
             RETreeItemContent parent = Selected;
             while (!(parent.DisplayObject is VisualDisplay.MathObj) && !(parent.DisplayObject is VisualDisplay.MathGroupObj))
@@ -110,7 +110,7 @@ namespace Zenlavik.WPF
             return this.GetRenderingEditorContent(content.ParentContent);
         }
 
-        internal void SetSelected(VisualDisplay.MathDispObj displayObject)
+        internal void SetSelected(MathDispObj displayObject)
         {
             if (displayObject != null)
             {
@@ -172,7 +172,7 @@ namespace Zenlavik.WPF
             itemParent.ViewModel.OnPropertyChanged("IsExpanded");
         }
 
-        internal void UpdateAfterDelete(VisualDisplay.MathDispObj deletedObj)
+        internal void UpdateAfterDelete(MathDispObj deletedObj)
         {
             // Get all the scales nodes
             foreach (REScalesToContent scaleContent in from n in Nodes() where n is REScalesToContent select (REScalesToContent)n)

@@ -4,7 +4,7 @@ namespace Pelvetro.DataController
   {
   public class ClearUnitTests : ActionCommandBase
     {
-    public ClearUnitTests() : base(ActionCommandType.ClearUnitTests)
+    public ClearUnitTests() : base(ActionCommandType.UnitTestsUpdateClear)
       {
       }
 

@@ -11,12 +11,12 @@ namespace Pelvetro.DataController
 
     protected override bool ValidateDelete()
       {
-      if (IsValidated(ActionValidateType.DeleteNonEmptyModule))
+      if (IsValidated(ActionValidateType.DeleteDocumentSections))
         return true;
 
       if (MessageBox.Show(string.Format("The document module \"{0}\" will be deleted along with all of its child modules", Link.Child.Member.Name), "Delete document module", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
         {
-        AddValidation(new ActionValidated(ActionValidateType.DeleteNonEmptyModule));
+        AddValidation(new ActionValidated(ActionValidateType.DeleteDocumentSections));
         return true;
         }
       return false;

@@ -11,12 +11,12 @@ namespace Pelvetro.DataController
 
     protected override bool ValidateDelete()
       {
-      if (IsValidated(ActionValidateType.DeleteNonEmptyFolder))
+      if (IsValidated(ActionValidateType.DeleteChildNodes))
         return true;
 
       if (MessageBox.Show(string.Format("The folder \"{0}\" will be deleted along with all of its child items", Link.Child.Member.Name), "Delete folder", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
         {
-        AddValidation(new ActionValidated(ActionValidateType.DeleteNonEmptyFolder));
+        AddValidation(new ActionValidated(ActionValidateType.DeleteChildNodes));
         return true;
         }
       return false;

@@ -40,7 +40,7 @@ namespace Pelvetro.DataController
           Status = ActionCommandStatus.Success;
           }
         else
-          Status = ActionCommandStatus.Failed;
+          Status = ActionCommandStatus.Error;
         }
       }
     }

@@ -13,7 +13,7 @@ namespace Pelvetro.DataController
       {
       Container = container;
       Expr = expr;
-      Result = ActionCommandResult.None;
+      Result = ActionCommandResult.NoAction;
       }
 
     public override void Execute()
@@ -24,7 +24,7 @@ namespace Pelvetro.DataController
         Status = ActionCommandStatus.Success;
         }
       else
-        Status = ActionCommandStatus.Failed;
+        Status = ActionCommandStatus.Error;
       }
     }
   }

@@ -7,7 +7,7 @@ namespace Pelvetro.DataController
     public int PercentComplete { get; private set; }
     public BuildProgress BuildStatus { get; private set; }
     public bool Changed { get; private set; }
-    public BuildType BuildType { get; set; } = BuildType.SessionRebuild;
+    public BuildType BuildType { get; set; } = BuildType.All;
     public bool HasPopupMessage { get; set; }
 
     public NotifyBuildProgressCommand(int percentComplete, BuildProgress status, bool changed = true) : base(ActionCommandType.NotifyBuildProgress)

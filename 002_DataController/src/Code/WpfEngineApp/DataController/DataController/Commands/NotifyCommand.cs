@@ -6,8 +6,8 @@ namespace Pelvetro.DataController
     {
     public NotifyCommand(ActionCommandType command) : base(command)
       {
-      Processing = ActionCommandProcessing.Other;
-      Result = ActionCommandResult.None;
+      Processing = ActionCommandProcessing.Notification;
+      Result = ActionCommandResult.NoAction;
       Status = ActionCommandStatus.Success;
 
       NewUndoGroup = false;

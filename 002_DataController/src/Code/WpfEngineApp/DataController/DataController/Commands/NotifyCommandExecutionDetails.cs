@@ -9,7 +9,7 @@ namespace Pelvetro.DataController
     public List<OverflowEntry> OverflowStack;
     public ITypeComparer TypeComparer;
 
-    public NotifyCommandExecutionDetails(IDetailDisplay details, List<OverflowEntry> overflowStack, ITypeComparer typeComparer) : base(ActionCommandType.NotifyExecutionDetails)
+    public NotifyCommandExecutionDetails(IDetailDisplay details, List<OverflowEntry> overflowStack, ITypeComparer typeComparer) : base(ActionCommandType.NotifyExecDetailsAdd)
       {
       Details = details;
       TypeComparer = typeComparer;

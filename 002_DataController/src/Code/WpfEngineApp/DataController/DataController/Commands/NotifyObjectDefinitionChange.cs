@@ -6,7 +6,7 @@ namespace Pelvetro.DataController
     {
     public int ObjectDefinitionNameId;
 
-    public NotifyObjectDefinitionChange(int objectDefinitionNameId) : base(ActionCommandType.NotifyObjectDefinitionChange)
+    public NotifyObjectDefinitionChange(int objectDefinitionNameId) : base(ActionCommandType.NotifyObjectDefinitionChanged)
       {
       ObjectDefinitionNameId = objectDefinitionNameId;
       }

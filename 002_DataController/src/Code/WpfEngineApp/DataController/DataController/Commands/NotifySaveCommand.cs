@@ -4,7 +4,7 @@ namespace Pelvetro.DataController
   {
   public class NotifySaveCommand : NotifyCommand
     {
-    public NotifySaveCommand() : base(ActionCommandType.NotifySaveCommand)
+    public NotifySaveCommand() : base(ActionCommandType.NotifySave)
       {
       }
     }

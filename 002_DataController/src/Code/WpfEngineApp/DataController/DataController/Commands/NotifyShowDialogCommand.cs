@@ -6,7 +6,7 @@ namespace Pelvetro.DataController
     {
     public string DialogId { get; private set; }
 
-    public NotifyShowDialogCommand(string dialogId) : base(ActionCommandType.NotifyShowDialog)
+    public NotifyShowDialogCommand(string dialogId) : base(ActionCommandType.ShowDialog)
       {
       DialogId = dialogId;
       }

@@ -6,7 +6,7 @@ namespace Pelvetro.DataController
     {
     public bool Checked;
 
-    public CheckUnitTests(bool isChecked) : base(ActionCommandType.CheckUnitTests)
+    public CheckUnitTests(bool isChecked) : base(ActionCommandType.UnitTestsUpdateChecked)
       {
       Checked = isChecked;
       }

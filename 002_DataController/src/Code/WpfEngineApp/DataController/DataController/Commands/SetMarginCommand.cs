@@ -20,11 +20,11 @@ namespace Pelvetro.DataController
     public override void Execute()
       {
       var undo = new SetMarginCommand(expr, expr.MarginAlignment) { CommandSource = CommandSource };
-      if (expr.MarginAlignment == AlignmentType.Absolute)
+      if (expr.MarginAlignment == AlignmentType.None)
         undo.location = new Point(expr.AbsX, expr.AbsY);
       expr.MarginAlignment = alignment;
-      if (alignment == AlignmentType.Absolute)
-        expr.LocateAt(location.X, location.Y);
+      if (alignment == AlignmentType.None)
+        expr.LocateAt(location.X, location.Y, DispBoxCorner.TL);
       else
         expr.SetPositionChanged(true);
       expr.SetRenderingChanged(true);

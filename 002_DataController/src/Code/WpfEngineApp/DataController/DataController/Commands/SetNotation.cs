@@ -6,10 +6,10 @@ namespace Pelvetro.DataController
     {
     public int NotationID;
     public IAssignedNotation Target;
-    public AutocompleteSetting ShowsAutocomplete = AutocompleteSetting.Close;
+    public AutocompleteSetting ShowsAutocomplete = AutocompleteSetting.Hide;
 
     public SetNotation(IAssignedNotation target, int notationId, MemberContainer container)
-      : base(ActionCommandType.SetNotation, container)
+      : base(ActionCommandType.UpdateAssignedNotation, container)
       {
       Target = target;
       NotationID = notationId;

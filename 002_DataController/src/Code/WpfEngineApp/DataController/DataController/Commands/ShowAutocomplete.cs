@@ -9,7 +9,7 @@ namespace Pelvetro.DataController
     public ShowAutocomplete(AutocompleteMode autocompleteMode) : base(ActionCommandType.ShowAutocomplete)
       {
       AutocompleteMode = autocompleteMode;
-      Result = ActionCommandResult.None;
+      Result = ActionCommandResult.NoAction;
       }
 
     public override void Execute()

@@ -17,7 +17,7 @@ namespace Pelvetro.DataController
       this.linkList = linkList;
       }
 
-    public static ChangeValidInfo ValidateCloseFile(IContentEditor controller, bool includeCancel = true)
+    public ChangeValidInfo ValidateCloseFile(IContentEditor controller, bool includeCancel = true)
       {
       var doc = controller.Doc;
       var result = new ChangeValidInfo();

@@ -47,7 +47,7 @@ namespace Zenlavik.Engine
                     t3.Stop();
                 }
 
-                if (BaseSolution.OrderSubsitutionCount >= TypeInferenceConfig.MaxOrderSubstitution)
+                if (BaseSolution.OrderSubsitutionCount >= TypeInferencerLimits.MaxOrderSubstitution)
                 {
                     throw new SymTimeoutException(string.Format(
                             "Order substitution reached maximum allowed", expr.ToString()));

@@ -2,7 +2,7 @@ using Pelvetro;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Zenlavik.Engine.TypeFunctions;
+using static Pelvetro.Engine.TypeFunctions;
 
 namespace Zenlavik.Engine
 {
@@ -95,7 +95,7 @@ namespace Zenlavik.Engine
         {
             var parameters = typeSets.Values.Select(item => item.ToSym(typeComparer));
             var typeSetList = new MathInfo(
-                           Pelvetro.NamesTest.TypeSets,
+                           NamesTest.TypeSets,
                            parameters,
                            null,
                            Predefined.TypeObject,

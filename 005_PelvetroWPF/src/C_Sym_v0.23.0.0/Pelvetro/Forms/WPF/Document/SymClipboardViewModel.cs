@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 
 namespace Zenlavik.WPF
 {
@@ -7,7 +6,7 @@ namespace Zenlavik.WPF
         private readonly SymClipboardContent docContent;
         private SymClipboardView clipboardDoc;
 
-        public System.Collections.ObjectModel.ObservableCollection<SymClipboardItemViewModel> Items
+        public System.Collections.ObjectModel.ObservableCollection<PelvetroClipboardItemViewModel> Items
         {
             get { return docContent.Items; }
         }

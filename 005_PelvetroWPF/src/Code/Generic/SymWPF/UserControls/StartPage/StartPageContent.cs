@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Windows;
-using Zenlavik.CoreDisplay;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;

@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows;
-using Zenlavik.CoreDisplay;
 using Zenlavik.Engine;
-using Zenlavik.WPF.Properties;
 
 namespace Zenlavik.WPF {
   public class StartPageViewModel : KeyViewModelBase {

@@ -21,7 +21,7 @@ namespace Zenlavik.WPF
             }
         }
 
-        internal override VisualDisplay.PositionedPaintObj OriginalObject
+        internal override PositionedPaintObj OriginalObject
         {
             get {
                 return containerContent.ExprContainer; 
@@ -166,7 +166,7 @@ namespace Zenlavik.WPF
             }
         }
 
-        internal override VisualDisplay.ExpressionContainer GetParentContainer()
+        internal override ExpressionContainer GetParentContainer()
         {
             return containerContent.ExprContainer.ParentObj as VisualDisplay.ExpressionContainer;
         }

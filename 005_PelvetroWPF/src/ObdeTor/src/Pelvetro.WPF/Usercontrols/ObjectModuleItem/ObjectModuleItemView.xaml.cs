@@ -1,4 +1,3 @@
-using Pelvetro.WPF.ObjectModuleDisplay;
 using System.Windows.Controls;
 
 namespace Pelvetro.WPF

@@ -19,7 +19,7 @@ public class OBLibrarySelectorItem(Guid libraryId) : OBSelectorItem(OBSelectorTy
 
     internal override bool Includes(IObjectDefinition nxtObjDef)
     {
-        if (nxtObjDef is SymObjectDefinition symObjDef)
+        if (nxtObjDef is PelvetroObjectDefinition symObjDef)
         {
             foreach (ModuleItemContainer container in symObjDef.ModuleItems)
             {

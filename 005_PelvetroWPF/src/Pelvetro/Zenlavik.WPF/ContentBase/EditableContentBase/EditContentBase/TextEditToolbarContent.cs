@@ -1,4 +1,3 @@
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using System.Collections.Generic;
@@ -349,7 +348,7 @@ namespace Zenlavik.WPF
         #endregion Update and Refresh Models
 
         #region Module settings
-        public override Visual.ModuleSettings ModuleSettings => Visual.ResourceManager.ModuleSettings;
+        public override ModuleSettings ModuleSettings => Visual.ResourceManager.ModuleSettings;
         #endregion Module settings
 
         #region IMathCommandSource Members

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using Pelvetro.Engine;
-using Pelvetro.WPF.YDataController.Documents;
-using Pelvetro.WPF.YDataControllerBridge.ReferenceSearchDocuments;
 
 namespace Pelvetro.WPF
 {

@@ -1,4 +1,3 @@
-using SymShared;
 using Pelvetro.Engine;
 using Pelvetro.DataController;
 

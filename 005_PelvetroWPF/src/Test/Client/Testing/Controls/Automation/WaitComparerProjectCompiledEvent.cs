@@ -1,5 +1,4 @@
 using Pelvetro.DataController;
-using SymShared;
 
 namespace Pelvetro.WPF
 {

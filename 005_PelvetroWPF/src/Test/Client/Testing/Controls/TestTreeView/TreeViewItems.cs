@@ -1,5 +1,4 @@
 using Pelvetro.Engine;
-using SymShared;
 using System.Windows;
 
 namespace Pelvetro.WPF

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -57,7 +56,7 @@ namespace Zenlavik.WPF {
         /// resulting in an updated expression.
         /// </summary>
         /// <param name="cmdExpr"></param>
-        public bool ProcessCommand(SymCommand command, MathOnlyObj addedParameters) {
+        public bool ProcessCommand(PelvetroCommand command, MathOnlyObj addedParameters) {
             
             if(Process(command, addedParameters)) {
                 ProcessClipboardExpressions();
@@ -74,14 +73,14 @@ namespace Zenlavik.WPF {
             }
         }
 
-        private bool ShouldGoToDefaultCommandGroup(SymCommand command) {
+        private bool ShouldGoToDefaultCommandGroup(PelvetroCommand command) {
             if(command.NameID == NamesCommands.TextInput) {
                 return false;
             }
             return true;
         }
 
-        private bool Process(SymCommand command, MathOnlyObj addedParameters = null) {
+        private bool Process(PelvetroCommand command, MathOnlyObj addedParameters = null) {
 
             if(clipExpressions != null && clipExpressions.HasClipboardData) {
                 throw new Exception("Clipboard data found from previous command.");
@@ -90,7 +89,7 @@ namespace Zenlavik.WPF {
 
             // create function: Includes called expressions.
             var context = BuildCommandInfo(command, addedParameters);
-            if(context.Command is SymCommandFunction function) {
+            if(context.Command is PelvetroCommandFunction function) {
                 if(function.CommandTarget == NamesProperties.CommandList || function.CommandTarget == NamesProperties.CommandGroups) {
                     if(ProcessToCommandList(function.NameID)) {
                         return true;
@@ -102,7 +101,7 @@ namespace Zenlavik.WPF {
                     }
                 }
             }
-            else if(context.Command is SymCommandMultiple multiple){
+            else if(context.Command is PelvetroCommandMultiple multiple){
                 var commandList = multiple.GetCommandList(DataProvider.GetLibraryContainers().ToList());
                 foreach(var command1 in commandList) {
                     if(Process(command1)) {
@@ -130,7 +129,7 @@ namespace Zenlavik.WPF {
             }
         }
 
-        private CommandFunctionInfo BuildCommandInfo(SymCommand command, MathOnlyObj addedParameters) {
+        private CommandFunctionInfo BuildCommandInfo(PelvetroCommand command, MathOnlyObj addedParameters) {
             var functionInfo = new CommandFunctionInfo(command, DataProvider, moduleContent.TypeComparer);
             var theModuleSettings = moduleContent.BuildModuleSettings();
             functionInfo.UpdateModuleSettings(theModuleSettings);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zenlavik.Core;
 using Zenlavik.VisualDisplay;
 
 namespace Zenlavik.WPF

@@ -1,0 +1,9 @@
+namespace Pelvetro.DataController
+{
+    public enum CommandTestStatus
+    {
+        NotRun,
+        Passed,
+        Failed,
+    }
+}

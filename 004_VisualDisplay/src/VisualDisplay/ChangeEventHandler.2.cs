@@ -1,3 +1,0 @@
-namespace Zenlavik.VisualDisplay;
-
-public delegate void ChangeEventHandler();

@@ -1,6 +1,0 @@
-namespace Zenlavik.VisualDisplay;
-
-public enum KeyDirection
-{
-    Right, Left
-}
