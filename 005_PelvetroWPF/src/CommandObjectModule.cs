@@ -9,7 +9,7 @@ namespace Zenlavik.WPF
     public class AddNewObjectModule : ActionCommandAddContainer
     {
         public string ModuleName;
-        public AddNewObjectModule (MemberContainer parent, string moduleName) : base(ActionCommandType.AddNewObjectModule, parent)
+        public AddNewObjectModule (MemberContainer parent, string moduleName) : base(ActionCommandType.ObjectModuleAdd, parent)
         {
             ModuleName = moduleName;
         }
@@ -18,7 +18,7 @@ namespace Zenlavik.WPF
             ObjectModule  newModule = new ObjectModule(ModuleName, Parent.Member.NamespaceForChildren);
             NewLink = Controller.AddContainer(Parent, newModule);
             Controller.IndexManager.AddToIndexer(NewLink.Child, Owner);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
             if (Undo == null)
             {
                 Undo = new ActionCommandDeleteLink(NewLink) { CommandSource = CommandSource };
@@ -38,7 +38,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             Controller.FormManager.ShowObjectBrowser(Name);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
     public class ObjectModuleInsertNamespace : ActionCommandContainer
@@ -47,7 +47,7 @@ namespace Zenlavik.WPF
         public int InsertIndex;
         public ObjectModuleContent ParentContent;
         public ObjectModuleNamespaceContent NamespaceContent;
-        public ObjectModuleInsertNamespace(ObjectModuleNamespaceContent namespaceContent, int index, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleInsertNamespace)
+        public ObjectModuleInsertNamespace(ObjectModuleNamespaceContent namespaceContent, int index, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleNamespaceInsert)
         {
             InsertIndex = index;
             ParentContent = parentContent;
@@ -76,7 +76,7 @@ namespace Zenlavik.WPF
             }
             Controller.IndexManager.AddExprToIndexer(NamespaceContent.ModuleNamespace.NamespaceExpr, Container);
             NamespaceContent.NamespaceExpression.SetRenderingChanged(true);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {
@@ -103,7 +103,7 @@ namespace Zenlavik.WPF
         public ObjectModuleNamespaceContent NamespaceContent;
         public ObjectModuleDeleteNamespace (ObjectModuleNamespaceContent namespaceContent, 
                                             ObjectModuleContent parentContent)
-            : base(ActionCommandType.ObjectModuleDeleteNamespace)
+            : base(ActionCommandType.ObjectModuleNamespaceDelete)
         {
             ParentContent = parentContent;
             NamespaceContent = namespaceContent;
@@ -117,7 +117,7 @@ namespace Zenlavik.WPF
                Controller.IndexManager.DeleteObjectFromIndexer(item);
             }
             Controller.IndexManager.DeleteExprFromIndexer(NamespaceContent.ModuleNamespace.NamespaceExpr);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {
@@ -132,7 +132,7 @@ namespace Zenlavik.WPF
         public ObjectModuleItem Item;
         public ObjectModuleItemContent ItemContent;
         public ObjectModuleNamespaceContent ParentContent;
-        public ObjectModuleInsertObject(ObjectModuleItemContent itemContent, int index, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleInsertObject)
+        public ObjectModuleInsertObject(ObjectModuleItemContent itemContent, int index, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleItemInsert)
         {
             InsertIndex = index;
             ParentContent = parentContent;
@@ -158,7 +158,7 @@ namespace Zenlavik.WPF
                     ParentContent.ModuleNamespace.Namespace),
                     "Change namespace", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                 {
-                    Status = ActionCommandStatus.NotExecuted;
+                    Status = ActionCommandStatus.Cancelled;
                     return;
                 }
                 else
@@ -177,7 +177,7 @@ namespace Zenlavik.WPF
             {
                 ItemContent.Status = ObjectModuleItemStatus.EditingName;
             }
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {
@@ -190,7 +190,7 @@ namespace Zenlavik.WPF
         public int DeleteIndex;
         public ObjectModuleItemContent ItemContent;
         public ObjectModuleNamespaceContent ParentContent;
-        public ObjectModuleDeleteObject(ObjectModuleItemContent item, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleDeleteObject)
+        public ObjectModuleDeleteObject(ObjectModuleItemContent item, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleItemDelete)
         {
             ItemContent = item;
             ParentContent = parentContent;
@@ -203,7 +203,7 @@ namespace Zenlavik.WPF
             int nameID = ItemContent.ObjectItem.Item.NameID;
             ((ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(nameID)).Changed = true;
             Controller.IndexManager.DeleteObjectFromIndexer(ItemContent.ObjectItem);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {
@@ -257,7 +257,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemRemoveProperty(PropertyContent, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
     public class ObjectModuleItemRemoveProperty : ActionCommandContainer
@@ -267,7 +267,7 @@ namespace Zenlavik.WPF
         public ObjectModuleItemContent ParentContent;
 
         public ObjectModuleItemRemoveProperty(MathPropertyContent propertyContent, ObjectModuleItemContent parentContent) 
-            : base(ActionCommandType.ObjectModuleItemRemoveProperty)
+            : base(ActionCommandType.ObjectModuleItemDeleteProperty)
         {
             PropertyContent = propertyContent;
             ParentContent = parentContent;
@@ -286,7 +286,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemInsertProperty(PropertyContent, DeleteIndex, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
     public class ObjectModuleItemInsertClause : ActionCommandContainer
@@ -337,7 +337,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemRemoveClause(ClauseContent, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 
@@ -347,7 +347,7 @@ namespace Zenlavik.WPF
         public ObjectClauseContent ClauseContent;
         public int DeleteIndex;
         public ObjectModuleItemRemoveClause(ObjectClauseContent clauseContent, ObjectModuleItemContent parentContent) 
-            : base(ActionCommandType.ObjectModuleItemRemoveClause)
+            : base(ActionCommandType.ObjectModuleItemDeleteClause)
         {
             ClauseContent = clauseContent;
             ParentContent = parentContent;
@@ -372,7 +372,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemInsertClause(ClauseContent, DeleteIndex, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

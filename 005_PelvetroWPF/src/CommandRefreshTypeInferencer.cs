@@ -8,7 +8,7 @@ namespace Zenlavik.WPF
         public RefreshTypeInferencerViewCommand() : base(ActionCommandType.RefreshTypeInferencer) { }
         public override void Execute()
         {
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
         }
     }
@@ -18,7 +18,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             TypeInferencer.StatisticsList.Clear();
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
         }
     }

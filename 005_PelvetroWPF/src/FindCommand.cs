@@ -13,7 +13,7 @@ namespace Zenlavik.WPF
     {
         public IContentEditor Controller { get; set; }
         public MathOnlyObj FindExpr;
-        public FindCommand(MathOnlyObj findExpr) : base(ActionCommandType.Find)
+        public FindCommand(MathOnlyObj findExpr) : base(ActionCommandType.FindExpression)
         {
             FindExpr = findExpr;
         }
@@ -23,7 +23,7 @@ namespace Zenlavik.WPF
             Controller.FormManager.ShowFindReplace(FindReplaceMode.Find, FindExpr);
 
             SetHasChanged = false;
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
 
     }
@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
         public MathOnlyObj FindExpr;
         public MathOnlyObj ReplaceExpr;
 
-        public ReplaceCommand(MathOnlyObj findExpr) : base(ActionCommandType.Replace)
+        public ReplaceCommand(MathOnlyObj findExpr) : base(ActionCommandType.FindReplaceExpression)
         {
             FindExpr = findExpr;
         }
@@ -43,7 +43,7 @@ namespace Zenlavik.WPF
         {
             Controller.FormManager.ShowFindReplace(FindReplaceMode.Replace, FindExpr);
             SetHasChanged = false;
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
     public class MakeReplacementCommmand : ActionCommandBase, IActionCommandController, IActionCommandDocChanged
@@ -81,8 +81,8 @@ namespace Zenlavik.WPF
                     IsBuildChanged = true;
                 }
             }
-            isDocChanged = HasChangedType.OwnerChanged;
-            Status = ActionCommandStatus.Executed;
+            isDocChanged = HasChangedType.SetHasChanged;
+            Status = ActionCommandStatus.Success;
         }
 
 
@@ -131,7 +131,7 @@ namespace Zenlavik.WPF
             }
             foreach (var item in containers)
             {
-                yield return new OwnerChanged(item, HasChangedType.OwnerChanged);
+                yield return new OwnerChanged(item, HasChangedType.SetHasChanged);
             }
         }
     }

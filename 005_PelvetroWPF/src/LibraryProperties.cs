@@ -22,7 +22,7 @@ namespace Zenlavik.WPF
             {
                 SetLocationMissing(libIdent);
             }
-            else if (libIdent.Status == ReferenceStatus.LibraryMissing)
+            else if (libIdent.Status == ReferenceStatus.Missing)
             {
                 SetLibraryMissing(libIdent, loc);
             }

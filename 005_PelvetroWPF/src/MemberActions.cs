@@ -15,7 +15,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             Controller.BuildCode(whichBuild);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Pelvetro
             PelvetroTextFormatter.UIThreadID = Thread.CurrentThread.ManagedThreadId;
             exHandler = new ExceptionHandler();
             controller = new DocumentController(exHandler);
+            DocumentController.PluginManager = new PluginManager(controller);
             new UIManager(dockManager, controller, this);
 
             BuiltInFunctions.Add(GetBuiltInFunctions.GetFunctions());

@@ -371,6 +371,61 @@ namespace Pelvetro.Engine
             parentPairIndex.Clear();
         }
 
+        /// <summary>
+        /// Runs one refinement of the pairs on its own (the TermPairsRefine test functions); a refinement
+        /// that changes the pairs counts as a step of the config.
+        /// </summary>
+        internal void ExecuteTestFunction(TypeVariableFunction whichFunction, TypeInferenceConfig config, ITypeComparer typeComparer)
+        {
+            switch (whichFunction)
+            {
+                case TypeVariableFunction.RefineCompoundPairs:
+                    RefineCompoundPairs(new Dictionary<MathInfo, GenericType>(), config, typeComparer);
+                    break;
+                case TypeVariableFunction.RemoveUnneededPairs:
+                    if (RemoveUnneededTermPairs())
+                    {
+                        config.Step();
+                    }
+                    break;
+                case TypeVariableFunction.RefineTypeUnionOrIntersectionPairs:
+                    if (RefineTypeUnionOrIntersectionPairs(typeComparer))
+                    {
+                        config.Step();
+                    }
+                    break;
+                default:
+                    throw new System.InvalidOperationException();
+            }
+        }
+
+        /// <summary>
+        /// Splits a pair whose parent type is an intersection, or whose subtype is a union, into one pair per member.
+        /// </summary>
+        private bool RefineTypeUnionOrIntersectionPairs(ITypeComparer typeComparer)
+        {
+            bool changed = false;
+            foreach (TermPair pair in pairs.ToList())
+            {
+                MathInfo lhs = pair.LHSType.UniqueType;
+                MathInfo rhs = pair.RHSType.UniqueType;
+                bool splitParent = rhs.NameID == NamesCore.TypeIntersection && rhs.ParameterCount > 1;
+                bool splitSubtype = !splitParent && lhs.NameID == NamesCore.TypeUnion && lhs.ParameterCount > 1;
+                if (splitParent || splitSubtype)
+                {
+                    RemovePair(pair);
+                    foreach (MathInfo item in (splitParent ? rhs : lhs).Parameters)
+                    {
+                        DefinedType definedType = new DefinedType(item, typeComparer);
+                        definedType.InitializeUniqueTypes();
+                        AddPair(splitParent ? new TermPair(pair.LHSType, definedType) : new TermPair(definedType, pair.RHSType));
+                    }
+                    changed = true;
+                }
+            }
+            return changed;
+        }
+
         private bool SameParameters(MathInfo uniqueType1, MathInfo uniqueType2)
         {
             if (uniqueType1.ParameterCount != uniqueType2.ParameterCount)

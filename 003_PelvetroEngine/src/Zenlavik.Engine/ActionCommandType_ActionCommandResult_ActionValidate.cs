@@ -200,7 +200,9 @@ namespace Zenlavik.Engine
         UpdateContainer,
         NotifyBuildChanged,
         NotifyModuleMoved,
-        NotifyQuickAccessUpdate
+        NotifyQuickAccessUpdate,
+        WindowSelectScreenLayout,
+        UpdateScreenLayouts
     }
 
     public enum ActionCommandResult 

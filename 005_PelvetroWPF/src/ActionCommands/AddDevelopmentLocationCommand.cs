@@ -5,7 +5,7 @@ namespace Pelvetro.WPF
 {
     public class AddDevelopmentLocationCommand:AddLocationCommandBase
     {
-        public AddDevelopmentLocationCommand(ContentBase parentContent) : base(ActionCommandType.AddDevelopmentLocation,parentContent)
+        public AddDevelopmentLocationCommand(ContentBase parentContent) : base(ActionCommandType.LocationAddDevelopment,parentContent)
         {   }
 
         public override void Execute()
@@ -33,13 +33,13 @@ namespace Pelvetro.WPF
                         this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
                         if (this.RemovedLibraryLinks.Count > 0 || this.NewLibraries.Count > 0)
                         { this.IsBuildChanged = true; }
-                        this.Status = ActionCommandStatus.Complete;
+                        this.Status = ActionCommandStatus.Success;
                     }
                     else
                     { this.Status = ActionCommandStatus.Cancelled; }
                 }
                 else
-                { this.Status = ActionCommandStatus.CompleteError; }
+                { this.Status = ActionCommandStatus.Error; }
             }
             else //dialog cancelled
             { this.Status = ActionCommandStatus.Cancelled; }

@@ -5,7 +5,7 @@ namespace Pelvetro.WPF
 {
     public class AddPublicLocationCommand : AddLocationCommandBase
     {
-        public AddPublicLocationCommand(ContentBase parentContent) : base(ActionCommandType.AddPublicLocation, parentContent)
+        public AddPublicLocationCommand(ContentBase parentContent) : base(ActionCommandType.LocationAddPublic, parentContent)
         { }
 
         public override void Execute()
@@ -33,7 +33,7 @@ namespace Pelvetro.WPF
                         this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
                         if (this.RemovedLibraryLinks.Count > 0 || this.NewLibraries.Count > 0)
                         { this.IsBuildChanged = true; }
-                        this.Status = ActionCommandStatus.Complete;
+                        this.Status = ActionCommandStatus.Success;
                     }
                     else
                     { this.Status = ActionCommandStatus.Cancelled; }
@@ -44,10 +44,10 @@ namespace Pelvetro.WPF
                     string msg = string.Format("The location:\r\n\r\n       {0}\r\n\r\nis not valid.  There is no PelvetroList.xml file at this location", this.NewLocation.LocationUri.AbsoluteUri);
                     string caption = string.Format("Error validating \"{0}\"", this.NewLocation.LocationName);
                     MessageBox.Show(msg,caption);
-                    this.Status = ActionCommandStatus.CompleteError;
+                    this.Status = ActionCommandStatus.Error;
                 }
                 else
-                { this.Status = ActionCommandStatus.CompleteError; }
+                { this.Status = ActionCommandStatus.Error; }
             }
             else //dialog cancelled
             { this.Status = ActionCommandStatus.Cancelled; }

@@ -8,7 +8,7 @@ namespace Pelvetro.WPF
     {
         public LibraryTreeNodeContent DeleteNode;
 
-        public DeleteLocationNodeCommand(ContentBase parentContent, LibraryTreeNodeContent deleteNode) : base(ActionCommandType.DeleteTreeNode, parentContent)
+        public DeleteLocationNodeCommand(ContentBase parentContent, LibraryTreeNodeContent deleteNode) : base(ActionCommandType.LocationDeleteNode, parentContent)
         {
             this.DeleteNode = deleteNode;
         }
@@ -28,7 +28,7 @@ namespace Pelvetro.WPF
                         fileInfo.Delete();
                     }
                 }
-                Status = ActionCommandStatus.Complete;
+                Status = ActionCommandStatus.Success;
             }
             else if (DeleteNode.NodeType == LibraryTreeNodeType.Library && DeleteNode.TreeType == LocationTreeType.LocationList)
             {
@@ -46,7 +46,7 @@ namespace Pelvetro.WPF
                 this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
                 if (RemovedLibraryLinks.Count > 0 || NewLibraries.Count > 0)
                 { this.IsBuildChanged = true; }
-                Status = ActionCommandStatus.Complete;
+                Status = ActionCommandStatus.Success;
             }
             else if (DeleteNode.NodeType == LibraryTreeNodeType.Folder && DeleteNode.TreeType == LocationTreeType.LocationList)
             {
@@ -64,7 +64,7 @@ namespace Pelvetro.WPF
                 this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
                 if (RemovedLibraryLinks.Count > 0 || NewLibraries.Count > 0)
                 { this.IsBuildChanged = true; }
-                Status = ActionCommandStatus.Complete;
+                Status = ActionCommandStatus.Success;
             }
             else
             { Status = ActionCommandStatus.Cancelled; }

@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     {
         private readonly LibraryLocationsItemContent locContent;
 
-        public EditLocationCommand(ContentBase parentContent, LibraryLocationsItemContent locContent) : base(ActionCommandType.EditLocation, parentContent)
+        public EditLocationCommand(ContentBase parentContent, LibraryLocationsItemContent locContent) : base(ActionCommandType.LocationEdit, parentContent)
         {
             this.locContent = locContent;
         }
@@ -42,7 +42,7 @@ namespace Pelvetro.WPF
             this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
             if (RemovedLibraryLinks.Count > 0 || NewLibraries.Count > 0)
             { this.IsBuildChanged = true; }
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -17,20 +17,20 @@ namespace Pelvetro.WPF
             SaveStatus saveStatus = saveController.SaveAs();
             switch (saveStatus)
             {
-                case SaveStatus.Saved:
+                case SaveStatus.Success:
                     RootMember rootMember = this.Container.Member as RootMember;
                     if (rootMember != null)
                     { rootMember.FileInfo = this.Controller.Doc.FileInfo; }
                     this.changedContainers = saveController.Changed.ToList();
-                    this.isDocChanged = HasChangedType.Inside;
+                    this.isDocChanged = HasChangedType.SetHasChanged;
                     this.Controller.FormManager.SetTitle(this.Controller.Doc.FileInfo, false);
-                    this.Status = ActionCommandStatus.Complete;
+                    this.Status = ActionCommandStatus.Success;
                     break;
                 case SaveStatus.Cancelled:
                     this.Status = ActionCommandStatus.Cancelled;
                     break;
-                case SaveStatus.SaveError:
-                    this.Status = ActionCommandStatus.CompleteError;
+                case SaveStatus.Error:
+                    this.Status = ActionCommandStatus.Error;
                     break;
             }
         }

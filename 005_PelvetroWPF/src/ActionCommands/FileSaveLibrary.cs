@@ -23,11 +23,11 @@ namespace Pelvetro.WPF
         {
             if (this.Controller.SaveController.SaveLibrary(this.Controller.Doc.ActiveLinkList, this.Container))
             {
-                this.isDocChanged = HasChangedType.Inside;
-                this.Status = ActionCommandStatus.Complete;
+                this.isDocChanged = HasChangedType.SetHasChanged;
+                this.Status = ActionCommandStatus.Success;
             }
             else
-            { this.Status = ActionCommandStatus.CompleteError; }
+            { this.Status = ActionCommandStatus.Error; }
         }
 
         public virtual IEnumerable<OwnerChanged> GetChangedOwners()

@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
         public MemberContainer Owner { get; set; }
         public MemberContainer Container { get; protected set; }
         public override HasChangedType IsDocumentChanged
-        { get { return HasChangedType.NoChange; }}
+        { get { return HasChangedType.None; }}
         public IContentEditor Controller { get; set; }
 
         public FileSaveLibraryAs(MemberContainer libraryContainer) : base(ActionCommandType.FileSaveLibrary)
@@ -22,11 +22,11 @@ namespace Pelvetro.WPF
             SaveStatus saveStatus = this.Controller.SaveController.SaveLibraryAs(this.Controller.Doc.ActiveLinkList, this.Container);
             switch (saveStatus)
             {
-                case SaveStatus.Saved:
-                    this.Status = ActionCommandStatus.Complete;
+                case SaveStatus.Success:
+                    this.Status = ActionCommandStatus.Success;
                     break;
-                case SaveStatus.SaveError:
-                    this.Status = ActionCommandStatus.CompleteError;
+                case SaveStatus.Error:
+                    this.Status = ActionCommandStatus.Error;
                     break;
                 default:
                     this.Status = ActionCommandStatus.Cancelled;

@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
         /// Constructor for the Find operation
         /// </summary>
         /// <param name="findExpr"></param>
-        public FindCommand(MathOnlyObj findExpr) : base(ActionCommandType.Find)
+        public FindCommand(MathOnlyObj findExpr) : base(ActionCommandType.FindExpression)
         {
             this.FindExpr = findExpr;
         }
@@ -25,7 +25,7 @@ namespace Pelvetro.WPF
         {
             Controller.FormManager.ShowFindReplace(FindReplaceMode.Find, FindExpr);
             SetHasChanged = false;
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Pelvetro.WPF
         public LocationCommandBase(ActionCommandType cmdType,ContentBase parentContent) : base(cmdType)
         {
             this.parentContent = parentContent;
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
         }
 
         protected static LibraryLocationsItemContent GetLocationNode(LibraryTreeNodeContent treeNode)

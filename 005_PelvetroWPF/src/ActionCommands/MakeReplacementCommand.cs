@@ -25,7 +25,7 @@ namespace Pelvetro.WPF
         /// The constructor for make replacement command.
         /// </summary>
         /// <param name="selected"></param>
-        public MakeReplacementCommmand(List<FindItem> selected) : base(ActionCommandType.MakeReplacement)
+        public MakeReplacementCommmand(List<FindItem> selected) : base(ActionCommandType.FindMakeReplacements)
         {
             this.Selected = selected;
         }
@@ -51,8 +51,8 @@ namespace Pelvetro.WPF
                     this.IsBuildChanged = true;
                 }
             }
-            this.isDocChanged = HasChangedType.Outside;
-            this.Status = ActionCommandStatus.Complete;
+            this.isDocChanged = HasChangedType.SetHasChanged;
+            this.Status = ActionCommandStatus.Success;
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace Pelvetro.WPF
             }
             foreach (MemberContainer owner in owners)
             {
-                yield return new OwnerChanged(owner, HasChangedType.Outside);
+                yield return new OwnerChanged(owner, HasChangedType.SetHasChanged);
             }
         }
     }

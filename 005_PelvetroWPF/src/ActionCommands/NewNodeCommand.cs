@@ -6,7 +6,7 @@ namespace Pelvetro.WPF
     {
         private readonly LocationTreeItemContent activeContent;
 
-        public NewNodeCommand(LocationsContentBase parentContent, LocationTreeItemContent activeContent) : base(ActionCommandType.NewTreeNode, parentContent)
+        public NewNodeCommand(LocationsContentBase parentContent, LocationTreeItemContent activeContent) : base(ActionCommandType.LocationNewNode, parentContent)
         {
             this.activeContent = activeContent;
         }
@@ -22,7 +22,7 @@ namespace Pelvetro.WPF
                     this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
                     if (RemovedLibraryLinks.Count > 0 || NewLibraries.Count > 0)
                     { this.IsBuildChanged = true; }
-                    this.Status = ActionCommandStatus.Complete;
+                    this.Status = ActionCommandStatus.Success;
                 }
                 else
                 { this.Status = ActionCommandStatus.Cancelled; }
@@ -39,7 +39,7 @@ namespace Pelvetro.WPF
                         this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
                         if (RemovedLibraryLinks.Count > 0 || NewLibraries.Count > 0)
                         { this.IsBuildChanged = true; }
-                        Status = ActionCommandStatus.Complete;
+                        Status = ActionCommandStatus.Success;
                     }
                     else
                     { Status = ActionCommandStatus.Cancelled; }

@@ -5,7 +5,7 @@ namespace Pelvetro.WPF
 {
     public class NotifyEditReferences : NotifyCommand
     {
-        public NotifyEditReferences() : base(ActionCommandType.NotifyEditReferences)
+        public NotifyEditReferences() : base(ActionCommandType.EditReferences)
         { }
     }
 }

@@ -10,7 +10,7 @@ namespace Pelvetro.WPF
     {
         private readonly LibraryLocationsItemContent publishedLocation;
 
-        public PublishLocationCommand(LibraryLocationsItemContent publishedLocation, ContentBase parentContent) : base(ActionCommandType.PublishLocation, parentContent)
+        public PublishLocationCommand(LibraryLocationsItemContent publishedLocation, ContentBase parentContent) : base(ActionCommandType.LocationPublish, parentContent)
         {
             this.publishedLocation = publishedLocation;
         }
@@ -49,7 +49,7 @@ namespace Pelvetro.WPF
                         if (destFileInfo.Exists)
                         {
                             MessageBox.Show(string.Format("The file {0} already exists.", destFileInfo.Name), "Error: Zip file already exists");
-                            Status = ActionCommandStatus.CompleteError;
+                            Status = ActionCommandStatus.Error;
                             return;
                         }
 
@@ -70,7 +70,7 @@ namespace Pelvetro.WPF
 
             this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
         /// Constructor for the Reference Search operation
         /// </summary>
         /// <param name="refSeachExpr"></param>
-        public ReferenceSearchCommand(MathOnlyObj refSeachExpr) : base(ActionCommandType.Find)
+        public ReferenceSearchCommand(MathOnlyObj refSeachExpr) : base(ActionCommandType.FindExpression)
         {
             this.ReferenceSearchExpr = refSeachExpr;
         }
@@ -25,7 +25,7 @@ namespace Pelvetro.WPF
         {
             Controller.FormManager.ShowReferenceSearch(ReferenceSearchExpr);
             SetHasChanged = false;
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

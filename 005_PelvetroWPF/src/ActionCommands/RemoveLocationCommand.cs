@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     {
         public readonly SymLocation Location;
 
-        public RemoveLocationCommand(ContentBase parentContent, SymLocation location) : base(ActionCommandType.RemoveLocation, parentContent)
+        public RemoveLocationCommand(ContentBase parentContent, SymLocation location) : base(ActionCommandType.LocationRemove, parentContent)
         {
             this.Location = location;
         }
@@ -21,7 +21,7 @@ namespace Pelvetro.WPF
                 if (MessageBox.Show(msg, "Location in use", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     RemoveLocation();
-                    this.Status = ActionCommandStatus.Complete;
+                    this.Status = ActionCommandStatus.Success;
                 }
                 else
                 { this.Status = ActionCommandStatus.Cancelled; }
@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
                 if (MessageBox.Show(string.Format("Remove {0}, are you sure?", this.Location.LocationName), "Remove library location", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     RemoveLocation(); 
-                    Status = ActionCommandStatus.Complete;
+                    Status = ActionCommandStatus.Success;
                 }
                 else
                 { Status = ActionCommandStatus.Cancelled; }

@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
         private readonly LibraryTreeNodeContent renameNode;
         private readonly string newName;
 
-        public RenameLocationNodeCommand(LibraryTreeNodeContent renameNode, string newName) : base(ActionCommandType.RenameTreeNode, renameNode)
+        public RenameLocationNodeCommand(LibraryTreeNodeContent renameNode, string newName) : base(ActionCommandType.LocationRenameNode, renameNode)
         {
             this.renameNode = renameNode;
             this.newName = newName;
@@ -18,7 +18,7 @@ namespace Pelvetro.WPF
             this.renameNode.Rename(this.newName);
             //If renaming a library in the location that is a reference in the current document we have to replace it in the document
             this.Controller.UpdateChangedLibraries(this.RemovedLibraryLinks, this.NewLibraries);
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Pelvetro.WPF
         /// Constructor for the Replace operation
         /// </summary>
         /// <param name="findExpr"></param>
-        public ReplaceCommand(MathOnlyObj findExpr) : base(ActionCommandType.Replace)
+        public ReplaceCommand(MathOnlyObj findExpr) : base(ActionCommandType.FindReplaceExpression)
         {
             this.FindExpr = findExpr;
         }
@@ -33,7 +33,7 @@ namespace Pelvetro.WPF
         {
             Controller.FormManager.ShowFindReplace(FindReplaceMode.FindReplace, FindExpr);
             SetHasChanged = false;
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Pelvetro.WPF
 
         public override SymTaskType TaskType
         {
-            get { return SymTaskType.ContentRendering; }
+            get { return SymTaskType.Rendering; }
         }
 
         public GenerateRenderingTask(ContentBase content, Canceler cancel, System.Windows.Threading.DispatcherPriority priority)
@@ -73,7 +73,7 @@ namespace Pelvetro.WPF
 
         public override void UpdateUIError(object state)
         {
-            ExceptionErrorMessage error = new ExceptionErrorMessage(ErrorMessageLevel.FatalError, "Render", Error);
+            ExceptionErrorMessage error = new ExceptionErrorMessage(ErrorMessageLevel.ApplicationError, "Render", Error);
             Content.DataProvider.AddErrorToErrorList(error);
         }
 

@@ -422,7 +422,7 @@ namespace Zenlavik.WPF
                 processGesture.Handled = true;
         }
 
-        private bool IsShiftKey(SymKeyGesture gesture)
+        private bool IsShiftKey(PelvetroKeyGesture gesture)
         {
             switch (gesture.Key)
             {
@@ -437,7 +437,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        protected bool IsArrowKey(SymKeyGesture gesture)
+        protected bool IsArrowKey(PelvetroKeyGesture gesture)
         {
             switch (gesture.Key)
             {

@@ -220,7 +220,7 @@ namespace Zenlavik.WPF
                 var settings = BuildModuleSettings();
                 var calcInfo = new CommandFunctionInfo(validateCommand, DataProvider, DataProvider.TypeComparer);
                 calcInfo.UpdateModuleSettings(settings);
-                calcInfo.CalculationDetailsStatus = ExecDetailStatus.Execute;
+                calcInfo.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
                 var result = calcInfo.ProcessExpression(new MathOnlyObj(expr), DataProvider);
                 // error means that there is an error in the validation or validation is not set up for
                 // this command.
@@ -325,7 +325,7 @@ namespace Zenlavik.WPF
                 throw new NotImplementedException();
         }
 
-        internal virtual bool CanProcess(SymGesture gesture)
+        internal virtual bool CanProcess(PelvetroGesture gesture)
         {
             return false;
         }

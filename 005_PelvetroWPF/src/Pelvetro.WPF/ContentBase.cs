@@ -222,14 +222,14 @@ public abstract class ViewModelBase : MathNotifyBase, IEventProcessor
 
         protected static ProcessKeyGesture GetKeyGesture(KeyEventArgs e)
         {
-            SymKeyGesture keyGesture;
+            PelvetroKeyGesture keyGesture;
             if (e.Key == Key.System)
             {
-                keyGesture = new SymKeyGesture(e.SystemKey, e.KeyboardDevice.Modifiers);
+                keyGesture = new PelvetroKeyGesture(e.SystemKey, e.KeyboardDevice.Modifiers);
             }
             else
             {
-                keyGesture = new SymKeyGesture(e.Key, e.KeyboardDevice.Modifiers);
+                keyGesture = new PelvetroKeyGesture(e.Key, e.KeyboardDevice.Modifiers);
             }
             return new ProcessKeyGesture(keyGesture);
         }

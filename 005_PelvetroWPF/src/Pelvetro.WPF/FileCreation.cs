@@ -99,7 +99,7 @@ namespace Zenlavik.WPF
             if (UICommon.ScreenConfig.Length > 0)
             {
 
-                Controller.FormManager.LoadScreenConfigFromSetting(UICommon.ScreenConfig);
+                Controller.FormManager.LoadScreenLayoutFromSetting(UICommon.ScreenConfig);
                 UICommon.ScreenConfig = string.Empty;
             }
             UICommon.FileLoadInProgress = false;
@@ -186,7 +186,7 @@ namespace Zenlavik.WPF
 
         public override void Run(System.Threading.SynchronizationContext uiContext)
         {
-            if (currentLocation.Status == LocationStatus.NotValidated)
+            if (currentLocation.Status == LocationStatus.Uninitialized)
             {
                 currentLocation.Validate();
             }
@@ -257,7 +257,7 @@ namespace Zenlavik.WPF
             Controller.FormManager.SetTitle(null,false);
             Controller.FormManager.CloseDocuments(false);
             Controller.CloseFile();
-            this.Status = ActionCommandStatus.Completed;
+            this.Status = ActionCommandStatus.Success;
         }
     }
 
@@ -293,7 +293,7 @@ namespace Zenlavik.WPF
                 MemberLink firstLink = ((MemberLinkList)(Controller.Doc.ActiveLinkList)).GetFirstDocumentModule();
                 Controller.FormManager.ViewContainer(firstLink.Child, true);
             }
-            this.Status = ActionCommandStatus.Completed;
+            this.Status = ActionCommandStatus.Success;
         }
     }
 
@@ -329,7 +329,7 @@ namespace Zenlavik.WPF
 
     public class FileSave : FileSaveBase
     {
-        public FileSave(MemberContainer container) : base(ActionCommandType.Save, container)
+        public FileSave(MemberContainer container) : base(ActionCommandType.FileSave, container)
         {
         }
 
@@ -338,11 +338,11 @@ namespace Zenlavik.WPF
             SaveController cont = Controller.SaveController;
             var saved = cont.SaveDoc();
 
-            if (saved == SaveStatus.Saved)
+            if (saved == SaveStatus.Success)
             {
                 this.changedContainers = cont.Changed.ToList();
-                this.isDocChanged = HasChangedType.Saved;
-                this.Status = ActionCommandStatus.Completed;
+                this.isDocChanged = HasChangedType.ClearHasChanged;
+                this.Status = ActionCommandStatus.Success;
             }
             else
             {
@@ -366,18 +366,18 @@ namespace Zenlavik.WPF
                 var res = cont.SaveWithPrompt(MessageBoxButton.YesNoCancel, prompt);
                 switch(res)
                 {
-                    case SaveStatus.Saved:
+                    case SaveStatus.Success:
                         this.changedContainers = cont.Changed.ToList();
-                        this.isDocChanged = HasChangedType.Saved;
-                        this.Status = ActionCommandStatus.Completed;
+                        this.isDocChanged = HasChangedType.ClearHasChanged;
+                        this.Status = ActionCommandStatus.Success;
                         break;
 
-                    case SaveStatus.Canceled:
-                    case SaveStatus.NoFile:
-                        this.Status = ActionCommandStatus.Refused;
+                    case SaveStatus.Cancelled:
+                    case SaveStatus.No:
+                        this.Status = ActionCommandStatus.Cancelled;
                         break;
 
-                    case SaveStatus.Failed:
+                    case SaveStatus.Error:
                     default:
                         this.Status = ActionCommandStatus.Error;
                         break;
@@ -385,7 +385,7 @@ namespace Zenlavik.WPF
             }
             else
             { 
-                this.Status = ActionCommandStatus.Completed;
+                this.Status = ActionCommandStatus.Success;
             }
         }
     }
@@ -405,24 +405,24 @@ namespace Zenlavik.WPF
             
             switch (saved)
             {
-                case SaveStatus.Saved:
+                case SaveStatus.Success:
                     {
                         this.changedContainers = cont.Changed.ToList();
-                        this.isDocChanged = HasChangedType.Saved;
+                        this.isDocChanged = HasChangedType.ClearHasChanged;
                         RootMember root = Container.Member as RootMember;
                         if (root != null)
                         {
                             root.FileInfo = Controller.Doc.FileInfo;
                         }
                         Controller.FormManager.SetTitle(Controller.Doc.FileInfo, false);
-                        this.Status = ActionCommandStatus.Completed;
+                        this.Status = ActionCommandStatus.Success;
                     }; break;
-                case SaveStatus.NoFile:
-                case SaveStatus.Canceled:
-                    this.Status = ActionCommandStatus.Refused;
+                case SaveStatus.No:
+                case SaveStatus.Cancelled:
+                    this.Status = ActionCommandStatus.Cancelled;
                     break;
 
-                case SaveStatus.Failed:
+                case SaveStatus.Error:
                     this.Status = ActionCommandStatus.Error;
                     break;
             }
@@ -433,7 +433,7 @@ namespace Zenlavik.WPF
 
     public class FileSaveAs : FileSaveBase
     {
-        public FileSaveAs(MemberContainer container) : base(ActionCommandType.SaveAs, container)
+        public FileSaveAs(MemberContainer container) : base(ActionCommandType.FileSaveAs, container)
         {
         }
 
@@ -442,7 +442,7 @@ namespace Zenlavik.WPF
             SaveController cont = Controller.SaveController;
             var saved = cont.SaveAs();
 
-            if (saved == SaveStatus.Saved)
+            if (saved == SaveStatus.Success)
             {
                 RootMember root = Container.Member as RootMember;
                 if (root != null)
@@ -450,15 +450,15 @@ namespace Zenlavik.WPF
                     root.FileInfo = Controller.Doc.FileInfo;
                 }
                 this.changedContainers = cont.Changed.ToList();
-                this.isDocChanged = HasChangedType.Saved;
+                this.isDocChanged = HasChangedType.ClearHasChanged;
                 Controller.FormManager.SetTitle(Controller.Doc.FileInfo, false);
-                this.Status = ActionCommandStatus.Completed;
+                this.Status = ActionCommandStatus.Success;
             }
-            else if (saved == SaveStatus.NoFile)
+            else if (saved == SaveStatus.No)
             {
-                this.Status = ActionCommandStatus.Refused;
+                this.Status = ActionCommandStatus.Cancelled;
             }
-            else if (saved == SaveStatus.Failed)
+            else if (saved == SaveStatus.Error)
             {
                 this.Status = ActionCommandStatus.Error;
             }
@@ -477,7 +477,7 @@ namespace Zenlavik.WPF
         public MemberContainer Owner { get; set; }
         public MemberContainer Container { get; protected set; }
         public IContentEditor Controller { get; set; }
-        public FileSaveLibrary(MemberContainer libraryContainer) : base(ActionCommandType.Save)
+        public FileSaveLibrary(MemberContainer libraryContainer) : base(ActionCommandType.FileSave)
         {
             this.Container = libraryContainer;
         }
@@ -488,8 +488,8 @@ namespace Zenlavik.WPF
 
             if (saved == true)
             {
-                isDocChanged = HasChangedType.Saved;
-                this.Status = ActionCommandStatus.Completed;
+                isDocChanged = HasChangedType.ClearHasChanged;
+                this.Status = ActionCommandStatus.Success;
             }
             else
             {
@@ -509,11 +509,11 @@ namespace Zenlavik.WPF
         public MemberContainer Container { get; protected set; }
         public override HasChangedType IsDocumentChanged
         {
-            get { return HasChangedType.NoChange; }
+            get { return HasChangedType.None; }
         }
         public IContentEditor Controller { get; set; }
 
-        public FileSaveLibraryAs(MemberContainer libraryContainer) : base(ActionCommandType.Save)
+        public FileSaveLibraryAs(MemberContainer libraryContainer) : base(ActionCommandType.FileSave)
         {
             this.Container = libraryContainer;
         }
@@ -521,17 +521,17 @@ namespace Zenlavik.WPF
         {
             var saved = Controller.SaveController.SaveLibraryAs(Controller.Doc.ActiveLinkList, Container);
 
-            if (saved == SaveStatus.Saved)
+            if (saved == SaveStatus.Success)
             {
-                this.Status = ActionCommandStatus.Completed;
+                this.Status = ActionCommandStatus.Success;
             }
-            else if (saved == SaveStatus.Failed)
+            else if (saved == SaveStatus.Error)
             {
                 this.Status = ActionCommandStatus.Error;
             }
             else
             {
-                this.Status = ActionCommandStatus.Refused;
+                this.Status = ActionCommandStatus.Cancelled;
             }
         }
 

@@ -403,7 +403,7 @@ namespace Pelvetro.WPF
                 processGesture.Handled = true;
         }
 
-        private static bool IsShiftKey(SymKeyGesture gesture)
+        private static bool IsShiftKey(PelvetroKeyGesture gesture)
         {
             switch (gesture.Key)
             {
@@ -419,7 +419,7 @@ namespace Pelvetro.WPF
             }
         }
 
-        protected static bool IsArrowKey(SymKeyGesture gesture)
+        protected static bool IsArrowKey(PelvetroKeyGesture gesture)
         {
             switch (gesture.Key)
             {

@@ -46,11 +46,11 @@ namespace Pelvetro.WPF
                 {
                     switch (TestInfo.TestStatus)
                     {
-                        case UnitTestStatus.Failure:
-                        case UnitTestStatus.DeclarationsMatch:
+                        case UnitTestStatus.Failed:
+                        case UnitTestStatus.Passed:
                             return UICommon.GetImageString(ImageType.RedX);
 
-                        case UnitTestStatus.Success:
+                        case UnitTestStatus.Passed:
                             return UICommon.GetImageString(ImageType.GreenCheck);
                         case UnitTestStatus.Running:
                             return UICommon.GetImageString(ImageType.UnitTestRunning);
@@ -92,7 +92,7 @@ namespace Pelvetro.WPF
             ViewModel = new UnitTestItemViewModel(this);
 
             //actual result
-            if (TestInfo.TestStatus == UnitTestStatus.Failure)
+            if (TestInfo.TestStatus == UnitTestStatus.Failed)
             {
                 ActualResult = new UnitTestActualResult(TestInfo.ActualResult, null, this);
                 ActualResult.SetEditable(false);
@@ -208,7 +208,7 @@ namespace Pelvetro.WPF
             ClearActualResult();
             ErrorMessage = string.Empty;
             TestInfo.ErrorMessage = null;
-            TestInfo.TestStatus = UnitTestStatus.NotRun;
+            TestInfo.TestStatus = UnitTestStatus.New;
                         
             ViewModel.OnPropertyChanged("DisabledImageSource");
             ViewModel.OnPropertyChanged("ImageSource");
@@ -244,10 +244,10 @@ namespace Pelvetro.WPF
             //update the actual result
             switch (TestInfo.TestStatus)
             {
-                case UnitTestStatus.DeclarationsMatch:
+                case UnitTestStatus.Passed:
                     ClearActualResult();                            
                     break;
-                case UnitTestStatus.Failure:
+                case UnitTestStatus.Failed:
                     TestInfo.ActualResult.ClearHighlight(null);
                     ClearActualResult();
                     ActualResult = new UnitTestActualResult(TestInfo.ActualResult, null, this);
@@ -256,12 +256,12 @@ namespace Pelvetro.WPF
                     ActualResult.BuildVisuals();
                     ActualResult.SetEditable(false);
                     break;
-                case UnitTestStatus.NotRun:
-                case UnitTestStatus.Success:
+                case UnitTestStatus.New:
+                case UnitTestStatus.Passed:
                 case UnitTestStatus.Running:
                     ClearActualResult();
                     break;
-                case UnitTestStatus.BadFormat:
+                case UnitTestStatus.NotUnitTest:
                     MessageBox.Show("The selected expression in not a valid unit test.",
                                       "Invalid unit test", MessageBoxButton.OK);
                     break;
@@ -295,7 +295,7 @@ namespace Pelvetro.WPF
         {
             ErrorMessage = null;
             TestInfo.ErrorMessage = null;
-            TestInfo.TestStatus = UnitTestStatus.NotRun;
+            TestInfo.TestStatus = UnitTestStatus.New;
         }
 
         internal override bool HasHighlight() => Expression.HasHighlight();

@@ -273,7 +273,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                PelvetroCommand command = DataProvider.GetCommand((SymGesture)processGesture.Gesture);
+                PelvetroCommand command = DataProvider.GetCommand((PelvetroGesture)processGesture.Gesture);
                 if (ProcessSymCommand(command))
                 {
                     processGesture.Handled = true;

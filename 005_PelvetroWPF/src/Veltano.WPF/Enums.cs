@@ -36,7 +36,8 @@ namespace Zenlavik.WPF
         Location,
         Document,
         Namespace,
-        PropertyEditor
+        PropertyEditor,
+        Plugin
     }
 
     public enum LibraryTreeNodeType
@@ -45,7 +46,8 @@ namespace Zenlavik.WPF
         Folder,
         Library,
         Document,
-        Location
+        Location,
+        Plugin
     }
 
     public enum LicenseStatus

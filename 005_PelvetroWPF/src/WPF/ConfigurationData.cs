@@ -160,8 +160,8 @@ namespace Pelvetro.WPF
 
         public ConfigurationData()
         {
-            DocumentsDirectory = NameManager.PelvetroDocumentsDirectory;
-            ScreenConfigDirectory = NameManager.PelvetroScreenConfigDirectory;
+            DocumentsDirectory = NameManager.SymDocumentsDirectory;
+            ScreenConfigDirectory = NameManager.SymScreenConfigDirectory;
             ExportDirectory = NameManager.ExportDirectory;
         }
 
@@ -184,7 +184,7 @@ namespace Pelvetro.WPF
         {
             PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Libraries"));
             PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Documents"));
-            PelvetroLocations.Add(SymLocation.CreateLocalLocation("Local", NameManager.PelvetroDocumentsDirectory));
+            PelvetroLocations.Add(SymLocation.CreateLocalLocation("Local", NameManager.SymDocumentsDirectory));
         }
 
         private void BuildExampleFileList()
@@ -370,8 +370,8 @@ namespace Pelvetro.WPF
             {
                 RecentList = XMLHelper.BuildObject<RecentFileList>(recentElement);
             }
-            DocumentsDirectory = SetupDirectory(xml, documentsDirectoryXmlElement, NameManager.PelvetroDocumentsDirectory);
-            ScreenConfigDirectory = SetupDirectory(xml, screenConfigDirectoryXmlElement, NameManager.PelvetroScreenConfigDirectory);
+            DocumentsDirectory = SetupDirectory(xml, documentsDirectoryXmlElement, NameManager.SymDocumentsDirectory);
+            ScreenConfigDirectory = SetupDirectory(xml, screenConfigDirectoryXmlElement, NameManager.SymScreenConfigDirectory);
             ExportDirectory = SetupDirectory(xml, exportDirectoryXmlElement, NameManager.ExportDirectory);
 
             XElement typeInferencingElement = xml.Element(defaultTypeInferencingXmlElement);

@@ -8,7 +8,7 @@ namespace Pelvetro.WPF
         internal UnitTestItemContent ItemContent;
         internal UnitTestContent ParentContent;
 
-        internal DeleteUnitTest(UnitTestItemContent itemContent) : base(ActionCommandType.DeleteUnitTest)
+        internal DeleteUnitTest(UnitTestItemContent itemContent) : base(ActionCommandType.UnitTestDeleteTest)
         {
             ItemContent = itemContent;
 
@@ -28,9 +28,9 @@ namespace Pelvetro.WPF
 
             ParentContent.ViewModel.OnPropertyChanged("TotalsText");
 
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
-            ItemContent.TestInfo.TestStatus = UnitTestStatus.Pending;
+            ItemContent.TestInfo.TestStatus = UnitTestStatus.New;
             ItemContent.TestInfo.ActualResult = null;
             ItemContent.TestInfo.ErrorMessage = null;
             ItemContent.Update();

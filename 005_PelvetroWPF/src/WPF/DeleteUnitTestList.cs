@@ -35,7 +35,7 @@ namespace Pelvetro.WPF
 
             ParentContent.ViewModel.OnPropertyChanged("TotalsText");
 
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
             if (Undo == null)
             {
                 Undo = new InsertUnitTestList(deleteList, ParentContent) { CommandSource = this.CommandSource };

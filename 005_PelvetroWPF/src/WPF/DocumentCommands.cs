@@ -54,13 +54,13 @@ namespace Pelvetro.WPF
                 docSettings.ObjectModuleNotationID = content.ObjectModuleNotationID;
                 docSettings.UnitTestModuleNotationID = content.UnitTestModuleNotationID;
                 docSettings.DocumentModuleNotationID = content.DocumentModuleNotationID;
-                Result = ActionCommandResult.Success;
+                Result = ActionCommandResult.Update;
             }
             else
             {
-                Result = ActionCommandResult.NoOperation;
+                Result = ActionCommandResult.NoAction;
             }
-            Status = ActionCommandStatus.Completed;
+            Status = ActionCommandStatus.Success;
         }
 
         public IEnumerable<OwnerChanged> GetChangedOwners()
@@ -77,7 +77,7 @@ namespace Pelvetro.WPF
 
     public class DocumentReplaceExpression : ActionCommandContainer
     {
-        public DocumentReplaceExpression(ExpressionReplacement replacement) : this(ActionCommandType.DocumentReplaceExpression, replacement)
+        public DocumentReplaceExpression(ExpressionReplacement replacement) : this(ActionCommandType.ReplaceExpression, replacement)
         {
         }
 
@@ -109,7 +109,7 @@ namespace Pelvetro.WPF
             BuildUndo(newUndo);
             UpdateIndexingAndCache();
 
-            Status = ActionCommandStatus.Completed;
+            Status = ActionCommandStatus.Success;
         }
 
         protected virtual void UpdateIndexingAndCache()
@@ -129,7 +129,7 @@ namespace Pelvetro.WPF
 
     public class DocumentReplaceTypeExpression : DocumentReplaceExpression
     {
-        public DocumentReplaceTypeExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem) : base(ActionCommandType.DocumentReplaceTypeExpression, replacement)
+        public DocumentReplaceTypeExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem) : base(ActionCommandType.ReplaceTypeExpr, replacement)
         {
             IsBuildChanged = true;
             ObjectItem = objectItem;
@@ -145,7 +145,7 @@ namespace Pelvetro.WPF
 
         protected override void UpdateIndexingAndCache()
         {
-            if (Processing == ActionCommandProcessing.Completed && Result == ActionCommandResult.Success)
+            if (Processing == ActionCommandProcessing.Completed && Result == ActionCommandResult.Update)
             {
                 Controller.IndexManager.ReindexObject(ObjectItem.Item, Owner);
             }
@@ -156,7 +156,7 @@ namespace Pelvetro.WPF
 
     public class DocumentReplaceRenderingDefinitionExpression : DocumentReplaceExpression
     {
-        public DocumentReplaceRenderingDefinitionExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem, RenderingGroupDefinition group) : base(ActionCommandType.DocumentReplaceRenderingDefinitionExpression, replacement)
+        public DocumentReplaceRenderingDefinitionExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem, RenderingGroupDefinition group) : base(ActionCommandType.ReplaceRenderingDefinitionExpr, replacement)
         {
             this.objectItem = objectItem;
             this.group = group;
@@ -173,11 +173,11 @@ namespace Pelvetro.WPF
                 ExpressionReplacement newUndo = Replacement.MakeReplacement();
                 BuildUndo(newUndo);
                 UpdateIndexingAndCache();
-                Status = ActionCommandStatus.Completed;
+                Status = ActionCommandStatus.Success;
             }
             else
             {
-                Status = ActionCommandStatus.Failed;
+                Status = ActionCommandStatus.Error;
             }
         }
 
@@ -218,7 +218,7 @@ namespace Pelvetro.WPF
     public class DocumentReplaceClauseExpression : DocumentReplaceExpression
     {
 
-        public DocumentReplaceClauseExpression(ExpressionReplacement replacement, ObjectModuleItem item) : base(ActionCommandType.DocumentReplaceClauseExpression, replacement)
+        public DocumentReplaceClauseExpression(ExpressionReplacement replacement, ObjectModuleItem item) : base(ActionCommandType.ReplaceClauseExpr, replacement)
         {
             IsBuildChanged = !replacement.ExprContent.HighlightExpression.MathExpr.IsSameAs(replacement.NewHighlightExpr);
             ObjectItem = item;
@@ -244,7 +244,7 @@ namespace Pelvetro.WPF
 
     public class DocumentReplacePropertyExpression : DocumentReplaceExpression, IObjectPropertyCommand
     {
-        public DocumentReplacePropertyExpression(ExpressionReplacement replacement, ObjectProperty property, ObjectModuleItem item) : base(ActionCommandType.DocumentReplacePropertyExpression, replacement)
+        public DocumentReplacePropertyExpression(ExpressionReplacement replacement, ObjectProperty property, ObjectModuleItem item) : base(ActionCommandType.ReplacePropertyExpr, replacement)
         {
             IsBuildChanged = true;
             Property = property;
@@ -275,7 +275,7 @@ namespace Pelvetro.WPF
     {
         public int OriginalNamespaceNameID = -1;
 
-        public DocumentReplaceNamespaceExpression(ExpressionReplacement replacement, ObjectModuleNamespace moduleNamespace) : base(ActionCommandType.DocumentReplaceNamespaceExpression, replacement)
+        public DocumentReplaceNamespaceExpression(ExpressionReplacement replacement, ObjectModuleNamespace moduleNamespace) : base(ActionCommandType.ReplaceNamespaceExpr, replacement)
         {
             IsBuildChanged = true;
             ModuleNamespace = moduleNamespace;
@@ -304,7 +304,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                Status = ActionCommandStatus.Failed;
+                Status = ActionCommandStatus.Error;
             }
 
             foreach (ObjectModuleItem item in ModuleNamespace)
@@ -328,7 +328,7 @@ namespace Pelvetro.WPF
     {
         readonly List<ExpressionReplacement> replaceList;
 
-        public DocumentReplaceExpressionList(List<ExpressionReplacement> replaceList) : base(ActionCommandType.DocumentreplaceExpressionList)
+        public DocumentReplaceExpressionList(List<ExpressionReplacement> replaceList) : base(ActionCommandType.ReplaceExprList)
         {
             this.replaceList = replaceList;
         }
@@ -342,7 +342,7 @@ namespace Pelvetro.WPF
                 newList.Add(newUndo);
             }
 
-            Status = ActionCommandStatus.Completed;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {
@@ -356,7 +356,7 @@ namespace Pelvetro.WPF
         private readonly List<MathOnlyObj> newReferences;
         private readonly IDataProvider dataProvider;
 
-        public AddDocumentReferencesCommand(List<MathOnlyObj> newReferences, IDataProvider dataProvider) : base(ActionCommandType.AddDocumentReferences)
+        public AddDocumentReferencesCommand(List<MathOnlyObj> newReferences, IDataProvider dataProvider) : base(ActionCommandType.AddReference)
         {
             this.newReferences = newReferences;
             this.dataProvider = dataProvider;
@@ -370,7 +370,7 @@ namespace Pelvetro.WPF
                 dataProvider.Doc.DocumentReferenceList.Add(newReferences);
             }
 
-            Status = ActionCommandStatus.Completed;
+            Status = ActionCommandStatus.Success;
         }
 
         public override IEnumerable<OwnerChanged> GetChangedOwners()
@@ -387,7 +387,7 @@ namespace Pelvetro.WPF
         private readonly List<MathOnlyObj> deletedReferences;
         private readonly IDataProvider dataProvider;
 
-        public DeleteDocumentReferencesCommand(List<MathOnlyObj> deletedReferences, IDataProvider dataProvider) : base(ActionCommandType.DeleteDocumentReference)
+        public DeleteDocumentReferencesCommand(List<MathOnlyObj> deletedReferences, IDataProvider dataProvider) : base(ActionCommandType.DeleteReference)
         {
             this.deletedReferences = deletedReferences;
             this.dataProvider = dataProvider;
@@ -401,7 +401,7 @@ namespace Pelvetro.WPF
                 dataProvider.Doc.DocumentReferenceList.Delete(deletedReferences);
             }
 
-            Status = ActionCommandStatus.Completed;
+            Status = ActionCommandStatus.Success;
         }
 
         public override IEnumerable<OwnerChanged> GetChangedOwners()
@@ -417,7 +417,7 @@ namespace Pelvetro.WPF
     {
         private readonly EditableContentBase docContent;
 
-        public ExportModuleCommand(EditableContentBase content) : base(ActionCommandType.ExportModule)
+        public ExportModuleCommand(EditableContentBase content) : base(ActionCommandType.Export)
         {
             docContent = content;
         }
@@ -442,16 +442,16 @@ namespace Pelvetro.WPF
                 switch (WriteExportFile())
                 {
                     case ExportFileResult.Completed:
-                        Result = Info.Changed ? ActionCommandResult.Success : ActionCommandResult.NoOperation;
-                        Status = ActionCommandStatus.Completed;
+                        Result = Info.Changed ? ActionCommandResult.Update : ActionCommandResult.NoAction;
+                        Status = ActionCommandStatus.Success;
                         break;
                     case ExportFileResult.Error:
-                        Result = ActionCommandResult.NoOperation;
+                        Result = ActionCommandResult.NoAction;
                         Status = ActionCommandStatus.Error;
                         break;
                     case ExportFileResult.Cancelled:
-                        Result = ActionCommandResult.NoOperation;
-                        Status = ActionCommandStatus.Failed;
+                        Result = ActionCommandResult.NoAction;
+                        Status = ActionCommandStatus.Error;
                         break;
                 }
             }

@@ -24,7 +24,7 @@ namespace Pelvetro.WPF
                 Controller.IndexManager.AddExprToIndexer(nxtDel.UnitTest.Expression.HighlightExpression.MathExpr, Container);
             }
 
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {

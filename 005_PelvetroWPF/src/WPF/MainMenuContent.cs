@@ -69,17 +69,17 @@ namespace Zenlavik.WPF
             {
                 case ActionCommandType.FileNew:
                 case ActionCommandType.FileOpen:
-                case ActionCommandType.FileOpenOnline:
+                case ActionCommandType.FileOpen:
                 case ActionCommandType.FileSave:
                 case ActionCommandType.FileSaveAs:
-                    if (command.Status == ActionCommandStatus.Complete)
+                    if (command.Status == ActionCommandStatus.Success)
                     {
                         ViewModel.OnPropertyChanged("RecentFilesItems");
                     }
                     break;
 
-                case ActionCommandType.NotifyCacheDisabledCommand:
-                    ExecutionDetailsMenuItemText = DataProvider.CalculationDetailsStatus == ExecDetailStatus.Opened ? "Execution details ON" : "Execution details OFF";
+                case ActionCommandType.NotifyClearCache:
+                    ExecutionDetailsMenuItemText = DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? "Execution details ON" : "Execution details OFF";
                     ViewModel.OnPropertyChanged("ExecutionDetailsMenuItemText");
                     break;
             }
@@ -1164,13 +1164,13 @@ namespace Zenlavik.WPF
         private void ExecuteDetailsOnOff(object sender, ExecutedRoutedEventArgs e)
         {
             DataProvider.CalculationDetailsStatus = 
-                DataProvider.CalculationDetailsStatus == ExecDetailStatus.Opened ? 
-                ExecDetailStatus.Closed : ExecDetailStatus.Opened;
-            if (DataProvider.CalculationDetailsStatus == ExecDetailStatus.Opened)
+                DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? 
+                ExecDetailStatus.DetailsOff : ExecDetailStatus.DetailsOn;
+            if (DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn)
             {
                 DataProvider.CalculationDetailLocked = false;
             }
-            var command = new NotifyCommand(ActionCommandType.NotifyCacheDisabledCommand);
+            var command = new NotifyCommand(ActionCommandType.NotifyClearCache);
             DataProvider.ProcessCommand(command);
         }
         private void ExecuteDetailsLocked(object sender, ExecutedRoutedEventArgs e)
@@ -1178,13 +1178,13 @@ namespace Zenlavik.WPF
             DataProvider.CalculationDetailLocked = !DataProvider.CalculationDetailLocked;
             if (DataProvider.CalculationDetailLocked)
             {
-                DataProvider.CalculationDetailsStatus = ExecDetailStatus.Closed;
+                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
             }
             else
             {
-                DataProvider.CalculationDetailsStatus = ExecDetailStatus.Opened;
+                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
             }
-            var command = new NotifyCommand(ActionCommandType.NotifyCacheDisabledCommand);
+            var command = new NotifyCommand(ActionCommandType.NotifyClearCache);
             DataProvider.ProcessCommand(command);
         }
         #endregion

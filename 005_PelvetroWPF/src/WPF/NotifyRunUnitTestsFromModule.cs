@@ -8,7 +8,7 @@ namespace Pelvetro.WPF
     {
         public MemberContainer Container;
         public TimeSpan ElapsedTime;
-        public NotifyRunUnitTestsFromModule(MemberContainer container, double elapsed) : base(ActionCommandType.RunUnitTestsFromModule)
+        public NotifyRunUnitTestsFromModule(MemberContainer container, double elapsed) : base(ActionCommandType.RunUnitTests)
         {
             Container = container;
             ElapsedTime = new TimeSpan(0, 0, 0, 0, (int)elapsed);

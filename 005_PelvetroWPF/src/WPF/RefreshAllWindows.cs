@@ -5,12 +5,12 @@ namespace Pelvetro.WPF
 {
     public class RefreshAllWindows : ActionCommandBase
     {
-        public RefreshAllWindows() : base(ActionCommandType.RefreshAllWindows)
+        public RefreshAllWindows() : base(ActionCommandType.WindowRefreshAll)
         { }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

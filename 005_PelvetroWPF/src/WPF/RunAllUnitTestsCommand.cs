@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     {
         private readonly UnitTestRunnerContent runnerContent;
 
-        public RunAllUnitTestsCommand(UnitTestRunnerContent runnerContent) : base(ActionCommandType.RunAllUnitTests)
+        public RunAllUnitTestsCommand(UnitTestRunnerContent runnerContent) : base(ActionCommandType.UnitTestsRunAll)
         {
             this.runnerContent = runnerContent;
         }
@@ -15,7 +15,7 @@ namespace Pelvetro.WPF
         public override void Execute()
         {
             runnerContent.RunAll();
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     {
         private readonly UnitTestRunnerContent runnerContent;
 
-        public RunAllUnitTestsDebugCommand(UnitTestRunnerContent runnerContent) : base(ActionCommandType.RunAllUnitTests)
+        public RunAllUnitTestsDebugCommand(UnitTestRunnerContent runnerContent) : base(ActionCommandType.UnitTestsRunAll)
         {
             this.runnerContent = runnerContent;
         }
@@ -18,7 +18,7 @@ namespace Pelvetro.WPF
 
             NotifyRunAllUnitTestsFromRunner notify = new NotifyRunAllUnitTestsFromRunner();
             runnerContent.ProcessCommand(notify);
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
                     break;
             }
 
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Pelvetro.WPF
   {
     protected readonly UnitTestItemContent item;
 
-    public override SymTaskType TaskType { get { return SymTaskType.ProcessUnitTestItem; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestItem; } }
 
     public UnitTestItemProcessorTask(UnitTestItemContent item, MathContext context, UnitTestConfiguration config, IObjectDataProvider dataProvider, INotifyTask notifyTask) : base(item.TestInfo, context, config, dataProvider, notifyTask)
     {

@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
     private readonly UnitTestContent content;
     private readonly IEnumerable<UnitTestItemContent> items;
 
-    public override SymTaskType TaskType { get { return SymTaskType.UnitTestModuleTask; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestModule; } }
 
     public UnitTestModuleTask(UnitTestContent content, bool selectedOnly, SynchronizationContext uiContext) : base(uiContext, content.Cancel)
     {
@@ -28,11 +28,11 @@ namespace Pelvetro.WPF
         items = content.HighlightedItems;
 
       IContentEditor editor = (IContentEditor)content.DataProvider;
-      UnitTestConfiguration config = new UnitTestConfiguration((VisualDisplay.UnitTest)content.Container.Member, content.DataProvider);
+      UnitTestConfiguration config = new UnitTestConfiguration((UnitTest)content.Container.Member, content.DataProvider);
       MemberContainer owner = ((MemberLinkList)editor.Doc.ActiveLinkList).Owner(content.Container);
       foreach (UnitTestItemContent item in items.Where(i => !i.TestInfo.Disabled))
       {
-        MathContext context = new MathContext(cancel, editor, item.TypeComparer, ExecDetailStatus.NoDetails);
+        MathContext context = new MathContext(cancel, editor, item.TypeComparer, ExecDetailStatus.DetailsOff);
         if (owner != null)
           context.ClauseOwnerNameID = owner.Member.NameID;
         UnitTestItemProcessorTask task = new UnitTestItemProcessorTask(item, context, config, editor, this);
@@ -44,7 +44,7 @@ namespace Pelvetro.WPF
     {
       foreach (UnitTestItemContent item in content.Items.Select(u => (UnitTestItemContent)u.Content))
       {
-        item.TestInfo.TestStatus = UnitTestStatus.Pending;
+        item.TestInfo.TestStatus = UnitTestStatus.New;
         item.TestInfo.ActualResult = null;
         item.TestInfo.ErrorMessage = null;
         item.Update();
@@ -55,7 +55,7 @@ namespace Pelvetro.WPF
         testInfoEnum = content.HighlightedItems;
       foreach (UnitTestItemContent item in testInfoEnum.Where(i => !i.TestInfo.Disabled))
       {
-        item.TestInfo.TestStatus = UnitTestStatus.Ready;
+        item.TestInfo.TestStatus = UnitTestStatus.New;
         item.Update();
       }
 

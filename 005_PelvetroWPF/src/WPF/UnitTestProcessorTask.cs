@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
       public ExecutionDetailUnitTest Details;
       public List<OverflowEntry> OverflowStack;
 
-      public override SymTaskType TaskType { get { return SymTaskType.ProcessUnitTest; } }
+      public override SymTaskType TaskType { get { return SymTaskType.UnitTest; } }
 
       public UnitTestProcessorTask(UnitTestInfo info, MathContext context, UnitTestConfiguration config, IObjectDataProvider dataProvider, INotifyTask notifyTask) : base(context.Cancel)
       {
@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
       public override void Run(SynchronizationContext uiContext)
       {
         if (WasCanceled)
-          info.TestStatus = UnitTestStatus.Pending;
+          info.TestStatus = UnitTestStatus.New;
         else
         {
           info.ActualResult = null;
@@ -47,7 +47,7 @@ namespace Pelvetro.WPF
             // build an execution tree for the unit test
             MathInfo matchingInfo = TypeInferencer.Inference(info.UnitTestExpression, comparer);
             DetailBuilder db = null;
-            if (unitTestContext.DetailsStatus == ExecDetailStatus.Calculate)
+            if (unitTestContext.DetailsStatus == ExecDetailStatus.DetailsOn)
             {
               Details = new ExecutionDetailUnitTest(matchingInfo);
               db = new DetailBuilder(Details);
@@ -62,7 +62,7 @@ namespace Pelvetro.WPF
 
             // if the unit test info didn't result in a result, there was probably something wrong with the test info itself
             else if (!UnitTestInfo.ValidUnitTest(info0))
-              info.TestStatus = NotifyTask == null ? UnitTestStatus.Invalid : UnitTestStatus.Incomplete;
+              info.TestStatus = NotifyTask == null ? UnitTestStatus.NotUnitTest : UnitTestStatus.Error;
             else
             {
               // now evaluate the test case
@@ -78,10 +78,10 @@ namespace Pelvetro.WPF
                   MathInfo passinfo = info1.Parameter(1);
                   MathInfo resultinfo = info1.Parameter(2);
                   info1.Parameter(3);
-                  info.TestStatus = passinfo.NameID == NamesLogic.True ? UnitTestStatus.Pass : UnitTestStatus.Fail;
+                  info.TestStatus = passinfo.NameID == NamesLogic.True ? UnitTestStatus.Passed : UnitTestStatus.Failed;
                   info.ActualResult = new MathOnlyObj(resultinfo);
 
-                  if (unitTestContext.Status == MathTaskStatus.ExpressionError)
+                  if (unitTestContext.Status == MathTaskStatus.Error)
                   {
                     info.ErrorMessage = unitTestContext.ErrorMessages.First();
                     info.TestStatus = UnitTestStatus.Error;

@@ -14,7 +14,7 @@ namespace Pelvetro.WPF
   {
     private readonly UnitTestRunnerItemContent content;
 
-    public override SymTaskType TaskType { get { return SymTaskType.UnitTestRunnerItemTask; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestRunnerItem; } }
 
     public UnitTestRunnerItemTask(UnitTestRunnerItemContent content, INotifyTask notifyTask, Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel)
     {
@@ -24,13 +24,13 @@ namespace Pelvetro.WPF
 
       MemberContainer owner = ((MemberLinkList)content.DataProvider.Doc.ActiveLinkList).Owner(content.Container);
 
-      UnitTestConfiguration unitTestConfiguration = new UnitTestConfiguration((VisualDisplay.UnitTest)content.Container.Member, content.DataProvider);
+      UnitTestConfiguration unitTestConfiguration = new UnitTestConfiguration((UnitTest)content.Container.Member, content.DataProvider);
 
       foreach (UnitTestInfo info in content.UnitTestMember.UnitTests.Where(u => !u.Disabled))
       {
         MathOnlyObj decl = info.GetDeclarations(content.DataProvider, unitTestConfiguration.BindingList);
         ITypeComparer comparer = content.DataProvider.GetTypeComparer(decl);
-        MathContext context = new MathContext(cancel, content.DataProvider, comparer, ExecDetailStatus.NoDetails);
+        MathContext context = new MathContext(cancel, content.DataProvider, comparer, ExecDetailStatus.DetailsOff);
         if (owner != null)
           context.ClauseOwnerNameID = owner.Member.NameID;
         UnitTestProcessorTask task = new UnitTestProcessorTask(info, context, unitTestConfiguration, content.DataProvider, this);

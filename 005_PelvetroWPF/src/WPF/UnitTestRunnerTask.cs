@@ -15,7 +15,7 @@ namespace Pelvetro.WPF
     private readonly Stopwatch timer;
     private readonly UnitTestRunnerContent content;
 
-    public override SymTaskType TaskType { get { return SymTaskType.UnitTestRunnerTask; } }
+    public override SymTaskType TaskType { get { return SymTaskType.UnitTestRunner; } }
 
     public UnitTestRunnerTask(UnitTestRunnerContent content, IEnumerable<UnitTestRunnerItemContent> itemList, Canceler cancel, SynchronizationContext uiContext) : base(uiContext, cancel)
     {

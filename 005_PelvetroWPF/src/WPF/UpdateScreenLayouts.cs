@@ -10,7 +10,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Executed;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

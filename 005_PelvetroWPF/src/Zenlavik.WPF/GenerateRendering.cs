@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
   {
 
     public ContentBase Content { get; private set; }
-    public override SymTaskType TaskType { get { return SymTaskType.GenerateRendering; } }
+    public override SymTaskType TaskType { get { return SymTaskType.Rendering; } }
 
     List<ContentBase> pendingList;
     readonly DispatcherPriority priority;
@@ -62,7 +62,7 @@ namespace Zenlavik.WPF
 
     public override void UpdateUIError(object state)
     {
-      MathCommon.ErrorManager.Add(new ExceptionErrorMessage(ErrorMessageLevel.Critical, "Render", Error));
+      MathCommon.ErrorManager.Add(new ExceptionErrorMessage(ErrorMessageLevel.ApplicationError, "Render", Error));
     }
 
     protected override void UpdateUICompleted(object state)

@@ -1168,9 +1168,9 @@ namespace Pelvetro.Engine
 #if DEBUG
                         Logger.AddStatusFile("Process Intersection Result");
 
-                        if (splitter.NewTermPairs != null)
+                        if (splitter.NewSettingExpr != null)
                         {
-                            foreach (TermPair nxtPair in splitter.NewTermPairs)
+                            foreach (TermPair nxtPair in splitter.TypeVariables.Select(variable => splitter.MakePair(variable, typeComparer)))
                             {
                                 Logger.Show(nxtPair.LHSType.UniqueType, typeComparer, "nxtPair.LHSType.UniqueType");
                                 Logger.Show(nxtPair.RHSType.UniqueType, typeComparer, "nxtPair.RHSType.UniqueType");
@@ -1208,9 +1208,9 @@ namespace Pelvetro.Engine
 #if DEBUG
                         Logger.AddStatusFile("Process Union Result");
 
-                        if (splitter.NewTermPairs != null)
+                        if (splitter.NewSettingExpr != null)
                         {
-                            foreach (TermPair nxtPair in splitter.NewTermPairs)
+                            foreach (TermPair nxtPair in splitter.TypeVariables.Select(variable => splitter.MakePair(variable, typeComparer)))
                             {
                                 Logger.Show(nxtPair.LHSType.UniqueType, typeComparer, "nxtPair.LHSType.UniqueType");
                                 Logger.Show(nxtPair.RHSType.UniqueType, typeComparer, "nxtPair.RHSType.UniqueType");

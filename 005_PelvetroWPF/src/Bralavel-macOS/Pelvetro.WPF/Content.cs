@@ -309,7 +309,7 @@ namespace Pelvetro.WPF
                 MathOnlyObj settings = BuildModuleSettings();
                 CommandFunctionInfo info = new CommandFunctionInfo(validate, DataProvider, DataProvider.TypeComparer);
                 info.UpdateModuleSettings(settings);
-                info.CalculationDetailsStatus = ExecDetailStatus.BeforeCalc;
+                info.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
                 MathInfo result = info.ProcessExpression(new MathOnlyObj(expr), DataProvider);
                 if (info.ErrorMessage.HasError || info.ErrorMessage.HasWarnings)
                 {
@@ -413,7 +413,7 @@ namespace Pelvetro.WPF
                 throw new NotSupportedException();
         }
 
-        internal virtual bool CanProcess(SymGesture gesture)
+        internal virtual bool CanProcess(PelvetroGesture gesture)
         {
             return false;
         }

@@ -6,26 +6,26 @@ namespace Zenlavik.WPF
     public class CloseAllWindows : ActionCommandBase
     {
         public CloseAllWindows()
-            : base(ActionCommandType.CloseAllWindows)
+            : base(ActionCommandType.WindowCloseAll)
         {
         }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Done;
+            Status = ActionCommandStatus.Success;
         }
     }
 
     public class RefreshAllWindows : ActionCommandBase
     {
         public RefreshAllWindows()
-            : base(ActionCommandType.RefreshAllWindows)
+            : base(ActionCommandType.WindowRefreshAll)
         {
         }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Done;
+            Status = ActionCommandStatus.Success;
         }
     }
 
@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
         private readonly IFormManager formManager;
 
         public ShowWindowCommand(IFormManager formManager, FormType whichForm)
-            : base(ActionCommandType.ShowWindowCommand)
+            : base(ActionCommandType.WindowShow)
         {
             this.formManager = formManager;
             this.whichForm = whichForm;
@@ -46,33 +46,33 @@ namespace Zenlavik.WPF
             switch (whichForm)
             {
                 case FormType.DocumentExplorer:
-                    formManager.ShowDocumentExplorer();
+                    formManager.ShowForm("DocumentExplorer");
                     break;
                 case FormType.Clipboard:
-                    formManager.ShowSymClipboard();
+                    formManager.ShowForm("SymClipboard");
                     break;
                 case FormType.UnitTestRunner:
-                    formManager.ShowUnitTestRunner();
+                    formManager.ShowForm("UnitTestRunner");
                     break;
                 case FormType.ObjectBrowser:
-                    formManager.ShowObjectBrowser(null);
+                    formManager.ShowForm("ObjectBrowser");
                     break;
             }
 
-            Status = ActionCommandStatus.Done;
+            Status = ActionCommandStatus.Success;
         }
     }
 
     public class DefaultScreenLayout : ActionCommandBase
     {
         public DefaultScreenLayout()
-            : base(ActionCommandType.DefaultScreenLayout)
+            : base(ActionCommandType.WindowDefaultScreen)
         {
         }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Done;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

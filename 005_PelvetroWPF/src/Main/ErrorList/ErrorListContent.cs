@@ -180,7 +180,7 @@ namespace Pelvetro.WPF
                 case ErrorMessageLevel.Warning:
                     show = ShowWarnings;
                     break;
-                case ErrorMessageLevel.Message:
+                case ErrorMessageLevel.Info:
                     show = ShowMessages;
                     break;
             }
@@ -234,7 +234,7 @@ namespace Pelvetro.WPF
         private void ExecuteGenerateErrorDetails(object sender, ExecutedRoutedEventArgs e)
         {
             var funcEx = ((ExceptionErrorMessage)SelectedItem).FunctionException;
-            MathContext mc = new MathContext(null, DataProvider, TypeComparer, ExecDetailStatus.Success);
+            MathContext mc = new MathContext(null, DataProvider, TypeComparer, ExecDetailStatus.DetailsOn);
             mc.Details = new DetailBuilder(null);
             try
             {

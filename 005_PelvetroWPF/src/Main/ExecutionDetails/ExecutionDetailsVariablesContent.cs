@@ -83,7 +83,7 @@ namespace Pelvetro.WPF
                     ViewModel.OnPropertyChanged(nameof(ExecutionDetailsVariablesViewModel.FailedPatternMatchExpression));
                     break;
                 case ActionCommandType.NotifyBuildProgress:
-                    if (((NotifyBuildProgressCommand)command).BuildStatus == BuildProgress.Built)
+                    if (((NotifyBuildProgressCommand)command).BuildStatus == BuildProgress.Completed)
                     {
                         Clear();
                         ViewModel.OnPropertyChanged(nameof(ExecutionDetailsVariablesViewModel.ShowFailedVisible));

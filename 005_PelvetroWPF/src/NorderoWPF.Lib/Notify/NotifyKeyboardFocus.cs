@@ -6,7 +6,7 @@ namespace Zenlavik.WPF
     public class NotifyKeyboardFocus : NotifyCommand
     {
         public NotifyKeyboardFocus()
-            : base(ActionCommandType.SetKeyboardFocus)
+            : base(ActionCommandType.NotifyKeyboardFocus)
         {
         }
     }

@@ -6,7 +6,7 @@ namespace Zenlavik.WPF
     public class NotifyShowPositionersCommand : NotifyHighlightChange
     {
         public bool Showing;
-        public NotifyShowPositionersCommand(bool showing) : base(ActionCommandType.ShowPositioners)
+        public NotifyShowPositionersCommand(bool showing) : base(ActionCommandType.NotifyShowPositioners)
         {
             Showing = showing;
         }

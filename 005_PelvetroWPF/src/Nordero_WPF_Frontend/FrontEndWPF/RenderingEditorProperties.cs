@@ -14,17 +14,17 @@ namespace Zenlavik.WPF
         public ItemCollection GetValues()
         {
             ItemCollection collection = new ItemCollection();
-            collection.Add(DispBoxCorner.TopLeft, "Top left");
-            collection.Add(DispBoxCorner.TopMid, "Top middle");
-            collection.Add(DispBoxCorner.TopRight, "Top right");
-            collection.Add(DispBoxCorner.MidLeft, "Middle left");
-            collection.Add(DispBoxCorner.BaseLineLeft, "Centerline left");
-            collection.Add(DispBoxCorner.MidMid, "Middle middle");
-            collection.Add(DispBoxCorner.BaseLineRight, "Centerline right");
-            collection.Add(DispBoxCorner.MidRight, "Middle right");
-            collection.Add(DispBoxCorner.BottomLeft, "Bottom left");
-            collection.Add(DispBoxCorner.BottomMid, "Bottom middle");
-            collection.Add(DispBoxCorner.BottomRight, "Bottom right");
+            collection.Add(DispBoxCorner.TL, "Top left");
+            collection.Add(DispBoxCorner.TM, "Top middle");
+            collection.Add(DispBoxCorner.TR, "Top right");
+            collection.Add(DispBoxCorner.ML, "Middle left");
+            collection.Add(DispBoxCorner.CL, "Centerline left");
+            collection.Add(DispBoxCorner.MM, "Middle middle");
+            collection.Add(DispBoxCorner.CR, "Centerline right");
+            collection.Add(DispBoxCorner.MR, "Middle right");
+            collection.Add(DispBoxCorner.BL, "Bottom left");
+            collection.Add(DispBoxCorner.BM, "Bottom middle");
+            collection.Add(DispBoxCorner.BR, "Bottom right");
             return collection;
         }
     }
@@ -33,15 +33,15 @@ namespace Zenlavik.WPF
         public ItemCollection GetValues()
         {
             ItemCollection collection = new ItemCollection();
-            collection.Add(DispBoxCorner.TopLeft, "Top left");
-            collection.Add(DispBoxCorner.TopMid, "Top middle");
-            collection.Add(DispBoxCorner.TopRight, "Top right");
-            collection.Add(DispBoxCorner.MidLeft, "Middle left");
-            collection.Add(DispBoxCorner.MidMid, "Middle middle");
-            collection.Add(DispBoxCorner.MidRight, "Middle right");
-            collection.Add(DispBoxCorner.BottomLeft, "Bottom left");
-            collection.Add(DispBoxCorner.BottomMid, "Bottom middle");
-            collection.Add(DispBoxCorner.BottomRight, "Bottom right");
+            collection.Add(DispBoxCorner.TL, "Top left");
+            collection.Add(DispBoxCorner.TM, "Top middle");
+            collection.Add(DispBoxCorner.TR, "Top right");
+            collection.Add(DispBoxCorner.ML, "Middle left");
+            collection.Add(DispBoxCorner.MM, "Middle middle");
+            collection.Add(DispBoxCorner.MR, "Middle right");
+            collection.Add(DispBoxCorner.BL, "Bottom left");
+            collection.Add(DispBoxCorner.BM, "Bottom middle");
+            collection.Add(DispBoxCorner.BR, "Bottom right");
             return collection;
         }
     }
@@ -51,10 +51,10 @@ namespace Zenlavik.WPF
         {
             ItemCollection collection = new ItemCollection();
             collection.Add(LineTypes.Solid, "Solid");
-            collection.Add(LineTypes.Dashed, "Dashed");
+            collection.Add(LineTypes.Dash, "Dashed");
             collection.Add(LineTypes.DashDot, "Dash dot");
             collection.Add(LineTypes.DashDotDot, "Dash dot dot");
-            collection.Add(LineTypes.Dotted, "Dotted");
+            collection.Add(LineTypes.Dot, "Dotted");
             collection.Add(LineTypes.Wavy, "Wavy");
             return collection;
         }
@@ -109,8 +109,8 @@ namespace Zenlavik.WPF
         {
             get
             {
-                double xDisp = displayObject.GetCornerX(DispBoxCorner.TopLeft) - EditObject.GetCornerX(DispBoxCorner.TopLeft);
-                double yDisp = displayObject.GetCornerY(DispBoxCorner.TopLeft) - EditObject.GetCornerY(DispBoxCorner.TopLeft);
+                double xDisp = displayObject.GetCornerX(DispBoxCorner.TL) - EditObject.GetCornerX(DispBoxCorner.TL);
+                double yDisp = displayObject.GetCornerY(DispBoxCorner.TL) - EditObject.GetCornerY(DispBoxCorner.TL);
                 return $"({xDisp.ToString("0.###")}, {yDisp.ToString("0.###")})";
             }
         }
@@ -302,7 +302,7 @@ namespace Zenlavik.WPF
     {
         protected SymObj Symbol => displayObject as SymObj;
         protected string scaleParameters = string.Empty;
-        protected HorVerType  scaleDir = HorVerType.notSet;
+        protected HorVerType  scaleDir = HorVerType.None;
 
         public PropertiesSymbol(RenderingEditorContent content) : base(content)
         {
@@ -321,7 +321,7 @@ namespace Zenlavik.WPF
         #endregion Properties
         protected string GetScaleParameters()
         {
-            if (GetScaleDirection() == HorVerType.notSet)
+            if (GetScaleDirection() == HorVerType.None)
             {
                 return scaleParameters;
             }
@@ -363,10 +363,10 @@ namespace Zenlavik.WPF
             }
             else
             {
-                HorVerType scaleDir = HorVerType.notSet;
+                HorVerType scaleDir = HorVerType.None;
                 foreach (SymScaleObj scaleObj in Symbol.ScalesTo)   //All parameters in scaleTo should have the same scale
                 {
-                    if (scaleDir == HorVerType.notSet) //First parameter, sets scaleDir
+                    if (scaleDir == HorVerType.None) //First parameter, sets scaleDir
                     {
                         scaleDir = scaleObj.Dir;
                     }
@@ -401,7 +401,7 @@ namespace Zenlavik.WPF
         private void UpdateScaling(string scaleParameters, HorVerType scaleDir)
         {
             System.Collections.Generic.List<ParamDispObj> refParams = new System.Collections.Generic.List<ParamDispObj> ();
-            if (scaleDir != HorVerType.notSet)
+            if (scaleDir != HorVerType.None)
             {
                 string[] parameters = scaleParameters.Replace(" ", string.Empty).Split(',');
                 foreach(string paramName in parameters)

@@ -41,7 +41,7 @@ class AppendFunction : FunctionBase
             MathOnlyObj newText = MathCommon.NewText(part1 + part2);
             newText.SetHighlightProperty(part1.Length);
             newText.Properties.AddRange(
-                exprInfo.Parameter(1).GetProperties(PropertyType.TextFormat).Select(property => property.CloneMe())
+                exprInfo.Parameter(1).GetProperties(PropertyType.Formatting).Select(property => property.CloneMe())
             );
             return TypeInferencer.Inference(newText, context.TypeComparer);
         }
@@ -202,7 +202,7 @@ class SubstringFunction : FunctionBase
                 if (part2 > 0)
                 {
                     style.Properties.AddRange(
-                        expr.GetProperties(PropertyType.TextFormat)
+                        expr.GetProperties(PropertyType.Formatting)
                             .Select(property => property.CloneMe())
                     );
                 }

@@ -52,7 +52,7 @@ namespace Pelvetro.WPF
         {
             base.ExternalCommandComplete(command);
 
-            if (command.Status == ActionCommandStatus.Completed)
+            if (command.Status == ActionCommandStatus.Success)
             {
                 switch (command.Command)
                 {
@@ -65,9 +65,9 @@ namespace Pelvetro.WPF
                     case ActionCommandType.ClipboardInsert:                       
                         UpdateClipboard();
                         break;
-                    case ActionCommandType.ClipboardSelect:
+                    case ActionCommandType.ClipboardSelectItem:
                         break;
-                    case ActionCommandType.ClipboardSelectShift:
+                    case ActionCommandType.ClipboardSelectItem:
                         UpdateClipboard();
                         BringSelectedIntoView();
                         break;                      

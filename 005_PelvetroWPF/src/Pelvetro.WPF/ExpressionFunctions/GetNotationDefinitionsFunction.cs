@@ -133,7 +133,7 @@ namespace Zenlavik.WPF {
             ITypeComparer typeComparer = context.TypeComparer;
             IObjectDataProvider dataProvider = context.DataProvider;
 
-            return new MathInfo(NamesCode.List, MathCommon.BuiltInFunctions.GetFunctionDefinitionList(InternalFunctionGroup.TypeInference, dataProvider, typeComparer), null, Predefined.TypeObject, typeComparer);
+            return new MathInfo(NamesCode.List, MathCommon.BuiltInFunctions.GetFunctionDefinitionList(InternalFunctionGroup.TypeInferenceTest, dataProvider, typeComparer), null, Predefined.TypeObject, typeComparer);
         }
 
     }

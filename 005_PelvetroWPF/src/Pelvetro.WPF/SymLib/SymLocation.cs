@@ -242,7 +242,7 @@ namespace Zenlavik.WPF
 
         internal bool Validate()
         {
-            if (Status == LocationStatus.Default || Status == LocationStatus.NewLocation)
+            if (Status == LocationStatus.Uninitialized || Status == LocationStatus.NewLocation)
             {
                 if (Editable)
                 {

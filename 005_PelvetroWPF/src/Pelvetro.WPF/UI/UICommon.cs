@@ -306,7 +306,7 @@ namespace Zenlavik.WPF
 
 				case MemberType.Reference:
 					var referenceMember = (MathReference)whichMember;
-					return GetImageString(referenceMember.Status == ReferenceStatus.KnownMissing
+					return GetImageString(referenceMember.Status == ReferenceStatus.Missing
 						? ImageType.ReferenceMissing : ImageType.Reference);
 
 				case MemberType.ImportsNamespace:

@@ -29,7 +29,7 @@ namespace Zenlavik.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.RemoveLocation:
+                case ActionCommandType.LocationRemove:
                     {
                         RemoveLocationCommand cmd = command as RemoveLocationCommand;
                         if (cmd != null)
@@ -55,7 +55,7 @@ namespace Zenlavik.WPF
                 case ActionCommandType.UpdateFromLocationResponse:
                 case ActionCommandType.AddLocation:
                 case ActionCommandType.UpdateFromLocation:
-                    if (command.Status == ActionCommandStatus.Completed)
+                    if (command.Status == ActionCommandStatus.Success)
                     {
                         TreeContent.Setup();
                     }

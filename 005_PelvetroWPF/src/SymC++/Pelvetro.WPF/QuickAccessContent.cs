@@ -55,7 +55,7 @@ namespace Pelvetro.WPF
             {
                 // Indicate copy command is expressionless.
                 CommandFunctionInfo info = new CommandFunctionInfo(command, DataProvider, TypeComparer)
-                { CalculationDetailsStatus = ExecDetailStatus.Expressionless};
+                { CalculationDetailsStatus = ExecDetailStatus.DetailsOff};
 
                 MathInfo copyList = info.ProcessExpression(expr, DataProvider);
                 if (info.ErrorMessage.HasError || info.ErrorMessage.HasWarnings)

@@ -240,10 +240,10 @@ namespace Pelvetro.WPF
                         }
                     }
                     break;
-                case ActionCommandType.UpdateBeforeSave:
+                case ActionCommandType.NotifySave:
                     UpdateBeforeSave();
                     break;
-                case ActionCommandType.UpdateRendering:
+                case ActionCommandType.NotifyRender:
                     UpdateRendering();
                     break;
                 default:
@@ -356,7 +356,7 @@ namespace Pelvetro.WPF
         }
         internal override void PasteExpression(SymExpression expr, Point location, bool isNewUndoGroup)
         {
-            expr.LocateAt(location.X, location.Y, DispBoxCorner.TopLeft);
+            expr.LocateAt(location.X, location.Y, DispBoxCorner.TL);
             var mathContent = new MathExpressionContent(expr, this);
             var command = new DocumentInsertPositionedContent(mathContent) { NewUndoGroup = isNewUndoGroup };
             ProcessCommand(command);
@@ -390,7 +390,7 @@ namespace Pelvetro.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.DocumentInsertPositionedContentExpression:
+                case ActionCommandType.AddToContainer:
                     var insertCmd = command as DocumentInsertPositionedContent;
                     if (insertCmd != null)
                     {
@@ -399,20 +399,20 @@ namespace Pelvetro.WPF
                         UpdateProperties();
                     }
                     break;
-                case ActionCommandType.DocumentDeletePositionedContent:
+                case ActionCommandType.RemoveFromContainer:
                     if (command is DocumentDeletePositionedContent deleteCmd)
                     {
                         RemoveContent(deleteCmd.PositionedContent);
                         UpdateProperties();
                     }
                     break;
-                case ActionCommandType.DocumentDeleteExpressionList:
+                case ActionCommandType.DeleteList:
                     if (command is DocumentDeleteExpressionList deleteListCmd)
                     {
                         RemoveExpressionList(deleteListCmd.ContentList);
                     }
                     break;
-                case ActionCommandType.DocumentInsertExpressionList:
+                case ActionCommandType.InsertList:
                     if (command is DocumentInsertExpressionList insertListCmd)
                     {
                         foreach (MathExpressionContent expr in insertListCmd.ExprList)
@@ -880,7 +880,7 @@ namespace Pelvetro.WPF
         {
             if (ActiveContent is PositionedContent)
             {
-                var keyDown = new ProcessKeyGesture(new SymKeyGesture(Key.Enter, ModifierKeys.None));
+                var keyDown = new ProcessKeyGesture(new PelvetroKeyGesture(Key.Enter, ModifierKeys.None));
                 KeyDown(keyDown);
             }
             else if (ActiveContent is DocumentModuleContent)
@@ -892,7 +892,7 @@ namespace Pelvetro.WPF
         {
             if (ActiveContent is PositionedContent)
             {
-                var keyDown = new ProcessKeyGesture(new SymKeyGesture(Key.Insert, ModifierKeys.None));
+                var keyDown = new ProcessKeyGesture(new PelvetroKeyGesture(Key.Insert, ModifierKeys.None));
                 KeyDown(keyDown);
             }
             else if (ActiveContent is DocumentModuleContent)
@@ -904,7 +904,7 @@ namespace Pelvetro.WPF
         {
             if (ActiveContent is PositionedContent)
             {
-                var keyDown = new ProcessKeyGesture(new SymKeyGesture(Key.Insert, ModifierKeys.Control));
+                var keyDown = new ProcessKeyGesture(new PelvetroKeyGesture(Key.Insert, ModifierKeys.Control));
                 KeyDown(keyDown);
             }
             else if (ActiveContent is DocumentModuleContent)
@@ -916,19 +916,19 @@ namespace Pelvetro.WPF
         {
             if (ActiveContent is PositionedContent)
             {
-                var keyDown = new ProcessKeyGesture(new SymKeyGesture(Key.Delete, ModifierKeys.Control));
+                var keyDown = new ProcessKeyGesture(new PelvetroKeyGesture(Key.Delete, ModifierKeys.Control));
                 KeyDown(keyDown);
             }
             else if (ActiveContent is DocumentModuleContent)
             {
                 var yPos = LastClick.Y;
-                var exprsBelow = MathExpressions.Where(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.TopLeft) > yPos);
+                var exprsBelow = MathExpressions.Where(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.TL) > yPos);
                 if (exprsBelow.Any())
                 {
-                    var minNextY = exprsBelow.Min(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.TopLeft));
-                    var exprsAbove = MathExpressions.Where(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.TopLeft) <= yPos);
+                    var minNextY = exprsBelow.Min(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.TL));
+                    var exprsAbove = MathExpressions.Where(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.TL) <= yPos);
                     double maxNextYStart = 0;
-                    if (exprsAbove.Any()) maxNextYStart = exprsAbove.Max(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.BottomLeft));
+                    if (exprsAbove.Any()) maxNextYStart = exprsAbove.Max(nxt => nxt.HighlightExpression.GetCornerY(DispBoxCorner.BL));
                     var spaceDeleted = Math.Min(minNextY - maxNextYStart, 200);
                     if (spaceDeleted > 0) AddSpace(LastClick.Y, -spaceDeleted);
                 }
@@ -1077,7 +1077,7 @@ namespace Pelvetro.WPF
             var mathExpr = new SymExpression(MathCommon.NewEmptyBox());
             mathExpr.MathExpr.SetHighlightProperty(1);
             var boundedPosition = new Point(Math.Max(0, position.X), Math.Max(0, position.Y));
-            mathExpr.LocateAt(boundedPosition.X, boundedPosition.Y, DispBoxCorner.TopLeft);
+            mathExpr.LocateAt(boundedPosition.X, boundedPosition.Y, DispBoxCorner.TL);
             var command = new DocumentInsertPositionedContent(new MathExpressionContent(mathExpr, this) { BringIntoViewFlag = true });
             ProcessCommand(command);
             ProcessCommand(new NotifyHighlightChange());
@@ -1088,7 +1088,7 @@ namespace Pelvetro.WPF
             var mathExpr = new SymExpression(MathCommon.NewText(""));
             mathExpr.MathExpr.SetHighlightProperty(0);
             var boundedPosition = new Point(Math.Max(0, position.X), Math.Max(0, position.Y));
-            mathExpr.LocateAt(boundedPosition.X, boundedPosition.Y, DispBoxCorner.TopLeft);
+            mathExpr.LocateAt(boundedPosition.X, boundedPosition.Y, DispBoxCorner.TL);
             var command = new DocumentInsertPositionedContent(new MathExpressionContent(mathExpr, this) { BringIntoViewFlag = true });
             ProcessCommand(command);
             ProcessCommand(new NotifyHighlightChange());
@@ -1096,7 +1096,7 @@ namespace Pelvetro.WPF
         private void AddSpace(double yPos, double spaceAdded)
         {
             var addSpace = new DocumentInsertSpace(contentList.Where(item => item.PositionedObject.ParentObj == null
-            && item.PositionedObject.GetCornerY(DispBoxCorner.TopLeft) > yPos).ToList(), spaceAdded);
+            && item.PositionedObject.GetCornerY(DispBoxCorner.TL) > yPos).ToList(), spaceAdded);
             ProcessCommand(addSpace);
         }
         internal override void ProcessPreviewMouseClick(ContentClickInfo info)

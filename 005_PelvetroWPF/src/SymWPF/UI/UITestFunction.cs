@@ -12,7 +12,7 @@ namespace Pelvetro.WPF
     {
         public UITestFunction() : base(NamesUITest.UITest)
         {
-            Group = PredefinedFunctionGroup.UserInterface;
+            Group = InternalFunctionGroup.UserInterface;
         }
 
         protected override IEnumerable<MathOnlyObj> GetTypes()

@@ -252,7 +252,7 @@ namespace Pelvetro.WPF
 
         private void AutocompleteView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            ContentClickInfo info = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.DirectionDown);
+            ContentClickInfo info = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down);
             if (info.ClickCount == 2)
             {
                 doubleClick = true;

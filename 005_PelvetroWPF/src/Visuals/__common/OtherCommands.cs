@@ -41,12 +41,12 @@ namespace Zenlavik.WPF
                 settings.ObjectModuleNotationID = content.ObjectModuleNotationID;
                 settings.UnitTestModuleNotationID = content.UnitTestModuleNotationID;
                 settings.DocumentModuleNotationID = content.DocumentModuleNotationID;
-                Result = ActionCommandResult.DocumentChanged;
+                Result = ActionCommandResult.Update;
             }
             else
-                Result = ActionCommandResult.Unchanged;
+                Result = ActionCommandResult.NoAction;
 
-            Status = ActionCommandStatus.Finished;
+            Status = ActionCommandStatus.Success;
         }
 
         public IEnumerable<OwnerChanged> GetChangedOwners()

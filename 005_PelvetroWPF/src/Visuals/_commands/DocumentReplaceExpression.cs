@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
         public ExpressionReplacement Replacement { get; private set; }
 
         public DocumentReplaceExpression(ExpressionReplacement replacement)
-            : this(ActionCommandType.DocumentReplaceExpression, replacement)
+            : this(ActionCommandType.ReplaceExpression, replacement)
         {
         }
 
@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
 
             BuildUndo(undo);
             UpdateIndexingAndCache();
-            Status = ActionCommandStatus.Finished;
+            Status = ActionCommandStatus.Success;
         }
 
         protected virtual void UpdateIndexingAndCache()
@@ -56,7 +56,7 @@ namespace Zenlavik.WPF
         public ObjectModuleItem ObjectItem { get; }
 
         public DocumentReplaceTypeExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem)
-            : base(ActionCommandType.DocumentReplaceTypeExpression, replacement)
+            : base(ActionCommandType.ReplaceTypeExpr, replacement)
         {
             IsBuildChanged = true;
             ObjectItem = objectItem;
@@ -72,7 +72,7 @@ namespace Zenlavik.WPF
 
         protected override void UpdateIndexingAndCache()
         {
-            if (Processing == ActionCommandProcessing.Initial && Result == ActionCommandResult.DocumentChanged)
+            if (Processing == ActionCommandProcessing.Initial && Result == ActionCommandResult.Update)
             {
                 Controller.Doc.ActiveLinkList.Owner(Container);
                 Controller.IndexManager.ReindexObject(ObjectItem.Item, Owner);
@@ -86,7 +86,7 @@ namespace Zenlavik.WPF
         private readonly RenderingGroupDefinition group;
 
         public DocumentReplaceRenderingDefinitionExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem, RenderingGroupDefinition group)
-            : base(ActionCommandType.DocumentReplaceRenderingDefinitionExpression, replacement)
+            : base(ActionCommandType.ReplaceRenderingDefinitionExpr, replacement)
         {
             this.objectItem = objectItem;
             this.group = group;
@@ -100,11 +100,11 @@ namespace Zenlavik.WPF
                 ExpressionReplacement undo = Replacement.MakeReplacement();
                 BuildUndo(undo);
                 UpdateIndexingAndCache();
-                Status = ActionCommandStatus.Finished;
+                Status = ActionCommandStatus.Success;
             }
             else
             {
-                Status = ActionCommandStatus.Failed;
+                Status = ActionCommandStatus.Error;
             }
         }
 
@@ -148,7 +148,7 @@ namespace Zenlavik.WPF
     public class DocumentReplaceClauseExpression : DocumentReplaceExpression
     {
         public DocumentReplaceClauseExpression(ExpressionReplacement replacement, ObjectModuleItem item)
-            : base(ActionCommandType.DocumentReplaceClauseExpression, replacement)
+            : base(ActionCommandType.ReplaceClauseExpr, replacement)
         {
             IsBuildChanged = !replacement.ExprContent.HighlightExpression.MathExpr.IsSameAs(replacement.NewHighlightExpr);
             ObjectItem = item;
@@ -176,7 +176,7 @@ namespace Zenlavik.WPF
         public ObjectProperty Property { get; private set; }
 
         public DocumentReplacePropertyExpression(ExpressionReplacement replacement, ObjectProperty property, ObjectModuleItem item)
-            : base(ActionCommandType.DocumentReplacePropertyExpression, replacement)
+            : base(ActionCommandType.ReplacePropertyExpr, replacement)
         {
             IsBuildChanged = true;
             Property = property;
@@ -207,7 +207,7 @@ namespace Zenlavik.WPF
         public int OriginalNamespaceNameID = -1;
 
         public DocumentReplaceNamespaceExpression(ExpressionReplacement replacement, ObjectModuleNamespace moduleNamespace)
-            : base(ActionCommandType.DocumentReplaceNamespaceExpression, replacement)
+            : base(ActionCommandType.ReplaceNamespaceExpr, replacement)
         {
             IsBuildChanged = true;
             ModuleNamespace = moduleNamespace;
@@ -235,7 +235,7 @@ namespace Zenlavik.WPF
             }
             else
             {
-                Status = ActionCommandStatus.Failed;
+                Status = ActionCommandStatus.Error;
             }
 
             foreach (ObjectModuleItem mod in ModuleNamespace)
@@ -275,7 +275,7 @@ namespace Zenlavik.WPF
                 newList.Add(undoReplacement);
             }
 
-            Status = ActionCommandStatus.Finished;
+            Status = ActionCommandStatus.Success;
             if (Undo == null)
             {
                 Undo = new DocumentReplaceExpressionList(newList) { CommandSource = CommandSource };

@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
 
     public EditType EditMode { get; }
 
-    public EditModeChangeCommand(EditType oldEditMode, EditType newEditMode, bool newUndoGroup, bool hasUndo = true) : base (ActionCommandType.EditModeChange)
+    public EditModeChangeCommand(EditType oldEditMode, EditType newEditMode, bool newUndoGroup, bool hasUndo = true) : base (ActionCommandType.SetEditMode)
     {
       this.oldEditMode = oldEditMode;
       EditMode = newEditMode;

@@ -160,9 +160,9 @@ namespace Pelvetro.WPF
                         break;
                     case ActionCommandType.HasChangedSetting:
                         var changeCmd = (ActionCommandHasChanged)command;
-                        if (changeCmd.ChangedSetting == HasChangedType.Set)
+                        if (changeCmd.ChangedSetting == HasChangedType.SetHasChanged)
                             this.fileChanged = true;
-                        else if (changeCmd.ChangedSetting == HasChangedType.Unset)
+                        else if (changeCmd.ChangedSetting == HasChangedType.ClearHasChanged)
                         {
                             this.fileChanged = false;
                             var doc = ((IDataProvider)changeCmd.Controller).Doc;
@@ -238,7 +238,7 @@ namespace Pelvetro.WPF
                             break;
                         switch (notifyCmd.BuildStatus)
                         {
-                            case BuildProgress.Complete:
+                            case BuildProgress.Completed:
                                 this.buildChanged = notifyCmd.Changed;
                                 this.buildInProgress = false;
                                 this.UpdateTitle();
@@ -247,7 +247,7 @@ namespace Pelvetro.WPF
 
                                 UICommon.FocusedContent?.ProcessCommand(new NotifyHighlightChange(false));
                                 break;
-                            case BuildProgress.Start:
+                            case BuildProgress.Starting:
                                 this.buildInProgress = true;
                                 this.buildChanged = false;
                                 this.UpdateTitle();
@@ -558,7 +558,7 @@ namespace Pelvetro.WPF
                 layoutAnchorable.Closed -= LayoutAnchorable_Closed;
                 layoutAnchorable.IsActiveChanged -= this.IsActiveChanged;
                 if (layoutAnchorable.ContentId == ExecutionDetailsId)
-                    this.dataProvider.CalculationDetailsStatus = ExecDetailStatus.Uninitialized;
+                    this.dataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
 
                 if (this.formInfoList.TryGetValue(layoutAnchorable.ContentId, out var formInfo))
                     formInfo.Form = null;

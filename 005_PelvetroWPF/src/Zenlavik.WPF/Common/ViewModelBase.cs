@@ -131,7 +131,7 @@ namespace Zenlavik.WPF
         {
             if (!e.Handled && Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Pressed);
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down);
                 if (preProcess.ClickCount == 2)
                     doubleClick = true;
 
@@ -145,7 +145,7 @@ namespace Zenlavik.WPF
             var namedTimer = SymTimer.Start("MouseLeftButtonUp");
             if (!e.Handled&& Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Released);
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Up);
                 if (doubleClick)
                 {
                     doubleClick = false;
@@ -161,7 +161,7 @@ namespace Zenlavik.WPF
         {
             if (!e.Handled && Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Pressed)
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down)
                     {
                         Button = ClickButton.Right
                     };
@@ -179,7 +179,7 @@ namespace Zenlavik.WPF
         {
             if (!e.Handled && Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Pressed);
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down);
                 Content.ProcessPreviewMouseClick(preProcess);
                 e.Handled = preProcess.Handled;
             }

@@ -129,8 +129,8 @@ namespace Zenlavik.WPF
 
             double OffsetX = 0.0;
             double OffsetY = 0.0;
-            DispBoxCorner MyCorner = DispBoxCorner.UpperLeft;
-            DispBoxCorner RefCorner = DispBoxCorner.UpperLeft;
+            DispBoxCorner MyCorner = DispBoxCorner.TL;
+            DispBoxCorner RefCorner = DispBoxCorner.TL;
 
             if (MirroredGroup != null)
             {
@@ -176,7 +176,7 @@ namespace Zenlavik.WPF
         private static MathGroupObj FindMirrorGroup(MathGroupObj group)
         {
             return group.GetChildren<MathGroupObj>()
-                .SingleOrDefault(gr => gr.GroupType == MathGroupType.mirror);
+                .SingleOrDefault(gr => gr.GroupType == MathGroupType.Mirror);
         }
 
 

@@ -144,7 +144,7 @@ namespace Zenlavik.WPF
         }
         protected void BuildChildNodes(MathGroupObj groupObj)
         {
-            if (groupObj.GroupType != MathGroupType.mirror)
+            if (groupObj.GroupType != MathGroupType.Mirror)
             {
                 foreach (MathDispObj child in groupObj)
                 {

@@ -597,13 +597,13 @@ namespace Zenlavik.WPF
         /// </summary>
         /// <param name="gesture">The gesture to check.</param>
         /// <returns>True is the gesture can be processed.</returns>
-        internal override bool CanProcess(SymGesture gesture)
+        internal override bool CanProcess(PelvetroGesture gesture)
         {
             if (!Editable)
             {
                 return false;
             }
-            SymKeyGesture keyGesture = gesture as SymKeyGesture;
+            PelvetroKeyGesture keyGesture = gesture as PelvetroKeyGesture;
             if (keyGesture != null)
             {
                 if (keyGesture.Modifiers == ModifierKeys.None)

@@ -45,7 +45,7 @@ namespace Zenlavik.WPF
 		public override void ExternalCommandComplete(IActionCommand command)
 		{
 			base.ExternalCommandComplete(command);
-			if (command.Status == ActionCommandStatus.Succeeded)
+			if (command.Status == ActionCommandStatus.Success)
 			{
 				switch (command.Command)
 				{
@@ -56,7 +56,7 @@ namespace Zenlavik.WPF
 					case ActionCommandType.Paste:
 						UpdateClipboard();
 						break;
-					case ActionCommandType.DeleteClipboard:
+					case ActionCommandType.ClipboardDelete:
 						itemList.Clear();
 						break;
 					case ActionCommandType.CopyClipboard:

@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
             int colorNameId = MathCommon.NameList.RegisterName(colorName, "Colors");
             MathOnlyObj colorType = MathCommon.NewTypeExpression(NamesTypes.Color);
 
-            var definition = new PelvetroObjectDefinition(colorNameId, colorType, context.TypeComparer, null, false, false, false, false, false, false);
+            var definition = new PelvetroObjectDefinition(colorNameId, colorType, context.TypeComparer, null, false, false, false, false, false);
             yield return definition.ToSym(context.TypeComparer);
          }
       }

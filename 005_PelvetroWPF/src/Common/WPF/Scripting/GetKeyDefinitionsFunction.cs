@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
             int keyNameId = MathCommon.NameList.RegisterName(keyName, "Keys");
             MathOnlyObj keyType = MathCommon.NewTypeExpression(NamesTypes.Key);
 
-            var definition = new PelvetroObjectDefinition(keyNameId, keyType, context.TypeComparer, null, false, false, false, false, false, false);
+            var definition = new PelvetroObjectDefinition(keyNameId, keyType, context.TypeComparer, null, false, false, false, false, false);
             yield return definition.ToSym(context.TypeComparer);
          }
       }

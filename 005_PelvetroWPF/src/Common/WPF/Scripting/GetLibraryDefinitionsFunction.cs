@@ -25,7 +25,7 @@ namespace Zenlavik.WPF
       IEnumerable<MathInfo> GetLibraryDefinitionList(MathContext context)
       {
          var baseLibType = MathCommon.NewTypeExpression(NamesTypes.Library);
-         var baseDef = new PelvetroObjectDefinition(NamesSym.Base, baseLibType, context.TypeComparer, null, false, false, false, false, false, false);
+         var baseDef = new PelvetroObjectDefinition(NamesSym.Base, baseLibType, context.TypeComparer, null, false, false, false, false, false);
          yield return (baseDef.ToSym(context.TypeComparer));
 
          foreach (var obj in context.DataProvider.GetLibraryContainers(-1).Reverse())
@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
                continue;
 
             baseLibType = MathCommon.NewTypeExpression(NamesTypes.Library);
-            baseDef = new PelvetroObjectDefinition(obj.Member.NameID, baseLibType, context.TypeComparer, null, false, false, false, false, false, false);
+            baseDef = new PelvetroObjectDefinition(obj.Member.NameID, baseLibType, context.TypeComparer, null, false, false, false, false, false);
             yield return (baseDef.ToSym(context.TypeComparer));
          }
       }

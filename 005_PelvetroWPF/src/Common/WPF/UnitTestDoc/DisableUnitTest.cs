@@ -10,7 +10,7 @@ namespace Zenlavik.WPF
       internal bool Disabled;
       internal UnitTestItemContent ItemContent;
 
-      internal DisableUnitTest(MemberContainer container, UnitTestItemContent itemContent, bool disabled) : base(ActionCommandType.DisableUnitTest, container)
+      internal DisableUnitTest(MemberContainer container, UnitTestItemContent itemContent, bool disabled) : base(ActionCommandType.UnitTestDisable, container)
       {
          Disabled = disabled;
          ItemContent = itemContent;
@@ -28,7 +28,7 @@ namespace Zenlavik.WPF
 
          ItemContent.ParentContent.ViewModel.OnPropertyChanged("TotalsText");
 
-         Status = ActionCommandStatus.Complete;
+         Status = ActionCommandStatus.Success;
       }
    }
 }

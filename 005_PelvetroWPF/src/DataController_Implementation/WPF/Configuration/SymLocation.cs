@@ -738,7 +738,7 @@ namespace Pelvetro.WPF
                         publicUri.Path += "/" + zipFileInProgramData.Name;
                         try
                         {
-                            Task.Run(() => HTTPComm.DownloadFileAsync(publicUri.Uri, zipFileInProgramData.FullName)).Wait();
+                            Task.Run(() => HTTPComm.DownloadFile(publicUri.Uri, zipFileInProgramData.FullName)).Wait();
                         }
                         catch
                         {

@@ -30,7 +30,7 @@ namespace Zenlavik.WPF
             this.dataProvider = dataProvider;
         }
 
-        public override SymTaskType TaskType { get { return SymTaskType.FindReplace; } }
+        public override SymTaskType TaskType { get { return SymTaskType.FindAndReplace; } }
 
         public override void Run(SynchronizationContext uiContext)
         {

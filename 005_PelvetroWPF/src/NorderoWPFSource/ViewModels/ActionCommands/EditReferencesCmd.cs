@@ -100,13 +100,13 @@ namespace Zenlavik.WPF
             }
             if (changed)
             {
-                Result = ActionCommandResult.Changed;
+                Result = ActionCommandResult.Update;
             }
             else
             {
-                Result = ActionCommandResult.None;
+                Result = ActionCommandResult.NoAction;
             }
-            Status = ActionCommandStatus.Completed;
+            Status = ActionCommandStatus.Success;
         }
 
         private Dictionary<LibraryKey, int> GetDisplayOrderLookup()

@@ -24,16 +24,16 @@ namespace Zenlavik.WPF
         public MemberContainer Owner { get; set; }
 
         public RemoveReference(MemberLink link)
-            : base(ActionCommandType.RemoveReference)
+            : base(ActionCommandType.DeleteReference)
         {
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
             ReferenceLink = link;
         }
 
         public override void Execute()
         {
             IsBuildChanged = true;
-            Validation = Controller.CommandValidator.ValidDelete(ReferenceLink, false);
+            Validation = Pelvetro.DataController.CommandValidator.ValidDelete(ReferenceLink, false);
             if (Validation.Cancelled)
             {
                 return;
@@ -49,8 +49,8 @@ namespace Zenlavik.WPF
             List<MemberLink> newLibraries = new List<MemberLink>();
             RemovedLibraryLinks = new List<MemberLink>();
             Controller.UpdateChangedLibraries(RemovedLibraryLinks, newLibraries);
-            Result = ActionCommandResult.Changed;
-            Status = ActionCommandStatus.Completed;
+            Result = ActionCommandResult.Update;
+            Status = ActionCommandStatus.Success;
         }
 
         public virtual IEnumerable<OwnerChanged> GetChangedOwners()

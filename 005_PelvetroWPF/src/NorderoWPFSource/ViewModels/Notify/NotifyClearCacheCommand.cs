@@ -6,7 +6,7 @@ namespace Zenlavik.WPF
     public class NotifyClearCacheCommand : NotifyCommand
     {
         public NotifyClearCacheCommand() 
-            : base(ActionCommandType.ClearCache)
+            : base(ActionCommandType.NotifyClearCache)
         {
         }
 

@@ -10,7 +10,7 @@ namespace Zenlavik.WPF
         public MathOnlyObj FailedPatternMatch;
         public ITypeComparer TypeComparer;
         public NotifyExecutionDetailVariables(List<MathOnlyObj> bindingList, MathOnlyObj failedPatternMatch, ITypeComparer typeComparer)
-            : base(ActionCommandType.ExecDetailVariable)
+            : base(ActionCommandType.NotifyExecutionDetailsVariables)
         {
             BindingList = bindingList;
             FailedPatternMatch = failedPatternMatch;

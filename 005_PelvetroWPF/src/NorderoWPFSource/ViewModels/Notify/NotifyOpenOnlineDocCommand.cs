@@ -7,7 +7,7 @@ namespace Zenlavik.WPF
     {
         public LibraryTreeNodeContent OnlineFileNode;
         public NotifyOpenOnlineDocCommand(LibraryTreeNodeContent onlineFileNode)
-            : base(ActionCommandType.LoadOnlineDoc)
+            : base(ActionCommandType.NotifyOpenOnlineDoc)
         {
             OnlineFileNode = onlineFileNode;
         }

@@ -9,7 +9,7 @@ namespace Zenlavik.WPF
         public Guid ItemId;
 
         public SelectItemInDocumentExplorer(Guid id)
-            : base(ActionCommandType.SelectDocumentItem)
+            : base(ActionCommandType.SelectItemInDocumentExplorer)
         {
             ItemId = id;
         }

@@ -20,7 +20,7 @@ namespace Pelvetro.WPF
         public readonly ExplorerTreeItemContent ReferencesRoot;
         private readonly HashSet<LibraryIdentifier> updatedReferences;
 
-        public EditReferencesCmd(ExplorerTreeItemContent currentReferencesRoot, HashSet<LibraryIdentifier> updatedReferences, LocationVersionList newVersions) : base(ActionCommandType.EditReferencesCmd)
+        public EditReferencesCmd(ExplorerTreeItemContent currentReferencesRoot, HashSet<LibraryIdentifier> updatedReferences, LocationVersionList newVersions) : base(ActionCommandType.EditReferences)
         {
             ReferencesRoot = currentReferencesRoot;
             this.updatedReferences = updatedReferences;
@@ -99,11 +99,11 @@ namespace Pelvetro.WPF
             }
 
             if (updated)
-                Result = ActionCommandResult.ItemAdded;
+                Result = ActionCommandResult.Update;
             else
-                Result = ActionCommandResult.NoChange;
+                Result = ActionCommandResult.NoAction;
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
 
         private Dictionary<LibraryKey, int> GetDisplayOrderLookup()

@@ -9,11 +9,11 @@ namespace Pelvetro.WPF
         public ObjectRendering RenderingItem;
         public ObjectModuleRenderingGroupContent ParentContent;
 
-        public ObjectModuleItemDeleteRendering(ObjectRendering renderingItem, ObjectModuleRenderingGroupContent parentContent) : base(ActionCommandType.ObjectModuleItemDeleteRendering)
+        public ObjectModuleItemDeleteRendering(ObjectRendering renderingItem, ObjectModuleRenderingGroupContent parentContent) : base(ActionCommandType.DeleteRendering)
         {
             ParentContent = parentContent;
             RenderingItem = renderingItem;
-            Result = ActionCommandResult.ItemAdded;
+            Result = ActionCommandResult.Update;
         }
 
         public override void Execute()
@@ -28,7 +28,7 @@ namespace Pelvetro.WPF
 
             ParentContent.DeleteRendering(RenderingItem);
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {

@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
         public ObjectModuleRenderingContent ParentContent;
         readonly ObjectModuleRenderingGroupContent Group;
 
-        public ObjectModuleItemDeleteRenderingGroup(ObjectModuleRenderingGroupContent group, ObjectModuleRenderingContent parentContent) : base(ActionCommandType.ObjectModuleItemDeleteRenderingGroup)
+        public ObjectModuleItemDeleteRenderingGroup(ObjectModuleRenderingGroupContent group, ObjectModuleRenderingContent parentContent) : base(ActionCommandType.DeleteRenderingGroup)
         {
             Group = group;
             ParentContent = parentContent;
@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
             var objectDefinitionTypes = (ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(parentNameId);
             objectDefinitionTypes.Changed = true;
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {

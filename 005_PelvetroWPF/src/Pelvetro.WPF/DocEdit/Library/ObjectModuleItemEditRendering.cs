@@ -10,7 +10,7 @@ namespace Pelvetro.WPF
         public ObjectRendering RenderingItem;
         public ObjectModuleRenderingItemContent ParentContent;
 
-        public ObjectModuleItemEditRendering(ObjectRendering rendering, MathOnlyObj newRendering, ObjectModuleRenderingItemContent parentContent) : base(ActionCommandType.ObjectModuleItemEditRendering)
+        public ObjectModuleItemEditRendering(ObjectRendering rendering, MathOnlyObj newRendering, ObjectModuleRenderingItemContent parentContent) : base(ActionCommandType.UpdateEditRendering)
         {
             NewRendering = newRendering;
             RenderingItem = rendering;
@@ -30,7 +30,7 @@ namespace Pelvetro.WPF
 
             ParentContent.UpdateRendering();
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {

@@ -36,7 +36,7 @@ namespace Pelvetro.WPF
             var objectDefinitionTypes = (ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(parentNameId);
             objectDefinitionTypes.Changed = true;
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 
@@ -73,7 +73,7 @@ namespace Pelvetro.WPF
             var objectDefinitionTypes = (ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(parentNameId);
             objectDefinitionTypes.Changed = true;
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Pelvetro.WPF
                 Undo = undo;
             }
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -10,12 +10,12 @@ namespace Pelvetro.WPF
         public ObjectModuleRenderingGroupContent ParentContent;
         public ObjectModuleRenderingItemContent NewItem;
 
-        public ObjectModuleItemInsertRendering(ObjectRendering newRendering, ObjectModuleRenderingGroupContent parentContent) : base(ActionCommandType.ObjectModuleItemInsertRendering)
+        public ObjectModuleItemInsertRendering(ObjectRendering newRendering, ObjectModuleRenderingGroupContent parentContent) : base(ActionCommandType.AddRendering)
         {
             ParentContent = parentContent;
             RenderingItem = newRendering;
             IsBuildChanged = true;
-            Result = ActionCommandResult.ItemAdded;
+            Result = ActionCommandResult.Update;
         }
 
         public override void Execute()
@@ -27,7 +27,7 @@ namespace Pelvetro.WPF
             var objectDefinitionTypes = (ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(NewItem.NameID);
             objectDefinitionTypes.Changed = true;
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {

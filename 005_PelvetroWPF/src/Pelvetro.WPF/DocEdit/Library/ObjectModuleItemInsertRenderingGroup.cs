@@ -12,7 +12,7 @@ namespace Pelvetro.WPF
         public ObjectModuleRenderingContent ParentContent;
         public ObjectModuleRenderingGroupContent NewGroup;
 
-        public ObjectModuleItemInsertRenderingGroup(MathOnlyObj renderingDefinitionExpr, int insertIndex, ObjectModuleRenderingContent parentContent) : base(ActionCommandType.ObjectModuleItemInsertRenderingGroup)
+        public ObjectModuleItemInsertRenderingGroup(MathOnlyObj renderingDefinitionExpr, int insertIndex, ObjectModuleRenderingContent parentContent) : base(ActionCommandType.AddRenderingGroup)
         {
             Item = parentContent.ObjectItem;
             InsertIndex = insertIndex;
@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
             NewGroup.DefinitionExpr.GenerateDisplay(true);
         }
 
-        public ObjectModuleItemInsertRenderingGroup(ObjectModuleRenderingGroupContent group, int insertIndex, ObjectModuleRenderingContent parentContent) : base(ActionCommandType.ObjectModuleItemInsertRenderingGroup)
+        public ObjectModuleItemInsertRenderingGroup(ObjectModuleRenderingGroupContent group, int insertIndex, ObjectModuleRenderingContent parentContent) : base(ActionCommandType.AddRenderingGroup)
         {
             Item = parentContent.ObjectItem;
             InsertIndex = insertIndex;
@@ -47,7 +47,7 @@ namespace Pelvetro.WPF
                 var objDefTypes = (ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(parentNameId);
                 objDefTypes.Changed = true;
 
-                Status = ActionCommandStatus.Complete;
+                Status = ActionCommandStatus.Success;
 
                 if (Undo == null)
                 {
@@ -60,7 +60,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                Status = ActionCommandStatus.Failed;
+                Status = ActionCommandStatus.Error;
             }
         }
 

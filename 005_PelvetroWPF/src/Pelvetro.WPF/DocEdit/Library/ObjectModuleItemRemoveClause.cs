@@ -10,7 +10,7 @@ namespace Pelvetro.WPF
         public ObjectClauseContent ClauseContent;
         public int DeleteIndex;
         
-        public ObjectModuleItemRemoveClause(ObjectClauseContent clauseContent, ObjectModuleItemContent parentContent) : base(ActionCommandType.ObjectModuleItemRemoveClause)
+        public ObjectModuleItemRemoveClause(ObjectClauseContent clauseContent, ObjectModuleItemContent parentContent) : base(ActionCommandType.ObjectModuleItemDeleteClause)
         {
             ClauseContent = clauseContent;
             ParentContent = parentContent;
@@ -50,7 +50,7 @@ namespace Pelvetro.WPF
                 Undo = undo;
             }
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
             ItemContent.Description = Description;
             ItemContent.UpdateProperties();
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

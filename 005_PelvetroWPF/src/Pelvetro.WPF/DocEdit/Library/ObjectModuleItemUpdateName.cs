@@ -43,7 +43,7 @@ namespace Pelvetro.WPF
             var objectDefinitionTypes = (ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(parentNameId);
             objectDefinitionTypes.Changed = true;
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
             return undoCmd;
         }
 

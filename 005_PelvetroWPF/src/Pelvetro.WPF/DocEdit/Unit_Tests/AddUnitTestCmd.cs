@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     {
         public string UnitTestName;
 
-        public AddUnitTestDoc(MemberContainer parent, string unitTestName) : base(ActionCommandType.AddObjectDefn, parent)
+        public AddUnitTestDoc(MemberContainer parent, string unitTestName) : base(ActionCommandType.AddUnitTest, parent)
         {
             UnitTestName = unitTestName;
         }
@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
             // put the object in the Indexer.
             Controller.IndexManager.AddToIndexer(NewLink.Child, Owner);
 
-            Status = ActionCommandStatus.Complete;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
             {

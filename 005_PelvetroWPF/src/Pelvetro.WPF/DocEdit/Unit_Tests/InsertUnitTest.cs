@@ -12,7 +12,7 @@ namespace Pelvetro.WPF
     internal UnitTestItemContent ItemContent;
     internal UnitTestContent ParentContent;
 
-    internal InsertUnitTest (UnitTestItemContent itemContent, int index, UnitTestContent parentContent) : base(ActionCommandType.InsertUnitTest)
+    internal InsertUnitTest (UnitTestItemContent itemContent, int index, UnitTestContent parentContent) : base(ActionCommandType.UnitTestInsertTest)
     {
       InsertIndex = index;
       ParentContent = parentContent;
@@ -39,7 +39,7 @@ namespace Pelvetro.WPF
       // add the expression to the indexer so we know where errors are at
       Controller.IndexManager.AddExprToIndexer(ItemContent.TestInfo.UnitTestExpression, Container);
 
-      Status = ActionCommandStatus.Complete;
+      Status = ActionCommandStatus.Success;
 
       if (Undo == null)
         Undo = new DeleteUnitTest(ItemContent) {Container = Container, CommandSource = CommandSource};

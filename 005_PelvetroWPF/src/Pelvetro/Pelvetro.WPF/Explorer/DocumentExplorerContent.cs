@@ -97,7 +97,7 @@ namespace Pelvetro.WPF
 
         public override void ExternalCommandComplete(IActionCommand command)
         {
-            if (command.Status == ActionCommandStatus.Finished)
+            if (command.Status == ActionCommandStatus.Success)
             {
                 switch (command.Command)
                 {
@@ -134,7 +134,7 @@ namespace Pelvetro.WPF
             }
             switch (command.Command)
             {
-                case ActionCommandType.UpdateGeneratedObjectModules:
+                case ActionCommandType.UpdateDynamicObjectModules:
                     {
                         UpdateGeneratedObjectModules gomCommand = (UpdateGeneratedObjectModules)command;
                         var tree = objectRoot.Find(gomCommand.Parent);
@@ -449,7 +449,7 @@ namespace Pelvetro.WPF
                         }
                         break;
                 }
-                if (command != null && command.Status == ActionCommandStatus.Finished)
+                if (command != null && command.Status == ActionCommandStatus.Success)
                 {
                     ((TreeItemContent)content.ParentContent).Remove(content);
                 }

@@ -124,7 +124,7 @@ namespace Pelvetro.WPF
 
 		public override MathOnlyObj BuildModuleSettings()
 		{
-			return new Pelvetro.Engine.MathOnlyObj(Pelvetro.Engine.NamesCode.List);
+			return new MathOnlyObj(Pelvetro.Engine.NamesCode.List);
 		}
 
 		public void CancelSearch()

@@ -419,11 +419,11 @@ public class ObjectModuleContent : ModuleContentBase
         base.CommandComplete(command);
 
         switch (command.Command) {
-            case ActionCommandType.ObjectModuleInsertNamespace:
+            case ActionCommandType.ObjectModuleNamespaceInsert:
                 if (command is ObjectModuleInsertNamespace insertNSCmd)
                     Application.Current?.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new System.Action(() => insertNSCmd.SetHighlight()));
                 break;
-            case ActionCommandType.ModuleItemRename:
+            case ActionCommandType.UpdateModuleObjectName:
                 UpdateExtensions();
                 break;
         }
@@ -443,12 +443,12 @@ public class ObjectModuleContent : ModuleContentBase
                 if (gtObjCmd.Container == Container)
                     HighlightItem(gtObjCmd.Item);
                 break;
-            case ActionCommandType.GoToObjectModuleClause:
+            case ActionCommandType.GoToClause:
                 GoToClause gtClseCmd = (GoToClause)command;
                 if (gtClseCmd.Container == Container)
                     HighlightClause(gtClseCmd);
                 break;
-            case ActionCommandType.GoToObjectModuleExpression:
+            case ActionCommandType.GoToExpression:
                 GoToExpression gtExprCmd = (GoToExpression)command;
                 if (gtExprCmd.Container == Container)
                     HighlightGoToExpr(gtExprCmd);
@@ -466,35 +466,35 @@ public class ObjectModuleContent : ModuleContentBase
                 else
                     UpdateExtensions();
                 break;
-            case ActionCommandType.ModuleItemInsertProperty:
+            case ActionCommandType.ObjectModuleItemInsertProperty:
                 UpdateExtensions();
                 break;
-            case ActionCommandType.RenameMember:
+            case ActionCommandType.UpdateMemberName:
                 ActionCommandRenameMember? renameCmd = (command as ActionCommandRenameMember);
                 if ((renameCmd != null) && (renameCmd.Container.MemberType == MemberType.ObjectModule))
                     UpdateExtensions();
                 break;
-            case ActionCommandType.ModuleItemRename:
+            case ActionCommandType.UpdateModuleObjectName:
                 UpdateExtensions();
                 break;
-            case ActionCommandType.ModuleItemReplaceTypeExpression:
+            case ActionCommandType.ReplaceTypeExpr:
                 DocumentReplaceTypeExpression replaceTypeCmd = (DocumentReplaceTypeExpression)command;
                 UpdateExtensions(replaceTypeCmd.ObjectItem.Item.NameID);
                 break;
-            case ActionCommandType.ObjectModuleInsertObject:
+            case ActionCommandType.ObjectModuleItemInsert:
                 ObjectModuleInsertObject insertObjectCmd = (ObjectModuleInsertObject)command;
                 UpdateExtensions(insertObjectCmd.ItemContent.ObjectItem.Item.NameID);
                 break;
-            case ActionCommandType.ObjectModuleDeleteObject:
+            case ActionCommandType.ObjectModuleItemDelete:
                 ObjectModuleDeleteObject deleteObjectCmd = (ObjectModuleDeleteObject)command;
                 UpdateExtensions(deleteObjectCmd.ItemContent.ObjectItem.Item.NameID);
                 break;
-            case ActionCommandType.ObjectModuleUpdateName:
+            case ActionCommandType.ObjectModuleItemUpdateName:
                 ObjectModuleItemUpdateName updateNameCmd = (ObjectModuleItemUpdateName)command;
                 UpdateExtensions(updateNameCmd.OriginalNameId);
                 UpdateExtensions(updateNameCmd.ItemContent.ObjectItem.Item.NameID);
                 break;
-            case ActionCommandType.ObjectModuleInsertNamespace:
+            case ActionCommandType.ObjectModuleNamespaceInsert:
                 ObjectModuleInsertNamespace insertCmd = (ObjectModuleInsertNamespace)command;
                 foreach (ObjectModuleItemViewModel item in insertCmd.NamespaceContent.Items)
                 {
@@ -502,7 +502,7 @@ public class ObjectModuleContent : ModuleContentBase
                     UpdateExtensions(content.ObjectItem.Item.NameID);
                 }
                 break;
-            case ActionCommandType.ObjectModuleDeleteNamespace:
+            case ActionCommandType.ObjectModuleNamespaceDelete:
                 ObjectModuleDeleteNamespace deleteCmd = (ObjectModuleDeleteNamespace)command;
                 foreach (ObjectModuleItemViewModel item in deleteCmd.NamespaceContent.Items)
                 {
@@ -517,13 +517,13 @@ public class ObjectModuleContent : ModuleContentBase
             case ActionCommandType.RefreshWindow:
                 RefreshWindow();
                 break;
-            case ActionCommandType.UpdateGeneratedObjectModules:
+            case ActionCommandType.UpdateDynamicObjectModules:
                 if (((UpdateGeneratedObjectModules)command).Modules.FirstOrDefault(m => (m.Module == Module)) != null)
                 {
                     RebuildDisplay();
                 }
                 break;
-            case ActionCommandType.ModuleItemSetNotation:
+            case ActionCommandType.UpdateAssignedNotation:
                 Boolean hasSubtypesItem = false;
                 foreach (ObjectModuleNamespaceContent namespaceItem in itemList)
                 {
@@ -561,13 +561,13 @@ public class ObjectModuleContent : ModuleContentBase
                     }
                 }
                 break;
-            case ActionCommandType.UpdateBeforeSave:
+            case ActionCommandType.NotifySave:
                 UpdateBeforeSave();
                 break;
             case ActionCommandType.ModuleSetDirty:
                 UpdateRendering();
                 break;
-            case ActionCommandType.SetNotation:
+            case ActionCommandType.UpdateNotation:
                 if (((SetNotation)command).Container == Container)
                 {
                     foreach (MathExpressionContent nxt in GetExpressionList())
@@ -675,7 +675,7 @@ public class ObjectModuleContent : ModuleContentBase
     private void ExecuteEnter(object sender, ExecutedRoutedEventArgs e)
     {
         if (Editable)
-            KeyDown(new ProcessKeyGesture(new SymKeyGesture(Key.Return, ModifierKeys.None)));
+            KeyDown(new ProcessKeyGesture(new PelvetroKeyGesture(Key.Return, ModifierKeys.None)));
         else
             NotEditableMessage();
         e.Handled = true;
@@ -690,7 +690,7 @@ public class ObjectModuleContent : ModuleContentBase
     private void ExecuteInsert(object sender, ExecutedRoutedEventArgs e)
     {
         if (Editable)
-            KeyDown(new ProcessKeyGesture(new SymKeyGesture(Key.Insert, ModifierKeys.None)));
+            KeyDown(new ProcessKeyGesture(new PelvetroKeyGesture(Key.Insert, ModifierKeys.None)));
         else
             NotEditableMessage();
         e.Handled = true;
@@ -705,7 +705,7 @@ public class ObjectModuleContent : ModuleContentBase
     private void ExecuteCtrlInsert(object sender, ExecutedRoutedEventArgs e)
     {
         if (Editable)
-            KeyDown(new ProcessKeyGesture(new SymKeyGesture(Key.Insert, ModifierKeys.Control)));
+            KeyDown(new ProcessKeyGesture(new PelvetroKeyGesture(Key.Insert, ModifierKeys.Control)));
         else
             NotEditableMessage();
         e.Handled = true;
@@ -790,7 +790,7 @@ public class ObjectModuleContent : ModuleContentBase
                     int index = 0;
                     ObjectModuleItemInsertRenderingGroup insertCmd = new ObjectModuleItemInsertRenderingGroup(new MathOnlyObj(NamesObjectDefinition.RenderingDefinition){ MathCommon.NewEmptyBox() }, index, itemContent.Renderings);
                     itemContent.Renderings.ProcessCommand(insertCmd);
-                    if (insertCmd.Status == ActionCommandStatus.Finished)
+                    if (insertCmd.Status == ActionCommandStatus.Success)
                         updateGroup = insertCmd.NewGroup;
                     UICommon.WaitForDisplay();
                 }

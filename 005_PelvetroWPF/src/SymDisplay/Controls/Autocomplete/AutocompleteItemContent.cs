@@ -46,7 +46,7 @@ namespace Pelvetro.WPF
                 ViewModel.OnPropertyChanged(nameof(AutocompleteItemViewModel.TextForeground));
             }
         }
-        public SymGesture Keystroke { get;  }
+        public PelvetroGesture Keystroke { get;  }
 
         public override bool RenderingChanged
         {
@@ -81,7 +81,7 @@ namespace Pelvetro.WPF
             if (obj.NameID == NamesActiveDotCommands.AutocompleteShortcut && obj.ParameterCount == 2)
             { 
                 MathExpr = obj.Parameter(1); 
-                Keystroke = SymGesture.BuildGesture(obj.Parameter(2));
+                Keystroke = PelvetroGesture.BuildGesture(obj.Parameter(2));
             }
             else
             { 

@@ -172,7 +172,7 @@ namespace Pelvetro.WPF
         public override void ExternalCommandComplete(IActionCommand command)
         {
             if (command is NotifyBuildProgressCommand notifyBuildProgressCommand &&
-                notifyBuildProgressCommand.BuildStatus == BuildProgress.VisibleComplete)
+                notifyBuildProgressCommand.BuildStatus == BuildProgress.Completed)
                 UpdateProperties();
             base.ExternalCommandComplete(command);
         }

@@ -105,7 +105,7 @@ namespace Zenlavik.WPF
         #region Close, Shutdown, GotFocus
         public override void Close()
         {
-            if (moduleRenderingTask != null && moduleRenderingTask.Status != SymTaskStatus.TaskComplete)
+            if (moduleRenderingTask != null && moduleRenderingTask.Status != SymTaskStatus.Completed)
             {
                 moduleRenderingTask.ShutDownOnComplete();
                 return;
@@ -384,7 +384,7 @@ namespace Zenlavik.WPF
                 return;
             }
 
-            if (command.Status == ActionCommandStatus.Completed && command.Undo != null)
+            if (command.Status == ActionCommandStatus.Success && command.Undo != null)
             {
                 undoList.Push(command, highlightList);
                 highlightList = BuildHighlightList();
@@ -467,7 +467,7 @@ namespace Zenlavik.WPF
             {
                 if (UICommon.FocusedContent == this)
                 {
-                    ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.V, ModifierKeys.Control));
+                    ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.V, ModifierKeys.Control));
                     KeyDown(processGesture);
                 }
             }
@@ -475,14 +475,14 @@ namespace Zenlavik.WPF
             {
                 switch (nxtProgress.BuildStatus)
                 {
-                    case BuildProgress.ReRun:
+                    case BuildProgress.Starting:
                         HasInitialRendering = false;
                         foreach (ContentBase item in GetContentList())
                         {
                             item.SetRenderingChanged(true);
                         }
                         break;
-                    case BuildProgress.Ended:
+                    case BuildProgress.Completed:
                         if (nxtProgress.BuildType != BuildType.ReRun)
                         {
                             UpdateTypeComparer();
@@ -540,7 +540,7 @@ namespace Zenlavik.WPF
         #region  Rendering
         public void InitialRendering()
         {
-            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.TaskComplete)
+            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.Completed)
             {
                 moduleRenderingTask =
                     new ModuleRenderingTask(this, SynchronizationContext.Current, new Canceler());
@@ -558,7 +558,7 @@ namespace Zenlavik.WPF
 
         public override void UpdateRendering()
         {
-            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.TaskComplete)
+            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.Completed)
             {
                 moduleRenderingTask =
                     new ModuleRenderingTask(this, SynchronizationContext.Current, new Canceler());
@@ -1009,7 +1009,7 @@ namespace Zenlavik.WPF
         void ExecuteCopy(object sender, ExecutedRoutedEventArgs e)
         {
             NamedTimer timer = SymTimer.Start("ExecuteCopy");
-            ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.C, ModifierKeys.Control));
+            ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.C, ModifierKeys.Control));
             KeyDown(processGesture);
             e.Handled = true;
             timer.Stop();
@@ -1023,7 +1023,7 @@ namespace Zenlavik.WPF
 
         void ExecuteCut(object sender, ExecutedRoutedEventArgs e)
         {
-            ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.X, ModifierKeys.Control));
+            ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.X, ModifierKeys.Control));
             KeyDown(processGesture);
             e.Handled = true;
         }
@@ -1037,7 +1037,7 @@ namespace Zenlavik.WPF
         {
             if (Editable)
             {
-                ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.V, ModifierKeys.Control));
+                ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.V, ModifierKeys.Control));
                 KeyDown(processGesture);
                 e.Handled = processGesture.Handled;
             }

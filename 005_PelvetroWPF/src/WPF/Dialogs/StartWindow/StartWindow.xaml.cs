@@ -263,7 +263,7 @@ namespace Zenlavik.WPF
             onlineLocations.Clear();
             foreach (SymLocation symLocation in UICommon.Configuration.SymLocations.Items)
             {
-                if(symLocation.Status == LocationStatus.NotTested)
+                if(symLocation.Status == LocationStatus.Uninitialized)
                     symLocation.Validate();
 
                 if (symLocation.Status == LocationStatus.Valid)
@@ -285,7 +285,7 @@ namespace Zenlavik.WPF
             localLocations.Clear();
             foreach (SymLocation symLocation in UICommon.Configuration.SymLocations.Items)
             {
-                if(symLocation.Status == LocationStatus.NotTested)
+                if(symLocation.Status == LocationStatus.Uninitialized)
                     symLocation.Validate();
 
                 if (symLocation.Status == LocationStatus.Valid && symLocation.LocationType != LocationType.Local)

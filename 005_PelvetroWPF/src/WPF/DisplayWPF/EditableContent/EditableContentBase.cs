@@ -177,7 +177,7 @@ namespace Pelvetro.WPF
 
         public override void Close()
         {
-            if (moduleRenderingTask != null && moduleRenderingTask.Status != SymTaskStatus.Complete)
+            if (moduleRenderingTask != null && moduleRenderingTask.Status != SymTaskStatus.Completed)
             {
                 moduleRenderingTask.ShutDownOnComplete();
             }
@@ -528,7 +528,7 @@ namespace Pelvetro.WPF
         {
             if (!IsShutdown)
             {
-                if (command.Status == ActionCommandStatus.Complete && command.Undo != null)
+                if (command.Status == ActionCommandStatus.Success && command.Undo != null)
                 {
                     undoList.Push(command, highlightList);
                     highlightList = BuildHighlightList();
@@ -622,7 +622,7 @@ namespace Pelvetro.WPF
             {
                 if (UICommon.FocusedContent == this)
                 {
-                    ProcessKeyGesture gesture = new ProcessKeyGesture(new SymKeyGesture(Key.V, ModifierKeys.Control));
+                    ProcessKeyGesture gesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.V, ModifierKeys.Control));
                     KeyDown(gesture);
                 }
             }
@@ -630,14 +630,14 @@ namespace Pelvetro.WPF
             {
                 switch (buildProgress.BuildStatus)
                 {
-                    case BuildProgress.PreBuild:
+                    case BuildProgress.Starting:
                         HasInitialRendering = false;
                         foreach (ContentBase content in GetContentList())
                         {
                             content.SetRenderingChanged(true);
                         }
                         break;
-                    case BuildProgress.PostBuild:
+                    case BuildProgress.Completed:
                         if (buildProgress.BuildType != BuildType.Executed)
                         {
                             UpdateTypeComparer();
@@ -699,7 +699,7 @@ namespace Pelvetro.WPF
         /// </summary>
         public override void UpdateRendering()
         {
-            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.Complete)
+            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.Completed)
             {
                 moduleRenderingTask = new ModuleRenderingTask(this, SynchronizationContext.Current, new Canceler());
                 if (moduleRenderingTask.Count > 0)
@@ -1209,7 +1209,7 @@ namespace Pelvetro.WPF
         private void ExecuteCopy(object sender, ExecutedRoutedEventArgs e)
         {
             NamedTimer timer = SymTimer.Start("ExecuteCopy");
-            ProcessKeyGesture gesture = new ProcessKeyGesture(new SymKeyGesture(Key.C, ModifierKeys.Control));
+            ProcessKeyGesture gesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.C, ModifierKeys.Control));
             KeyDown(gesture);
             e.Handled = true;
             timer.Stop();
@@ -1225,7 +1225,7 @@ namespace Pelvetro.WPF
 
         private void ExecuteCut(object sender, ExecutedRoutedEventArgs e)
         {
-            ProcessKeyGesture gesture = new ProcessKeyGesture(new SymKeyGesture(Key.X, ModifierKeys.Control));
+            ProcessKeyGesture gesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.X, ModifierKeys.Control));
             KeyDown(gesture);
             e.Handled = true;
         }
@@ -1242,7 +1242,7 @@ namespace Pelvetro.WPF
         {
             if (Editable)
             {
-                ProcessKeyGesture gesture = new ProcessKeyGesture(new SymKeyGesture(Key.V, ModifierKeys.Control));
+                ProcessKeyGesture gesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.V, ModifierKeys.Control));
                 KeyDown(gesture);
                 e.Handled = gesture.Handled;
             }

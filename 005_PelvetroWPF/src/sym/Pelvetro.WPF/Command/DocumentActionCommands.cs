@@ -22,7 +22,7 @@ namespace Pelvetro.WPF {
     private readonly string imageFileName;
     private readonly DocumentModuleContent docContent;
 
-    public InsertImageCommand(string imageFileName, DocumentModuleContent docContent) : base(ActionCommandType.InsertImage, docContent.Container)
+    public InsertImageCommand(string imageFileName, DocumentModuleContent docContent) : base(ActionCommandType.AddImage, docContent.Container)
     {
       this.imageFileName = imageFileName;
       this.docContent = docContent;
@@ -50,12 +50,12 @@ namespace Pelvetro.WPF {
         }
         else
         {
-          Status = ActionCommandStatus.NotPerformed;
+          Status = ActionCommandStatus.Cancelled;
         }
       }
       else
       {
-        Status = ActionCommandStatus.NotPerformed;
+        Status = ActionCommandStatus.Cancelled;
       }
     }
   }
@@ -203,7 +203,7 @@ namespace Pelvetro.WPF {
     public PositionedContent Positioned { get; private set; }
 
     public DocumentInsertPositionedContent(PositionedContent positionedContent)
-      : base(ActionCommandType.InsertContent)
+      : base(ActionCommandType.AddContent)
     {
       Positioned = positionedContent;
     }
@@ -230,7 +230,7 @@ namespace Pelvetro.WPF {
       }
       else
       {
-        Status = ActionCommandStatus.NotPerformed;
+        Status = ActionCommandStatus.Cancelled;
       }
     }
   }
@@ -261,7 +261,7 @@ namespace Pelvetro.WPF {
       }
       else
       {
-        Status = ActionCommandStatus.NotPerformed;
+        Status = ActionCommandStatus.Cancelled;
       }
     }
 
@@ -305,12 +305,12 @@ namespace Pelvetro.WPF {
       get{ return ExprList.Select(item => item.HighlightExpression); }
     }
 
-    public DocumentInsertExpressionList(List<MathExpressionContent> exprList) : base(ActionCommandType.InsertExprList)
+    public DocumentInsertExpressionList(List<MathExpressionContent> exprList) : base(ActionCommandType.InsertList)
     {
       ExprList = exprList;
     }
 
-    public DocumentInsertExpressionList(IEnumerable<PositionedPaintObj> symContentList, ContentBase parentContent) : base(ActionCommandType.InsertExprList)
+    public DocumentInsertExpressionList(IEnumerable<PositionedPaintObj> symContentList, ContentBase parentContent) : base(ActionCommandType.InsertList)
     {
       ExprList = new List<MathExpressionContent>();
       foreach (PositionedPaintObj item in symContentList)
@@ -358,7 +358,7 @@ namespace Pelvetro.WPF {
       get { return ExprList.Select(item => item.HighlightExpression); }
     }
 
-    public DocumentDeleteExpressionList(IEnumerable<MathExpressionContent> exprList) : base(ActionCommandType.DeleteExprList)
+    public DocumentDeleteExpressionList(IEnumerable<MathExpressionContent> exprList) : base(ActionCommandType.DeleteList)
     {
       ExprList = exprList.ToList();
     }

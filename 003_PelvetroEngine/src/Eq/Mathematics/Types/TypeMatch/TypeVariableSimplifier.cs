@@ -8,7 +8,6 @@ namespace Pelvetro.Engine
         protected bool mostGeneral;
         internal MathInfo ProcessExpr;
         internal MathInfo NewSettingExpr;
-        internal List<TermPair> NewTermPairs;     // term pairs a split adds; shown by the debug trace
         internal HashSet<MathInfo> TypeVariables = [];
 
         internal SplitUnionIntersectionNewBase(bool newIsSubtype, Dictionary<MathInfo, MathInfo> settings, TypeConditionList conditionList)

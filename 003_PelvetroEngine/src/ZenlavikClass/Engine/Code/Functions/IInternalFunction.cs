@@ -7,6 +7,8 @@ namespace Zenlavik.Engine
         BuiltIn = 0,
         Code,
         TypeInferenceTest,
+        UserInterface,
+        MathUI,
         None,
     }
 

@@ -143,7 +143,7 @@ namespace Pelvetro.WPF
          editedObject.Update(renderingNameId, renderingGenerator, DataProvider.GetClassConverter(parentContent.NotationID), false);
          this.maxParamCount = maxParamCount;
          Generate(editedObject);
-         editedObject.LocateAt(0, 0, DispBoxCorner.TLCorner); //Locate corner (TL) at (0,0)
+         editedObject.LocateAt(0, 0, DispBoxCorner.TL); //Locate corner (TL) at (0,0)
          highlightGroup = editedObject.Group;
          highlightGroup.SetColor(ColorLocation.Colorl_Background, Colors.Beige);
          EditorTree = new RenderingEditorTreeContent(editedObject, this);
@@ -442,7 +442,7 @@ namespace Pelvetro.WPF
          {
             if (childObj == HighlightChild)
             {
-               if ((corner == DispBoxCorner.CenterLeft || corner == DispBoxCorner.CenterRight)
+               if ((corner == DispBoxCorner.CL || corner == DispBoxCorner.CR)
                    && HighlightChild is ParamDispObj)
                   corner = SwapConnect(corner);
 
@@ -453,7 +453,7 @@ namespace Pelvetro.WPF
             }
             else if (HighlightChild.OffsetObj == null && HighlightChild.TestConnect(childObj))
             {
-               if ((corner == DispBoxCorner.CenterLeft || corner == DispBoxCorner.CenterRight)
+               if ((corner == DispBoxCorner.CL || corner == DispBoxCorner.CR)
                    && childObj is ParamDispObj)
                   corner = SwapConnect(corner);
 
@@ -476,7 +476,7 @@ namespace Pelvetro.WPF
          {
             if (childObj != HighlightChild && HighlightChild.TestConnect(childObj))
             {
-               if ((corner == DispBoxCorner.CenterLeft || corner == DispBoxCorner.CenterRight)
+               if ((corner == DispBoxCorner.CL || corner == DispBoxCorner.CR)
                    && childObj is ParamDispObj)
                   corner = SwapConnect(corner);
 
@@ -508,10 +508,10 @@ namespace Pelvetro.WPF
       {
          switch (corner)
          {
-            case DispBoxCorner.CenterLeft: return DispBoxCorner.TopRight;
-            case DispBoxCorner.CenterRight: return DispBoxCorner.BottomLeft;
-            case DispBoxCorner.TopRight: return DispBoxCorner.CenterLeft;
-            case DispBoxCorner.BottomLeft: return DispBoxCorner.CenterRight;
+            case DispBoxCorner.CL: return DispBoxCorner.TR;
+            case DispBoxCorner.CR: return DispBoxCorner.BL;
+            case DispBoxCorner.TR: return DispBoxCorner.CL;
+            case DispBoxCorner.BL: return DispBoxCorner.CR;
          }
          throw new ApplicationException("Invalid corner");
       }
@@ -524,12 +524,12 @@ namespace Pelvetro.WPF
          y -= groupLocation.Y;
 
          childObj = null;
-         corner = DispBoxCorner.TLCorner;
+         corner = DispBoxCorner.TL;
 
          DispBoxCorner whichCorner;
          foreach (MathDispObj child in highlightGroup)
          {
-            for (whichCorner = DispBoxCorner.TLCorner; whichCorner <= DispBoxCorner.LBCorner; whichCorner++)
+            for (whichCorner = DispBoxCorner.TL; whichCorner <= DispBoxCorner.BL; whichCorner++)
             {
                var distance = Math.Sqrt(Math.Pow(x - child.GetCornerX(whichCorner), 2) + Math.Pow(y - child.GetCornerY(whichCorner), 2));
                if (distance < minDistance)
@@ -951,10 +951,10 @@ namespace Pelvetro.WPF
          }
 
          var displayObj = ((REDisplayItemContent)node.ParentContent).DisplayObject as SymObj;
-         if (displayObj.ScalesTo.Direction == HorVerType.Hor)
-            displayObj.ScalesTo.Direction = HorVerType.Ver;
-         else if (displayObj.ScalesTo.Direction == HorVerType.Ver)
-            displayObj.ScalesTo.Direction = HorVerType.Hor;
+         if (displayObj.ScalesTo.Direction == HorVerType.Horizontal)
+            displayObj.ScalesTo.Direction = HorVerType.Vertical;
+         else if (displayObj.ScalesTo.Direction == HorVerType.Vertical)
+            displayObj.ScalesTo.Direction = HorVerType.Horizontal;
 
          EditorTree.SetSelected(node);
          node.UpdateData();
@@ -1020,7 +1020,7 @@ namespace Pelvetro.WPF
 
             var scale = new SymScaleObj(scalesToObject, parentSym.ScalesTo.Direction) { Dir = parentSym.ScalesTo.Direction };
             if (scale.Dir == HorVerType.Horvert)
-               scale.Dir = HorVerType.Ver;
+               scale.Dir = HorVerType.Vertical;
             parentSym.ScalesTo.Add(scale);
             node.Add(new REScalesToContent(scale, node));
             node.IsExpanded = true;
@@ -1211,10 +1211,10 @@ namespace Pelvetro.WPF
                   }
                case SymObj symObj:
                   {
-                     if (symObj.ScalesTo.Direction == HorVerType.Hor)
-                        symObj.ScalesTo.Direction = HorVerType.Ver;
-                     else if (symObj.ScalesTo.Direction == HorVerType.Ver)
-                        symObj.ScalesTo.Direction = HorVerType.Hor;
+                     if (symObj.ScalesTo.Direction == HorVerType.Horizontal)
+                        symObj.ScalesTo.Direction = HorVerType.Vertical;
+                     else if (symObj.ScalesTo.Direction == HorVerType.Vertical)
+                        symObj.ScalesTo.Direction = HorVerType.Horizontal;
 
                      PropertiesObject = BuildPropertyObject(highlightChild);
                      SetupDisplayMode();

@@ -60,7 +60,7 @@ namespace Zenlavik.WPF {
         MathOnlyObj settings            = content.BuildModuleSettings();
 
         exec.UpdateModuleSettings(settings);
-        exec.CalculationDetailsStatus   = ExecDetailStatus.ThisLevel;
+        exec.CalculationDetailsStatus   = ExecDetailStatus.DetailsOn;
         definedType                     = exec.ProcessExpression(null, content.DataProvider);
 
         if(exec.ErrorMessage.HasError || exec.ErrorMessage.HasWarnings) {

@@ -22,7 +22,7 @@ namespace Zenlavik.WPF {
       double startTime              = SymLogs.Elapsed;
 
       MathContext mathContext       = new MathContext(null, context.DataProvider, context.TypeComparer,
-                                        ExecDetailStatus.ThisLevel, ExprBuilderVersion.Nordero3);
+                                        ExecDetailStatus.DetailsOn, ExprBuilderVersion.Nordero3);
       mathContext.Builder.FunctionCache.Clear();
 
       BuildTypeComparer typeComparer= new BuildTypeComparer((SymTypeComparer)context.TypeComparer);

@@ -91,7 +91,7 @@ namespace Zenlavik.WPF
       }
       public override void ExternalCommandComplete(IActionCommand command)
       {
-         if (command.Status == ActionCommandStatus.Complete)
+         if (command.Status == ActionCommandStatus.Success)
          {
             switch (command.Command)
             {
@@ -161,7 +161,7 @@ namespace Zenlavik.WPF
                UpdateReferences(null);
             }
             break;
-            case ActionCommandType.EditReferencesCmd:
+            case ActionCommandType.EditReferences:
             {
                var ciscCmd = command as EditReferencesCmd;
                if (ciscCmd != null)
@@ -368,7 +368,7 @@ namespace Zenlavik.WPF
                }
                break;
             }
-            if (deleteCommand != null && deleteCommand.Status == ActionCommandStatus.Complete)
+            if (deleteCommand != null && deleteCommand.Status == ActionCommandStatus.Success)
             {
                itemContent.ParentContent.Remove(itemContent);
             }

@@ -153,7 +153,7 @@ namespace Zenlavik.WPF
             editedObject.Update(renderingNameId, renderingGenerator, DataProvider.GetClassConverter(parentContent.NotationID), false);
             this.maxParamCount = maxParamCount;
             Generate (editedObject);
-            editedObject.LocateAt (0.0, 0.0, DispBoxCorner.bottomLeft);
+            editedObject.LocateAt (0.0, 0.0, DispBoxCorner.BL);
             highlightGroup = editedObject.Group;
             highlightGroup.SetColor(ColorLocation.form, Colors.Beige);
 
@@ -297,7 +297,7 @@ namespace Zenlavik.WPF
         {
             var result = false;
             var group = highlightChild as MathGroupObj;
-            if (group != null && group.GroupType == MathGroupType.mirror) {
+            if (group != null && group.GroupType == MathGroupType.Mirror) {
                 result = true;
             }
             return result;
@@ -434,7 +434,7 @@ namespace Zenlavik.WPF
             //Find closest object to endPoint
             if (NearGrip (endPoint.X, endPoint.Y, out childObj, out corner)) {
                 if (childObj == HighlightChild) {
-                    if (corner == DispBoxCorner.middleLeft || corner == DispBoxCorner.middleTop) {
+                    if (corner == DispBoxCorner.ML || corner == DispBoxCorner.TM) {
                         if (HighlightChild is ParamDispObj) {
                             corner = SwapConnect(corner);
                         }
@@ -444,7 +444,7 @@ namespace Zenlavik.WPF
                     Update();
                     Changed = true;
                 } else if (HighlightChild.OffsetObj == null && HighlightChild.TestConnect(childObj)) {
-                    if (corner == DispBoxCorner.middleLeft || corner == DispBoxCorner.middleTop) {
+                    if (corner == DispBoxCorner.ML || corner == DispBoxCorner.TM) {
                         if (childObj is ParamDispObj) {
                             corner = SwapConnect(corner);
                         }
@@ -467,7 +467,7 @@ namespace Zenlavik.WPF
             //Find closest object to endPoint
             if (NearGrip(endPoint.X, endPoint.Y, out childObj, out corner)) {
                 if (childObj != HighlightChild && HighlightChild.TestConnect(childObj)) {
-                    if (corner == DispBoxCorner.middleLeft || corner == DispBoxCorner.middleTop) {
+                    if (corner == DispBoxCorner.ML || corner == DispBoxCorner.TM) {
                         if (childObj is ParamDispObj) {
                             corner = SwapConnect(corner);
                         }
@@ -480,7 +480,7 @@ namespace Zenlavik.WPF
                 } else {
                     UICommon.WarningBeep();
                 }
-            } else if (HighlightChild is MathGroupObj && ((MathGroupObj) HighlightChild).GroupType == MathGroupType.mirror) {
+            } else if (HighlightChild is MathGroupObj && ((MathGroupObj) HighlightChild).GroupType == MathGroupType.Mirror) {
                 UICommon.WarningBeep();
             } else {
                 HighlightChild.OffsetObj = null;
@@ -494,14 +494,14 @@ namespace Zenlavik.WPF
         private DispBoxCorner SwapConnect (DispBoxCorner corner)
         {
             switch (corner) {
-                case DispBoxCorner.middleLeft:
-                    return DispBoxCorner.middleRight;
-                case DispBoxCorner.middleTop:
-                    return DispBoxCorner.centerTop;
-                case DispBoxCorner.middleRight:
-                    return DispBoxCorner.middleLeft;
-                case DispBoxCorner.centerTop:
-                    return DispBoxCorner.middleTop;
+                case DispBoxCorner.ML:
+                    return DispBoxCorner.MR;
+                case DispBoxCorner.TM:
+                    return DispBoxCorner.TM;
+                case DispBoxCorner.MR:
+                    return DispBoxCorner.ML;
+                case DispBoxCorner.TM:
+                    return DispBoxCorner.TM;
                 default:
                     throw new ApplicationException("Invalid corner");
             }
@@ -516,10 +516,10 @@ namespace Zenlavik.WPF
             x -= groupOffset.X;
             y -= groupOffset.Y;
             childObj = null;
-            corner = DispBoxCorner.bottomLeft;
+            corner = DispBoxCorner.BL;
             foreach (var item in highlightGroup) {
                 double distance;
-                for (var testCorner = DispBoxCorner.bottomLeft; testCorner <= DispBoxCorner.topRight; testCorner++) {
+                for (var testCorner = DispBoxCorner.BL; testCorner <= DispBoxCorner.TR; testCorner++) {
                     distance = Math.Sqrt(Math.Pow(x - item.GetCornerX(testCorner), 2) +
                         Math.Pow(y - item.GetCornerY(testCorner), 2));
                     if (distance < shortestDistance) {
@@ -565,9 +565,9 @@ namespace Zenlavik.WPF
 
         private bool UpdateMirrorGroup()
         {
-            var listGroup = EditedObject.Group.GetListGroup(MathGroupType.list);
+            var listGroup = EditedObject.Group.GetListGroup(MathGroupType.List);
             if (listGroup != null) {
-                var mirrorGroup = EditedObject.Group.GetListGroup(MathGroupType.mirror);
+                var mirrorGroup = EditedObject.Group.GetListGroup(MathGroupType.Mirror);
                 if (mirrorGroup != null) {
                     var newGroup = new MathGroupObj(listGroup);
                     var param = newGroup.Parameters.Single();
@@ -603,13 +603,13 @@ namespace Zenlavik.WPF
             if (Mode == EditGraphicMode.eg_View || Mode == EditGraphicMode.eg_Connects) {
                 ConnectType whichConnect;
                 if (InConnectBox(exprPosition, out whichConnect)) {
-                    return DragType.localDrag;
+                    return DragType.Object;
                 }
 
                 var childExprObj = highlightGroup.SelectedChild(exprPosition);
-                return (childExprObj != null && HighlightChild == childExprObj) ? DragType.localDrag : DragType.none;
+                return (childExprObj != null && HighlightChild == childExprObj) ? DragType.Object : DragType.None;
             }
-            return (Mode == EditGraphicMode.eg_Line) ? DragType.localDrag : DragType.none;
+            return (Mode == EditGraphicMode.eg_Line) ? DragType.Object : DragType.None;
         }
 
         internal bool InConnectBox(Point location, out ConnectType whichConnect)
@@ -722,7 +722,7 @@ namespace Zenlavik.WPF
                 }
                 var group = HighlightChild as MathGroupObj;
                 if (group != null) {
-                    if (group.GroupType != MathGroupType.normal) {
+                    if (group.GroupType != MathGroupType.Normal) {
                         MessageBox.Show("Can't delete the list groups - these groups are required for rendering list objects (Type :: type[] -> type)", 
                             "Object Editor Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                         return;
@@ -914,10 +914,10 @@ namespace Zenlavik.WPF
                 }
             }
             var symbol = ((REDisplayItemContent) item.ParentContent).DisplayObject as SymObj;
-            if (symbol.ScalesTo.Direction == HorVerType.hv_ver) {
-                symbol.ScalesTo.Direction = HorVerType.hv_hor;
-            } else if (symbol.ScalesTo.Direction == HorVerType.hv_hor) {
-                symbol.ScalesTo.Direction = HorVerType.hv_ver;
+            if (symbol.ScalesTo.Direction == HorVerType.Vertical) {
+                symbol.ScalesTo.Direction = HorVerType.Horizontal;
+            } else if (symbol.ScalesTo.Direction == HorVerType.Horizontal) {
+                symbol.ScalesTo.Direction = HorVerType.Vertical;
             }
             EditorTree.SetSelected(item);
             item.UpdateData();
@@ -974,8 +974,8 @@ namespace Zenlavik.WPF
                             {
                                 Dir = target.ScalesTo.Direction,
                             };
-                if (scale.Dir == HorVerType.hv_none) {
-                    scale.Dir = HorVerType.hv_hor;
+                if (scale.Dir == HorVerType.None) {
+                    scale.Dir = HorVerType.Horizontal;
                 }
                 target.ScalesTo.Add (scale);
                 item.Add(new REScalesToContent(scale, item));
@@ -1164,10 +1164,10 @@ namespace Zenlavik.WPF
                 } else {
                     var SymObj = childObject as SymObj;
                     if (SymObj != null) {
-                        if (SymObj.ScalesTo.Direction == HorVerType.hv_ver) {
-                            SymObj.ScalesTo.Direction = HorVerType.hv_hor;
-                        } else if (SymObj.ScalesTo.Direction == HorVerType.hv_hor) {
-                            SymObj.ScalesTo.Direction = HorVerType.hv_ver;
+                        if (SymObj.ScalesTo.Direction == HorVerType.Vertical) {
+                            SymObj.ScalesTo.Direction = HorVerType.Horizontal;
+                        } else if (SymObj.ScalesTo.Direction == HorVerType.Horizontal) {
+                            SymObj.ScalesTo.Direction = HorVerType.Vertical;
                         }
                         PropertiesObject = BuildPropertyObject(highlightChild);
                         SetupDisplayMode();

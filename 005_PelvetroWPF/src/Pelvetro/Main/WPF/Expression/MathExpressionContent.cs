@@ -570,14 +570,14 @@ namespace Pelvetro.WPF
             return new ExprPropertiesInfo(this);
         }
 
-        internal override bool CanProcess(SymGesture gesture)
+        internal override bool CanProcess(PelvetroGesture gesture)
         {
             if (!this.Editable)
             {
                 return false;
             }
 
-            var keyGesture = gesture as SymKeyGesture;
+            var keyGesture = gesture as PelvetroKeyGesture;
             if (keyGesture != null)
             {
                 if (keyGesture.Modifiers == ModifierKeys.None)

@@ -72,7 +72,7 @@ namespace Pelvetro.WPF
                 items.Clear();
                 foreach (SymLocation location in locations.OrderBy(loc => loc.LocationName))
                 {
-                    if (location.Status == LocationStatus.Unknown)
+                    if (location.Status == LocationStatus.Uninitialized)
                         location.Validate();
                     if (location.Status == LocationStatus.Valid)
                     {

@@ -22,11 +22,11 @@ namespace Zenlavik.WPF
         {
             switch (direction)
             {
-                case HorVerType.hvt_Hor:
+                case HorVerType.Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;
-                case HorVerType.hvt_Ver:
+                case HorVerType.Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;

@@ -9,15 +9,15 @@ namespace Zenlavik.WPF
     public class ClearClipboardCommand : ActionCommandBase
     {
         public ClearClipboardCommand()
-            : base(ActionCommandType.ClearClipboard)
+            : base(ActionCommandType.ClipboardClear)
         {
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
         }
 
         public override void Execute()
         {
             SymExpressionClipboard.ClearExpressionList();
-            Status = ActionCommandStatus.CommandSuccessful;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

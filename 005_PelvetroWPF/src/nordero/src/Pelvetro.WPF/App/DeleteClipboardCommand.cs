@@ -9,15 +9,15 @@ namespace Zenlavik.WPF
     public class DeleteClipboardCommand : ActionCommandBase
     {
         public DeleteClipboardCommand()
-            : base(ActionCommandType.DeleteClipboard)
+            : base(ActionCommandType.ClipboardDelete)
         {
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
         }
 
         public override void Execute()
         {
             SymExpressionClipboard.DeleteSelectedExpressionList();
-            Status = ActionCommandStatus.CommandSuccessful;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -7,12 +7,12 @@ namespace Zenlavik.WPF
     public class PasteClipboardCommand : ActionCommandBase
     {
         public PasteClipboardCommand()
-            : base(ActionCommandType.PasteClipboard)
+            : base(ActionCommandType.ClipboardPaste)
         { }
 
         public override void Execute()
         {
-            this.Status = ActionCommandStatus.CommandSuccessful;
+            this.Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -13,20 +13,20 @@ namespace Zenlavik.WPF
         public List<SymExpressionClipboardItem> Items;
 
         public SelectItemsClipboardCommand(SymExpressionClipboardItem item)
-            : base(ActionCommandType.SelectItemsClipboard)
+            : base(ActionCommandType.ClipboardSelectItem)
         {
             Items = new List<SymExpressionClipboardItem>() { item };
         }
 
         public SelectItemsClipboardCommand(List<SymExpressionClipboardItem> items)
-            : base(ActionCommandType.SelectItemsClipboard)
+            : base(ActionCommandType.ClipboardSelectItem)
         {
             Items = items;
         }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.CommandSuccessful;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -6,15 +6,15 @@ namespace Zenlavik.WPF
     public class SortClipboardCommand : ActionCommandBase
     {
         public SortClipboardCommand()
-            : base(ActionCommandType.SortClipboard)
+            : base(ActionCommandType.ClipboardSort)
         {
-            Result = ActionCommandResult.None;
+            Result = ActionCommandResult.NoAction;
         }
 
         public override void Execute()
         {
             SymExpressionClipboard.SortExpressionList();
-            Status = ActionCommandStatus.CommandSuccessful;
+            Status = ActionCommandStatus.Success;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             group.ChangeRenderingDefinitionFunction(false);
-            Status = ActionCommandStatus.CommandSuccessful;
+            Status = ActionCommandStatus.Success;
 
             if (Undo == null)
                 Undo = new ObjectModuleItemAddRenderingFunction(group);

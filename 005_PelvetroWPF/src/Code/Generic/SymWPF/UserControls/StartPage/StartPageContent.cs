@@ -61,7 +61,7 @@ namespace Zenlavik.WPF {
         break;
       case ActionCommandType.AddLocation:
       case ActionCommandType.UpdateLocation:
-      case ActionCommandType.RemoveLocation:
+      case ActionCommandType.LocationRemove:
       case ActionCommandType.ValidateLocations:
       case ActionCommandType.ReloadLocations:
         BuildOnlineLocations();
@@ -110,7 +110,7 @@ namespace Zenlavik.WPF {
       onlineLocations.Clear();
 
       foreach(SymLocation location in UICommon.Configuration.SymLocations.Items) {
-        if(location.Status == LocationStatus.New) {
+        if(location.Status == LocationStatus.NewLocation) {
           location.Validate();
         }
         if(location.Status == LocationStatus.Valid &&
@@ -131,7 +131,7 @@ namespace Zenlavik.WPF {
       localLocations.Clear();
 
       foreach(SymLocation location in UICommon.Configuration.SymLocations.Items) {
-        if(location.Status == LocationStatus.New) {
+        if(location.Status == LocationStatus.NewLocation) {
           location.Validate();
         }
         if(location.Status == LocationStatus.Valid && location.LocationType != LocationType.Public) {

@@ -35,15 +35,15 @@ namespace Zenlavik.WPF
                 switch (WriteExportFile())
                 {
                     case ExportFileResult.Completed:
-                        Result = Info.Changed ? ActionCommandResult.Yes : ActionCommandResult.No;
-                        Status = ActionCommandStatus.Complete;
+                        Result = Info.Changed ? ActionCommandResult.Update : ActionCommandResult.NoAction;
+                        Status = ActionCommandStatus.Success;
                         break;
                     case ExportFileResult.Error:
-                        Result = ActionCommandResult.No;
+                        Result = ActionCommandResult.NoAction;
                         Status = ActionCommandStatus.Error;
                         break;
                     case ExportFileResult.Cancelled:
-                        Result = ActionCommandResult.No;
+                        Result = ActionCommandResult.NoAction;
                         Status = ActionCommandStatus.Cancelled;
                         break;
                     default:

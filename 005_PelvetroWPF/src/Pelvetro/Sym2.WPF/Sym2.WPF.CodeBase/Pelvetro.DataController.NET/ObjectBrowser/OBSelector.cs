@@ -322,12 +322,12 @@ public class ObjectBrowserQueryCommand : ActionCommandBase, IActionCommandContro
             }
         }
 
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
     }
 
 }
 
-public class ObjectBrowserTreeCommand(ObjectBrowserTreeContent treeContent) : ActionCommandBase(ActionCommandType.ObjectBrowserTree), IActionCommandController
+public class ObjectBrowserTreeCommand(ObjectBrowserTreeContent treeContent) : ActionCommandBase(ActionCommandType.ObjectBrowserGetTree), IActionCommandController
 {
     private readonly ObjectBrowserTreeContent treeContent = treeContent;
     public IContentEditor Controller { get; set; }
@@ -395,6 +395,6 @@ public class ObjectBrowserTreeCommand(ObjectBrowserTreeContent treeContent) : Ac
         ObjectBrowserTreeItemContent other = new(additional, "Other objects", ImageType.Folder, childSelector);
         additional.Add(other);
 
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
     }
 }

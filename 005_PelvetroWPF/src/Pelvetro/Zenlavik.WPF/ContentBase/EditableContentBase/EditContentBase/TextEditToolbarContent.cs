@@ -376,7 +376,7 @@ namespace Zenlavik.WPF
         public override void ExternalCommandComplete(IActionCommand command)
         {
             base.ExternalCommandComplete(command);
-            if (command is NotifyBuildProgressCommand progressCommand && (progressCommand.BuildStatus == BuildProgress.BuildTextComplete))
+            if (command is NotifyBuildProgressCommand progressCommand && (progressCommand.BuildStatus == BuildProgress.Completed))
             {
                 if (DataProvider != null && DataProvider.IndexID.NotationIndexID != notationIndexID)
                     UpdateNotationList();

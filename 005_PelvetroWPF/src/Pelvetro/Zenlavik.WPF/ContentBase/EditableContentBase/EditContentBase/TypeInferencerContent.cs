@@ -30,8 +30,8 @@ namespace Zenlavik.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.RefreshTypeInferenceView:
-                case ActionCommandType.ClearTypeInferenceView:
+                case ActionCommandType.RefreshTypeInferencerView:
+                case ActionCommandType.ClearTypeInferencerView:
                     this.Update();
                     break;
                 default:

@@ -11,7 +11,7 @@ namespace Pelvetro.WPF
 		public int Disabled;
 		public string Error { get; private set; }
 
-		public UnitTestResultsCmd() : base(ActionCommandType.UnitTest)
+		public UnitTestResultsCmd() : base(ActionCommandType.TestingUnitTestResults)
 		{
 		}
 
@@ -28,7 +28,7 @@ namespace Pelvetro.WPF
 
 		public override void Execute()
 		{
-			Status = ActionCommandStatus.Done;
+			Status = ActionCommandStatus.Success;
 		}
 
 		public void Clear()
@@ -38,7 +38,7 @@ namespace Pelvetro.WPF
 			Failed = 0;
 			Disabled = 0;
 			Error = null;
-			Status = ActionCommandStatus.Normal;
+			Status = ActionCommandStatus.Pending;
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace Pelvetro.WPF
 	{
 		public bool Compare(IActionCommand command)
 		{
-			return command is NotifyBuildProgressCommand cmd && cmd.BuildStatus == BuildProgress.Complete;
+			return command is NotifyBuildProgressCommand cmd && cmd.BuildStatus == BuildProgress.Completed;
 		}
 
 		public override string ToString()

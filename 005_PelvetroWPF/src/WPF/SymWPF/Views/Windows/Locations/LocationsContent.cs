@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.RemoveLocation:
+                case ActionCommandType.LocationRemove:
                     {
                         if (command is RemoveLocationCommand removeLocationCommand)
                         {
@@ -50,11 +50,11 @@ namespace Pelvetro.WPF
 
                     break;
 
-                case ActionCommandType.AddPublicLocation:
-                case ActionCommandType.AddLocalLocation:
-                case ActionCommandType.AddDevelopmentLocation:
+                case ActionCommandType.LocationAddPublic:
+                case ActionCommandType.LocationAddLocal:
+                case ActionCommandType.LocationAddDevelopment:
                     {
-                        if (command.Status == ActionCommandStatus.Complete)
+                        if (command.Status == ActionCommandStatus.Success)
                         {
                             TreeContent.Setup();
                         }

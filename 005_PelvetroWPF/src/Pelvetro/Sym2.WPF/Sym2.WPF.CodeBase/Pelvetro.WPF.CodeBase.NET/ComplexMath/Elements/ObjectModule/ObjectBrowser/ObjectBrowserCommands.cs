@@ -23,12 +23,12 @@ public class GoToObject : ActionCommandBase, IActionCommandController
         if (Controller.Doc.ActiveLinkList.Get(Container.ID) != null)
         {
             Controller.FormManager.ViewContainer(Container, true);
-            Status = ActionCommandStatus.Successful;
+            Status = ActionCommandStatus.Success;
         }
         else
         {
             MessageBox.Show($"The module \"{Container.Member.Name}\" was not found.  It may have been deleted since the last build.", "Go to error", MessageBoxButton.OK);
-            Status = ActionCommandStatus.Failed;
+            Status = ActionCommandStatus.Error;
         }
     }
 }
@@ -37,7 +37,7 @@ public class AddNewObjectModule : ActionCommandAddContainer
 {
     public string ModuleName;
 
-    public AddNewObjectModule(MemberContainer parent, string moduleName) : base(ActionCommandType.AddNewObjectModule, parent)
+    public AddNewObjectModule(MemberContainer parent, string moduleName) : base(ActionCommandType.ObjectModuleAdd, parent)
     {
         ModuleName = moduleName;
     }
@@ -47,7 +47,7 @@ public class AddNewObjectModule : ActionCommandAddContainer
         ObjectModule newModule = new(ModuleName, Parent.Member.NamespaceForChildren);
         NewLink = Controller.AddContainer(Parent, newModule);
         Controller.IndexManager.AddToIndexer(NewLink.Child, Owner);
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
 
         if (Undo == null)
         {
@@ -61,7 +61,7 @@ public class ObjectModuleItemBrowseObject : ActionCommandContainer
     public ObjectModuleItem ObjectItem;
     public string Name { get => ObjectItem.Item.Name; }
 
-    public ObjectModuleItemBrowseObject(ObjectModuleItem item) : base(ActionCommandType.ObjectModuleItemBrowse)
+    public ObjectModuleItemBrowseObject(ObjectModuleItem item) : base(ActionCommandType.BrowseObject)
     {
         SetHasChanged = false;
         ObjectItem = item;
@@ -70,7 +70,7 @@ public class ObjectModuleItemBrowseObject : ActionCommandContainer
     public override void Execute()
     {
         Controller.FormManager.ObjectBrowserSearch(Name);
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
     }
 }
 
@@ -81,7 +81,7 @@ public class ObjectModuleInsertNamespace : ActionCommandContainer
     public ObjectModuleContent ParentContent;
     public ObjectModuleNamespaceContent NamespaceContent;
 
-    public ObjectModuleInsertNamespace(ObjectModuleNamespaceContent namespaceContent, int index, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleInsertNamespace)
+    public ObjectModuleInsertNamespace(ObjectModuleNamespaceContent namespaceContent, int index, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleNamespaceInsert)
     {
         InsertIndex = index;
         ParentContent = parentContent;
@@ -116,7 +116,7 @@ public class ObjectModuleInsertNamespace : ActionCommandContainer
         Controller.IndexManager.AddExprToIndexer(NamespaceContent.ModuleNamespace.NamespaceExpr, Container);
         NamespaceContent.NamespaceExpression.SetRenderingChanged(true);
 
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
 
         if (Undo == null)
         {
@@ -145,7 +145,7 @@ public class ObjectModuleDeleteNamespace : ActionCommandContainer
     public ObjectModuleContent ParentContent;
     public ObjectModuleNamespaceContent NamespaceContent;
 
-    public ObjectModuleDeleteNamespace(ObjectModuleNamespaceContent namespaceContent, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleDeleteNamespace)
+    public ObjectModuleDeleteNamespace(ObjectModuleNamespaceContent namespaceContent, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleNamespaceDelete)
     {
         ParentContent = parentContent;
         NamespaceContent = namespaceContent;
@@ -164,7 +164,7 @@ public class ObjectModuleDeleteNamespace : ActionCommandContainer
 
         Controller.IndexManager.DeleteExprFromIndexer(NamespaceContent.ModuleNamespace.NamespaceExpr, Container);
 
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
 
         if (Undo == null)
         {
@@ -181,7 +181,7 @@ public class ObjectModuleInsertObject : ActionCommandContainer
     public ObjectModuleItemContent ItemContent;
     public ObjectModuleNamespaceContent ParentContent;
 
-    public ObjectModuleInsertObject(ObjectModuleItemContent itemContent, int index, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleInsertObject)
+    public ObjectModuleInsertObject(ObjectModuleItemContent itemContent, int index, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleItemInsert)
     {
         InsertIndex = index;
         ParentContent = parentContent;
@@ -207,7 +207,7 @@ public class ObjectModuleInsertObject : ActionCommandContainer
             MessageBoxResult cancel = MessageBox.Show($"The object \"{ItemContent.ObjectItem.Item.Name}\" was in namespace \"{ItemContent.ObjectItem.Item.MemberNamespace}\" - the namespace will be changed to \"{ParentContent.ModuleNamespace.Namespace}\"", "Change namespace", MessageBoxButton.OKCancel);
             if (cancel != MessageBoxResult.OK)
             {
-                Status = ActionCommandStatus.UserCancelled;
+                Status = ActionCommandStatus.Cancelled;
                 return;
             }
             ItemContent.ObjectItem.Item.Rename(MathCommon.NameList.RegisterName(ItemContent.ObjectItem.Item.Name, ParentContent.ModuleNamespace.Namespace));
@@ -229,7 +229,7 @@ public class ObjectModuleInsertObject : ActionCommandContainer
             ItemContent.Status = ObjectModuleItemStatus.EditingName;
         }
 
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
 
         if (Undo == null)
         {
@@ -244,7 +244,7 @@ public class ObjectModuleDeleteObject : ActionCommandContainer
     public ObjectModuleItemContent ItemContent;
     public ObjectModuleNamespaceContent ParentContent;
 
-    public ObjectModuleDeleteObject(ObjectModuleItemContent item, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleDeleteObject)
+    public ObjectModuleDeleteObject(ObjectModuleItemContent item, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleItemDelete)
     {
         ItemContent = item;
         ParentContent = parentContent;
@@ -258,7 +258,7 @@ public class ObjectModuleDeleteObject : ActionCommandContainer
         ((ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(nameId)).Changed = true;
 
         Controller.IndexManager.DeleteObjectFromIndexer(ItemContent.ObjectItem);
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
 
         if (Undo == null)
         {
@@ -322,7 +322,7 @@ public class ObjectModuleItemInsertProperty : ActionCommandContainer
         {
             Undo = new ObjectModuleItemRemoveProperty(PropertyContent, ParentContent) { CommandSource = CommandSource };
         }
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
     }
 }
 
@@ -332,7 +332,7 @@ public class ObjectModuleItemRemoveProperty : ActionCommandContainer
     public int DeleteIndex;
     public ObjectModuleItemContent ParentContent;
 
-    public ObjectModuleItemRemoveProperty(MathPropertyContent propertyContent, ObjectModuleItemContent parentContent) : base(ActionCommandType.ObjectModuleItemRemoveProperty)
+    public ObjectModuleItemRemoveProperty(MathPropertyContent propertyContent, ObjectModuleItemContent parentContent) : base(ActionCommandType.ObjectModuleItemDeleteProperty)
     {
         PropertyContent = propertyContent;
         ParentContent = parentContent;
@@ -353,6 +353,6 @@ public class ObjectModuleItemRemoveProperty : ActionCommandContainer
         {
             Undo = new ObjectModuleItemInsertProperty(PropertyContent, DeleteIndex, ParentContent) { CommandSource = CommandSource };
         }
-        Status = ActionCommandStatus.Successful;
+        Status = ActionCommandStatus.Success;
     }
 }

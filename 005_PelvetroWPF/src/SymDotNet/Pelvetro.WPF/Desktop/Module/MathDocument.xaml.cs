@@ -1,0 +1,37 @@
+using System.Windows.Controls;
+
+namespace Pelvetro.WPF
+{
+    /// <summary>
+    /// Interaction logic for MathDocument.xaml: the view of a document module, its expressions drawn on one
+    /// canvas in a scroll viewer, with the text toolbar above and the properties panel beside it.
+    /// </summary>
+    public partial class MathDocument : UserControlProperties
+    {
+        private readonly DocumentModuleViewModel data;
+
+        public MathDocument(DocumentModuleViewModel data)
+        {
+            this.data = data;
+            DataContext = data;
+
+            InitializeComponent();
+
+            primaryGrid = mainGrid;
+            listCanvas.LayoutTransform = data.Zoom;
+            data.Connect(this);
+            data.Connect(listCanvas);
+            Unloaded += (sender, e) =>
+            {
+                data.Disconnect(listCanvas);
+                data.Disconnect(this);
+            };
+        }
+
+        private void MathDocScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            data.ScrollOffsetHorizontal = mathDocScrollViewer.HorizontalOffset;
+            data.ScrollOffsetVertical = mathDocScrollViewer.VerticalOffset;
+        }
+    }
+}
