@@ -86,8 +86,8 @@ namespace Zenlavik.DataController
         case MemberType.DocumentModule:
           return new DeleteDocumentModule(link);
 
-        case MemberType.TextModule:
-        case MemberType.Module:
+        case MemberType.UnitTest:
+        case MemberType.ObjectModule:
           return new ActionCommandDeleteLink(link);
 
         case MemberType.Folder:
@@ -121,11 +121,11 @@ namespace Zenlavik.DataController
         // delete
         switch (Link.Child.Member.ExplorerNodeType)
         {
-          case MemberType.TextModule:
+          case MemberType.UnitTest:
             Controller.DeleteLink(Link);
             break;
 
-          case MemberType.Module:
+          case MemberType.ObjectModule:
             // math modules are part of the build
             Controller.DeleteLink(Link);
             IsBuildChanged = true;

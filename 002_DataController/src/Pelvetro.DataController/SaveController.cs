@@ -40,7 +40,7 @@ namespace Pelvetro.DataController
                     result = SaveDoc();
                     if (result == SaveStatus.Success)
                     {
-                        Changed.Add(document.ActiveLinkList.GetSingleNode(MemberType.Document).Child);
+                        Changed.Add(document.ActiveLinkList.GetSingleNode(MemberType.Root).Child);
                     }
                 }
             }
@@ -78,7 +78,7 @@ namespace Pelvetro.DataController
 
                 if (result == SaveStatus.Success)
                 {
-                    Changed.Add(document.ActiveLinkList.GetSingleNode(MemberType.Document).Child);
+                    Changed.Add(document.ActiveLinkList.GetSingleNode(MemberType.Root).Child);
                 }
             }
 

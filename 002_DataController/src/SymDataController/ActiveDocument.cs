@@ -14,8 +14,8 @@ namespace Pelvetro.DataController
       public ReferenceList DocumentReferenceList { get; private set; }
       public bool HasChanged
       {
-         get { return (ActiveLinkList.GetSingleNode(MemberType.FileName).Child.Member as RootMember).HasChanged; }
-         set { (ActiveLinkList.GetSingleNode(MemberType.FileName).Child.Member as RootMember).HasChanged = value; }
+         get { return (ActiveLinkList.GetSingleNode(MemberType.Root).Child.Member as RootMember).HasChanged; }
+         set { (ActiveLinkList.GetSingleNode(MemberType.Root).Child.Member as RootMember).HasChanged = value; }
       }
 
       public ActiveDocument() { }
@@ -75,12 +75,12 @@ namespace Pelvetro.DataController
          ActiveLinkList = new DocumentLinkList();
 
          var symRootNode = ActiveLinkList.BuildRootNode(null, new RootMember(new SymFileInfo(FileInfo)), 0);
-         var mathFolder = ActiveLinkList.BuildRootNode(symRootNode, new MathFolder("Objects", MemberType.ObjectDefinition), 0);
-         ActiveLinkList.BuildRootNode(mathFolder, new MathFolder("Library references", MemberType.ObjectReference), 1);
+         var mathFolder = ActiveLinkList.BuildRootNode(symRootNode, new MathFolder("Objects", MemberType.ObjectsRoot), 0);
+         ActiveLinkList.BuildRootNode(mathFolder, new MathFolder("Library references", MemberType.ReferenceRoot), 1);
          ActiveLinkList.BuildFindReplace();
 
          var docModule = new DocumentModule("Document", "", Settings);
-         var docModuleNode = new MemberContainer(docModule) { MemberType = MemberType.Module };
+         var docModuleNode = new MemberContainer(docModule) { MemberType = MemberType.DocumentModule };
 
          var link = ActiveLinkList.Add(symRootNode, docModuleNode);
          link.DisplayOrderId = 1;
@@ -95,7 +95,7 @@ namespace Pelvetro.DataController
 
       internal void InitializeSettings()
       {
-         foreach(var nxtContainer in ActiveLinkList.GetByType(MemberType.Module))
+         foreach(var nxtContainer in ActiveLinkList.GetByType(MemberType.DocumentModule))
          {
             var module = nxtContainer.Member as DocumentModule;
             if(module != null)

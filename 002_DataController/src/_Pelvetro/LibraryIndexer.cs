@@ -23,7 +23,7 @@ namespace Pelvetro.DataController
             switch (link.Child.MemberType)
             {
                 case MemberType.Library:
-                case MemberType.SystemLibrary:
+                case MemberType.Plugin:
                     info = new LibraryInfo(link, locationId);
                     libraryList.Add(info.Library.FileName.ToLower(), info);
                     return;
@@ -35,7 +35,7 @@ namespace Pelvetro.DataController
             switch (container.MemberType)
             {
                 case MemberType.Library:
-                case MemberType.SystemLibrary:
+                case MemberType.Plugin:
                     string fileName = ((container.Member as Engine.LibraryMember).FileName).ToLower();
                     libraryList.Remove(fileName);
                     break;

@@ -161,7 +161,7 @@ namespace Pelvetro.DataController
 
         internal void Delete(Engine.MemberContainer container)
         {
-            if (container.Member.ExplorerNodeType != MemberType.SymbolLibrary) throw new ArgumentOutOfRangeException("container");
+            if (container.Member.ExplorerNodeType != MemberType.ObjectModule) throw new ArgumentOutOfRangeException("container");
             if (container.Member is ObjectModule module)
             {
                 foreach (ObjectModuleNamespace moduleNamespace in module.Items)

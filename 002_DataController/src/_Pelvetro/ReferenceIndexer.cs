@@ -64,7 +64,7 @@ namespace Pelvetro.DataController
 
         internal void Add(MemberLink link, MemberContainer owner)
         {
-            if (link.Child.MemberType == MemberType.LibraryReference)
+            if (link.Child.MemberType == MemberType.Reference)
             {
                 referenceList.Add(link.Child);
                 referencePairs.Add(new ReferenceIDPair(owner.ID, link));
@@ -73,7 +73,7 @@ namespace Pelvetro.DataController
 
         internal void Delete(MemberContainer container)
         {
-            if (container.MemberType == MemberType.LibraryReference)
+            if (container.MemberType == MemberType.Reference)
             {
                 referenceList.Remove(container);
                 ReferenceIDPair pair = referencePairs.Single(p => p.Container == container);

@@ -48,10 +48,10 @@ namespace Pelvetro.WPF
 
             if (dataProvider != null)
             {
-                Pelvetro.Engine.IObjectTypeList list = dataProvider.GetObjectDefinitionList(nameId);
+                IObjectTypeList list = dataProvider.GetObjectDefinitionList(nameId);
                 if (list != null)
                 {
-                    foreach (Pelvetro.Engine.IObjectDefinition objectDef in list.Items)
+                    foreach (IObjectDefinition objectDef in list.Items)
                     {
                         foreach (Pelvetro.Engine.ObjectProperty property in objectDef.GetProperties())
                         {

@@ -599,7 +599,7 @@ namespace Zenlavik.WPF
                 var filename = GetFilePath();
                 if (filename != null)
                 {
-                    var source = Zenlavik.DataController.ClipboardExpressionList.GetBitmapSource(math.SubExpr.MathExpr, math.DataProvider);
+                    var source = ClipboardExpressionList.GetBitmapSource(math.SubExpr.MathExpr, math.DataProvider);
                     if (source != null)
                     {
                         using (var outStream = new FileStream(filename, FileMode.Create))
@@ -919,7 +919,7 @@ namespace Zenlavik.WPF
 
         private void ExecuteBuildCode(object sender, ExecutedRoutedEventArgs e)
         {
-            DataController.RenderingCache.Clear();
+            RenderingCache.Clear();
 
             var notifyClearCacheCommand = new NotifyClearCacheCommand();
             controller.ProcessCommand(notifyClearCacheCommand);
@@ -937,7 +937,7 @@ namespace Zenlavik.WPF
 
         private void ExecuteBuildCodeAll(object sender, ExecutedRoutedEventArgs e)
         {
-            DataController.RenderingCache.Clear();
+            RenderingCache.Clear();
 
             var notifyClearCacheCommand = new NotifyClearCacheCommand();
             controller.ProcessCommand(notifyClearCacheCommand);
@@ -1020,7 +1020,7 @@ namespace Zenlavik.WPF
 
         private void ExecuteDisplayCounters(object sender, ExecutedRoutedEventArgs e)
         {
-            Zenlavik.Engine.Counters.ToConsole();
+            Counters.ToConsole();
         }
 
         private void ExecuteClearTimers(object sender, ExecutedRoutedEventArgs e)

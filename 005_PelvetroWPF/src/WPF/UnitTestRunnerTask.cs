@@ -36,7 +36,7 @@ namespace Pelvetro.WPF
       count = taskList.Count;
       Status = SymTaskStatus.Running;
       timer.Start();
-      foreach (IPelvetroTask task in taskList.Values.OrderBy(task => task.ID))
+      foreach (ISymTask task in taskList.Values.OrderBy(task => task.ID))
       {
         // The sub tasks are not being queued for processing through the task scheduler.
         // They are being executed synchronously here, or the associated task list would have to be

@@ -33,7 +33,7 @@ namespace Zenlavik.WPF
         public bool MessageBox(string message, string caption, string button1, string button2)
         {
             var theOwner = mainForm;
-            var vm = new PelvetroMessageBoxContent(message, caption, dataProvider) { Button1String = button1, Button2String = button2 };
+            var vm = new SymMessageBoxContent(message, caption, dataProvider) { Button1String = button1, Button2String = button2 };
             var theDialog = new SymMessageBox() { DataContext = vm.ViewModel, WindowStartupLocation = WindowStartupLocation.CenterScreen, Owner = theOwner };
             return theDialog.ShowDialog() ?? false;
         }

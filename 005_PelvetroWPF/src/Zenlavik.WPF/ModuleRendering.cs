@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
 
     public void ShutDownOnComplete()
     {
-      foreach (IPelvetroTask task in taskList.Values)
+      foreach (ISymTask task in taskList.Values)
       {
         task.Cancel();
       }

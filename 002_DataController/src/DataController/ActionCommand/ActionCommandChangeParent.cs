@@ -40,7 +40,7 @@ namespace Pelvetro.DataController
             {
                 IsBuildChanged = true;
             }
-            if (Container.MemberType == MemberType.Module && Controller.Doc.ActiveLinkList.Owner(Container) != NewOwner)
+            if (Container.MemberType == MemberType.ObjectModule && Controller.Doc.ActiveLinkList.Owner(Container) != NewOwner)
             {
                 IsBuildChanged = true;
             }

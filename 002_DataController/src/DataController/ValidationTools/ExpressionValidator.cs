@@ -28,14 +28,14 @@ namespace Pelvetro.DataController
             {
                 switch ( nxtLink.Child.MemberType )
                 {
-                    case MemberType.DocumentSection:
+                    case MemberType.DocumentModule:
                         foreach ( IErrorMessage error in ProcessDocumentSection( exprList, nxtLink.Child.Member as DocumentModule ) )
                         {
                             yield return error;
                         }
                         break;
 
-                    case MemberType.UnitTestDocument:
+                    case MemberType.UnitTest:
                         foreach ( IErrorMessage error in ProcessUnitTests( exprList, nxtLink.Child.Member as UnitTest ) )
                         {
                             yield return error;
@@ -49,7 +49,7 @@ namespace Pelvetro.DataController
                         }
                         break;
 
-                    case MemberType.DocumentRoot:
+                    case MemberType.Root:
                         if ( nxtLink.Child.Member is DocumentModule )
                         {
                             foreach ( IErrorMessage error in ProcessDocumentSection( exprList, nxtLink.Child.Member as DocumentModule ) )

@@ -13,7 +13,7 @@ namespace Pelvetro.WPF
     {
         public override EditType EditMode
         {
-            get { return Engine.EditType.DirectEdit; }
+            get { return EditType.Expression; }
         }
 
         /// <summary>

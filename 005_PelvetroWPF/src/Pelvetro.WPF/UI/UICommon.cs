@@ -115,7 +115,7 @@ namespace Zenlavik.WPF
 			{
 				var timer = SymTimer.Start("ShowLoadingMessage");
 
-				startingBuildMsg = new StartingBuildPopup
+				startingBuildMsg = new LoadingPopup
 				{
 					Owner                 = MainForm,
 					WindowStartupLocation = WindowStartupLocation.CenterScreen,

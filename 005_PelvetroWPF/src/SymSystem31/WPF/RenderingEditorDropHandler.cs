@@ -253,7 +253,7 @@ namespace Pelvetro.WPF
 
         public override void SetError(Exception ex)
         {
-            ((Pelvetro.Engine.IObjectDataProvider)data.DataProvider).SubmitException(ex);
+            ((IObjectDataProvider)data.DataProvider).SubmitException(ex);
         }
     }
 }

@@ -39,8 +39,8 @@ namespace Pelvetro.WPF
             XMLHelper.AddTagNameLookup("SymExpression", "SymExpression", 2);
             XMLHelper.AddTagNameLookup("TypeDefinition", "MathTypeDefinition", 2);
             XMLHelper.AddTagNameLookup("SymFolder", "MathFolder", 2);
-            XMLHelper.AddTagNameLookup("MathCharGesture", "SymCharGesture", 2);
-            XMLHelper.AddTagNameLookup("MathKeyGesture", "SymKeyGesture", 2);
+            XMLHelper.AddTagNameLookup("MathCharGesture", "PelvetroCharGesture", 2);
+            XMLHelper.AddTagNameLookup("MathKeyGesture", "PelvetroKeyGesture", 2);
             XMLHelper.AddTagNameConversion( "DocumentMember", DocumentModuleId, 2);
             XMLHelper.AddTagNameConversion( $"BlackboardModule", DocumentModuleId, 2);
         }

@@ -50,11 +50,11 @@ namespace Zenlavik.WPF
             addRemoveItem.Header = addRemove ? "Add to scaling" : "Remove from scaling";
             switch (direction)
             {
-                case VisualDisplay.HorVerType.Vertical:
+                case HorVerType.Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
-                case VisualDisplay.HorVerType.Horizontal:
+                case HorVerType.Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;
@@ -103,11 +103,11 @@ namespace Zenlavik.WPF
             addRemoveItem.Header = addRemove ? "Add to scaling" : "Remove from scaling";
             switch (direction)
             {
-                case VisualDisplay.HorVerType.Vertical:
+                case HorVerType.Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
-                case VisualDisplay.HorVerType.Horizontal:
+                case HorVerType.Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;
@@ -149,11 +149,11 @@ namespace Zenlavik.WPF
         {
             switch (direction)
             {
-                case VisualDisplay.HorVerType.Vertical:
+                case HorVerType.Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
-                case VisualDisplay.HorVerType.Horizontal:
+                case HorVerType.Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;
@@ -184,11 +184,11 @@ namespace Zenlavik.WPF
         {
             switch (direction)
             {
-                case VisualDisplay.HorVerType.Vertical:
+                case HorVerType.Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
-                case VisualDisplay.HorVerType.Horizontal:
+                case HorVerType.Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;

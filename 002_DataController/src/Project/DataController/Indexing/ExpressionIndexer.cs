@@ -23,16 +23,16 @@ namespace Pelvetro.DataController
         internal void Add(MemberContainer container)
         {
             switch (container.MemberType) {
-                case MemberType.Document:
+                case MemberType.DocumentModule:
                     ProcessDocumentSection(container.Member as DocumentModule, container.ID);
                     break;
-                case MemberType.UnitTestDoc:
+                case MemberType.UnitTest:
                     ProcessUnitTestDoc(container.Member as UnitTest, container.ID);
                     break;
                 case MemberType.ObjectModule:
                     ProcessObjectModule(container.Member as ObjectModule, container.ID);
                     break;
-                case MemberType.Namespace:
+                case MemberType.Root:
                     if (container.Member is DocumentModule) {
                         ProcessDocumentSection(container.Member as DocumentModule, container.ID);
                     }

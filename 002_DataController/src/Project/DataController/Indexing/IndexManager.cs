@@ -91,11 +91,11 @@ namespace Pelvetro.DataController
                     commandIndex.Add(container, owner);
                     break;
 
-                case MemberType.Document:
+                case MemberType.DocumentModule:
                     ExpressionIndex.Add(container);
                     break;
 
-                case MemberType.UnitTestDoc:
+                case MemberType.UnitTest:
                     ExpressionIndex.Add(container);
                     break;
             }
@@ -110,11 +110,11 @@ namespace Pelvetro.DataController
                     commandIndex.Delete(container);
                     break;
 
-                case MemberType.Document:
+                case MemberType.DocumentModule:
                     ExpressionIndex.Delete(container);
                     break;
 
-                case MemberType.UnitTestDoc:
+                case MemberType.UnitTest:
                     ExpressionIndex.Delete(container);
                     break;
             }
@@ -123,7 +123,7 @@ namespace Pelvetro.DataController
         public void AddLibrary(MemberLink link, string locationKey)
         {
            MemberContainer container = link.Child;
-            if (container.MemberType != MemberType.Folder && container.MemberType != MemberType.ObjRoot) {
+            if (container.MemberType != MemberType.Library && container.MemberType != MemberType.Plugin) {
                 throw new ApplicationException("Invalid type");
             }
             LibraryIndex.Add(link, locationKey);
@@ -131,7 +131,7 @@ namespace Pelvetro.DataController
 
         public void DeleteLibrary(MemberContainer container)
         {
-            if (container.MemberType != MemberType.Folder && container.MemberType != MemberType.ObjRoot) {
+            if (container.MemberType != MemberType.Library && container.MemberType != MemberType.Plugin) {
                 throw new ApplicationException("Invalid type");
             }
 
@@ -168,7 +168,7 @@ namespace Pelvetro.DataController
 
         public void Initialize(MemberLinkList linkList)
         {
-            MemberContainer root = linkList.GetSingleNode(MemberType.NotebookRoot).Child;
+            MemberContainer root = linkList.GetSingleNode(MemberType.Root).Child;
             AddReferences(linkList, root);
             AddDocumentContent(linkList, root);
         }
@@ -176,7 +176,7 @@ namespace Pelvetro.DataController
         private void AddDocumentContent(MemberLinkList linkList, MemberContainer owner)
         {
             List<MemberLink> contentLinks = new List<MemberLink>();
-            GetLinks(linkList.GetSingleNode(MemberType.NotebookRoot), linkList, contentLinks);
+            GetLinks(linkList.GetSingleNode(MemberType.Root), linkList, contentLinks);
             foreach (var nxtLink in contentLinks) {
                 AddToIndexer(nxtLink.Child, owner);
             }
@@ -196,8 +196,8 @@ namespace Pelvetro.DataController
         private static bool IsContent(MemberLink currentLink)
         {
             switch (currentLink.Child.Member.ExplorerNodeType) {
-                case MemberType.Document:
-                case MemberType.UnitTestDoc:
+                case MemberType.DocumentModule:
+                case MemberType.UnitTest:
                 case MemberType.ObjectModule:
                     return true;
             }

@@ -14,7 +14,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            MemberContainer docNode = Parent.Member.NamespaceForChildren;
+            string docNode = Parent.Member.NamespaceForChildren;
             VisualDisplay.UnitTest document = new VisualDisplay.UnitTest(UnitTestName, docNode);
 
             // add the document

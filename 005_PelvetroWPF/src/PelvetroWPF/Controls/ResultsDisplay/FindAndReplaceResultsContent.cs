@@ -27,7 +27,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		public FindAndReplaceStatus Status = Engine.FindAndReplaceStatus.Find;
+		public FindAndReplaceStatus Status = FindAndReplaceStatus.Find;
 
 		private FindReplaceMode mode;
 		public FindReplaceMode Mode
@@ -134,7 +134,7 @@ namespace Pelvetro.WPF
 
 		public void StartSearch()
 		{
-			cancelSearch = new Pelvetro.Engine.Canceler(null);
+			cancelSearch = new Canceler(null);
 			Clear();
 			items.Add(new FindResultsText("(Searching...)", this));
 		}
@@ -142,7 +142,7 @@ namespace Pelvetro.WPF
 		internal void RunSearch(MathOnlyObj findExpr, MathOnlyObj replaceExpr, FindType whichFind, FindIncludeType whichInclude)
 		{
 			FindAndReplaceTask task = new FindAndReplaceTask(this, findExpr, replaceExpr, whichFind, whichInclude, Mode, DataProvider, cancelSearch);
-			task.QueueTask(Pelvetro.Engine.ThreadedTaskProcessorQueue.FindReplace);			
+			task.QueueTask(ThreadedTaskProcessorQueue.FindReplace);			
 		}
 
 		internal void DisplaySearchResults(FindReplaceMode mode, IEnumerable<FindItem> results)
@@ -274,7 +274,7 @@ namespace Pelvetro.WPF
 
 		public override void ExternalCommandComplete(IActionCommand command)
 		{
-			if (command.Command == Pelvetro.Engine.ActionCommandType.ReplaceExpression)
+			if (command.Command == ActionCommandType.ReplaceExpression)
 			{
 				foreach (FindResultsItemDocument doc in items)
 				{

@@ -183,7 +183,7 @@ namespace Pelvetro.WPF
 		{
 			foreach (FindResultsItemContent item in items)
 			{
-				foreach (Pelvetro.Engine.FindItem result in item.GetSelected())
+				foreach (FindItem result in item.GetSelected())
 				{
 					yield return result;
 				}
@@ -194,7 +194,7 @@ namespace Pelvetro.WPF
 		{
 			foreach (FindResultsItemContent item in items)
 			{
-				foreach (Pelvetro.Engine.FindItem result in item.GetAll())
+				foreach (FindItem result in item.GetAll())
 				{
 					yield return result;
 				}

@@ -26,7 +26,7 @@ namespace Zenlavik.WPF
 		protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
 		{
 			IDropProcessor result;
-			if (!e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboard.ExplorerModuleFormat)))
+			if (!e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.ExplorerTreeItem)))
 				result = new DoNothingDropProcessor();
 			else
 				result = new ExplorerDropProcessor((UIElement)sender, e, content);
@@ -59,12 +59,12 @@ namespace Zenlavik.WPF
 		// Moves an element within the Explorer Tree
 		public override void Drop(object sender, DragEventArgs e)
 		{
-			if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboard.ExplorerModuleFormat)))
+			if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.ExplorerTreeItem)))
 			{
 				//returns the drop target module. The module where the hovering mouse is over with the mouse pointer
 				var dropTarget = (ExplorerTreeItemViewModel)locator.DropTarget;
 				//returns the selected item/source item. (Module in the ModueSet explorer, e.g. Math Equations)
-				var sourceItem = (ExplorerTreeItemContent)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboard.ExplorerModuleFormat));
+				var sourceItem = (ExplorerTreeItemContent)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.ExplorerTreeItem));
 				//Creates a content representing the Module over which the mouse is Hovering
 				var parentContent = (ExplorerTreeItemContent)dropTarget.Content;
 				// Creates a content representing the selected (source) item

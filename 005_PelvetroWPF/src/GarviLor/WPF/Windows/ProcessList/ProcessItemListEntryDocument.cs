@@ -66,7 +66,7 @@ namespace Zenlavik.WPF
                 }
                 else
                 {
-                    string functionName = Engine.MathCommon.NameList.GetName(functionInfo.FunctionNameId);
+                    string functionName = MathCommon.NameList.GetName(functionInfo.FunctionNameId);
 
                     functionInfo.ErrorMessage.AddError("The ItemList returned by the function " + functionName 
                                                         + " must represent the same number of parameters as the ItemList passed to the function.");

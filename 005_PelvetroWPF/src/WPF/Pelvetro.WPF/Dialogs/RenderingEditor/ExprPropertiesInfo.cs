@@ -13,11 +13,11 @@ namespace Zenlavik.WPF
             if (exprContent.SubExpr != null)
             {
                 var comparer = exprContent.TypeComparer;
-                var exprInfo = new Engine.TypeInferenceConfig(OriginalExpression.GetRequiredType(OriginalExpression.TypeComparer), default(Engine.TypeInferenceProcessing));
-                ExprInfo = Engine.TypeInferencer.Inference(exprContent.HighlightExpression.MathExpr, comparer, exprInfo);
+                var exprInfo = new TypeInferenceConfig(OriginalExpression.GetRequiredType(OriginalExpression.TypeComparer), default(Engine.TypeInferenceProcessing));
+                ExprInfo = TypeInferencer.Inference(exprContent.HighlightExpression.MathExpr, comparer, exprInfo);
 
                 // Update the MathInfo at the subexpression location if needed.
-                var loc = Engine.MathLocation.Create(exprContent.HighlightExpression.MathExpr, exprContent.SubExpr.MathExpr);
+                var loc = MathLocation.Create(exprContent.HighlightExpression.MathExpr, exprContent.SubExpr.MathExpr);
                 SubExprInfo = loc != null ? loc.Get(ExprInfo) : ExprInfo;     
             }
             else

@@ -71,7 +71,7 @@ namespace Zenlavik.WPF
         internal void Add(MathDispObj newDisplayObject)
         {
             RETreeItemContent parent = Selected;
-            while (!(parent.DisplayObject is VisualDisplay.MathObj) && !(parent.DisplayObject is VisualDisplay.MathGroupObj))
+            while (!(parent.DisplayObject is MathObj) && !(parent.DisplayObject is MathGroupObj))
                 parent = parent.ParentContent as RETreeItemContent;
             parent.Add(new REDisplayItemContent(newDisplayObject, parent));
         }
@@ -93,7 +93,7 @@ namespace Zenlavik.WPF
                 RightClicked = viewModel.Content as RETreeItemContent;
                 SetSelected(RightClicked);
                 RenderingEditorContent editorContent = GetRenderingEditorContent(viewModel.Content);
-                editorContent?.SetupContextMenus(RightClicked.DisplayObject as VisualDisplay.MathDispObj);
+                editorContent?.SetupContextMenus(RightClicked.DisplayObject as MathDispObj);
                 if (RightClicked is REScalesToContent scalesToContent)
                     scalesToContent.UpdateData();
                 else if(RightClicked is REDisplayTextContent textContent)

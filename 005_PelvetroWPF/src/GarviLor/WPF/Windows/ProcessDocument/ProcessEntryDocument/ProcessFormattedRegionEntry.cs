@@ -64,7 +64,7 @@ namespace Zenlavik.WPF
 
         internal override void Delete(ProcessInfo info)
         {
-            VisualDisplay.ExpressionContainer parentContainer = containerContent.ExprContainer.ParentObj as VisualDisplay.ExpressionContainer;
+            ExpressionContainer parentContainer = containerContent.ExprContainer.ParentObj as ExpressionContainer;
 
             if (parentContainer != null)
                 ProcessCommand(new DocumentRemoveFromContainer(containerContent.ExprContainer, parentContainer), info);
@@ -95,15 +95,15 @@ namespace Zenlavik.WPF
 
         private bool IsValidFormat(Engine.MathOnlyObj formatExpr)
         {
-            if(formatExpr.NameID == Engine.NamesRegions.BulletFormat && formatExpr.ParameterCount == 1)
+            if(formatExpr.NameID == NamesRegions.BulletFormat && formatExpr.ParameterCount == 1)
             {
                 return true; 
             }
-            else if(formatExpr.NameID == Engine.NamesRegions.NumberedFormat && formatExpr.ParameterCount == 2)
+            else if(formatExpr.NameID == NamesRegions.NumberedFormat && formatExpr.ParameterCount == 2)
             {
                 return true; 
             }
-            else if (formatExpr.NameID == Engine.NamesRegions.MarginFormat && formatExpr.ParameterCount == 4)
+            else if (formatExpr.NameID == NamesRegions.MarginFormat && formatExpr.ParameterCount == 4)
             {
                 return true;
             }
@@ -128,7 +128,7 @@ namespace Zenlavik.WPF
                 if (resultExpr.ParameterCount == 2)
                     return true;
 
-                string functionName = Engine.MathCommon.NameList.GetName(functionInfo.FunctionNameId);
+                string functionName = MathCommon.NameList.GetName(functionInfo.FunctionNameId);
 
                 functionInfo.ErrorMessage.AddError("The FormattedRegion returned by the function " + functionName
                                                     + " must have two parameters");
@@ -168,12 +168,12 @@ namespace Zenlavik.WPF
 
         internal override ExpressionContainer GetParentContainer()
         {
-            return containerContent.ExprContainer.ParentObj as VisualDisplay.ExpressionContainer;
+            return containerContent.ExprContainer.ParentObj as ExpressionContainer;
         }
 
         internal override int GetParentContainerIndex()
         {
-            VisualDisplay.ExpressionContainer parentContainer = GetParentContainer();
+            ExpressionContainer parentContainer = GetParentContainer();
 
             if (parentContainer == null)
                 return -1;

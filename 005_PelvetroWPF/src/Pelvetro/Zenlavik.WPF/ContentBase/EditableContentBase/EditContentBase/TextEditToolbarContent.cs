@@ -155,7 +155,7 @@ namespace Zenlavik.WPF
 
         private double GetCurrentFontSize()
         {
-            double currentSize = Visual.ResourceManager.DefaultPointSize;
+            double currentSize = ResourceManager.DefaultPointSize;
 
             MathOnlyObj fontSizeSetting = ActiveContent?.GetStyleSetting(NamesStyleSheets.FontSize);
             if (fontSizeSetting != null && fontSizeSetting.Value != null)
@@ -186,14 +186,14 @@ namespace Zenlavik.WPF
                 currentTextStyle = textStyleSetting.Name;
 
             if (string.IsNullOrEmpty(currentTextStyle))
-                currentTextStyle = Visual.ResourceManager.DefaultTextStyle.ToString();
+                currentTextStyle = ResourceManager.DefaultTextStyle.ToString();
 
             MathOnlyObj fontWeightSetting = ActiveContent?.GetStyleSetting(NamesStyleSheets.FontWeight);
             if (fontWeightSetting != null)
                 currentFontWeight = fontWeightSetting.Name;
 
             if (string.IsNullOrEmpty(currentFontWeight))
-                currentFontWeight = Visual.ResourceManager.DefaultWeight.ToString();
+                currentFontWeight = ResourceManager.DefaultWeight.ToString();
 
             string currentFontStyle = GetCurrentFontFaceName(currentTextStyle, currentFontWeight);
 
@@ -247,7 +247,7 @@ namespace Zenlavik.WPF
 
             if (currentFaceTypeface != null)
                 return currentFaceTypeface.AdjustedFaceNames[XmlLanguage.GetLanguage("en-us")];
-            return Visual.ResourceManager.DefaultFontTypeface;
+            return ResourceManager.DefaultFontTypeface;
         }
 
         private static FontWeight StringtoWeight(string weight)
@@ -329,8 +329,8 @@ namespace Zenlavik.WPF
             {
                 StyleItems.Add(new NameItemViewModel(item.NameID, DataProvider));
             }
-            if (StyleItems.FirstOrDefault(st => st.NameID == Visual.ResourceManager.DefaultStyleNameID) == null)
-                StyleItems.Insert(0, new NameItemViewModel(Visual.ResourceManager.DefaultStyleNameID, DataProvider));
+            if (StyleItems.FirstOrDefault(st => st.NameID == ResourceManager.DefaultStyleNameID) == null)
+                StyleItems.Insert(0, new NameItemViewModel(ResourceManager.DefaultStyleNameID, DataProvider));
             styleIndexID = DataProvider.IndexID.StyleIndexID;
         }
 
@@ -348,7 +348,7 @@ namespace Zenlavik.WPF
         #endregion Update and Refresh Models
 
         #region Module settings
-        public override ModuleSettings ModuleSettings => Visual.ResourceManager.ModuleSettings;
+        public override ModuleSettings ModuleSettings => ResourceManager.ModuleSettings;
         #endregion Module settings
 
         #region IMathCommandSource Members

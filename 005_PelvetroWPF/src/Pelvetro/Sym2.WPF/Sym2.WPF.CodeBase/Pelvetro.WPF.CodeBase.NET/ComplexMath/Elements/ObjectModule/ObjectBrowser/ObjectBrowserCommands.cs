@@ -88,7 +88,7 @@ public class ObjectModuleInsertNamespace : ActionCommandContainer
 
         if (namespaceContent == null)
         {
-            ExprBox emptyBox = MathCommon.NewEmptyBox();
+            MathOnlyObj emptyBox = MathCommon.NewEmptyBox();
             ObjectModuleNamespace moduleNamespace = new(emptyBox);
             NamespaceContent = new ObjectModuleNamespaceContent(moduleNamespace, ParentContent);
             NamespaceContent.NamespaceExpression.HighlightExpression.MathExpr.Parameter(1).SetHighlightProperty(1);
@@ -278,7 +278,7 @@ public class ObjectModuleItemInsertProperty : ActionCommandContainer
         InsertIndex = 0;
         ParentContent = parentContent;
 
-        ExprBox emptyExpr = MathCommon.NewEmptyBox();
+        MathOnlyObj emptyExpr = MathCommon.NewEmptyBox();
         ObjectProperty property = new(emptyExpr);
         PropertyContent = new MathPropertyContent(property, ParentContent) { BringIntoViewFlag = true };
     }
@@ -292,7 +292,7 @@ public class ObjectModuleItemInsertProperty : ActionCommandContainer
 
         if (propertyContent == null)
         {
-            ExprBox emptyExpr = MathCommon.NewEmptyBox();
+            MathOnlyObj emptyExpr = MathCommon.NewEmptyBox();
             ObjectProperty property = new(emptyExpr);
             property.Expression.SetHighlightProperty(1);
             PropertyContent = new MathPropertyContent(property, ParentContent);

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Input;
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+using Pelvetro.VisualDisplay;
+
+namespace Pelvetro.WPF
+{
+    /// <summary>
+    /// The Find and Replace pane: the expression to find, the replacement (in replace mode) and the results of the search.
+    /// </summary>
+    public class FindAndReplaceContent : ModuleContentBase
+    {
+        private FindReplaceMode mode = FindReplaceMode.Find;
+        private readonly FindType whichFind = FindType.Exact;
+        private readonly FindIncludeType whichInclude = FindIncludeType.All;
+
+        public FindAndReplaceResultsContent Results { get; }
+        public MathExpressionContent FindExpression { get; private set; }
+        public MathExpressionContent ReplaceExpression { get; private set; }
+
+        public FindReplaceMode Mode
+        {
+            get { return mode; }
+            set
+            {
+                mode = value;
+                Results.Mode = value;
+                ViewModel.OnPropertyChanged("ReplaceVisibility");
+                (ViewModel as FindAndReplaceViewModel)?.UpdateView();
+            }
+        }
+
+        public string SearchButtonText
+        {
+            get { return Results.SearchInProgess ? "Cancel" : "Find"; }
+        }
+
+        public FindAndReplaceContent(IDataProvider dataProvider)
+            : base(null, dataProvider, null)
+        {
+            Results = new FindAndReplaceResultsContent(this, dataProvider);
+            FindExpression = new MathExpressionContent(MathCommon.NewEmptyBox(), (SymContextMenu)null, this);
+            ReplaceExpression = new MathExpressionContent(MathCommon.NewEmptyBox(), (SymContextMenu)null, this);
+            ViewModel = new FindAndReplaceViewModel(this);
+        }
+
+        /// <summary>
+        /// Starts the pane on the given expression (e.g. the one highlighted where Find was called).
+        /// </summary>
+        public void SetFindExpression(MathOnlyObj findExpr)
+        {
+            if (findExpr != null)
+            {
+                FindExpression.Shutdown();
+                FindExpression = new MathExpressionContent(findExpr, (SymContextMenu)null, this);
+                FindExpression.GenerateDisplay(true);
+                ViewModel.OnPropertyChanged("FindExpression");
+                (ViewModel as FindAndReplaceViewModel)?.UpdateView();
+            }
+        }
+
+        protected override void RebuildDisplay()
+        {
+            foreach (MathExpressionContent expr in GetExpressionList())
+            {
+                expr.SetRenderingChanged(true);
+                expr.GenerateDisplay(true);
+            }
+        }
+
+        public override void UpdateRendering()
+        {
+            foreach (MathExpressionContent expr in GetExpressionList())
+                expr.UpdateRendering();
+            Results.UpdateRendering();
+        }
+
+        internal override IEnumerable<MathExpressionContent> GetExpressionList()
+        {
+            yield return FindExpression;
+            if (Mode == FindReplaceMode.Replace)
+                yield return ReplaceExpression;
+        }
+
+        public override void Shutdown()
+        {
+            Results.Shutdown();
+            FindExpression.Shutdown();
+            ReplaceExpression.Shutdown();
+            base.Shutdown();
+        }
+
+        internal override CommandBindingCollection SetupCommands()
+        {
+            CommandBindingCollection bindings = base.SetupCommands();
+            bindings.Add(new CommandBinding(CommandList.ExecuteFindCommand, ExecuteFind));
+            return bindings;
+        }
+
+        /// <summary>
+        /// Find button: runs the search (find, or find and replace), or cancels the one in progress.
+        /// </summary>
+        private void ExecuteFind(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (Results.SearchInProgess)
+            {
+                Results.CancelSearch();
+            }
+            else
+            {
+                MathOnlyObj replaceExpr = Mode == FindReplaceMode.Replace ? ReplaceExpression.HighlightExpression.MathExpr : null;
+                Results.StartSearch();
+                Results.RunSearch(FindExpression.HighlightExpression.MathExpr, replaceExpr, whichFind, whichInclude);
+            }
+            ViewModel.OnPropertyChanged("SearchButtonText");
+            e.Handled = true;
+        }
+    }
+
+    public class FindAndReplaceViewModel : KeyViewModelBase
+    {
+        private readonly FindAndReplaceContent content;
+        public override ContentBase Content { get { return content; } }
+
+        public ViewModelBase FindExpression { get { return content.FindExpression.ViewModel; } }
+        public ViewModelBase ReplaceExpression { get { return content.ReplaceExpression.ViewModel; } }
+        public ViewModelBase Results { get { return content.Results.ViewModel; } }
+        public string SearchButtonText { get { return content.SearchButtonText; } }
+        public Visibility ReplaceVisibility
+        {
+            get { return content.Mode == FindReplaceMode.Replace ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        public override FrameworkElement KeyboardFocusedControl
+        {
+            get { return (View as FindAndReplaceView)?.findReplaceSearch.findReplaceCanvas; }
+        }
+
+        public FindAndReplaceViewModel(FindAndReplaceContent content)
+        {
+            this.content = content;
+        }
+
+        public override void Connect(FrameworkElement frameworkElement)
+        {
+            if (frameworkElement is FindAndReplaceView view)
+            {
+                base.Connect(frameworkElement);
+                view.findReplaceSearch.cmdFind.Command = CommandList.ExecuteFindCommand;
+                UpdateView();
+            }
+        }
+
+        /// <summary>
+        /// Shows the find expression, and in replace mode the replacement, in the search canvases.
+        /// </summary>
+        internal void UpdateView()
+        {
+            if (View is FindAndReplaceView view)
+            {
+                view.findReplaceSearch.findReplaceCanvas.Expression = content.FindExpression.ViewModel as IVisual;
+                view.findReplaceSearch.replaceCanvas.Expression = content.ReplaceExpression.ViewModel as IVisual;
+                view.findReplaceSearch.replaceCanvas.Visibility = ReplaceVisibility;
+            }
+        }
+
+        public override void Disconnect(FrameworkElement frameworkElement)
+        {
+            if (frameworkElement is FindAndReplaceView)
+            {
+                base.Disconnect(frameworkElement);
+            }
+        }
+    }
+}
