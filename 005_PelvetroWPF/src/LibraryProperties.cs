@@ -17,7 +17,7 @@ namespace Zenlavik.WPF
 
         public LibraryPropertiesContent (LibraryIdentifier libIdent, ContentBase parentContent) : base (parentContent)
         {
-            var loc = UICommon.Configuration.SymLocations.GetLocation(libIdent.LibraryKey.Key);
+            var loc = UICommon.Configuration.PelvetroLocations.GetLocation(libIdent.LibraryKey.Key);
             if (loc == null)
             {
                 SetLocationMissing(libIdent);

@@ -87,14 +87,14 @@ namespace Pelvetro.WPF
                     Content.BuildVisuals();
 
                     // Render it
-                    Content.RenderVisuals(VisualDisplay.RenderType.New);
+                    Content.RenderVisuals(VisualDisplay.RenderType.Immediate);
 
                     ContentBase nextReady = pendingList.FirstOrDefault(item => item.ReadyToRender());
                     while (nextReady != null)
                     {
                         nextReady.UpdateSize();
                         nextReady.BuildVisuals();
-                        nextReady.RenderVisuals(VisualDisplay.RenderType.New);
+                        nextReady.RenderVisuals(VisualDisplay.RenderType.Immediate);
 
                         pendingList.Remove(nextReady);
 
@@ -112,7 +112,7 @@ namespace Pelvetro.WPF
                 Content.BuildVisuals();
 
                 // Render it
-                Content.RenderVisuals(VisualDisplay.RenderType.New);
+                Content.RenderVisuals(VisualDisplay.RenderType.Immediate);
             }
         }
     }
@@ -142,7 +142,7 @@ namespace Pelvetro.WPF
 
             count = taskList.Count;
 
-            whichQueue = ThreadedTaskProcessorQueue.One;
+            whichQueue = ThreadedTaskProcessorQueue.Prioritized;
         }
 
         public void ShutDownOnComplete()

@@ -42,12 +42,12 @@ namespace Pelvetro.WPF
                         MathOnlyObj dup = new MathOnlyObj(item);
                         list.Add(dup);
                     }
-                    dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Sym), list.ToXml().ToString());
+                    dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Expression), list.ToXml().ToString());
                 }
                 else
                 {
                     MathOnlyObj item = new MathOnlyObj(selectedList[0].Expression);
-                    dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Sym), item.ToXml().ToString());
+                    dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Expression), item.ToXml().ToString());
                 }
             }
             Clipboard.SetDataObject(dataObject);
@@ -145,7 +145,7 @@ namespace Pelvetro.WPF
                 }
                 if (DataProvider != null)
                 {
-                    NotifyCommand notify = new(NamesCommandAction.ClipboardProcessed);
+                    NotifyCommand notify = new(ActionCommandType.NotifyClipboardChanged);
                     DataProvider.ProcessCommand(notify);
                 }
             }
@@ -174,7 +174,7 @@ namespace Pelvetro.WPF
         {
             if (dataObject != null)
             {
-                if (dataObject.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Sym)))
+                if (dataObject.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Expression)))
                 {
                     TrimExpressionList();
                     foreach (var item in expressionList)
@@ -233,7 +233,7 @@ namespace Pelvetro.WPF
         {
             if (DataProvider != null)
             {
-                NotifyCommand notify = new(NamesCommandAction.ClipboardProcessed);
+                NotifyCommand notify = new(ActionCommandType.NotifyClipboardChanged);
                 DataProvider.ProcessCommand(notify);
             }
         }

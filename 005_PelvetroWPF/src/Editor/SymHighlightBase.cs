@@ -179,7 +179,7 @@ namespace Zenlavik.WPF
 
         private void UpdateHighlightDragNotify(NotifyHighlightDrag notifyHighlightDrag)
         {
-            docContent.RenderVisuals(RenderType.Foreground);
+            docContent.RenderVisuals(RenderType.Immediate);
 
             ActiveContent = docContent.GetActiveContent();
 
@@ -201,7 +201,7 @@ namespace Zenlavik.WPF
                     if (notifyHighlightDrag.UpdateCaretXPos)
                         Caret.XPos = Caret.X;
 
-                    ExprContent.RenderVisuals(RenderType.Foreground);
+                    ExprContent.RenderVisuals(RenderType.Immediate);
                 }
             }
         }
@@ -238,9 +238,9 @@ namespace Zenlavik.WPF
             timerSize.Stop();
 
             NamedTimer timerRender = SymTimer.Start("RenderVisuals");
-            RenderType renderType = RenderType.None;
+            RenderType renderType = RenderType.Immediate;
             if (AutoComplete.IsOpen || notifyHighlightChange.BackgroundRendering)
-                renderType = RenderType.None;
+                renderType = RenderType.Immediate;
 
             docContent.RenderVisuals(renderType);
             timerRender.Stop();
@@ -262,12 +262,12 @@ namespace Zenlavik.WPF
                     if (notifyHighlightChange.UpdateSubExpr)
                     {
                         ExprContent.UpdateSubExpr();
-                        ExprContent.RenderVisuals(RenderType.Foreground);
+                        ExprContent.RenderVisuals(RenderType.Immediate);
                     }
 
                     ExprContent.SetCaretPosition();
                     if (ExprContent.EditModeAfterChangeHighlight())
-                        docContent.RenderVisuals(RenderType.Foreground);
+                        docContent.RenderVisuals(RenderType.Immediate);
 
                     if (notifyHighlightChange.UpdateCaretXPos)
                         Caret.XPos = Caret.X;
@@ -304,8 +304,8 @@ namespace Zenlavik.WPF
         {
             if (docContent.EditMode != EditType.Text)
             {
-                if (EditMode != EditType.EditExpression)
-                    docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.EditExpression, false, true));
+                if (EditMode != EditType.Expression)
+                    docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, false, true));
 
                 Rect selectionRect = new Rect(startPoint, endPoint);
                 foreach (PositionedContent positionedContent in docContent.InRect(selectionRect))
@@ -717,7 +717,7 @@ namespace Zenlavik.WPF
         {
             EditType newEditMode = EditType.Text;
             if (docContent.EditMode == EditType.Text)
-                newEditMode = EditType.EditExpression;
+                newEditMode = EditType.Expression;
             
             if (ActiveContent is PositionedContent mathContent)
             {
@@ -841,8 +841,8 @@ namespace Zenlavik.WPF
 
         protected virtual void ClickNothing(ContentClickInfo info)
         {
-            if (EditMode == EditType.EditName)
-                docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.EditExpression, false, true));
+            if (EditMode == EditType.Name)
+                docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, false, true));
 
             if (info.Modifiers != ModifierKeys.Control)
             {
@@ -941,7 +941,7 @@ namespace Zenlavik.WPF
                 else if (CanSwitchToExpressionMode(clickedExpr))
                 {
                     ExprContent.SetHighlightSubExpr(clickedExpr);
-                    ExprContent.UpdateEditMode(EditType.EditExpression, true, true);
+                    ExprContent.UpdateEditMode(EditType.Expression, true, true);
                     ExprContent.ProcessCommand(new NotifyHighlightChange(false));
                     return;
                 }

@@ -503,7 +503,7 @@ namespace Pelvetro.WPF
 
                 case Key.Left:
                 case Key.Right:
-                    handled = (EditMode == EditType.Engine);
+                    handled = (EditMode == EditType.Expression);
                     break;
 
                 case Key.Insert:

@@ -453,8 +453,8 @@ namespace Zenlavik.WPF
         {
             if (GetExpressionList().Count(nxt => nxt.HasHighlight()) > 0)
             {
-                yield return PelvetroClipboardFormat.MathObj;
-                yield return PelvetroClipboardFormat.Html;
+                yield return PelvetroClipboardFormat.Expression;
+                yield return PelvetroClipboardFormat.Text;
             }
         }
         internal virtual bool ReadyToRender()

@@ -76,7 +76,7 @@ namespace Zenlavik.WPF
             else
             {
                 Controller.FormManager.SetTitle(Controller.Doc.FileInfo, false);
-                Controller.BuildCode(BuildType.Full);
+                Controller.BuildCode(BuildType.All);
             }
             NamedTimer subTimer = SymTimer.Start("ErrorList");
 
@@ -287,7 +287,7 @@ namespace Zenlavik.WPF
             }
             Controller.LoadLibraries(new List<MemberLink>());
             Controller.UpdateLibraryOrdering();
-            Controller.BuildCode(BuildType.Synchronous);
+            Controller.BuildCode(BuildType.InitialBuild);
             if (Controller.Doc != null)
             {
                 MemberLink firstLink = ((MemberLinkList)(Controller.Doc.ActiveLinkList)).GetFirstDocumentModule();
@@ -353,7 +353,7 @@ namespace Zenlavik.WPF
 
     public class FileSaveOnReferenceChange : FileSaveBase
     {
-        public FileSaveOnReferenceChange(MemberContainer container) : base(ActionCommandType.ReferenceChange, container)
+        public FileSaveOnReferenceChange(MemberContainer container) : base(ActionCommandType.FileSave, container)
         {
         }
 
@@ -393,7 +393,7 @@ namespace Zenlavik.WPF
     public class FileSaveAll : FileSaveBase
     {
         public bool Prompt;
-        public FileSaveAll(bool prompt, MemberContainer container) : base(ActionCommandType.ReferenceChange, container)
+        public FileSaveAll(bool prompt, MemberContainer container) : base(ActionCommandType.FileSaveAll, container)
         {
             this.Prompt = prompt;
         }

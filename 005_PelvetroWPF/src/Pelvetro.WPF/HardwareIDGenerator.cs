@@ -17,5 +17,13 @@ namespace Pelvetro.WPF
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(machine));
             return Convert.ToHexString(hash, 0, 16);
         }
+
+        /// <summary>
+        /// The hash the registration request carries for the registration details it is given.
+        /// </summary>
+        public static string GetHash(string value)
+        {
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(value)));
+        }
     }
 }

@@ -173,7 +173,7 @@ namespace Pelvetro.WPF
                     if (command is NotifyHighlightChange highlightDragChange)
                         this.UpdateHighlightNotify(highlightDragChange);
                     break;
-                case ActionCommandType.NotifyHighlightDragSilent:
+                case ActionCommandType.NotifyHighlight:
                     if (command is NotifyHighlightDrag notifyHighlightDrag)
                         this.UpdateHighlightDragNotify(notifyHighlightDrag);
                     break;
@@ -186,7 +186,7 @@ namespace Pelvetro.WPF
 
         private void UpdateHighlightDragNotify(NotifyHighlightDrag notifyHighlightDrag)
         {
-            this.docContent.RenderVisuals();
+            this.docContent.RenderVisuals(RenderType.Immediate);
             this.ActiveContent = this.docContent.GetActiveContent();
             if (this.ActiveContent != null)
             {
@@ -201,7 +201,7 @@ namespace Pelvetro.WPF
                     this.ExprContent.SetCaretPosition();
                     if (notifyHighlightDrag.UpdateCaretXPos)
                         this.Caret.XPos = this.Caret.X;
-                    this.ExprContent.RenderVisuals();
+                    this.ExprContent.RenderVisuals(RenderType.Immediate);
                 }
             }
         }
@@ -225,9 +225,9 @@ namespace Pelvetro.WPF
             this.docContent.UpdateModuleDisplay();
             this.docContent.GenerateDisplay(true);
             this.docContent.UpdateSize();
-            RenderType renderType = RenderType.Minimum;
+            RenderType renderType = RenderType.Immediate;
             if (AutoComplete.IsOpen || notifyHighlightChange.BackgroundRendering)
-                renderType = RenderType.PartialUpdate;
+                renderType = RenderType.Background;
             this.docContent.RenderVisuals(renderType);
 
             if (notifyHighlightChange.UpdateActiveContent)
@@ -244,11 +244,11 @@ namespace Pelvetro.WPF
                     {
                         DataProvider.ProcessCommand(new NotifyQuickAccessUpdate());
                         this.ExprContent.UpdateSubExpr();
-                        this.ExprContent.RenderVisuals();
+                        this.ExprContent.RenderVisuals(RenderType.Immediate);
                     }
                     this.ExprContent.SetCaretPosition();
                     if (this.ExprContent.EditModeAfterChangeHighlight())
-                        this.docContent.RenderVisuals();
+                        this.docContent.RenderVisuals(RenderType.Immediate);
                     if (notifyHighlightChange.UpdateCaretXPos)
                         this.Caret.XPos = this.Caret.X;
                 }

@@ -47,7 +47,7 @@ namespace Pelvetro.WPF
                     switch (TestInfo.TestStatus)
                     {
                         case UnitTestStatus.Failed:
-                        case UnitTestStatus.Passed:
+                        case UnitTestStatus.Error:
                             return UICommon.GetImageString(ImageType.RedX);
 
                         case UnitTestStatus.Passed:
@@ -116,7 +116,7 @@ namespace Pelvetro.WPF
         public override void CommandComplete(IActionCommand command)
         {
             //clear test results
-            if (command.Command == ActionCommandType.DeclareValue)
+            if (command.Command == ActionCommandType.ReplaceExpression)
             {
                 ClearResult();
             }
@@ -244,11 +244,11 @@ namespace Pelvetro.WPF
             //update the actual result
             switch (TestInfo.TestStatus)
             {
-                case UnitTestStatus.Passed:
+                case UnitTestStatus.Error:
                     ClearActualResult();                            
                     break;
                 case UnitTestStatus.Failed:
-                    TestInfo.ActualResult.ClearHighlight(null);
+                    TestInfo.ActualResult.ClearHighlight();
                     ClearActualResult();
                     ActualResult = new UnitTestActualResult(TestInfo.ActualResult, null, this);
                     ActualResult.GenerateDisplayInTask(DispatcherPriority.ApplicationIdle);
@@ -321,8 +321,8 @@ namespace Pelvetro.WPF
 
         internal override IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
         {
-            yield return PelvetroClipboardFormat.USER1;
-            yield return PelvetroClipboardFormat.SYM;
+            yield return PelvetroClipboardFormat.Expression;
+            yield return PelvetroClipboardFormat.Expression;
             yield break;
         }
 
@@ -330,9 +330,9 @@ namespace Pelvetro.WPF
         {
             switch (format)
             {
-                case PelvetroClipboardFormat.USER1:
+                case PelvetroClipboardFormat.Text:
                     return TestInfo.UnitTestExpression.ToXml().ToString();
-                case PelvetroClipboardFormat.SYM:
+                case PelvetroClipboardFormat.Expression:
                     if (ActiveContent != this)
                         return ActiveContent.ClipboardData(format);
                     break;
@@ -351,7 +351,7 @@ namespace Pelvetro.WPF
 
         internal override bool CanPaste()
         {
-            return PelvetroClipboard.ContainsData(PelvetroClipboardFormat.USER1);
+            return PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression);
         }
 
         internal override bool CopyDefault()

@@ -296,7 +296,7 @@ namespace Pelvetro.WPF
 
                         if (SymExpression.IsUndefined(ExprContent.SubExpr, 0, ExprContent.TypeComparer))
                         {
-                            ShowAutocomplete showAutocompleteCommand = new ShowAutocomplete(AutocompleteMode.AllFunctions);
+                            ShowAutocomplete showAutocompleteCommand = new ShowAutocomplete(AutocompleteMode.Expression);
                             ExprContent.ProcessCommand(showAutocompleteCommand);
                         }
                     }

@@ -145,7 +145,7 @@ namespace Pelvetro.WPF
 
         protected override void UpdateIndexingAndCache()
         {
-            if (Processing == ActionCommandProcessing.Completed && Result == ActionCommandResult.Update)
+            if (Processing == ActionCommandProcessing.Execute && Result == ActionCommandResult.Update)
             {
                 Controller.IndexManager.ReindexObject(ObjectItem.Item, Owner);
             }

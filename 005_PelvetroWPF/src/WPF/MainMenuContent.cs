@@ -69,7 +69,6 @@ namespace Zenlavik.WPF
             {
                 case ActionCommandType.FileNew:
                 case ActionCommandType.FileOpen:
-                case ActionCommandType.FileOpen:
                 case ActionCommandType.FileSave:
                 case ActionCommandType.FileSaveAs:
                     if (command.Status == ActionCommandStatus.Success)
@@ -98,7 +97,7 @@ namespace Zenlavik.WPF
             RegisterCommand(CommandList.ShowUnitTestRunner, ExecuteShowUnitTestRunner);
             RegisterCommand(CommandList.ShowObjectBrowser, ExecuteShowObjectBrowser);
             RegisterCommand(CommandList.ShowExecutionDetails, ExecuteShowExecutionDetails);
-            RegisterCommand(CommandList.ShowPelvetroClipboard, ExecuteShowPelvetroClipboard);
+            RegisterCommand(CommandList.ShowSymClipboard, ExecuteShowPelvetroClipboard);
             RegisterCommand(CommandList.ShowErrorList, ExecuteShowErrorList);
             RegisterCommand(CommandList.ShowCommandList, ExecuteShowCommandList);
             RegisterCommand(CommandList.ShowReferenceSearch, ExecuteShowReferenceSearch);
@@ -132,7 +131,7 @@ namespace Zenlavik.WPF
             RegisterCommand(CommandList.BuildCode, ExecuteBuildCode, CanExecuteBuildCode);
             RegisterCommand(CommandList.BuildCodeAll, ExecuteBuildCodeAll, CanExecuteBuildCodeAll);
             RegisterCommand(CommandList.BuildCodeCancel, ExecuteBuildCodeCancel);
-            RegisterCommand(CommandList.PelvetroLocationsCommand, ExecuteLibraryLocationsCommand);
+            RegisterCommand(CommandList.SymLocationsCommand, ExecuteLibraryLocationsCommand);
             RegisterCommand(CommandList.OptionsCommand, ExecuteOptionsCommand);
             RegisterCommand(CommandList.DocumentOptionsCommand, ExecuteDocumentOptionsCommand, CanExecuteDocumentOptionsCommand);
             RegisterCommand(CommandList.RunAllDocUnitTestsCommand, ExecuteRunAllDocUnitTests, CanExecuteRunAllDocUnitTests);
@@ -252,17 +251,17 @@ namespace Zenlavik.WPF
 
         private void ExecuteShowErrorList(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowErrorList();
+            controller.FormManager.ShowForm("ErrorList");
         }
 
         private void ExecuteShowCommandList(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowCommandList();
+            controller.FormManager.ShowForm("CommandList");
         }
 
         private void ExecuteShowReferenceSearch(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowReferenceSearch();
+            controller.FormManager.ShowForm("ReferenceSearch");
         }
 
         private void ExecuteShowAboutBox(object sender, ExecutedRoutedEventArgs e)
@@ -287,12 +286,12 @@ namespace Zenlavik.WPF
 
         private void ExecuteShowCommandTesting(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowCommandTesting();
+            controller.FormManager.ShowForm("CommandTesting");
         }
 
         private void ExecuteShowExecutionDetails(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowExecutionDetails();
+            controller.FormManager.ShowForm("Debug");
         }
 
         private void ExecuteShowPelvetroClipboard(object sender, ExecutedRoutedEventArgs e)
@@ -407,7 +406,7 @@ namespace Zenlavik.WPF
 
         private void ExecuteUpdateDeprecated(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowDeprecatedUpdate();
+            controller.FormManager.ShowForm("DeprecatedUpdate");
         }
 
         private void ExecuteNew(object sender, ExecutedRoutedEventArgs e)
@@ -924,7 +923,7 @@ namespace Zenlavik.WPF
             var notifyClearCacheCommand = new NotifyClearCacheCommand();
             controller.ProcessCommand(notifyClearCacheCommand);
 
-            var buildCodeCommand = new BuildCodeCommand(BuildType.Procedural);
+            var buildCodeCommand = new BuildCodeCommand(BuildType.All);
             controller.ProcessCommand(buildCodeCommand);
             e.Handled = true;
         }
@@ -1015,7 +1014,7 @@ namespace Zenlavik.WPF
 
         private void ExecuteViewTypeInferencer(object sender, ExecutedRoutedEventArgs e)
         {
-            controller.FormManager.ShowTypeInferencerView();
+            controller.FormManager.ShowForm("TypeInferenceView");
         }
 
         private void ExecuteDisplayCounters(object sender, ExecutedRoutedEventArgs e)
@@ -1153,7 +1152,7 @@ namespace Zenlavik.WPF
         }
         private void ExecuteClearDetails(object sender, ExecutedRoutedEventArgs e)
         {
-            var command = new NotifyCommand(ActionCommandType.ClearExecutionDetailsCommand);
+            var command = new NotifyCommand(ActionCommandType.NotifyExecDetailsClear);
             DataProvider.ProcessCommand(command);
         }
         private void CanExecuteDetailsOnOff(object sender, CanExecuteRoutedEventArgs e)
@@ -1247,7 +1246,7 @@ namespace Zenlavik.WPF
         }
         private void ExecuteSaveScreenConfig(object sender, ExecutedRoutedEventArgs e)
         {
-            DataProvider.FormManager.SaveScreenConfig();
+            UICommon.ScreenConfig = DataProvider.FormManager.GetScreenLayoutString();
         }
     }
 }

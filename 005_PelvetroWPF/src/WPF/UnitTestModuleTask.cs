@@ -22,7 +22,7 @@ namespace Pelvetro.WPF
     {
       this.content = content;
       this.selectedOnly = selectedOnly;
-      whichQueue = ThreadedTaskProcessorQueue.Normal;
+      whichQueue = ThreadedTaskProcessorQueue.Standard;
       items = content.Items.Select(vm => (UnitTestItemContent)vm.Content);
       if (selectedOnly)
         items = content.HighlightedItems;

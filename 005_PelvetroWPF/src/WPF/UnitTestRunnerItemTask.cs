@@ -20,7 +20,7 @@ namespace Pelvetro.WPF
     {
       this.content = content;
       NotifyTask = notifyTask;
-      whichQueue = ThreadedTaskProcessorQueue.Normal;
+      whichQueue = ThreadedTaskProcessorQueue.Standard;
 
       MemberContainer owner = ((MemberLinkList)content.DataProvider.Doc.ActiveLinkList).Owner(content.Container);
 

@@ -21,11 +21,11 @@ namespace Pelvetro.WPF
     {
       this.content = content;
       timer = new Stopwatch();
-      whichQueue = ThreadedTaskProcessorQueue.Normal;
+      whichQueue = ThreadedTaskProcessorQueue.Standard;
       foreach (UnitTestRunnerItemContent itemContent in itemList)
       {
         UnitTestRunnerItemTask task = new UnitTestRunnerItemTask(itemContent, this, cancel, uiContext);
-        task.SetPriority(ThreadedTaskProcessorQueue.Low);
+        task.SetPriority(ThreadedTaskProcessorQueue.Background);
         if (task.Count > 0)
           taskList.TryAdd(task.ID, task);
       }

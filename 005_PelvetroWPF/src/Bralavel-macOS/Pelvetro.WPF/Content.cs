@@ -82,7 +82,7 @@ namespace Pelvetro.WPF
         {
             get
             {
-                return (ParentContent == null) ? EditType.InExpression : ParentContent.EditMode;
+                return (ParentContent == null) ? EditType.Expression : ParentContent.EditMode;
             }
         }
 
@@ -219,7 +219,7 @@ namespace Pelvetro.WPF
             if (RenderingChanged)
             {
                 GenerateRenderingTask task = new GenerateRenderingTask(this, null, DispatcherPriority.Background);
-                task.QueueTask();
+                task.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
                 SetRenderingChanged(false);
             }
         }
@@ -377,7 +377,7 @@ namespace Pelvetro.WPF
 
         internal virtual void UpdateEditMode(EditType newEditMode, bool newUndoGroup, bool hasUndo = true)
         {
-            if (newEditMode != EditMode && newEditMode != EditType.MultipleEdits)
+            if (newEditMode != EditMode && newEditMode != EditType.Expression)
             {
                 ProcessCommand(new EditModeChangeCommand(EditMode, newEditMode, newUndoGroup, true) { HasUndo = hasUndo });
             }
@@ -569,8 +569,8 @@ namespace Pelvetro.WPF
         {
             if (GetExpressionList().Count(nxt => nxt.HasHighlight()) > 0)
             {
-                yield return PelvetroClipboardFormat.SymText;
-                yield return PelvetroClipboardFormat.SymData;
+                yield return PelvetroClipboardFormat.Text;
+                yield return PelvetroClipboardFormat.Expression;
             }
         }
 
@@ -621,13 +621,13 @@ namespace Pelvetro.WPF
             int nameId = 0;
             switch (EditMode)
             {
-                case EditType.InExpression:
+                case EditType.Expression:
                     nameId = MathCommon.NameList.RegisterName("Expression", "UITest");
                     break;
-                case EditType.InName:
+                case EditType.Name:
                     nameId = MathCommon.NameList.RegisterName("Name", "UITest");
                     break;
-                case EditType.InText:
+                case EditType.Text:
                     nameId = MathCommon.NameList.RegisterName("Text", "UITest");
                     break;
             }

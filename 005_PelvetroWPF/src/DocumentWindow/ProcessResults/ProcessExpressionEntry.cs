@@ -275,7 +275,7 @@ namespace Pelvetro.WPF
 
         internal override void SetHighlightLocation(FunctionParameterType parameterType)
         {
-            if (parameterType == FunctionParameterType.Highlight)
+            if (parameterType == FunctionParameterType.HighlightExpression)
             {
                 MathOnlyObj highlightProp =
                     OriginalExpr.HighlightExpression.MathExpr.FindHighlightProperty();
@@ -299,7 +299,7 @@ namespace Pelvetro.WPF
                 !originalHighlightExpr.IsPropertiesSameAs(resultExpr, true))
             {
                 if (!resultExpr.HasHighlight() &&
-                    functionInfo.ParameterType == FunctionParameterType.Highlight)
+                    functionInfo.ParameterType == FunctionParameterType.HighlightExpression)
                 {
                     resultExpr.SetHighlightProperty(1);
                 }
@@ -316,7 +316,7 @@ namespace Pelvetro.WPF
                 replaceExprCommand.SetHasChanged = functionInfo.SetHasChanged;
                 if (module != null && module.AutoComplete.IsOpen)
                 {
-                    replaceExprCommand.ShowsAutocomplete = AutocompleteSetting.Open;
+                    replaceExprCommand.ShowsAutocomplete = AutocompleteSetting.Show;
                 }
                 ProcessCommand(replaceExprCommand, info);
             }
@@ -335,7 +335,7 @@ namespace Pelvetro.WPF
                 !originalHighlightExpr.IsPropertiesSameAs(resultExpr, true))
             {
                 if (!resultExpr.HasHighlight() &&
-                    functionInfo.ParameterType == FunctionParameterType.Highlight)
+                    functionInfo.ParameterType == FunctionParameterType.HighlightExpression)
                 {
                     resultExpr.SetHighlightProperty(1);
                 }
@@ -352,7 +352,7 @@ namespace Pelvetro.WPF
                 replaceExprCommand.SetHasChanged = functionInfo.SetHasChanged;
                 if (module != null && module.AutoComplete.IsOpen)
                 {
-                    replaceExprCommand.ShowsAutocomplete = AutocompleteSetting.Open;
+                    replaceExprCommand.ShowsAutocomplete = AutocompleteSetting.Show;
                 }
                 ProcessInfo info = GetInfo(groupInfo);
                 ProcessCommand(replaceExprCommand, info);

@@ -132,7 +132,7 @@ namespace Pelvetro.WPF
                         ViewModel.OnPropertyChanged(nameof(ErrorListViewModel.MessagesText));
                     }));
                     break;
-                case ActionCommandType.ClearErrors:
+                case ActionCommandType.NotifyClearErrors:
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         allErrors.Clear();

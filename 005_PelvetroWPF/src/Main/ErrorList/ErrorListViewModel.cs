@@ -34,7 +34,7 @@ namespace Pelvetro.WPF
         public string ErrorsText => $"{content.ErrorCount(ErrorMessageLevel.Error)} Errors";
 
         public string WarningsText => $"{content.ErrorCount(ErrorMessageLevel.Warning)} Warnings";
-        public string MessagesText => $"{content.ErrorCount(ErrorMessageLevel.Message)} Messages";
+        public string MessagesText => $"{content.ErrorCount(ErrorMessageLevel.Info)} Messages";
 
         public IErrorMessage SelectedItem
         {

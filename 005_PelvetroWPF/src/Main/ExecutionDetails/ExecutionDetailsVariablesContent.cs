@@ -55,7 +55,7 @@ namespace Pelvetro.WPF
             var pelvetroExpr = new SymExpression(exprOnly);
             var expr = new MathExpressionContent(pelvetroExpr, this);
             expr.GenerateDisplay(true);
-            expr.RenderVisuals(RenderType.Normal);
+            expr.RenderVisuals(RenderType.Immediate);
             expr.SetRenderingChanged(false);
             return expr;
         }
@@ -71,13 +71,7 @@ namespace Pelvetro.WPF
             ActionCommandType commandType = command.Command;
             switch(commandType)
             {
-                case ActionCommandType.StartStopExecution:
-                case ActionCommandType.PauseExecution:
-                case ActionCommandType.RunToStep:
-                case ActionCommandType.StartStopSimulation:
-                case ActionCommandType.StopSimulation:
-                case ActionCommandType.ExternalError:
-                case ActionCommandType.ResetExecution:
+                case ActionCommandType.ExecuteCommand:
                     Clear();
                     ViewModel.OnPropertyChanged(nameof(ExecutionDetailsVariablesViewModel.ShowFailedVisible));
                     ViewModel.OnPropertyChanged(nameof(ExecutionDetailsVariablesViewModel.FailedPatternMatchExpression));

@@ -43,7 +43,7 @@ namespace Zenlavik.WPF
         {
             MathOnlyObj result = MathCommon.NewEmptyBox();
 
-            result.SetHighlightProperty(HighlightProperty.SelectedMark);
+            result.SetHighlightProperty();
             return result;
         }
 

@@ -226,10 +226,10 @@ namespace Zenlavik.WPF
         [Editor(typeof(ColorEditor), typeof(ColorEditor))]
         public System.Windows.Media.Color BackgroundColor
         {
-            get => Param.GetColor(ColorLocation.Background);
+            get => Param.GetColor(ColorLocation.CurrentBackground);
             set
             {
-                Param.SetColor(ColorLocation.Background, value);
+                Param.SetColor(ColorLocation.CurrentBackground, value);
                 content.UpdateAfterChange();
             }
         }
@@ -519,10 +519,10 @@ namespace Zenlavik.WPF
         [Editor(typeof(ColorEditor), typeof(ColorEditor))]
         public System.Windows.Media.Color SymbolColor
         {
-            get => Symbol.GetColor(ColorLocation.Symbol); 
+            get => Symbol.GetColor(ColorLocation.CurrentText); 
             set
             {
-                Symbol.SetColor(ColorLocation.Symbol, value);
+                Symbol.SetColor(ColorLocation.CurrentText, value);
                 content.UpdateAfterChange();
             }
         }
@@ -732,10 +732,10 @@ namespace Zenlavik.WPF
         [Editor(typeof(ColorEditor), typeof(ColorEditor))]
         public System.Windows.Media.Color LineColor
         {
-            get => Line.GetColor(ColorLocation.Symbol);
+            get => Line.GetColor(ColorLocation.CurrentText);
             set
             {
-                Line.SetColor(ColorLocation.Symbol, value);
+                Line.SetColor(ColorLocation.CurrentText, value);
                 content.UpdateAfterChange();
             }
         }

@@ -45,7 +45,7 @@ namespace Pelvetro.WPF
                 {
                     if (ClickedContent.HasHighlight())
                     {
-                        if (ClickedContent.EditMode == EditType.Free)
+                        if (ClickedContent.EditMode == EditType.Text)
                         {
                             var mathItem = ClickedContent.HighlightedContent as MathExpressionContent;
                             if (mathItem != null)

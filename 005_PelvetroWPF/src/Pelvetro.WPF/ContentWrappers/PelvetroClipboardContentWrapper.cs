@@ -18,7 +18,7 @@ namespace Pelvetro.WPF
 
         public override ITypeComparer TypeComparer => DataProvider.TypeComparer;
 
-        public PelvetroClipboardContent(IDataProvider dataProvider) : base(null, dataProvider)
+        public PelvetroClipboardContent(IDataProvider dataProvider) : base(null, dataProvider, null)
         {
             itemList = new ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent>();
 
@@ -62,10 +62,8 @@ namespace Pelvetro.WPF
                     case ActionCommandType.ClipboardDelete:
                         itemList.Clear();
                         break;
-                    case ActionCommandType.ClipboardInsert:                       
+                    case ActionCommandType.ClipboardPaste:                       
                         UpdateClipboard();
-                        break;
-                    case ActionCommandType.ClipboardSelectItem:
                         break;
                     case ActionCommandType.ClipboardSelectItem:
                         UpdateClipboard();

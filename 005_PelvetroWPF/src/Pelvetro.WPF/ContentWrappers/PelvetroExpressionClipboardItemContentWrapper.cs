@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
             ViewModel = new PelvetroClipboardExpressionViewModel(this);
             SubExpr = HighlightExpression;
             GenerateDisplay();
-            RenderVisuals(RenderType.Image);
+            RenderVisuals(RenderType.Immediate);
         }
     }
 

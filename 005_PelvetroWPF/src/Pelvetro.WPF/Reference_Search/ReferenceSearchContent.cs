@@ -157,8 +157,8 @@ namespace Pelvetro.WPF
       base.ExternalCommandComplete(command);
       switch (command.Command)
       {
-        case ActionCommandType.SettingsChange:
-        case ActionCommandType.BreakpointSettingsChange:
+        case ActionCommandType.UpdateDocumentSettings:
+        case ActionCommandType.HasChanged:
           if(SearchTab == 2)
             DocReferences.Update();
           break;

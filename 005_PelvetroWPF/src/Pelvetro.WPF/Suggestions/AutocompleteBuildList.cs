@@ -56,7 +56,7 @@ namespace Pelvetro.WPF
             {
                 if (groupList != null)
                 {
-                    return (groupList.FirstOrDefault(i => i.EntryList.FirstOrDefault(e => e.DisplayType == AutocompleteDisplayType.Invalid || e.DisplayType == AutocompleteDisplayType.Orange) != null) != null);
+                    return (groupList.FirstOrDefault(i => i.EntryList.FirstOrDefault(e => e.DisplayType == AutocompleteDisplayType.Invalid || e.DisplayType == AutocompleteDisplayType.TypeError) != null) != null);
                 }
                 return false;
             }
@@ -152,7 +152,7 @@ namespace Pelvetro.WPF
                     break;
             }
 
-            if (!settings.DisplayAll && nxtGroup.DisplayType != AutocompleteDisplayType.Okay)
+            if (!settings.DisplayAll && nxtGroup.DisplayType != AutocompleteDisplayType.Compatible)
             {
                 return false;
             }
@@ -161,11 +161,11 @@ namespace Pelvetro.WPF
 
         private bool IsEntryIncluded(AutocompleteEntry nxtEntry)
         {
-            if (nxtEntry.DisplayType == AutocompleteDisplayType.Hidden)
+            if (nxtEntry.DisplayType == AutocompleteDisplayType.AutocompleteIgnore)
             {
                 return false;
             }
-            if (!settings.DisplayAll && nxtEntry.DisplayType != AutocompleteDisplayType.Okay)
+            if (!settings.DisplayAll && nxtEntry.DisplayType != AutocompleteDisplayType.Compatible)
             {
                 return false;
             }
@@ -271,9 +271,9 @@ namespace Pelvetro.WPF
                                 {
                                     break;
                                 }
-                                nxtAutocompleteGroup.DisplayType = ValidateTypes(nxtAutocompleteGroup, typeInfo, typeComparer) ? AutocompleteDisplayType.Okay : AutocompleteDisplayType.Invalid;
+                                nxtAutocompleteGroup.DisplayType = ValidateTypes(nxtAutocompleteGroup, typeInfo, typeComparer) ? AutocompleteDisplayType.Compatible : AutocompleteDisplayType.Invalid;
                                 results.Add(nxtAutocompleteGroup);
-                                if (nxtAutocompleteGroup.DisplayType == AutocompleteDisplayType.Okay)
+                                if (nxtAutocompleteGroup.DisplayType == AutocompleteDisplayType.Compatible)
                                 {
                                     validCount++;
                                 }
@@ -285,17 +285,17 @@ namespace Pelvetro.WPF
                             var valid = ValidateTypes(nxtAutocompleteGroup, typeInfo, typeComparer);
                             if (!IsIncluded(objDef))
                             {
-                                nxtAutocompleteGroup.DisplayType = AutocompleteDisplayType.Orange;
-                                nxtAutocompleteGroup.EntryList.ForEach(e => e.DisplayType = AutocompleteDisplayType.Orange);
+                                nxtAutocompleteGroup.DisplayType = AutocompleteDisplayType.TypeError;
+                                nxtAutocompleteGroup.EntryList.ForEach(e => e.DisplayType = AutocompleteDisplayType.TypeError);
                             }
                             else if (valid)
                             {
-                                nxtAutocompleteGroup.DisplayType = AutocompleteDisplayType.Okay;
+                                nxtAutocompleteGroup.DisplayType = AutocompleteDisplayType.Compatible;
                                 validCount++;
                             }
                             else
                             {
-                                nxtAutocompleteGroup.DisplayType = AutocompleteDisplayType.Hidden;
+                                nxtAutocompleteGroup.DisplayType = AutocompleteDisplayType.AutocompleteIgnore;
                                 foreach (var nxtEntry in nxtAutocompleteGroup.EntryList)
                                 {
                                     if (nxtEntry.DisplayType == AutocompleteDisplayType.Invalid)

@@ -36,6 +36,7 @@ namespace Zenlavik.WPF
 		/// Indicates the current content that has the keyboard focus.
 		/// </summary>
 		public static ContentBase FocusedContent { get; set; }
+		public static List<int> ZoomSettings = new() { 300, 250, 200, 175, 150, 135, 125, 120, 115, 110, 105, 100, 95, 90, 80, 75, 67, 50 };
 
 		/// <summary>
 		/// Gets the status of ShowGettingStarts from the configuration.

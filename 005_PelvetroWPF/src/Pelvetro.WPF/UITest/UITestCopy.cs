@@ -41,7 +41,7 @@ namespace Pelvetro.WPF
                 var mathOnlyObj = new MathOnlyObj(exprInfo);
                 mathOnlyObj.ClearHighlight();
 
-                dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.PelvetroXml), mathOnlyObj.ToXml().ToString());
+                dataObject.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Expression), mathOnlyObj.ToXml().ToString());
             }
             return dataObject;
         }

@@ -108,7 +108,7 @@ namespace Pelvetro.WPF
 
         private MathInfo GetData(ContentBase content)
         {
-            return AdjustParameters(new MathInfo(NamesCore.PlainList, content.ToPelvetroData(), null, Predefined.TypeObject, typeComparer:content.TypeComparer));
+            return AdjustParameters(new MathInfo(NamesCore.PlainList, content.ToSymData(), null, Predefined.TypeObject, typeComparer:content.TypeComparer));
         }
 
         private static MathInfo BuildNameExpression(string name, ITypeComparer typeComparer)

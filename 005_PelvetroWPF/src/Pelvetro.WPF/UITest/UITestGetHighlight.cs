@@ -65,7 +65,7 @@ namespace Pelvetro.WPF
                 var typeExpr = TypeInferencer.Inference(mathContent.SubExpr.MathExpr, mathContent.TypeComparer);
                 var highlightProperty =
                     (HighlightProperty)mathContent.SubExpr.MathExpr.Properties.Get(PropertyType.Highlight).SingleOrDefault();
-                var highlightExpr = highlightProperty.ToPelvetro(mathContent.TypeComparer);
+                var highlightExpr = highlightProperty.ToSym(mathContent.TypeComparer);
 
                 return new MathInfo(MathCommon.NameList.RegisterName("Highlight", "UITest"),
                     MathCommon.GetParameters(typeExpr, highlightExpr), null, Predefined.TypeObject, typeComparer: mathContent.TypeComparer);

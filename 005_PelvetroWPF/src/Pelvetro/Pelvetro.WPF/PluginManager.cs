@@ -106,7 +106,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                configurationSet = PluginConfigurationData.GetConfigurationData(plugin);
+                configurationSet = UICommon.Configuration.PluginConfigurationData.GetConfigurationData(plugin);
                 if (configurationSet != null)
                 {
                     foreach (var item in configurationSet.Items)
@@ -210,7 +210,7 @@ namespace Pelvetro.WPF
 
         public void UpdateConfiguration(PluginContainer selectedPlugin, IEnumerable<PluginConfigurationItem> configurationItems)
         {
-            PluginConfigurationData.SetConfigurationData(selectedPlugin, configurationItems);
+            UICommon.Configuration.PluginConfigurationData.SetConfigurationData(selectedPlugin, configurationItems);
             //The plugin has to be reloaded with the new configuration set up
             this.plugins.Remove(selectedPlugin.PluginFileName);
             _ = GetPlugin(selectedPlugin.PluginFileName);

@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
       {
         switch (editableContent.EditMode)
         {
-          case EditType.NameEdit:
+          case EditType.Name:
             return new SolidColorBrush(ResourceManager.NameHighlightBackground);
           case EditType.TextEdit:
             return new SolidColorBrush(ResourceManager.TextHighlightBackground);

@@ -20,7 +20,7 @@ namespace Pelvetro.WPF
 
       switch (EditMode)
       {
-        case EditType.NameEdit:
+        case EditType.Name:
           if (!Editable)
             newMode = EditType.NonEdit;
           if (!CanBeNameMode(TypeComparer))

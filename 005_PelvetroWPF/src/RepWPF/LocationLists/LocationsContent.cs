@@ -118,7 +118,7 @@ namespace Zenlavik.WPF
             dialog.Filter = "XML files (*.xml)|*.xml|All files (*.*)|*.*";
             dialog.Title = "Export location list";
             dialog.FileName = "LocationListExport";
-            dialog.InitialDirectory = NameManager.PelvetroDirectory;
+            dialog.InitialDirectory = NameManager.SymDirectory;
             bool? result = dialog.ShowDialog();
             if (result != null && result.Value == true)
             {
@@ -135,7 +135,7 @@ namespace Zenlavik.WPF
             dialog.DefaultExt = ".xml";
             dialog.Filter = "XML files (*.xml)|*.xml|All files (*.*)|*.*";
             dialog.Title = "Import location list";
-            dialog.InitialDirectory = NameManager.PelvetroDirectory;
+            dialog.InitialDirectory = NameManager.SymDirectory;
             bool? result = dialog.ShowDialog();
             if (result != null && result.Value == true)
             {

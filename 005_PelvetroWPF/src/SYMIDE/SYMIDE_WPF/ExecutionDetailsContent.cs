@@ -35,7 +35,7 @@ namespace Pelvetro.WPF
 
         public override EditType EditMode
             {
-            get { return EditType.NoEdit; }
+            get { return EditType.Unchanged; }
             }
 
         public Brush ExecutionDetailsStatusColor => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff ? Brushes.LawnGreen : SystemColors.ControlBrush;
@@ -98,13 +98,13 @@ namespace Pelvetro.WPF
                 {
                 switch (command.Command)
                     {
-                    case ActionCommandType.AddCalculationDetails:
+                    case ActionCommandType.NotifyExecDetailsAdd:
                         this.AddDetails(command);
                         break;
-                    case ActionCommandType.ClearCalculationDetails:
+                    case ActionCommandType.NotifyExecDetailsClear:
                         this.Clear();
                         break;
-                    case ActionCommandType.ToggleCalculationDetailStatus:
+                    case ActionCommandType.NotifyExecDetailsOnOff:
                         if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff 
                             && !((IObjectDataProvider)DataProvider).CalculationDetailLocked)
                             this.Clear();
@@ -117,9 +117,9 @@ namespace Pelvetro.WPF
                         if (command is NotifyExecutionDetailVariables bindingCommand)
                             boundVariableContent.Update(bindingCommand.BindingList,bindingCommand.FailedPatternMatch, bindingCommand.TypeComparer);
                         break;
-                    case ActionCommandType.ClearDocument:
-                    case ActionCommandType.ClearWorkspace:
-                    case ActionCommandType.New:
+                    case ActionCommandType.FileClose:
+                    case ActionCommandType.WindowCloseAll:
+                    case ActionCommandType.FileNew:
                         this.Clear();
                         ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
                         ((IObjectDataProvider)DataProvider).CalculationDetailLocked = false;

@@ -151,7 +151,7 @@ namespace Pelvetro.WPF
 
 		private void SetLocation(FunctionParameterType parameterType)
 		{
-			if (parameterType == FunctionParameterType.Highlight)
+			if (parameterType == FunctionParameterType.HighlightExpression)
 			{
 				var foundLocation = OriginalExpr.HighlightExpression.MathExpr.FindHighlightProperty();
 				location = MathLocation.Create(OriginalExpr.HighlightExpression.MathExpr, foundLocation);
@@ -171,18 +171,18 @@ namespace Pelvetro.WPF
 			MoveActiveToRoot(resultExpr);
 			if (!originalExpr.IsSameAs(resultExpr) || !originalExpr.IsPropertiesSameAs(resultExpr, true))
 			{
-				if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.Highlight)
+				if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.HighlightExpression)
 				{
 					resultExpr.SetHighlightProperty(1);
 				}
 
 				var exprRepl = new ExpressionReplacement(OriginalExpr, resultExpr, location);
-				if (exprRepl.NewEditMode != EditType.Unknown)
+				if (exprRepl.NewEditMode != EditType.Unchanged)
 				{
 					//decided to not change the edit mode on this replacement
 					if (exprRepl.NewEditMode == OriginalExpr.EditMode)
 					{
-						exprRepl.NewEditMode = EditType.Unknown;
+						exprRepl.NewEditMode = EditType.Unchanged;
 					}
 				}
 
@@ -209,18 +209,18 @@ namespace Pelvetro.WPF
 			MoveActiveToRoot(resultExpr);
 			if (!originalExpr.IsSameAs(resultExpr) || !originalExpr.IsPropertiesSameAs(resultExpr, true))
 			{
-				if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.Highlight)
+				if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.HighlightExpression)
 				{
 					resultExpr.SetHighlightProperty(1);
 				}
 
 				var exprRepl = new ExpressionReplacement(OriginalExpr, resultExpr, location);
-				if (exprRepl.NewEditMode != EditType.Unknown)
+				if (exprRepl.NewEditMode != EditType.Unchanged)
 				{
 					//decided to not change the edit mode on this replacement
 					if (exprRepl.NewEditMode == OriginalExpr.EditMode)
 					{
-						exprRepl.NewEditMode = EditType.Unknown;
+						exprRepl.NewEditMode = EditType.Unchanged;
 					}
 				}
 

@@ -222,7 +222,7 @@ namespace Pelvetro.WPF
                     var gotoCmd = (GoToExpression)command;
                     if (gotoCmd.Container == Container) HighlightGoToExpr(gotoCmd);
                     break;
-                case ActionCommandType.UpdateMemberUses:
+                case ActionCommandType.UpdateMemberName:
                     var visibleListMember = DataProvider.Doc.ActiveLinkList.GetByLoadID(container.LoadID);
                     if (visibleListMember != container)
                     {
@@ -305,8 +305,8 @@ namespace Pelvetro.WPF
             }
             if (ViewModel != null)
             {
-                ViewModel.OnPropertyChanged(nameof(ViewModel.StatusText));
-                ViewModel.OnPropertyChanged(nameof(ViewModel.DragModeText));
+                ViewModel.OnPropertyChanged(nameof(ModuleViewModelBase.StatusText));
+                ViewModel.OnPropertyChanged(nameof(DocumentModuleViewModel.DragModeText));
             }
         }
         internal override void BringIntoView()
@@ -321,14 +321,14 @@ namespace Pelvetro.WPF
             if (GetHighlightedItems().Count(nxt => nxt is MathExpressionContent) > 0)
             {
                 yield return PelvetroClipboardFormat.Expression;
-                yield return PelvetroClipboardFormat.ExpressionList;
+                yield return PelvetroClipboardFormat.DragExpressions;
             }
         }
         internal DataObject BuildDragDataObject()
         {
             var anyFormats = false;
             var output = new DataObject();
-            if (AddDragData(output, PelvetroClipboardFormat.DraggedExpressionList))
+            if (AddDragData(output, PelvetroClipboardFormat.DragExpressions))
             {
                 anyFormats = true;
             }
@@ -347,7 +347,7 @@ namespace Pelvetro.WPF
         }
         private string GetDragData(PelvetroClipboardFormat format)
         {
-            if (format == PelvetroClipboardFormat.DraggedExpressionList)
+            if (format == PelvetroClipboardFormat.DragExpressions)
             {
                 var content = new DraggedExpressionListClipboardData(this);
                 if (content.ExprList.Count > 0) return content.ToXml().ToString();
@@ -434,7 +434,7 @@ namespace Pelvetro.WPF
                 var highlightedItem = GetHighlightedItems().FirstOrDefault();
                 if (highlightedItem is MathExpressionContent mathContent)
                 {
-                    if ((EditMode == EditType.Single || EditMode == EditType.Multi)
+                    if ((EditMode == EditType.Expression || EditMode == EditType.Expression)
                     && mathContent.HighlightExpression == mathContent.SubExpr)
                     {
                         return DragType.DragDrop;
@@ -461,10 +461,10 @@ namespace Pelvetro.WPF
                 var commonContainer = GetCommonContainer(positionedContent.PositionedObject.ParentObj as ExpressionContainer, activeContainer);
                 if (commonContainer != null)
                 {
-                    if (EditMode == EditType.Multi)
+                    if (EditMode == EditType.Expression)
                     {
                         ActiveContent.SetRenderingChanged(true);
-                        ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Single, true));
+                        ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, true));
                     }
                     var clickIndex = commonContainer.IndexOfChild(positionedContent.PositionedObject);
                     var caretIndex = commonContainer.GetMarkIndex(MarkType.Start);
@@ -513,7 +513,7 @@ namespace Pelvetro.WPF
         }
         internal override void MouseLeftDoubleClick(ContentClickInfo info)
         {
-            if (EditMode == EditType.Single)
+            if (EditMode == EditType.Expression)
             {
                 InsertNewEmptyBox(info.ScrolledPosition);
             }
@@ -607,7 +607,7 @@ namespace Pelvetro.WPF
             {
                 foreach (PositionedPaintObj positionedExpr in unnecessaryContainer.ExprContainer)
                 {
-                    positionedExpr.SetHighlight();
+                    positionedExpr.SetHighlight(true);
                 }
             }
         }

@@ -142,21 +142,21 @@ namespace Pelvetro.WPF
 
             MathDispObj sel = docData.SelectedChild(position);
             if (sel != null && docData.HighlightChild == sel)
-                retval = new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardChildFormat), docData.HighlightChild);
+                retval = new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj), docData.HighlightChild);
             return retval;
         }
         private System.Windows.IDataObject GetDataConnectMode(Point position)
         {
             if (docData.InConnectBox(position, out var connectType))
                 if (connectType == ConnectType.MyConnect)
-                    return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symMyConnectFormat), docData.HighlightChild);
+                    return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect), docData.HighlightChild);
                 else
-                    return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symRefConnectFormat), docData.HighlightChild);
+                    return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RefConnect), docData.HighlightChild);
             return GetDataNormalMode(position);
         }
         private System.Windows.IDataObject GetDataLine(Point position)
         {
-            return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardLinePointFormat), position);
+            return new System.Windows.DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.AddLine), position);
         }
     }
 }

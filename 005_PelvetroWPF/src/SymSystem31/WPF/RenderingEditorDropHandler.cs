@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
 
             startPosition = e.GetPosition(this.element);
 
-            MathDispObj mathDisplay = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardChildFormat)) as MathDispObj;
+            MathDispObj mathDisplay = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj)) as MathDispObj;
             Rect positionRect = mathDisplay.GetDispRect();
 
             isMoveable = !HasSingleDisconnectedElement(mathDisplay) || mathDisplay.OffsetObj != null;
@@ -99,7 +99,7 @@ namespace Pelvetro.WPF
             this.element = (element as FrameworkElement).FindName(RenderingEditorDragSource.RenderingCanvasName) as UIElement;
             this.data = data;
 
-            MathDispObj mathDisplayObj = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symMyConnectFormat)) as MathDispObj;
+            MathDispObj mathDisplayObj = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect)) as MathDispObj;
             Point groupOffset = data.GetGroupOffset();
             Point startPoint = new Point
             {
@@ -144,7 +144,7 @@ namespace Pelvetro.WPF
             this.element = (element as FrameworkElement).FindName(RenderingEditorDragSource.RenderingCanvasName) as UIElement;
             this.data = data;
 
-            MathDispObj mathDisplayObj = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symRefConnectFormat)) as MathDispObj;
+            MathDispObj mathDisplayObj = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RefConnect)) as MathDispObj;
             Point groupOffset = data.GetGroupOffset();
             Point startPoint = new Point
             {
@@ -202,7 +202,7 @@ namespace Pelvetro.WPF
         //------------------------------------------------------------------------
         public override void Drop(object sender, DragEventArgs e)
         {
-            Point start = (Point)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardLinePointFormat));
+            Point start = (Point)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.AddLine));
             Point dropPosition = e.GetPosition(canvasElement);
             base.Drop(sender, e);
 
@@ -239,13 +239,13 @@ namespace Pelvetro.WPF
 
         protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardChildFormat)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj)))
                 return new MathDispObjDropProcessor((UIElement)sender, e, data);
-            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symMyConnectFormat)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect)))
                 return new MyConnectDropProcessor((UIElement)sender, e, data);
-            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symRefConnectFormat)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RefConnect)))
                 return new RefConnectDropProcessor((UIElement)sender, e, data);
-            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.symClipboardLinePointFormat)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.AddLine)))
                 return new AddLineDropProcessor((UIElement)sender, e, data);
             else
                 return base.GenerateDropProcessor(sender, e);

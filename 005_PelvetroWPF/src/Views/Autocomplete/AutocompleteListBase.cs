@@ -82,11 +82,11 @@ namespace Pelvetro.WPF
             MathOnlyObj emptyBox = result.GetByName(NamesCore.EmptyBox);
             if (emptyBox == null)
             {
-                result.SetHighlightProperty((int)HighlightType.Matching);
+                result.SetHighlightProperty();
             }
             else
             {
-                emptyBox.SetHighlightProperty((int)HighlightType.Matching);
+                emptyBox.SetHighlightProperty();
             }
             return result;
         }

@@ -78,7 +78,7 @@ namespace Pelvetro.WPF
                 {
                     if (!result.HasHighlightProperty())
                     {
-                        result.SetHighlightProperty((int) HighlightType.Matching);
+                        result.SetHighlightProperty();
                     }
                     location.Get(resultExpr).ReplaceBy(result);
 

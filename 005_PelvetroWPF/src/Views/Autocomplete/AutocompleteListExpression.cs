@@ -101,7 +101,7 @@ namespace Pelvetro.WPF
             {
                 MathOnlyObj result = SetupResult(selectedContent.MathExpr) ;
 
-                exprContent.UpdateEditMode(EditType.ApplyAutocomplete, false, true);
+                exprContent.UpdateEditMode(EditType.Expression, false, true);
                 exprContent.ReplaceHighlightExpression(result) ;
                 exprContent.ProcessCommand(new NotifyHighlightChange(true));
             }
@@ -132,7 +132,7 @@ namespace Pelvetro.WPF
             UpdateItemDict();
 
             // Render the group list
-            buildList.RenderGroupList(itemDict);
+            buildList.RenderGroupList(itemDict, new Canceler());
 
             // Build combined list
             BuildNameList();

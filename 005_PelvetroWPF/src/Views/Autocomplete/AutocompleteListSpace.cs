@@ -38,7 +38,7 @@ namespace Pelvetro.WPF
                     : new MathLocation();
                 resultLocation.Parent(); // select expression above space
 
-                exprContent.UpdateEditMode(EditType.ApplyAutocomplete, false, true);
+                exprContent.UpdateEditMode(EditType.Expression, false, true);
                 exprContent.ReplaceHighlightExpression(result, resultLocation);
                 exprContent.ProcessCommand(new NotifyHighlightChange(true) {UpdateProperties = true});
                 Status = AutocompleteStatus.Cancelled;

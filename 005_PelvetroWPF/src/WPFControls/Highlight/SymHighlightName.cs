@@ -62,12 +62,7 @@ namespace Pelvetro.WPF
             NamedTimer timer = SymTimer.Start("SymHighlightName-CommandComplete");
             switch (command.Command)
             {
-                case ActionCommandType.ApplyAutocompletion:
-                case ActionCommandType.ForcePhantomization:
-                case ActionCommandType.ForceRealization:
-                case ActionCommandType.ForceNeutralization:
-                case ActionCommandType.EnableSingleRealization:
-                case ActionCommandType.EnableSingleNeutralization:
+                case ActionCommandType.NotifyAutocompleteClose:
                     if (ExprContent != null && ExprContent.SubExpr != null)
                     {
                         HighlightMark hiStartMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.Autocomplete, true);
@@ -231,7 +226,7 @@ namespace Pelvetro.WPF
 
                         if (SymExpression.IsUndefined(ExprContent.SubExpr, 0, ExprContent.TypeComparer))
                         {
-                            ShowAutocomplete showAutocompleteCommand = new ShowAutocomplete(AutocompleteMode.AllFunctions);
+                            ShowAutocomplete showAutocompleteCommand = new ShowAutocomplete(AutocompleteMode.Expression);
                             ExprContent.ProcessCommand(showAutocompleteCommand);
                         }
                     }

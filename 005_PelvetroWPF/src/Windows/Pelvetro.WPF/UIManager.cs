@@ -137,28 +137,28 @@ namespace Pelvetro.WPF
             if (command.Status == ActionCommandStatus.Success)
                 switch (command.Command)
                 {
-                    case ActionCommandType.DocumentSectionEdit:
-                    case ActionCommandType.ContainerEdit:
+                    case ActionCommandType.UpdateDocumentSettings:
+                    case ActionCommandType.UpdateContainer:
                         var editContainerCmd = (IActionCommandContainer)command;
                         this.UpdateTitle();
                         this.UpdateContainerName(editContainerCmd.Container);
                         break;
-                    case ActionCommandType.RenameContainer:
+                    case ActionCommandType.UpdateModuleObjectName:
                         var renameContainerCmd = (IActionCommandContainer)command;
                         this.UpdateContainerName(renameContainerCmd.Container);
                         break;
-                    case ActionCommandType.FileSaved:
+                    case ActionCommandType.FileSave:
                         this.fileChanged = false;
                         this.buildChanged = false;
                         this.UpdateTitle();
                         break;
-                    case ActionCommandType.RenameMember:
+                    case ActionCommandType.UpdateMemberName:
                         var renameMemberCmd = (ActionCommandRenameMember)command;
                         if (renameMemberCmd.NewMember) this.ViewContainer(renameMemberCmd.Container);
                         else UpdateContainerName(renameMemberCmd.Container);
 
                         break;
-                    case ActionCommandType.HasChangedSetting:
+                    case ActionCommandType.HasChanged:
                         var changeCmd = (ActionCommandHasChanged)command;
                         if (changeCmd.ChangedSetting == HasChangedType.SetHasChanged)
                             this.fileChanged = true;
@@ -175,35 +175,35 @@ namespace Pelvetro.WPF
 
                         this.UpdateTitle();
                         break;
-                    case ActionCommandType.DeleteMember:
+                    case ActionCommandType.DeleteLink:
                         var deleteCmd = (ActionCommandDelete)command;
                         var view = this.FindView(deleteCmd.Link.Child);
                         if (view != null)
                             view.Close();
                         break;
-                    case ActionCommandType.ModuleOpenSettings:
-                    case ActionCommandType.ModuleSaveSettings:
+                    case ActionCommandType.FileOpen:
+                    case ActionCommandType.NotifySave:
                         this.UpdateTitle();
                         break;
-                    case ActionCommandType.UpdateGeneratedObjectModules:
+                    case ActionCommandType.UpdateDynamicObjectModules:
                         var generatedCmd = (UpdateGeneratedObjectModules)command;
                         foreach (var module in generatedCmd.Modules)
-                            if (module.Status == PelvetroObjectModuleStatus.Deleted)
+                            if (module.Status == PelvetroObjectModuleStatus.Empty)
                             {
                                 var form = this.FindView(module.Link.Child);
                                 form?.Close();
                             }
 
                         break;
-                    case ActionCommandType.DeleteContainer:
+                    case ActionCommandType.DeleteContent:
                         var deleteContainerCmd = (ActionCommandDelete)command;
                         view = this.FindView(deleteContainerCmd.Link.Child);
                         view?.Close();
                         break;
-                    case ActionCommandType.CloseAllDocuments:
+                    case ActionCommandType.FileClose:
                         this.CloseDocuments(false);
                         break;
-                    case ActionCommandType.ScreenLayout:
+                    case ActionCommandType.WindowShow:
                         if (command is WindowSelectScreenLayout selScreenLayoutCmd)
                         {
                             var moduleList = OpenModuleList1();
@@ -227,13 +227,13 @@ namespace Pelvetro.WPF
                         }
 
                         break;
-                    case ActionCommandType.RestoreDefaultScreenLayout:
+                    case ActionCommandType.WindowDefaultScreen:
                         this.CloseDocuments(false);
                         this.NullForms();
                         this.LoadScreenLayoutFromFile(NameManager.DefaultScreenConfigFile);
                         this.ValidateWindows();
                         break;
-                    case ActionCommandType.BuildProgress:
+                    case ActionCommandType.NotifyBuildProgress:
                         if (command is not NotifyBuildProgressCommand notifyCmd)
                             break;
                         switch (notifyCmd.BuildStatus)
@@ -256,7 +256,7 @@ namespace Pelvetro.WPF
 
                                 dataProvider.ProcessCommand(new NotifyCommandListClearCommand());
                                 break;
-                            case BuildProgress.Stop:
+                            case BuildProgress.InProgress:
                                 if (!notifyCmd.HasPopupMessage)
                                     break;
                                 UICommon.CloseStartingBuildMessage();
@@ -265,7 +265,7 @@ namespace Pelvetro.WPF
 
                         break;
 
-                    case ActionCommandType.RenameModule:
+                    case ActionCommandType.ObjectModuleItemUpdateName:
                         this.UpdateToolTips();
                         break;
                 }

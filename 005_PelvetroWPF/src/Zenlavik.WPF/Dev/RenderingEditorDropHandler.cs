@@ -23,7 +23,7 @@ namespace Zenlavik.WPF
 
         protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RenderingEditorTreeItem)))
             {
                 return new RenderingEditorDropProcessor((UIElement)sender, e, content);
             }
@@ -50,10 +50,10 @@ namespace Zenlavik.WPF
 
         public override void Drop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RenderingEditorTreeItem)))
             {
                 RETreeItemViewModel targetItem = (RETreeItemViewModel)locator.DropTarget;
-                RETreeItemContent movedContent = (RETreeItemContent)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent));
+                RETreeItemContent movedContent = (RETreeItemContent)e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RenderingEditorTreeItem));
                 RETreeItemContent targetContent = (RETreeItemContent)targetItem.Content;
                 RETreeItemContent movedParent = (RETreeItemContent)movedContent.ParentContent;
                 if (movedContent is REDisplayTextContent)

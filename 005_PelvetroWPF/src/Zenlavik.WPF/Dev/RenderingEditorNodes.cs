@@ -122,7 +122,7 @@ namespace Zenlavik.WPF
         internal virtual IDataObject GetData()
         {
             IDataObject data = new DataObject();
-            data.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RETreeItemContent), this);
+            data.SetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RenderingEditorTreeItem), this);
             return data;
         }
         public bool Remove(RETreeItemContent child) { return items.Remove(child); }

@@ -52,7 +52,7 @@ public abstract class ProcessEntryDocumentBase : ProcessEntryBase
         var module = GetModule();
 
         var newExpr = new SymExpression(new MathOnlyObj(resultExpr));
-        newExpr.LocateAt(info.X, info.Y);
+        newExpr.LocateAt(info.X, info.Y, DispBoxCorner.TL);
 
         var content = new MathExpressionContent(newExpr, module);
 
@@ -67,7 +67,7 @@ public abstract class ProcessEntryDocumentBase : ProcessEntryBase
         var module = GetModule();
 
         var newContainer = new ExpressionContainer(NamesRegions.ContentList);
-        newContainer.LocateAt(info.X, info.Y);
+        newContainer.LocateAt(info.X, info.Y, DispBoxCorner.TL);
 
         if (resultExpr.GetHighlightProperty() != null)
             newContainer.SetHighlight(true);
@@ -122,7 +122,7 @@ public abstract class ProcessEntryDocumentBase : ProcessEntryBase
         if (!newContainer.Formatting.Add(formatExpr))
             functionInfo.ErrorMessage.AddError($"The format expression \"{formatExpr}\" is invalid and will be ignored");
 
-        newContainer.LocateAt(info.X, info.Y);
+        newContainer.LocateAt(info.X, info.Y, DispBoxCorner.TL);
 
         if (resultExpr.HasHighlightProperty())
             newContainer.SetHighlight(true);

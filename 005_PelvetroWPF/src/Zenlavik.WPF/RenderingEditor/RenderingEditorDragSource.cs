@@ -94,7 +94,7 @@ namespace Zenlavik.WPF
             MathDispObj highlight = docData.SelectedChild(position);
             if (highlight != null && docData.HighlightChild == highlight)
             {
-                result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyMathDispObj), docData.HighlightChild);
+                result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj), docData.HighlightChild);
             }
             return result;
         }
@@ -105,7 +105,7 @@ namespace Zenlavik.WPF
             if (docData.InConnectBox(position, out var connectType))
             {
                 if (connectType == ConnectType.MyConnect)
-                    result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyConnect), docData.HighlightChild);
+                    result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect), docData.HighlightChild);
                 else
                     result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RefConnect), docData.HighlightChild);
             }

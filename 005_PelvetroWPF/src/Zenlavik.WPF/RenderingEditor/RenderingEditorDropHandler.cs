@@ -19,7 +19,7 @@ namespace Zenlavik.WPF
             this.element = ((FrameworkElement) element).FindName("renderingCanvas") as UIElement;
             this.data = data;
             startPosition = e.GetPosition(this.element);
-            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyMathDispObj)) as MathDispObj;
+            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj)) as MathDispObj;
             Rect rect = source.GetDispRect();
             isMoveable = !(HasSingleDisconnectedElement(source) && source.OffsetObj == null);
             if (isMoveable)
@@ -80,7 +80,7 @@ namespace Zenlavik.WPF
         {
             this.element = ((FrameworkElement) element).FindName("renderingCanvas") as UIElement;
             this.data = data;
-            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyConnect)) as MathDispObj;
+            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect)) as MathDispObj;
             var offset = data.GetGroupOffset();
             var startPt = new Point(source.GetCornerX(source.MyOffsetCorner)-source.XOffset + offset.X, source.GetCornerY(source.MyOffsetCorner)-source.YOffset + offset.Y);
             var endPt = e.GetPosition(this.element);
@@ -176,11 +176,11 @@ namespace Zenlavik.WPF
 
         protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyMathDispObj)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj)))
             {
                 return new MathDispObjDropProcessor((UIElement) sender, e, data);
             }
-            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyConnect)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect)))
             {
                 return new MyConnectDropProcessor((UIElement) sender, e, data);
             }

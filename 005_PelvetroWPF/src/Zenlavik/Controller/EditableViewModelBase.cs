@@ -39,9 +39,9 @@ namespace Zenlavik.WPF
             {
                 switch (editableContent.EditMode)
                 {
-                    case EditType.NAME:
+                    case EditType.Name:
                         return new SolidColorBrush(ResourceManager.NameHighlightBackground);
-                    case EditType.TEXT:
+                    case EditType.Text:
                         return new SolidColorBrush(ResourceManager.TextHighlightBackground);
                     default:
                         return new SolidColorBrush(ResourceManager.ExpressionHighlightBackground);

@@ -832,7 +832,7 @@ namespace Zenlavik.WPF
                     if (Editable)
                     {
 
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.SymExpressionDataFormat))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                         {
                             return true;
                         }

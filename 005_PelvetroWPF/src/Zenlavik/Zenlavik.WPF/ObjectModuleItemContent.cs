@@ -334,7 +334,7 @@ namespace Zenlavik.WPF
 		#region CommandComplete
 		public override void CommandComplete(IActionCommand command)
 		{
-			if (command.Command == ActionCommandType.InsertProduct)
+			if (command.Command == ActionCommandType.ObjectModuleItemInsert)
 			{
 				Renderings.UpdateRenderingExpressions();
 				UpdateProperties();
@@ -805,7 +805,7 @@ namespace Zenlavik.WPF
 		#region CanPaste
 		internal override bool CanPaste()
 		{
-			if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleRendering))
+			if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleItem))
 				return true;
 			return ParentContent != null && ParentContent.CanPaste();
 		}

@@ -49,17 +49,17 @@ namespace Zenlavik.WPF
 			{
 				switch (command.Command)
 				{
-					case ActionCommandType.DeleteRow:
+					case ActionCommandType.ClipboardSelectItem:
 						UpdateClipboard();
 						BringSelectedIntoView();
 						break;
-					case ActionCommandType.Paste:
+					case ActionCommandType.ClipboardPaste:
 						UpdateClipboard();
 						break;
 					case ActionCommandType.ClipboardDelete:
 						itemList.Clear();
 						break;
-					case ActionCommandType.CopyClipboard:
+					case ActionCommandType.ClipboardClear:
 						UpdateClipboard();
 						break;
 				}

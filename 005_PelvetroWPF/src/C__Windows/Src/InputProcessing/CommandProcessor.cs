@@ -91,7 +91,7 @@ namespace Pelvetro.WPF
 			}
 			else if (functionInfo.Command is PelvetroCommandMultiple multipleCommand)
 			{
-				foreach (PelvetroCommand subCommand in multipleCommand.GetCommandList(DataProvider.GetLibraryContainers().ToList()))
+				foreach (PelvetroCommand subCommand in multipleCommand.GetCommandList(DataProvider.GetLibraryContainers(-1).ToList()))
 				{
 					if (Process(subCommand))
 					{
@@ -157,10 +157,10 @@ namespace Pelvetro.WPF
 						EditType editType = GetEditMode(highlightResult);
 						if (editType != moduleContent.EditMode)
 						{
-							moduleContent.UpdateEditMode(editType);
+							moduleContent.UpdateEditMode(editType, true);
 						}
 
-						MathOnlyObj resultExpr = functionInfo.ExpressionType == ExpressionParameterType.Display ?
+						MathOnlyObj resultExpr = functionInfo.ExpressionType == ExpressionParameterType.DisplaySettings ?
 							MathOnlyObj.ConvertDisplayObjects(highlightResult, highlightfound) : MathOnlyObj.ConvertHighlightObjects(highlightResult, highlightfound);
 
 						resultExpr.Flatten(moduleContent.TypeComparer);
@@ -216,11 +216,11 @@ namespace Pelvetro.WPF
 		{
 			if (expr.Contains(NamesSettings.Highlight))
 			{
-				return EditType.HighlightExpression;
+				return EditType.Expression;
 			}
 			else if (expr.Contains(NamesSettings.Highlight1))
 			{
-				return EditType.HighlightExpression1;
+				return EditType.Expression;
 			}
 
 			return moduleContent.EditMode;
@@ -578,7 +578,7 @@ namespace Pelvetro.WPF
 
 			switch (functionInfo.ParameterType)
 			{
-				case FunctionParameterType.Highlight:
+				case FunctionParameterType.HighlightExpression:
 					foreach (PositionedContent positionedContent in GetHighlights())
 					{
 						if (positionedContent is MathExpressionContent exprContent)
@@ -598,7 +598,7 @@ namespace Pelvetro.WPF
 					}
 					break;
 
-				case FunctionParameterType.Display:
+				case FunctionParameterType.Expression:
 					foreach (PositionedContent positionedContent in BuildTopExpressionEntries().ToList())
 					{
 						ProcessEntryBase entry = BuildEntry(positionedContent, functionInfo);
@@ -606,7 +606,7 @@ namespace Pelvetro.WPF
 					}
 					break;
 
-				case FunctionParameterType.List:
+				case FunctionParameterType.ExpressionList:
 					ProcessEntryBase itemListEntry = BuildItemListEntry(functionInfo);
 					if (itemListEntry != null)
 					{
@@ -760,7 +760,7 @@ namespace Pelvetro.WPF
 				EditType editType = SettingExpressions.GetEditMode(resultExpr);
 				if (editType != moduleContent.EditMode)
 				{
-					moduleContent.UpdateEditMode(editType);
+					moduleContent.UpdateEditMode(editType, true);
 				}
 			}
 			else if (resultExpr.NameID == NamesSettings.NotationSetting && resultExpr.ParameterCount == 1)

@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            Controller.BuildCode(BuildType.Incremental);
+            Controller.BuildCode(BuildType.Changed);
 
             // update document version
             if (ReferencesRoot.ParentContent is ExplorerTreeItemContent parentContent

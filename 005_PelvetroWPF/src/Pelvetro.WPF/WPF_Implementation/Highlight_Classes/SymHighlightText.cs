@@ -167,7 +167,7 @@ namespace Pelvetro.WPF
                         if (firstMark != null &&
                             secondMark != null)
                         {
-                            if (MathLocation.Compare(firstMark.ContainerLocation, secondMark.ContainerLocation) == LocationCompare.IsAfter)
+                            if (MathLocation.Compare(firstMark.ContainerLocation, secondMark.ContainerLocation) == LocationCompare.GreaterThan)
                             {
                                 (firstMark, secondMark) = (secondMark, firstMark);
                             }
@@ -793,7 +793,7 @@ namespace Pelvetro.WPF
                 //------------------------------------------------------
                 HighlightContainerMark? firstMark = startMark;
                 HighlightContainerMark? secondMark = appliedMark;
-                if (HighlightContainerMark.CompareContainers(firstMark, secondMark) == LocationCompare.IsAfter)
+                if (HighlightContainerMark.CompareContainers(firstMark, secondMark) == LocationCompare.GreaterThan)
                 {
                     firstMark = appliedMark;
                     secondMark = startMark;
@@ -1205,7 +1205,7 @@ namespace Pelvetro.WPF
                         // the new item isn't editable in text
                         // mode.
                         //----------------------------------------
-                        this.docContent.UpdateEditMode(EditType.Expression);
+                        this.docContent.UpdateEditMode(EditType.Expression, true);
                         info.ClickedContent.SetHighlight();
 
                         this.ActiveContent = info.ClickedContent;
@@ -1216,7 +1216,7 @@ namespace Pelvetro.WPF
                     //----------------------------------------
                     // make sure the content has been updated.
                     //----------------------------------------
-                    this.docContent.UpdateEditMode(EditType.Expression);
+                    this.docContent.UpdateEditMode(EditType.Expression, true);
                     info.ClickedContent.SetHighlight();
 
                     this.ActiveContent = info.ClickedContent;
@@ -1269,7 +1269,7 @@ namespace Pelvetro.WPF
                         HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Last, true);
 
                         UpdateTextHighlighting(firstMark, secondMark, null);
-                        this.ExprContent.RenderVisuals();
+                        this.ExprContent.RenderVisuals(RenderType.Immediate);
                         this.ActiveContent = info.ClickedContent;
                         return;
                     }

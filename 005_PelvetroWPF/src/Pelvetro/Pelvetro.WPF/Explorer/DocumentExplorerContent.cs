@@ -101,15 +101,15 @@ namespace Pelvetro.WPF
             {
                 switch (command.Command)
                 {
-                    case ActionCommandType.LoadFile:
-                    case ActionCommandType.CreateFile:
+                    case ActionCommandType.FileOpen:
+                    case ActionCommandType.FileNew:
                         {
                             Initialize();
                         }
                         break;
-                    case ActionCommandType.AddNewFreeNode:
-                    case ActionCommandType.AddNewNode:
-                    case ActionCommandType.AddNewDocumentNode:
+                    case ActionCommandType.AddFolder:
+                    case ActionCommandType.AddContent:
+                    case ActionCommandType.AddDocumentModule:
                     case ActionCommandType.UpdateContainer:
                         {
                             IActionCommandContainer container = (IActionCommandContainer)command;
@@ -124,7 +124,7 @@ namespace Pelvetro.WPF
                             }
                         }
                         break;
-                    case ActionCommandType.UnloadFile:
+                    case ActionCommandType.FileClose:
                         {
                             items.Shutdown();
                             Clear();
@@ -140,11 +140,11 @@ namespace Pelvetro.WPF
                         var tree = objectRoot.Find(gomCommand.Parent);
                         if (tree != null)
                         {
-                            foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Added))
+                            foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.New))
                             {
                                 tree.Add(module.Link);
                             }
-                            foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Remove))
+                            foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Empty))
                             {
                                 ExplorerTreeItemContent oldContent = objectRoot.Find(module.Link.Child);
                                 tree.Remove(oldContent);
@@ -152,15 +152,15 @@ namespace Pelvetro.WPF
                         }
                     }
                     break;
-                case ActionCommandType.LibraryAssignRegion:
-                case ActionCommandType.LibraryImportRegion:
-                case ActionCommandType.LibraryImportRegionFromLibraryViewer:
-                case ActionCommandType.LibraryAssignBookArticle:
-                case ActionCommandType.LibraryImportBookArticle:
-                case ActionCommandType.LibraryImportBookArticleFromLibraryViewer:
-                case ActionCommandType.LibraryAssignRegionsAndBookArticles:
-                case ActionCommandType.LibraryImportRegionsAndBookArticles:
-                case ActionCommandType.LibraryImportRegionsAndBookArticlesFromLibraryViewer:
+                case ActionCommandType.LocationAddDevelopment:
+                case ActionCommandType.LocationAddLocal:
+                case ActionCommandType.LocationAddPublic:
+                case ActionCommandType.LocationDeleteNode:
+                case ActionCommandType.LocationEdit:
+                case ActionCommandType.LocationNewNode:
+                case ActionCommandType.LocationPublish:
+                case ActionCommandType.LocationRemove:
+                case ActionCommandType.LocationRenameNode:
                     {
                         LocationCommandBase libCmd = (LocationCommandBase)command;
 
@@ -506,7 +506,7 @@ namespace Pelvetro.WPF
         private RemoveReference RemoveReference(ExplorerTreeItemContent content)
         {
             // Update items so that doc references are updated before removing the node
-            ((DocumentController)content.DataProvider).BuildCode(BuildType.Document);
+            ((DocumentController)content.DataProvider).BuildCode(BuildType.All);
             RemoveReference deleteReferenceCmd = new RemoveReference(content.Link);
             content.ProcessCommand(deleteReferenceCmd);
 

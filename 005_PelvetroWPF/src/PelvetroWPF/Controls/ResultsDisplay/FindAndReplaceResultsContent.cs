@@ -27,7 +27,7 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		public FindAndReplaceStatus Status = FindAndReplaceStatus.Find;
+		public FindAndReplaceStatus Status = FindAndReplaceStatus.Complete;
 
 		private FindReplaceMode mode;
 		public FindReplaceMode Mode
@@ -60,7 +60,7 @@ namespace Pelvetro.WPF
 		{
 			get
 			{
-				return EditType.Math;
+				return EditType.Expression;
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace Pelvetro.WPF
 		internal void RunSearch(MathOnlyObj findExpr, MathOnlyObj replaceExpr, FindType whichFind, FindIncludeType whichInclude)
 		{
 			FindAndReplaceTask task = new FindAndReplaceTask(this, findExpr, replaceExpr, whichFind, whichInclude, Mode, DataProvider, cancelSearch);
-			task.QueueTask(ThreadedTaskProcessorQueue.FindReplace);			
+			task.QueueTask(ThreadedTaskProcessorQueue.Standard);			
 		}
 
 		internal void DisplaySearchResults(FindReplaceMode mode, IEnumerable<FindItem> results)

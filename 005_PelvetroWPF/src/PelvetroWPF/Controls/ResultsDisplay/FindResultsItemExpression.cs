@@ -53,9 +53,9 @@ namespace Pelvetro.WPF
 		{
 			base.UpdateRendering();
 			ExpressionContent?.GenerateDisplay(true);
-			ExpressionContent?.RenderVisuals(RenderType.Global);
+			ExpressionContent?.RenderVisuals(RenderType.Background);
 			ReplaceContent?.GenerateDisplay(true);
-			ReplaceContent?.RenderVisuals(RenderType.Global);
+			ReplaceContent?.RenderVisuals(RenderType.Background);
 		}
 
 		internal override void SetSelected(bool value)
@@ -73,16 +73,16 @@ namespace Pelvetro.WPF
 					}
 
 					expr.SetHighlightProperty(1);
-					ExpressionContent.HighlightExpression.UpdateHighlightDisplay(EditType.Math);
+					ExpressionContent.HighlightExpression.UpdateHighlightDisplay(EditType.Expression);
 					ExpressionContent.HighlightExpression.SetVisualHighlightChanged();
-					ExpressionContent.RenderVisuals(RenderType.Global);
+					ExpressionContent.RenderVisuals(RenderType.Background);
 				}
 				else
 				{
 					ExpressionContent.HighlightExpression.MathExpr.ClearHighlight();
-					ExpressionContent.HighlightExpression.UpdateHighlightDisplay(EditType.Math);
+					ExpressionContent.HighlightExpression.UpdateHighlightDisplay(EditType.Expression);
 					ExpressionContent.HighlightExpression.SetVisualHighlightChanged();
-					ExpressionContent.RenderVisuals(RenderType.Global);
+					ExpressionContent.RenderVisuals(RenderType.Background);
 				}
 				#endregion
 			}

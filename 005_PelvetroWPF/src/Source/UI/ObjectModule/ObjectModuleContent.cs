@@ -84,7 +84,7 @@ public class ObjectModuleContent : ModuleContentBase
     private void HighlightClause(GoToClause cmd)
     {
         ClearHighlight();
-        UpdateEditMode(EditType.New, false, true);
+        UpdateEditMode(EditType.Unchanged, false, true);
         foreach (ObjectModuleNamespaceContent nxtNS in itemList)
         {
             foreach (ObjectModuleItemContent nxtObj in nxtNS)
@@ -231,8 +231,8 @@ public class ObjectModuleContent : ModuleContentBase
     {
         yield return PelvetroClipboardFormat.ObjectModuleNamespace;
         yield return PelvetroClipboardFormat.ObjectModuleItem;
-        yield return PelvetroClipboardFormat.ObjectModuleProperty;
-        yield return PelvetroClipboardFormat.MathObject;
+        yield return PelvetroClipboardFormat.ObjectModuleItem;
+        yield return PelvetroClipboardFormat.Expression;
         yield break;
     }
 
@@ -453,13 +453,13 @@ public class ObjectModuleContent : ModuleContentBase
                 if (gtExprCmd.Container == Container)
                     HighlightGoToExpr(gtExprCmd);
                 break;
-            case ActionCommandType.ObjectModuleUpdateClause:
+            case ActionCommandType.ReplaceClauseExpr:
                 if (DataProvider.Doc.ActiveLinkList.Owner(Container) == null)
                     DataProvider.FormManager.CloseContainer(Container);
                 else
                     UpdateExtensions();
                 break;
-            case ActionCommandType.Open:
+            case ActionCommandType.FileOpen:
                 highlight?.ClearHighlight();
                 if (DataProvider.Doc.ActiveLinkList.Owner(Container) == null)
                     DataProvider.FormManager.CloseContainer(Container);
@@ -514,7 +514,7 @@ public class ObjectModuleContent : ModuleContentBase
                 ActionCommandDeleteLink linkCmd = (ActionCommandDeleteLink)command;
                 UpdateDeletedExtensions(linkCmd.Container);
                 break;
-            case ActionCommandType.RefreshWindow:
+            case ActionCommandType.WindowRefreshAll:
                 RefreshWindow();
                 break;
             case ActionCommandType.UpdateDynamicObjectModules:
@@ -547,7 +547,7 @@ public class ObjectModuleContent : ModuleContentBase
                     RebuildDisplay();
                 }
                 break;
-            case ActionCommandType.ModuleSetLoadID:
+            case ActionCommandType.UpdateDocumentSettings:
                 MemberContainer? resultObject = DataProvider.Doc.ActiveLinkList.GetByLoadID(container.LoadID);
                 if (resultObject != container)
                 {
@@ -564,7 +564,7 @@ public class ObjectModuleContent : ModuleContentBase
             case ActionCommandType.NotifySave:
                 UpdateBeforeSave();
                 break;
-            case ActionCommandType.ModuleSetDirty:
+            case ActionCommandType.HasChanged:
                 UpdateRendering();
                 break;
             case ActionCommandType.UpdateNotation:
@@ -610,11 +610,11 @@ public class ObjectModuleContent : ModuleContentBase
             return true;
         if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleItem))
             return true;
-        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleProperty))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ObjectModuleItem))
             return true;
-        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathObject))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
             return true;
-        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathSource))
+        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
             return true;
         return false;
     }

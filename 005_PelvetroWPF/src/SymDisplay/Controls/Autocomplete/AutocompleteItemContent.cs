@@ -123,7 +123,7 @@ namespace Pelvetro.WPF
             if (RenderingChanged)
             {
                 GenerateRenderingTask task = new GenerateRenderingTask(this, null, DispatcherPriority.Normal);
-                task.QueueTask(ThreadedTaskProcessorQueue.Workspace);
+                task.QueueTask(ThreadedTaskProcessorQueue.Standard);
 
                 SetRenderingChanged(false);
             }
@@ -141,7 +141,7 @@ namespace Pelvetro.WPF
             Generator.Update(NameExpression.HighlightExpression, info, TypeComparer);
 
             VisualsChanged();
-            RenderVisuals(RenderType.Normal);
+            RenderVisuals(RenderType.Immediate);
         }
 
         public override void SetRenderingChanged(bool changed)
@@ -200,7 +200,7 @@ namespace Pelvetro.WPF
         {
             UpdateSize();
             VisualsChanged();
-            RenderVisuals(RenderType.Normal);
+            RenderVisuals(RenderType.Immediate);
             return true;
         }
 

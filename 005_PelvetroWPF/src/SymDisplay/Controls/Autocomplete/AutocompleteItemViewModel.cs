@@ -104,7 +104,7 @@ namespace Pelvetro.WPF
         {
             get
             {
-                return ResourceManager.GetBrush(ResourceManager.GetDefaultColor(ColorLocation.Foreground));
+                return ResourceManager.GetBrush(ResourceManager.GetDefaultColor(ColorLocation.CurrentText));
             }
         }
         public Brush Background
@@ -116,7 +116,7 @@ namespace Pelvetro.WPF
                     return ResourceManager.GetBrush(ResourceManager.ExpressionHighlightBackground);
                 }
 
-                return ResourceManager.GetBrush(ResourceManager.GetDefaultColor(ColorLocation.Background));
+                return ResourceManager.GetBrush(ResourceManager.GetDefaultColor(ColorLocation.CurrentBackground));
                 
             }
         }

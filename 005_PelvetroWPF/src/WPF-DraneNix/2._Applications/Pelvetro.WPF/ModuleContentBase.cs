@@ -137,17 +137,17 @@ namespace Pelvetro.WPF
 
             switch (command.Command)
             {
-                case ActionCommandType.ContentEntered:
+                case ActionCommandType.NotifyHighlightChange:
                     UpdateProperties();
                     ViewModel.OnPropertyChanged(nameof(ModuleViewModelBase.StatusText));
                     break;
 
                 case ActionCommandType.ReplaceExpression:
-                case ActionCommandType.InsertExpression:
-                case ActionCommandType.DeleteCharacter:
-                case ActionCommandType.BackspaceCharacter:
-                case ActionCommandType.InsertCharacter:
-                case ActionCommandType.OverwriteCharacter:
+                case ActionCommandType.InsertList:
+                case ActionCommandType.TextDelete:
+                case ActionCommandType.NameDelete:
+                case ActionCommandType.TextInsert:
+                case ActionCommandType.ReplaceExpr:
                     if (command is DocumentReplaceExpression)
                     {
                         UpdateProperties();
@@ -155,7 +155,7 @@ namespace Pelvetro.WPF
                     }
 
                     break;
-                case ActionCommandType.MathNowFocused:
+                case ActionCommandType.NotifyKeyboardFocus:
                     ViewModel?.OnPropertyChanged(nameof(ModuleViewModelBase.StatusText));
                     break;
                 default:

@@ -826,11 +826,11 @@ namespace Zenlavik.WPF
             {
                 if (ActiveContent == null)
                 {
-                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathOnlyObject))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                     {
                         return true;
                     }
-                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.XML))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                     {
                         return true;
                     }

@@ -93,7 +93,7 @@ public class ObjDefPropertiesContent : ContentBase
             {
                 TypeExpression = new MathExpressionContent(definition.TypeDefinition.TypeDefinition, null, this);
                 TypeExpression.GenerateDisplay(true);
-                TypeExpression.RenderVisuals(RenderType.Normal);
+                TypeExpression.RenderVisuals(RenderType.Immediate);
             }
 
             var properties = GetDefinedPropertyExpressions(exprInfo).ToList();
@@ -106,7 +106,7 @@ public class ObjDefPropertiesContent : ContentBase
                 {
                     var propertyContent = new MathExpressionContent(property, null, this);
                     propertyContent.GenerateDisplay(true);
-                    propertyContent.RenderVisuals(RenderType.Normal);
+                    propertyContent.RenderVisuals(RenderType.Immediate);
                     propertyContent.SetEditable(false);
                     this.definedPropertyExpressions.Add(propertyContent);
                 }

@@ -135,9 +135,9 @@ namespace Zenlavik.WPF
             if (currentFile.FileName != string.Empty && System.IO.File.Exists(currentFile.FileName))
             {
                 FileOpenAtStartTask openCurrent = new FileOpenAtStartTask(
-                    currentFile.FileInfo, dataProvider, dataProvider.FormManager as UIManager);
+                    currentFile.FileInfo, dataProvider, dataProvider.FormManager as UIManager, new Canceler());
 
-                openCurrent.QueueTask(ThreadedTaskProcessorQueue.Primary);
+                openCurrent.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
 
                 if (View is Window window)
                     window.DialogResult = true;
@@ -168,10 +168,10 @@ namespace Zenlavik.WPF
                 dataProvider.ProcessCommand(closeCommand);
 
                 // Open the selected file
-                SymFileInfo fInfo = new SymFileInfo(dlg.FileName, false);
+                SymFileInfo fInfo = new SymFileInfo(dlg.FileName, false, string.Empty, string.Empty);
 
                 FileNewTask ft = new FileNewTask(fInfo, dataProvider, new Canceler());
-                ft.QueueTask(ThreadedTaskProcessorQueue.Primary);
+                ft.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
                 if (View is Window window)
                     window.DialogResult = true;
             }
@@ -193,13 +193,13 @@ namespace Zenlavik.WPF
             if (result == true)
             {
                 // Close all other files
-                SymFileInfo fInfo = new SymFileInfo(dlg.FileName, false);
+                SymFileInfo fInfo = new SymFileInfo(dlg.FileName, false, string.Empty, string.Empty);
                 FileClose closeCommand = new FileClose();
                 dataProvider.ProcessCommand(closeCommand);
 
                 // Open the selected file
-                FileOpenTask ft = new FileOpenTask(fInfo, dataProvider);
-                ft.QueueTask(ThreadedTaskProcessorQueue.Primary);
+                FileOpenTask ft = new FileOpenTask(fInfo, dataProvider, new Canceler());
+                ft.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
                 if (View is Window window)
                     window.DialogResult = true;
             }
@@ -261,7 +261,7 @@ namespace Zenlavik.WPF
         private void BuildOnlineLocations()
         {
             onlineLocations.Clear();
-            foreach (SymLocation symLocation in UICommon.Configuration.SymLocations.Items)
+            foreach (SymLocation symLocation in UICommon.Configuration.PelvetroLocations.Items)
             {
                 if(symLocation.Status == LocationStatus.Uninitialized)
                     symLocation.Validate();
@@ -283,7 +283,7 @@ namespace Zenlavik.WPF
         private void BuildLocalLocations()
         {
             localLocations.Clear();
-            foreach (SymLocation symLocation in UICommon.Configuration.SymLocations.Items)
+            foreach (SymLocation symLocation in UICommon.Configuration.PelvetroLocations.Items)
             {
                 if(symLocation.Status == LocationStatus.Uninitialized)
                     symLocation.Validate();

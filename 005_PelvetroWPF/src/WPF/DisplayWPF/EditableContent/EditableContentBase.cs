@@ -16,7 +16,8 @@ namespace Pelvetro.WPF
             Basic,
             Rearrange,
             Delete,
-            Copy
+            Copy,
+            Connect
         }
 
     /// <summary>
@@ -467,7 +468,7 @@ namespace Pelvetro.WPF
             {
                 if (nxt is ExpressionContainerContent container)
                 {
-                    PaintObj positionedObj = container.PositionedObject;
+                    PositionedPaintObj positionedObj = container.PositionedObject;
 
                     if (positionedObj.IsHighlighted())
                     {
@@ -638,7 +639,7 @@ namespace Pelvetro.WPF
                         }
                         break;
                     case BuildProgress.Completed:
-                        if (buildProgress.BuildType != BuildType.Executed)
+                        if (buildProgress.BuildType != BuildType.Cancel)
                         {
                             UpdateTypeComparer();
                         }
@@ -1026,9 +1027,9 @@ namespace Pelvetro.WPF
             {
                 if (ActiveContent == null)
                 {
-                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ExpressionDoc))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                         return true;
-                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ContentDoc))
+                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                         return true;
                 }
             else
@@ -1303,7 +1304,7 @@ namespace Pelvetro.WPF
                     {
                         exprContent.UpdateEditMode(EditType.Name, false);
                     }
-                    ShowAutocomplete showAutocmplCmd = new ShowAutocomplete(AutocompleteMode.Open);
+                    ShowAutocomplete showAutocmplCmd = new ShowAutocomplete(AutocompleteMode.Expression);
                     ProcessCommand(showAutocmplCmd);
                 }
             }

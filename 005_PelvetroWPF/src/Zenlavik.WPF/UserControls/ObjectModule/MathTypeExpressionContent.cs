@@ -21,7 +21,7 @@ namespace Zenlavik.WPF
 
         internal override bool CanPaste()
         {
-            return Editable && this.SubExpr != null && PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ExpressionProto);
+            return Editable && this.SubExpr != null && PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression);
         }
 
         internal override bool PasteDefault()
@@ -32,10 +32,10 @@ namespace Zenlavik.WPF
             }
             else
             {
-                if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.ExpressionProto))
+                if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                 {
                     MathOnlyObj expr = PelvetroClipboard.GetExpression();
-                    if (expr.NameID.IsTypeDefinition(expr.ParameterCount))
+                    if (NamesCode.IsTypeDefinition(expr.NameID, expr.ParameterCount))
                     {
                         this.ReplaceHighlightExpression(expr, null);
                     }

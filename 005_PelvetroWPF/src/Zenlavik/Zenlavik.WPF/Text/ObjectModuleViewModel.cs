@@ -60,7 +60,7 @@ namespace Zenlavik.WPF
 
         protected override void ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            ObjectModuleContextMenu.Menu.Update(this.docContent);
+            ObjectModuleContextMenu.Update(this.docContent);
 
             base.ContextMenuOpening(sender, e);
         }

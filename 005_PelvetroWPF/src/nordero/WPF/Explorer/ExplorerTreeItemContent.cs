@@ -41,7 +41,7 @@ namespace Zenlavik.WPF
 					string linkName = Link.Child.Member.ToString();
 					if (Link.Child.Member is LibraryMember member && member.LibraryIdent.LibraryVersion.Length > 0)
 					{
-						var location = UICommon.Configuration.SymLocations.GetLocation(member.LibraryIdent.LibraryKey.Key);
+						var location = UICommon.Configuration.PelvetroLocations.GetLocation(member.LibraryIdent.LibraryKey.Key);
 						if (location is not { LocationType: LocationType.Local })
 							linkName += " (Version " + member.LibraryIdent.LibraryVersion + ")";
 					}
@@ -74,7 +74,7 @@ namespace Zenlavik.WPF
 						}
 						else
 						{
-							var location = UICommon.Configuration.SymLocations.GetLocation(member.LibraryIdent.LibraryKey.Key);
+							var location = UICommon.Configuration.PelvetroLocations.GetLocation(member.LibraryIdent.LibraryKey.Key);
 							if (location != null)
 								return ("Location: " + location.LocationName);
 						}
@@ -222,13 +222,13 @@ namespace Zenlavik.WPF
 		//Updates Object Explorer Tree View after an item has been added or removed
 		public override void CommandComplete(IActionCommand command)
 		{
-			Zenlavik.Engine.ActionCommandType id = command.Command;
+			ActionCommandType id = command.Command;
 			switch (id)
 			{
-				case Zenlavik.Engine.ActionCommandType.LibraryAdd:
-				case Zenlavik.Engine.ActionCommandType.ContainerAdd:
-				case Zenlavik.Engine.ActionCommandType.Duplicate:
-				case Zenlavik.Engine.ActionCommandType.CollectionAdd:
+				case ActionCommandType.AddReference:
+				case ActionCommandType.AddContent:
+				case ActionCommandType.AddDocumentModule:
+				case ActionCommandType.AddFolder:
 					if (command is ActionCommandAddContainer containerAdd)
 					{
 						var newItem = Add(containerAdd.NewLink);
@@ -238,8 +238,8 @@ namespace Zenlavik.WPF
 							newItem.InPlaceEdit();
 					}
 					break;
-				case Zenlavik.Engine.ActionCommandType.LibraryRemove:
-				case Zenlavik.Engine.ActionCommandType.ContainerRemove:
+				case ActionCommandType.DeleteReference:
+				case ActionCommandType.DeleteContent:
 					ParentItem.Remove(this);
 					break;
 			}

@@ -41,10 +41,10 @@ namespace Pelvetro.WPF {
           MathLocation? location = null;
           ExpressionReplacement replacement = new(activeContent, newExpr, location)
           {
-            NewEditMode = EditType.CursorSelection
+            NewEditMode = EditType.Expression
           };
           DocumentReplaceExpression docCommand = activeContent.GetReplaceExprCommand(replacement);
-          docCommand.ShowsAutocomplete = AutocompleteSetting.ExitAutocomplete;  // Turn off forced autocomplete
+          docCommand.ShowsAutocomplete = AutocompleteSetting.Hide;  // Turn off forced autocomplete
           activeContent.ProcessCommand(docCommand);
           Status = ActionCommandStatus.Success;
         }
@@ -414,7 +414,7 @@ namespace Pelvetro.WPF {
       {
         var paint = item.PositionedObject;
         paint.LocateAt(paint.X, paint.Y + SpaceAdded, paint.WhichCorner);
-        item.RenderVisuals(RenderType.AnyRenderType);   // Need AnyRenderType to move theRuleLine
+        item.RenderVisuals(RenderType.Background);   // Need AnyRenderType to move theRuleLine
       }
       Status = ActionCommandStatus.Success;
       if (Undo == null)

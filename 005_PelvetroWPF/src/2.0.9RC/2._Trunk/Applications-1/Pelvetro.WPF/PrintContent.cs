@@ -241,7 +241,7 @@ namespace Pelvetro.WPF
             var textOnly = new MathOnlyObj(NamesText.Text);
             textOnly.Properties.SetText(text);
             var textExpr = new SymExpression(textOnly);
-            textExpr.LocateAt(expr.AbsX, expr.AbsY + textLine.Y + textLine.ExtraSpace);
+            textExpr.LocateAt(expr.AbsX, expr.AbsY + textLine.Y + textLine.ExtraSpace, DispBoxCorner.TL);
             pos += length;
             yield return BuildPrintExpression(textExpr);
           }
@@ -254,7 +254,7 @@ namespace Pelvetro.WPF
       var locX = expr.AbsX;
       var locY = expr.AbsY;
       var symExpr = new SymExpression(expr);
-      symExpr.LocateAt(locX, locY);
+      symExpr.LocateAt(locX, locY, DispBoxCorner.TL);
       var newExpressionContent = new MathExpressionContent(symExpr, this);
       newExpressionContent.GeneratePrintDisplay();
       return newExpressionContent;

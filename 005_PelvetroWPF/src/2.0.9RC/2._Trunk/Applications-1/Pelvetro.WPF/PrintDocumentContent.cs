@@ -53,7 +53,7 @@ namespace Pelvetro.WPF
     {
       expression.GenerateDisplay(normalPriority);
       expression.PositionedObject.BuildVisuals();
-      expression.RenderVisuals(RenderType.Normal);
+      expression.RenderVisuals(RenderType.Immediate);
     }
   }
 
@@ -117,7 +117,7 @@ namespace Pelvetro.WPF
     {
       var symExpr = new SymExpression(expr);
     var yOffset = expr.AbsY - previousBottom;
-      symExpr.LocateAt(0, 0);
+      symExpr.LocateAt(0, 0, DispBoxCorner.TL);
       var newExpressionContent = new PrintExpressionContent(symExpr, yOffset, this);
     newExpressionContent.GenerateDisplay();
     return newExpressionContent;

@@ -81,9 +81,9 @@ namespace Pelvetro.WPF
          {
             if (highlightChild != null)
             {
-               highlightChild.ClearColor(ColorLocation.Colorl_Background);
-               highlightChild.ClearColor(ColorLocation.ColorL_BorderLine);
-               highlightChild.ClearColor(ColorLocation.ColorL_Bullet);
+               highlightChild.ClearColor(ColorLocation.CurrentBackground);
+               highlightChild.ClearColor(ColorLocation.ConnectFrame);
+               highlightChild.ClearColor(ColorLocation.CurrentText);
                UpdateAdorners(highlightChild);
             }
 
@@ -94,9 +94,9 @@ namespace Pelvetro.WPF
                var owningGroup = EditedObject.GetGroup(highlightChild);
                UpdateGroup(owningGroup);
 
-               highlightChild.SetColor(ColorLocation.Colorl_Background, ResourceManager.ExpressionHighlightBackground);
-               highlightChild.SetColor(ColorLocation.ColorL_BorderLine, Colors.Black);
-               highlightChild.SetColor(ColorLocation.ColorL_Bullet, Colors.Firebrick);
+               highlightChild.SetColor(ColorLocation.CurrentBackground, ResourceManager.ExpressionHighlightBackground);
+               highlightChild.SetColor(ColorLocation.ConnectFrame, Colors.Black);
+               highlightChild.SetColor(ColorLocation.CurrentText, Colors.Firebrick);
 
                if (Mode == EditGraphicMode.eg_CenterLine || Mode == EditGraphicMode.eg_Scales)
                   SetNormalMode();
@@ -145,7 +145,7 @@ namespace Pelvetro.WPF
          Generate(editedObject);
          editedObject.LocateAt(0, 0, DispBoxCorner.TL); //Locate corner (TL) at (0,0)
          highlightGroup = editedObject.Group;
-         highlightGroup.SetColor(ColorLocation.Colorl_Background, Colors.Beige);
+         highlightGroup.SetColor(ColorLocation.CurrentBackground, Colors.Beige);
          EditorTree = new RenderingEditorTreeContent(editedObject, this);
 
          ViewModel = new RenderingEditorViewModel(this);
@@ -169,9 +169,9 @@ namespace Pelvetro.WPF
 
          if (newGroup != highlightGroup)
          {
-            highlightGroup.ClearColor(ColorLocation.Colorl_Background);
+            highlightGroup.ClearColor(ColorLocation.CurrentBackground);
             highlightGroup = newGroup;
-            highlightGroup.SetColor(ColorLocation.Colorl_Background, Colors.Beige);
+            highlightGroup.SetColor(ColorLocation.CurrentBackground, Colors.Beige);
             VisualObject.Update();
             SetupDisplayMode();
          }
@@ -408,7 +408,7 @@ namespace Pelvetro.WPF
          UpdateAdorners(editedObject);
          editedObject.BuildREVisual();
          editedObject.ConnectREVisuals();
-         highlightChild?.SetColor(ColorLocation.Colorl_Background, ResourceManager.ExpressionHighlightBackground);
+         highlightChild?.SetColor(ColorLocation.CurrentBackground, ResourceManager.ExpressionHighlightBackground);
          VisualObject = editedObject.REVisualObject;
          VisualObject.Update();
          Update();
@@ -595,10 +595,10 @@ namespace Pelvetro.WPF
             {
                var mirrorCopy = new MathGroupObj(listGroup);
                var param = mirrorCopy.Parameters.Single();
-               mirrorCopy.ClearColor(ColorLocation.Colorl_Background);
+               mirrorCopy.ClearColor(ColorLocation.CurrentBackground);
                foreach (MathDispObj groupChild in mirrorCopy)
                {
-                  groupChild.ClearColor(ColorLocation.Colorl_Background);
+                  groupChild.ClearColor(ColorLocation.CurrentBackground);
                }
                param.MExpr.MathExpr.Rename(MathCommon.NameList.RegisterName("...", param.MExpr.MathExpr.MemberNamespace));
                param.ParamIndex = 3;
@@ -794,7 +794,7 @@ namespace Pelvetro.WPF
                newHighlight = null;
 
             if (position >= 0)
-               newHighlight = highlightGroup[position];
+               newHighlight = (MathGroupObj)highlightGroup[position];
 
             EditorTree.DeleteSelected();
             EditorTree.UpdateCenterLines();
@@ -1019,7 +1019,7 @@ namespace Pelvetro.WPF
             REDisplayTextContent node = EditorTree.Selected as REDisplayTextContent;
 
             var scale = new SymScaleObj(scalesToObject, parentSym.ScalesTo.Direction) { Dir = parentSym.ScalesTo.Direction };
-            if (scale.Dir == HorVerType.Horvert)
+            if (scale.Dir == HorVerType.None)
                scale.Dir = HorVerType.Vertical;
             parentSym.ScalesTo.Add(scale);
             node.Add(new REScalesToContent(scale, node));
@@ -1174,7 +1174,7 @@ namespace Pelvetro.WPF
          else
          {
             HighlightChild = null;
-            EditorTree.SetSelected(null);
+            EditorTree.SetSelected((MathDispObj)null);
             if (Mode == EditGraphicMode.eg_CenterLine || Mode == EditGraphicMode.eg_Scales)
                SetNormalMode();
          }

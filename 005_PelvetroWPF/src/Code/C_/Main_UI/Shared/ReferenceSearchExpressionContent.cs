@@ -15,7 +15,7 @@ namespace Zenlavik.WPF
 
 		public override EditType EditMode
 		{
-			get { return EditType.MathObject; }
+			get { return EditType.Expression; }
 		}
 
 
@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
 
 			SubExpr = HighlightExpression;
 			GenerateDisplay(true);
-			RenderVisuals(RenderType.Paint);
+			RenderVisuals(RenderType.Immediate);
 
 		}
 

@@ -134,11 +134,11 @@ namespace Zenlavik.WPF
                var parentContent = objectRoot.Find(objectModulesCmd.Parent);
                if (parentContent != null)
                {
-                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.added))
+                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.New))
                   {
                      parentContent.Add(module.Link);
                   }
-                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.deleted))
+                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Empty))
                   {
                      var itemToRemove = objectRoot.Find(module.Link.Child);
                      parentContent.Remove(itemToRemove);

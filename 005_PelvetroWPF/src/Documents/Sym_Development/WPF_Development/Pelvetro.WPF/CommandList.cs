@@ -87,6 +87,7 @@ public static class CommandList
     public static RoutedUICommand OpenRecentFile { get; }
     public static RoutedUICommand OpenExampleFile { get; }
     public static RoutedUICommand EditScreenLayouts { get; }
+    public static RoutedUICommand DefaultScreenLayout { get; } = new RoutedUICommand("Default screen layout", "DefaultScreenLayout", typeof(CommandList));
     public static RoutedUICommand ApplyScreenLayout { get; }
 
     public static RoutedUICommand CloseAllDocuments { get; }

@@ -18,7 +18,7 @@ namespace Zenlavik.WPF
         /// <summary>
         /// Mode edit type
         /// </summary>
-        public override EditType EditMode { get { return EditType.TextMode; } }
+        public override EditType EditMode { get { return EditType.Text; } }
 
         /// <summary>
         /// constructors with previous highlight element
@@ -135,7 +135,7 @@ namespace Zenlavik.WPF
         #region HighlightRect
         internal override void HighlightRect(Point startPoint, Point endPoint)
         {
-            if (docContent.EditMode == EditType.TextMode)
+            if (docContent.EditMode == EditType.Text)
             {
                 PositionedPaintObj startObj = docContent.GetNearestContent(startPoint);
                 if (startObj != null)
@@ -1027,7 +1027,7 @@ namespace Zenlavik.WPF
         #region TextInput
         private bool ApplyTextCmd(MathOnlyObj newExpr)
         {
-            return ProcessPelvetroCommandNameId(Zenlavik.Engine.NamesCommands.TextInput, newExpr);
+            return ProcessSymCommandNameId(Zenlavik.Engine.NamesCommands.TextInput, newExpr);
         }
 
         public override void TextInput(ProcessCharGesture processGesture)
@@ -1101,14 +1101,14 @@ namespace Zenlavik.WPF
                     }
                     else
                     {
-                        docContent.UpdateEditMode(EditType.EquationMode, false, false);
+                        docContent.UpdateEditMode(EditType.Expression, false, false);
                         info.ClickedContent.SetHighlight();
                         ActiveContent = info.ClickedContent;
                     }
                 }
                 else
                 {
-                    docContent.UpdateEditMode(EditType.EquationMode, false, false);
+                    docContent.UpdateEditMode(EditType.Expression, false, false);
                     info.ClickedContent.SetHighlight();
                     ActiveContent = info.ClickedContent;
                 }
@@ -1152,7 +1152,7 @@ namespace Zenlavik.WPF
                         HighlightMark leftMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.ExprInputMarker, true);
                         HighlightMark rightMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.TextPointer, true);
                         UpdateTextHighlighting(leftMark, rightMark, null);
-                        ExprContent.RenderVisuals(RenderType.actionpt);
+                        ExprContent.RenderVisuals(RenderType.Immediate);
                         ActiveContent = info.ClickedContent;
                     }
                     else

@@ -39,7 +39,10 @@ public class ObjectModuleRenderingItemContent : MathExpressionContent
     {
         var editorContent = new RenderingEditorContent(NameID, Rendering.RenderingGeneratorExpression, Rendering.ParameterCount, this);
         var editor = new RenderingEditor { DataContext = editorContent.ViewModel, Owner = Application.Current?.MainWindow };
-        if (editor.ShowDialog() == true)
+        editorContent.ViewModel.Connect(editor);
+        bool accepted = editor.ShowDialog() == true;
+        editorContent.ViewModel.Disconnect(editor);
+        if (accepted)
         {
             var command = new ObjectModuleItemEditRendering(Rendering, editorContent.EditedObject.ToExpression(), this);
             ChangeValidInfo validation = command.ValidateRendering(GroupContent.RenderingDefinitionExpr.Parameter(1).Name, editorContent.EditedObject);
@@ -55,6 +58,7 @@ public class ObjectModuleRenderingItemContent : MathExpressionContent
                 }
             }
         }
+        editorContent.Shutdown();
     }
 
     internal override void ContextMenuOpening(object sender, ContextMenuEventArgs e)

@@ -43,7 +43,7 @@ namespace Pelvetro.WPF
             this.Message        = message;
             this.DontShowKey    = dontShowKey;
 
-            if (Configuration.DontShowMessages.Contains(DontShowKey))
+            if (UICommon.Configuration.DontShowMessages.Contains(DontShowKey))
             {
                 this.DontShow   = true;
             }
@@ -76,7 +76,7 @@ namespace Pelvetro.WPF
         {
             if (this.DontShow)
             {
-                Configuration.DontShowMessages.Add(this.DontShowKey);
+                UICommon.Configuration.DontShowMessages.Add(this.DontShowKey);
             }
 
             if (View is Window window)

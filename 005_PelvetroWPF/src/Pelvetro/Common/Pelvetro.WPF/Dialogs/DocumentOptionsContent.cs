@@ -164,7 +164,7 @@ namespace Pelvetro.WPF
 
         private void BuildNotationList()
         {
-            List<int> namesList = dataProvider.GetNotationList();
+            List<int> namesList = dataProvider.GetNotationList().ToList();
             
             foreach (int nameid in namesList.OrderBy(id => NameList.GetName(id)))
             {
@@ -179,7 +179,7 @@ namespace Pelvetro.WPF
                     if (nameid == dataProvider.Doc.Settings.DocumentModuleNotationID)
                         this.DocumentModuleNotationSelectedIndex = this.NotationList.Count;
 
-                    this.NotationList.Add(new NameItemViewModel(nameid, null));
+                    this.NotationList.Add(new NameItemViewModel(nameid, dataProvider));
                 }
             }
         }

@@ -286,7 +286,7 @@ namespace Pelvetro.WPF
         private void ExecuteBringIntoView(FrameworkElement selectedView)
         {
             Rect rect = this.HighlightExpression.GetDispRect();
-            if (this.EditMode == EditType.NameEdit && this.Caret != null)
+            if (this.EditMode == EditType.Name && this.Caret != null)
             {
                 rect = this.Caret.GetDispRect();
             }
@@ -710,7 +710,7 @@ namespace Pelvetro.WPF
                 }
                 else
                 {
-                    this.RenderVisuals(RenderType.All);
+                    this.RenderVisuals(RenderType.Background);
                 }
 
                 this.SubExpr = null;
@@ -777,7 +777,7 @@ namespace Pelvetro.WPF
             if (this.SubExpr == null)
             {
                 this.HighlightExpression.ClearHighlight();
-                this.HighlightExpression.SetHighlight();
+                this.HighlightExpression.SetHighlight(true);
                 this.SubExpr = this.HighlightExpression;
             }
         }
@@ -827,17 +827,17 @@ namespace Pelvetro.WPF
                 {
                     if (this.Editable)
                     {
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Xml))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
                         {
                             return true;
                         }
 
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Unicode))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Text))
                         {
                             return true;
                         }
 
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.P3Document))
+                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Image))
                         {
                             return true;
                         }
@@ -886,7 +886,7 @@ namespace Pelvetro.WPF
 
         internal override void SetNamespace()
         {
-            ShowAutocomplete command = new ShowAutocomplete(AutocompleteMode.Common);
+            ShowAutocomplete command = new ShowAutocomplete(AutocompleteMode.Expression);
             this.ProcessCommand(command);
         }
 

@@ -72,13 +72,13 @@ namespace Pelvetro.WPF
             {
                 switch (group.GroupType)
                 {
-                    case MathGroupType.MathObjGroup:
+                    case MathGroupType.Normal:
                         displayName = "Group";
                         break;
-                    case MathGroupType.ListGroup1:
+                    case MathGroupType.List:
                         displayName = "List group 1";
                         break;
-                    case MathGroupType.ListGroup2:
+                    case MathGroupType.Dynamic:
                         displayName = "List group 2";
                         break;
                 }

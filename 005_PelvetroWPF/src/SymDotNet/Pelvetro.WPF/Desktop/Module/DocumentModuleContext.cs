@@ -68,7 +68,7 @@ public class DocumentModuleViewModel: ModuleViewModelBase
 
    private string DragModeString()
    {
-      return docContent.DragMode == DragModeChoice.Connect ? "Connect" : "Basic";
+      return docContent.DragMode == DragMode.Connect ? "Connect" : "Basic";
    }
 
    public DocumentModuleViewModel(DocumentModuleContent content): base (content) 

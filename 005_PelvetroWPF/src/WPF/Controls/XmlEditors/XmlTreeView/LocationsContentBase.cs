@@ -13,7 +13,7 @@ namespace Pelvetro.WPF
         public LocationsTreeContent TreeContent;
         public LocationVersionList Versions;
 
-        public override EditType EditMode => EditType.nonEdit;
+        public override EditType EditMode => EditType.Unchanged;
 
         public override IDataProvider DataProvider => dataProvider;
 

@@ -52,7 +52,7 @@ public class CommandPanelContent : ContentBase
         Group.Clear();
         if (dataProvider.Doc == null)
             return;
-        foreach (PelvetroCommand command in dataProvider.IndexManager.GetAllCommands()
+        foreach (PelvetroCommand command in ((IContentEditor)dataProvider).IndexManager.GetAllCommands()
                      .Where(cmd => cmd.Shortcut != null).OrderBy(cmd => cmd.ToString()))
             Commands.Add(new CommandPanelItem(command, Pick));
     }

@@ -109,7 +109,7 @@ namespace Zenlavik.WPF {
     private void BuildOnlineLocations() { 
       onlineLocations.Clear();
 
-      foreach(SymLocation location in UICommon.Configuration.SymLocations.Items) {
+      foreach(SymLocation location in UICommon.Configuration.PelvetroLocations.Items) {
         if(location.Status == LocationStatus.NewLocation) {
           location.Validate();
         }
@@ -130,7 +130,7 @@ namespace Zenlavik.WPF {
     private void BuildLocalLocations() {
       localLocations.Clear();
 
-      foreach(SymLocation location in UICommon.Configuration.SymLocations.Items) {
+      foreach(SymLocation location in UICommon.Configuration.PelvetroLocations.Items) {
         if(location.Status == LocationStatus.NewLocation) {
           location.Validate();
         }

@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
         public MathExpressionContent ExprContent { get; protected set; }
         public MathOnlyObj NewHighlightExpr { get; set; }
         public EditType NewEditMode;
-        public AutocompleteSetting NewAutocomplete { get; set; } = AutocompleteSetting.Skip;
+        public AutocompleteSetting NewAutocomplete { get; set; } = AutocompleteSetting.Hide;
         public bool ValidReplacement { get; protected set; } = true;
 
         protected MathLocation location;
@@ -70,7 +70,7 @@ namespace Zenlavik.WPF
 
         protected MathOnlyObj RenameSubExpr(MathOnlyObj subExpr, string newName)
         {
-            NewAutocomplete = newName.Length > 1 ? AutocompleteSetting.WithChoices : AutocompleteSetting.Always;
+            NewAutocomplete = newName.Length > 1 ? AutocompleteSetting.Show : AutocompleteSetting.Show;
             MathOnlyObj newExpr = new MathOnlyObj(subExpr);
             newExpr.Rename(newName);
             return newExpr;
@@ -92,7 +92,7 @@ namespace Zenlavik.WPF
         {
             MathOnlyObj emptyBoxObj = MathCommon.NewEmptyBox();
             emptyBoxObj.SetHighlightProperty(1);
-            NewAutocomplete = AutocompleteSetting.Always;
+            NewAutocomplete = AutocompleteSetting.Show;
             return emptyBoxObj;
         }
 
@@ -293,7 +293,7 @@ namespace Zenlavik.WPF
                 }
             }
 
-            NewEditMode = EditType.HighlightExpression;
+            NewEditMode = EditType.Expression;
         }
 
         internal override ExpressionReplacement MakeReplacement()
@@ -374,9 +374,9 @@ namespace Zenlavik.WPF
                 if (MathOnlyObj.IsEmptyBox(existingSubExpr) || MathOnlyObj.IsEmptyText(existingSubExpr))
                 {
                     newObject = NewObject(existingSubExpr, newText);
-                    NewEditMode = EditType.SubExpression;
+                    NewEditMode = EditType.Expression;
                 }
-                else if (exprContent.EditMode == EditType.SubExpression)
+                else if (exprContent.EditMode == EditType.Expression)
                 {
                     newObject = EditObject(existingSubExpr, newText);
                 }
@@ -511,7 +511,7 @@ namespace Zenlavik.WPF
 
         private MathOnlyObj NewNameExpression(MathOnlyObj subExpr, string newText)
         {
-            NewAutocomplete = newText.Length > 1 ? AutocompleteSetting.WithChoices : AutocompleteSetting.Always;
+            NewAutocomplete = newText.Length > 1 ? AutocompleteSetting.Show : AutocompleteSetting.Show;
             MathOnlyObj rtn = new MathOnlyObj(MathCommon.NameList.RegisterName(newText, ExprContent.Container.Member.DefaultNamespace));
             rtn.Properties.AddRange(subExpr.Properties.Items);
             return rtn;
@@ -519,7 +519,7 @@ namespace Zenlavik.WPF
 
         private MathOnlyObj NewNumberExpression(MathOnlyObj subExpr, string newText)
         {
-            NewAutocomplete = AutocompleteSetting.Always;
+            NewAutocomplete = AutocompleteSetting.Show;
             MathOnlyObj rtn = new MathOnlyObj(NamesMath.Num);
             rtn.Properties.Add(new ValueProperty(newText));
             rtn.Properties.AddRange(subExpr.Properties.Items);

@@ -363,7 +363,7 @@ public class ObjectBrowserTreeCommand(ObjectBrowserTreeContent treeContent) : Ac
         }
 
         MemberLink rootNodeContainerLink = (MemberLink)Controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Container);
-        List<string> namespaceList = Controller.GetNamespaceList(rootNodeContainerLink.Child);
+        List<string> namespaceList = Controller.GetNamespaceList(rootNodeContainerLink.Child).ToList();
         foreach (string namespaceName in namespaceList)
         {
             OBSelectorItem selectorItem = new OBNamespaceSelectorItem(namespaceName);

@@ -359,13 +359,13 @@ namespace Zenlavik.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.Selection:
-                case ActionCommandType.ProvideSelectionClass:
-                case ActionCommandType.ProvideSelectionStyle:
-                case ActionCommandType.ProvideSelectionNotation:
-                case ActionCommandType.ProvideSelectionFont:
-                case ActionCommandType.ProvideSelectionFontSize:
-                case ActionCommandType.ProvideSelectionFontstyle:
+                case ActionCommandType.SetHighlight:
+                case ActionCommandType.NotifyHighlight:
+                case ActionCommandType.NotifyHighlightChange:
+                case ActionCommandType.UpdateNotation:
+                case ActionCommandType.SetFont:
+                case ActionCommandType.SetEditMode:
+                case ActionCommandType.UpdateAssignedNotation:
                     Update();
                     break;
                 default:

@@ -15,7 +15,7 @@ namespace Zenlavik.WPF
 
         public ObservableCollection<TypeInferencerItemViewModel> Items { get { return typeInferenceList.Items; } }
 
-        public override EditType EditMode { get { return EditType.AllowNone; } }
+        public override EditType EditMode { get { return EditType.Unchanged; } }
 
         public TypeInferencerContent(IDataProvider dataProvider) : base(null)
         {

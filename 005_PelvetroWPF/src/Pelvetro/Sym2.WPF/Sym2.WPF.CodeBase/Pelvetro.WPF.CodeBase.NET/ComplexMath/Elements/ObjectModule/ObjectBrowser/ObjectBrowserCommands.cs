@@ -189,7 +189,7 @@ public class ObjectModuleInsertObject : ActionCommandContainer
         if (itemContent == null)
         {
             int nameId = MathCommon.NameList.RegisterName("NewObject", ParentContent.ModuleNamespace.Namespace);
-            Item = new ObjectModuleItem(nameId, DataTypes.DataKinds.Evaluatable);
+            Item = new ObjectModuleItem(nameId, 0);
             ItemContent = new ObjectModuleItemContent(Item, ParentContent);
             editName = true;
         }
@@ -317,7 +317,7 @@ public class ObjectModuleItemInsertProperty : ActionCommandContainer
         int nameId = ParentContent.ObjectItem.Item.NameID;
         ((ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(nameId)).Changed = true;
 
-        ParentContent.ViewModel.OnPropertyChanged(nameof(ObjectModuleItemContent.PropertiesVisibility));
+        ParentContent.ViewModel.OnPropertyChanged("PropertiesVisibility");
         if (Undo == null)
         {
             Undo = new ObjectModuleItemRemoveProperty(PropertyContent, ParentContent) { CommandSource = CommandSource };
