@@ -53,7 +53,7 @@ namespace Pelvetro.WPF
         {
             if (newLibNode.NodeType == LibraryTreeNodeType.Folder)
             {
-                if (newLibNode.TreeType == LocationTreeType.RemoteList || newLibNode.TreeType == LocationTreeType.LocationList || newLibNode.TreeType == LocationTreeType.Local)
+                if (newLibNode.TreeType == LocationTreeType.LocationList || newLibNode.TreeType == LocationTreeType.LocationList || newLibNode.TreeType == LocationTreeType.LocationList)
                 { return true; }
             }
             return false;

@@ -54,7 +54,7 @@ namespace Pelvetro.WPF
                         }
 
                         List<PublishedFile> publishedFiles = PublishManager.MakeZipFile(content.IncludedFiles, new DirectoryInfo(location.EditablePath), destFileInfo.FullName);
-                        location.UpdatePelvetroList(content.Version, destFileInfo, publishedFiles);
+                        location.UpdateSymList(content.Version, destFileInfo, publishedFiles);
                     }
                     this.publishedLocation.Version = location.DevelopmentVersion.ToString("D4");
                     this.publishedLocation.ViewModel.OnPropertyChanged("DisplayName3");

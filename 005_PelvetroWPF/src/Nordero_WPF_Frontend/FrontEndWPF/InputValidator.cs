@@ -26,6 +26,22 @@ namespace Zenlavik.WPF
             return true;
         }
 
+        public bool ValidateInteger(string value, int min, int max)
+        {
+            if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.CurrentCulture, out int number))
+            {
+                lastError = string.Format("\"{0}\" is not a whole number.", value);
+                return false;
+            }
+            if (number < min || number > max)
+            {
+                lastError = string.Format("{0} is outside the range {1} to {2}.", value, min, max);
+                return false;
+            }
+            lastError = string.Empty;
+            return true;
+        }
+
         public void ShowError()
         {
             if (lastError.Length > 0)

@@ -10,7 +10,7 @@ namespace Pelvetro.WPF
   {
     public string Index { get;}
     public bool Selected { get; private set; }
-    public override EditType EditMode { get { return EditType.ReadOnly; } }
+    public override EditType EditMode { get { return EditType.Unchanged; } }
 
     public ReferenceSearchExpressionContent(MathOnlyObj expr, string index, SymContextMenu itemMenu, ContentBase parentContent) : base(parentContent)
     {
@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
 
       SubExpr = HighlightExpression;
       GenerateDisplay(true);
-      RenderVisuals(RenderType.OnlyChanged);
+      RenderVisuals(RenderType.Immediate);
     }
 
     internal override void ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -58,14 +58,14 @@ namespace Pelvetro.WPF
     internal override void ClearHighlight(IEnumerable<ContentBase> excludedItems = null)
     {
       Selected = false;
-      ViewModel.OnPropertyChanged(nameof(Background));
+      ViewModel.OnPropertyChanged("Background");
       return;
     }
 
     internal override void SetHighlight()
     {
       Selected = true;
-      ViewModel.OnPropertyChanged(nameof(Background));
+      ViewModel.OnPropertyChanged("Background");
       return;
     }
   }

@@ -52,9 +52,9 @@ namespace Zenlavik.WPF
                         }
                         break;
                     }
-                case ActionCommandType.UpdateFromLocationResponse:
-                case ActionCommandType.AddLocation:
-                case ActionCommandType.UpdateFromLocation:
+                case ActionCommandType.LocationAddDevelopment:
+                case ActionCommandType.LocationAddLocal:
+                case ActionCommandType.LocationAddPublic:
                     if (command.Status == ActionCommandStatus.Success)
                     {
                         TreeContent.Setup();

@@ -122,7 +122,7 @@ namespace Zenlavik.WPF
 
             MathGroupObj MirroredGroup = null;
             MathGroupObj movedGroup = MovedDispObj as MathGroupObj;
-            if (movedGroup != null && movedGroup.GroupType == MathGroupType.Command)
+            if (movedGroup != null && movedGroup.GroupType == MathGroupType.Dynamic)
             {
                 MirroredGroup = FindMirrorGroup(OldGroup);
             }

@@ -21,7 +21,7 @@ namespace Zenlavik.WPF
                 SymLocation location = content.Location;
                 foreach (var version in location.Versions)
                 {
-                    if (treeType != LocationTreeType.Server || version != location.DevelopmentVersion)
+                    if (treeType != LocationTreeType.LocationList || version != location.DevelopmentVersion)
                     {
                         Items.Add(version.ToString("D4"));
                     }

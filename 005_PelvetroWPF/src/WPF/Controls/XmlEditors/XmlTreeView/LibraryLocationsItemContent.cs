@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using Pelvetro.DataController;
 using System.Linq;
 using Pelvetro.Engine;
 
@@ -10,7 +12,7 @@ namespace Pelvetro.WPF
     public class LibraryLocationsItemContent : LocationTreeItemContent
     {
         public SymLocation Location { get; }
-        public string Version { get; private set; }
+        public string Version { get; set; }
 
         public override string ImageSource => UICommon.GetImageString(ImageType.Location);
         public override string DisplayName => string.IsNullOrEmpty(Location.LocationName) ? Location.LocationUri.ToString() : Location.LocationName;
@@ -50,6 +52,19 @@ namespace Pelvetro.WPF
                 items.Clear();
             ViewModel.OnPropertyChanged(nameof(DisplayName));
             ViewModel.OnPropertyChanged(nameof(DisplayName3));
+        }
+
+        /// <summary>
+        /// Makes an empty library file ("New library.eql", numbered if taken) in a folder of the location and shows it in the tree.
+        /// </summary>
+        public void MakeNewLibraryFile(string relativeFolder)
+        {
+            string folder = Path.Combine(Location.EditablePath, relativeFolder);
+            string fileName = Path.Combine(folder, "New library.eql");
+            for (int number = 2; File.Exists(fileName); number++)
+                fileName = Path.Combine(folder, string.Format("New library {0}.eql", number));
+            new LibraryContent(fileName).ToXml().Save(fileName);
+            Refresh();
         }
 
         public override void Refresh()

@@ -173,7 +173,7 @@ namespace Pelvetro.WPF
                     {
                         LibraryKey libraryKey = new LibraryKey(location.LocationUri, nodeContent.RelativeName,
                             LibraryKeyType.Regular);
-                        string libraryIdentifier = MathCommon.Configuration.GetLibraryIdentifier(libraryKey, Versions);
+                        LibraryIdentifier libraryIdentifier = MathCommon.Configuration.GetLibraryIdentifier(libraryKey, Versions);
                         libraryDocument = new LibraryPropertiesContent(libraryIdentifier, this);
                     }
                 }
