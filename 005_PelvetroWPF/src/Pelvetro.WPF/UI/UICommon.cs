@@ -330,13 +330,13 @@ namespace Zenlavik.WPF
 		public static string GetImageString  (ImageType whichImage)
 		{
 			var imageFile = GetImageFile(whichImage);
-			return (imageFile != string.Empty) ? @"/Sym.WPF;component/Images/" + imageFile : string.Empty;
+			return (imageFile != string.Empty) ? @"/Pelvetro.WPF;component/Images/" + imageFile : string.Empty;
 		}
 
 		public static string GetImageString  (ImageType whichImage, bool editable)
 		{
 			var imageFile = editable ? GetImageFile(whichImage) : GetImageFileLocked(whichImage);
-			return (imageFile != string.Empty) ? @"/Sym.WPF;component/Images/" + imageFile : string.Empty;
+			return (imageFile != string.Empty) ? @"/Pelvetro.WPF;component/Images/" + imageFile : string.Empty;
 		}
 
 		private static string GetImageFileLocked (ImageType whichImage)

@@ -371,13 +371,13 @@ namespace Pelvetro.WPF
             switch (whichType)
             {
                 case MemberType.Folder:
-                    imagePath = "pack://application:,,,/Sym.WPF;component/Images/Module.ico";
+                    imagePath = "pack://application:,,,/Pelvetro.WPF;component/Images/Module.ico";
                     break;
                 case MemberType.CalculationModule:
-                    imagePath = "pack://application:,,,/Sym.WPF;component/Images/Folder.ico";
+                    imagePath = "pack://application:,,,/Pelvetro.WPF;component/Images/Folder.ico";
                     break;
                 case MemberType.UnitTest:
-                    imagePath = "pack://application:,,,/Sym.WPF;component/Images/UnitTest.ico";
+                    imagePath = "pack://application:,,,/Pelvetro.WPF;component/Images/UnitTest.ico";
                     break;
             }
 

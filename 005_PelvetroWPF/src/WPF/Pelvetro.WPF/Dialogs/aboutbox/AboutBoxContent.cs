@@ -235,7 +235,7 @@ namespace Zenlavik.WPF
             this.description = description.Description;
             this.publisher = company.Company;
 
-            string packUri = "pack://application:,,,/Sym.WPF;component/Images/Sym.ico";
+            string packUri = "pack://application:,,,/Pelvetro.WPF;component/Images/Sym.ico";
 
             ImageSourceConverter converter = new ImageSourceConverter();
             this.applicationLogo = converter.ConvertFromString(packUri) as ImageSource;

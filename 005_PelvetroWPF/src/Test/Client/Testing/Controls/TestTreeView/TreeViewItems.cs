@@ -21,7 +21,7 @@ namespace Pelvetro.WPF
 
 		public TestFolder(string displayName) : base(displayName)
 		{
-			ImageSource = "/Sym.WPF;component/Images/Folder.ico";
+			ImageSource = "/Pelvetro.WPF;component/Images/Folder.ico";
 		}
 
 		public override IDataObject GetData()
