@@ -454,7 +454,7 @@ namespace Zenlavik.WPF
                 Controller.FormManager.SetTitle(Controller.Doc.FileInfo, false);
                 this.Status = ActionCommandStatus.Success;
             }
-            else if (saved == SaveStatus.No)
+            else if (saved == SaveStatus.No || saved == SaveStatus.Cancelled)
             {
                 this.Status = ActionCommandStatus.Cancelled;
             }
