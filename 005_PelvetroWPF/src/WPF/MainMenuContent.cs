@@ -281,7 +281,7 @@ namespace Zenlavik.WPF
 
         static void DisplayURL(string url)
         {
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
 
         private void ExecuteShowCommandTesting(object sender, ExecutedRoutedEventArgs e)
