@@ -101,6 +101,7 @@ namespace Zenlavik.WPF
             RegisterCommand(CommandList.ShowErrorList, ExecuteShowErrorList);
             RegisterCommand(CommandList.ShowCommandList, ExecuteShowCommandList);
             RegisterCommand(CommandList.ShowReferenceSearch, ExecuteShowReferenceSearch);
+            RegisterCommand(CommandList.ShowQuickAccessList, ExecuteShowQuickAccessList);
             RegisterCommand(CommandList.ShowAboutBox, ExecuteShowAboutBox);
             RegisterCommand(CommandList.ShowUsersGuide, ExecuteShowUsersGuide);
             RegisterCommand(CommandList.SendFeedback, ExecuteSendFeedback);
@@ -148,6 +149,19 @@ namespace Zenlavik.WPF
 
         private void BindDevMenuCommands()
         {
+            RegisterCommand(CommandList.ShowCommandTesting, ExecuteShowCommandTesting);
+            RegisterCommand(CommandList.ClearCache, ExecuteClearCache);
+            RegisterCommand(CommandList.DisableCache, ExecuteDisableCache);
+            RegisterCommand(CommandList.ForceGC, ExecuteForceGC);
+            RegisterCommand(CommandList.ViewTypeInferencer, ExecuteViewTypeInferencer);
+            RegisterCommand(CommandList.DisplayCounters, ExecuteDisplayCounters);
+            RegisterCommand(CommandList.ClearTimers, ExecuteClearTimers);
+            RegisterCommand(CommandList.TypeInferenceLog, ExecuteTypeInferenceLog);
+            RegisterCommand(CommandList.PerformanceLog, ExecutePerfomanceLog);
+            RegisterCommand(CommandList.TestUnhandledException, ExecuteTestUnhandledException);
+            RegisterCommand(CommandList.TestHandledException, ExecuteTestHandledException);
+            RegisterCommand(CommandList.SetWindowSize, ExecuteSetWindowSize);
+            RegisterCommand(CommandList.SaveScreenConfig, ExecuteSaveScreenConfig);
         }
 
         private static void RegisterCommand(ICommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute = null)
@@ -287,6 +301,11 @@ namespace Zenlavik.WPF
         private void ExecuteShowCommandTesting(object sender, ExecutedRoutedEventArgs e)
         {
             controller.FormManager.ShowForm("CommandTesting");
+        }
+
+        private void ExecuteShowQuickAccessList(object sender, ExecutedRoutedEventArgs e)
+        {
+            controller.FormManager.ShowForm("QuickAccessList");
         }
 
         private void ExecuteShowExecutionDetails(object sender, ExecutedRoutedEventArgs e)

@@ -107,6 +107,7 @@ namespace Pelvetro.WPF
                 { ErrorListId, new FormInfo("Error List", ErrorListId, this.errorManager, AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
                 { CommandListId, new FormInfo("Command List", CommandListId, new CommandPanelContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
                 { ReferenceSearchId, new FormInfo("Reference Search", ReferenceSearchId, this.referenceSearchContent, AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
+                { CommandTestId, new FormInfo("Command Testing", CommandTestId, new CommandTestingContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
                 { QuickAccessListId, new FormInfo("Quick Access List", QuickAccessListId, new QuickAccessContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
                 { DocumentExplorerId, new FormInfo("Document Explorer", DocumentExplorerId, new DocumentExplorerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
                 { UnitTestRunnerId, new FormInfo("Unit Test Runner", UnitTestRunnerId, new UnitTestRunnerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
