@@ -16,11 +16,12 @@ namespace Zenlavik.WPF
         public StartWindow()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
         private void ResumeMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -268,7 +269,7 @@ namespace Zenlavik.WPF
 
                 if (symLocation.Status == LocationStatus.Valid)
                 {
-                    if (symLocation.LocationType == LocationType.Local || symLocation.LocationType == LocationType.Development)
+                    if (symLocation.LocationType == LocationType.Public || symLocation.LocationType == LocationType.Development)
                     {
                         symLocation.Initialize();
                         if (symLocation.HasDocuments && symLocation.LocationUri != null && symLocation.DevelopmentVersion > 1)
@@ -288,7 +289,7 @@ namespace Zenlavik.WPF
                 if(symLocation.Status == LocationStatus.Uninitialized)
                     symLocation.Validate();
 
-                if (symLocation.Status == LocationStatus.Valid && symLocation.LocationType != LocationType.Local)
+                if (symLocation.Status == LocationStatus.Valid && symLocation.LocationType != LocationType.Public)
                 {
                     symLocation.Initialize();
                     if (symLocation.HasDocuments)
@@ -310,7 +311,7 @@ namespace Zenlavik.WPF
             {
                 if (!content.ShowGettingStarted)
                     return new GridLength(0.0, GridUnitType.Pixel);
-                return new GridLength(0.0, GridUnitType.Star);
+                return new GridLength(1.0, GridUnitType.Star);
             }
         }
         public Visibility FirstColumnVisibility
