@@ -85,7 +85,7 @@ namespace Pelvetro
                     Width = 1200,
                     ShowInTaskbar = true
                 };
-                var result = startWindow.ShowDialog();
+                var result = UICommon.StartupFileName.Length > 0 ? OpenStartupFile() : startWindow.ShowDialog();
                 if (!(result.HasValue && result.Value))
                 {
                     if (UICommon.ScreenConfig.Length > 0) 
@@ -101,6 +101,15 @@ namespace Pelvetro
                     Application.Current.Exit += Current_Exit;
                 }
             }
+        }
+
+        private bool? OpenStartupFile()
+        {
+            // the jump list passes "f=<file>", a document opened from the shell its plain path
+            string fileName = UICommon.StartupFileName.StartsWith("f=") ? UICommon.StartupFileName.Substring(2) : UICommon.StartupFileName;
+            var openAtStart = new FileOpenAtStartTask(new SymFileInfo(fileName, false, string.Empty, string.Empty), controller, controller.FormManager as UIManager, new Canceler());
+            openAtStart.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
+            return true;
         }
 
         private void Current_Exit(object sender, ExitEventArgs e)
