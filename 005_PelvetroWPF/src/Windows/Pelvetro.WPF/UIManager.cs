@@ -102,18 +102,18 @@ namespace Pelvetro.WPF
             this.referenceSearchContent = new ReferenceSearchContent(dataProvider);
             this.formInfoList = new Dictionary<string, FormInfo>
             {
-                { ObjectBrowserId, new FormInfo("Object Browser", ObjectBrowserId, this.objBrowserContent, AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { FindAndReplaceId, new FormInfo("Find and Replace", FindAndReplaceId, this.findReplaceContent, AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { ErrorListId, new FormInfo("Error List", ErrorListId, this.errorManager, AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { CommandListId, new FormInfo("Command List", CommandListId, new CommandPanelContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { ReferenceSearchId, new FormInfo("Reference Search", ReferenceSearchId, this.referenceSearchContent, AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { QuickAccessListId, new FormInfo("Quick Access List", QuickAccessListId, new QuickAccessContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { DocumentExplorerId, new FormInfo("Document Explorer", DocumentExplorerId, new DocumentExplorerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { UnitTestRunnerId, new FormInfo("Unit Test Runner", UnitTestRunnerId, new UnitTestRunnerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { TypeInferencerViewId, new FormInfo("Type Inferencer View", TypeInferencerViewId, new TypeInferencerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { SymClipboardId, new FormInfo("Clipboard", SymClipboardId, new SymClipboardContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { ExecutionDetailsId, new FormInfo("Execution Details", ExecutionDetailsId, new ExecutionDetailsContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) },
-                { DeprecatedUpdateId, new FormInfo("Depracated Update", DeprecatedUpdateId, new DeprecatedUpdateContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.RootFolder) }
+                { ObjectBrowserId, new FormInfo("Object Browser", ObjectBrowserId, this.objBrowserContent, AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { FindAndReplaceId, new FormInfo("Find and Replace", FindAndReplaceId, this.findReplaceContent, AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { ErrorListId, new FormInfo("Error List", ErrorListId, this.errorManager, AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { CommandListId, new FormInfo("Command List", CommandListId, new CommandPanelContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { ReferenceSearchId, new FormInfo("Reference Search", ReferenceSearchId, this.referenceSearchContent, AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { QuickAccessListId, new FormInfo("Quick Access List", QuickAccessListId, new QuickAccessContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { DocumentExplorerId, new FormInfo("Document Explorer", DocumentExplorerId, new DocumentExplorerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { UnitTestRunnerId, new FormInfo("Unit Test Runner", UnitTestRunnerId, new UnitTestRunnerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { TypeInferencerViewId, new FormInfo("Type Inferencer View", TypeInferencerViewId, new TypeInferencerContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { SymClipboardId, new FormInfo("Clipboard", SymClipboardId, new SymClipboardContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { ExecutionDetailsId, new FormInfo("Execution Details", ExecutionDetailsId, new ExecutionDetailsContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) },
+                { DeprecatedUpdateId, new FormInfo("Depracated Update", DeprecatedUpdateId, new DeprecatedUpdateContent(dataProvider), AnchorableShowStrategy.Bottom, MemberType.Root) }
             };
         }
 
@@ -208,7 +208,7 @@ namespace Pelvetro.WPF
                         {
                             var moduleList = OpenModuleList1();
                             foreach (var viewModel in moduleList)
-                                if (viewModel.Content.Container is MemberContainer { MemberType: MemberType.UnitTest or MemberType.Folder or MemberType.CalculationModule })
+                                if (viewModel.Content.Container is MemberContainer { MemberType: MemberType.UnitTest or MemberType.ObjectModule or MemberType.DocumentModule })
                                 {
                                     viewModel.Content.Disconnect();
                                     viewModel.Content.Close();
@@ -220,7 +220,7 @@ namespace Pelvetro.WPF
                             this.ValidateWindows();
 
                             foreach (var viewModel in moduleList)
-                                if (viewModel.Content.Container is MemberContainer { MemberType: MemberType.UnitTest or MemberType.Folder or MemberType.CalculationModule } memberContainer)
+                                if (viewModel.Content.Container is MemberContainer { MemberType: MemberType.UnitTest or MemberType.ObjectModule or MemberType.DocumentModule } memberContainer)
                                 {
                                     this.ViewContainer(memberContainer, true);
                                 }
@@ -370,10 +370,10 @@ namespace Pelvetro.WPF
             var imagePath = string.Empty;
             switch (whichType)
             {
-                case MemberType.Folder:
+                case MemberType.ObjectModule:
                     imagePath = "pack://application:,,,/Pelvetro.WPF;component/Images/Module.ico";
                     break;
-                case MemberType.CalculationModule:
+                case MemberType.DocumentModule:
                     imagePath = "pack://application:,,,/Pelvetro.WPF;component/Images/Folder.ico";
                     break;
                 case MemberType.UnitTest:
@@ -472,10 +472,10 @@ namespace Pelvetro.WPF
 
 	        switch (container.Member.ExplorerNodeType)
             {
-                case MemberType.CalculationModule:
+                case MemberType.DocumentModule:
                     return new MathDocument(new DocumentModuleViewModel(new DocumentModuleContent(container, this.dataProvider, updateRendering)));
 
-                case MemberType.Folder:
+                case MemberType.ObjectModule:
                     //for now, treat single folder as an object module
                     return new ObjectModuleView(new ObjectModuleContent(container, this.dataProvider, updateRendering).ViewModel as ModuleViewModelBase);
 
@@ -533,7 +533,7 @@ namespace Pelvetro.WPF
 				if (layoutElement is LayoutContent document && document.Content is UserControl control && control.DataContext is ViewModelBase dataContext)
 				{
 					var container = dataContext.Content.Container;
-					if (container is MemberContainer { MemberType: MemberType.UnitTest or MemberType.Folder or MemberType.CalculationModule })
+					if (container is MemberContainer { MemberType: MemberType.UnitTest or MemberType.ObjectModule or MemberType.DocumentModule })
 						list.Add(container);
 				}
 			return list;
@@ -742,8 +742,8 @@ namespace Pelvetro.WPF
                 switch (container.Member.ExplorerNodeType)
 				{
 					case MemberType.Module:
-					case MemberType.CalculationModule:
-					case MemberType.Folder:
+					case MemberType.DocumentModule:
+					case MemberType.ObjectModule:
 					case MemberType.UnitTest:
 						userControl = BuildControl(container, updateRendering);
 						BuildDocumentForm((container.Member).ToString(), contentId, userControl, GetImage(container.Member.ExplorerNodeType));
@@ -893,16 +893,16 @@ namespace Pelvetro.WPF
 	        string moduleType;
 	        switch (container.Member.ExplorerNodeType)
 	        {
-		        case MemberType.CalculationModule:
+		        case MemberType.DocumentModule:
 			        moduleType = DocumentModuleId;
 			        break;
-		        case MemberType.Folder:
+		        case MemberType.ObjectModule:
 			        moduleType = ObjectModuleId;
 			        break;
 		        case MemberType.UnitTest:
 			        moduleType = UnitTestId;
 			        break;
-		        case MemberType.RootFolder:
+		        case MemberType.Root:
 			        return string.Empty;
 		        default:
 			        return string.Empty;

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 namespace Zenlavik.WPF
 {
-    public class ObjectModuleViewModel : DocumentViewModelBase
+    public class ObjectModuleViewModel : ModuleViewModelBase
     {
         private readonly ObjectModuleContent docContent;
         private ObjectModuleView objModuleView;
