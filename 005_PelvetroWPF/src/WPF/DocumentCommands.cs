@@ -9,17 +9,18 @@ using System.Windows;
 
 namespace Pelvetro.WPF
 {
-    public class UpdateDocumentSettingsCommand : ActionCommandBase, IActionCommandDocChanged
+    public class UpdateDocumentSettingsCommand : ActionCommandBase, IActionCommandDocChanged, IActionCommandContainer
     {
         private readonly DocumentOptionsContent content;
 
         public UpdateDocumentSettingsCommand(DocumentOptionsContent content) : base(ActionCommandType.UpdateDocumentSettings)
         {
             this.content = content;
-            Owner = content.DataProvider.Doc.ActiveLinkList.GetSingleNode(MemberType.Document).Child;
+            Owner = content.DataProvider.Doc.ActiveLinkList.GetSingleNode(MemberType.Root).Child;
         }
 
         public MemberContainer Owner { get; set; }
+        public MemberContainer Container => Owner;
 
         public override void Execute()
         {
