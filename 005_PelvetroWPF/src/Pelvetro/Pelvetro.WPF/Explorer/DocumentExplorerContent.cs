@@ -46,7 +46,7 @@ namespace Pelvetro.WPF
             if (dataProvider.Doc != null)
             {
                 MemberLinkList list = DataProvider.Doc.ActiveLinkList;
-                MemberLink link = list.GetSingleNode(MemberType.ExplorerRoot);
+                MemberLink link = list.GetSingleNode(MemberType.Root);
                 if (link != null)
                 {
                     rootItem = new ExplorerTreeItemContent(list, link, this) { IsExpanded = true };
@@ -56,10 +56,10 @@ namespace Pelvetro.WPF
                         item.IsExpanded = true;
                     }
 
-                    var object_item = rootItem.Items.SingleOrDefault(item => item.Container.MemberType == MemberType.Objects);
+                    var object_item = rootItem.Items.SingleOrDefault(item => item.Container.MemberType == MemberType.ObjectsRoot);
                     objectRoot = (ExplorerTreeItemContent)object_item.Content;
 
-                    var library_item = objectRoot.Items.SingleOrDefault(item => item.Container.MemberType == MemberType.Libraries);
+                    var library_item = rootItem.Items.SingleOrDefault(item => item.Container.MemberType == MemberType.LibraryRoot);
                     libraryRoot = (ExplorerTreeItemContent)library_item.Content;
                 }
             }
@@ -112,10 +112,10 @@ namespace Pelvetro.WPF
                     case ActionCommandType.AddDocumentModule:
                     case ActionCommandType.UpdateContainer:
                         {
-                            IActionCommandContainer container = (IActionCommandContainer)command;
+                            MemberContainer container = command is ActionCommandAddContainer added ? added.NewLink.Child : ((IActionCommandContainer)command).Container;
                             if (rootItem != null)
                             {
-                                var item = rootItem.Find(container.Container);
+                                var item = rootItem.Find(container);
                                 if (item != null)
                                 {
                                     item.ViewModel.OnPropertyChanged("DisplayName");
@@ -211,7 +211,7 @@ namespace Pelvetro.WPF
             ExplorerTreeItemContent root = null;
             if (referencesRoot == null && objectRoot != null)
             {
-                root = (ExplorerTreeItemContent)objectRoot.Items.SingleOrDefault(item => item.Container.MemberType == MemberType.References).Content;
+                root = (ExplorerTreeItemContent)objectRoot.Items.SingleOrDefault(item => item.Container.MemberType == MemberType.ReferenceRoot).Content;
             }
             else if (referencesRoot != null)
             {
@@ -498,7 +498,7 @@ namespace Pelvetro.WPF
 
         private bool DeleteReferenceLibraryChangedPrompt()
         {
-            FileSaveOnReferenceChange fileSave = new FileSaveOnReferenceChange(DataProvider.Doc.ActiveLinkList.GetSingleNode(MemberType.ExplorerRoot).Child);
+            FileSaveOnReferenceChange fileSave = new FileSaveOnReferenceChange(DataProvider.Doc.ActiveLinkList.GetSingleNode(MemberType.Root).Child);
             dataProvider.ProcessCommand(fileSave);
             return true;
         }
