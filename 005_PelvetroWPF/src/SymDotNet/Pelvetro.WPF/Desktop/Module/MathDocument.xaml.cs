@@ -21,10 +21,19 @@ namespace Pelvetro.WPF
             listCanvas.LayoutTransform = data.Zoom;
             data.Connect(this);
             data.Connect(listCanvas);
+            // a tab that is switched away unloads the view: its handlers are taken off, and put back when it shows again
+            Loaded += (sender, e) =>
+            {
+                if (data.View != null)
+                    return;
+                data.Connect(this);
+                data.Connect(listCanvas);
+            };
             Unloaded += (sender, e) =>
             {
                 data.Disconnect(listCanvas);
                 data.Disconnect(this);
+                data.DragSource?.Shutdown();
             };
         }
 
