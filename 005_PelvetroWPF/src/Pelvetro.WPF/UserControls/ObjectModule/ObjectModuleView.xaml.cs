@@ -20,6 +20,7 @@ namespace Pelvetro.WPF
 
             primaryGrid                    = mainGrid;
             ScrolledGrid.LayoutTransform   = data.Zoom;
+            data.Connect(this);
         }
 
         #pragma warning disable IDE1006 // Naming Styles
