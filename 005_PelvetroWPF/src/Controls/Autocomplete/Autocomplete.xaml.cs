@@ -11,6 +11,7 @@ namespace Pelvetro.WPF
         public Autocomplete()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
         }
 
 
