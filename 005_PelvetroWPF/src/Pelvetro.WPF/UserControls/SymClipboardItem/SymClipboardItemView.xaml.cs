@@ -7,5 +7,6 @@ public partial class SymClipboardItemView : UserControl
     public SymClipboardItemView()
     {
         InitializeComponent();
+        DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
     }
 }
