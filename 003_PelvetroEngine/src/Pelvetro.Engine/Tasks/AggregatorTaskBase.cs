@@ -76,7 +76,7 @@ namespace Pelvetro.Engine
 
         public override void Process(SynchronizationContext uiContext)
         {
-            if (WasCanceled)
+            if (!WasCanceled)
             {
                 Status = SymTaskStatus.Running;
                 Run(uiContext);

@@ -25,5 +25,12 @@ namespace Pelvetro.WPF
             data.ScrollOffsetHorizontal = unitTestScrollViewer.HorizontalOffset;
             data.ScrollOffsetVertical = unitTestScrollViewer.VerticalOffset;
         }
+
+        // each unit test item is joined to its view model (highlight, context menu)
+        private void UnitTestItem_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var element = (System.Windows.FrameworkElement)sender;
+            (element.DataContext as ViewModelBase)?.Connect(element);
+        }
     }
 }
