@@ -12,6 +12,22 @@ namespace Pelvetro.WPF
         public FindAndReplaceResultsView()
         {
             InitializeComponent();
+            DataContextChanged += FindAndReplaceResultsView_DataContextChanged;
+        }
+
+        // the results view model handles the view (its commands) and the selection of the tree
+        private void FindAndReplaceResultsView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is FindAndReplaceResultsViewModel oldViewModel)
+            {
+                oldViewModel.Disconnect(this);
+                oldViewModel.Disconnect(findResultsTreeView);
+            }
+            if (e.NewValue is FindAndReplaceResultsViewModel newViewModel)
+            {
+                newViewModel.Connect(this);
+                newViewModel.Connect(findResultsTreeView);
+            }
         }
     }
 }
