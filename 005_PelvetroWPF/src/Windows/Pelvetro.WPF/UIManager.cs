@@ -601,8 +601,8 @@ namespace Pelvetro.WPF
 
         public void ShowReferenceSearch(MathOnlyObj refSearchExpr)
         {
-            this.referenceSearchContent.SetReferenceSearchExpression(refSearchExpr);
             this.ShowForm(ReferenceSearchId);
+            this.referenceSearchContent.SetReferenceSearchExpression(refSearchExpr);
         }
 
         private void SetPosition(LayoutAnchorable form, LayoutAnchorableParentInfo positioning)

@@ -7,5 +7,6 @@ public partial class ReferenceSearchItem : UserControl
     public ReferenceSearchItem()
     {
         InitializeComponent();
+        DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
     }
 }
