@@ -52,7 +52,7 @@ namespace ScottPlot
                 arrow.ArrowFillColor = SP5Convert.Color(color.Value);
                 arrow.ArrowLineColor = SP5Convert.Color(color.Value);
             }
-            return new ArrowCoordinated(arrow);
+            return new ArrowCoordinated(arrow, lineWidth);
         }
 
         public MarkerPlot AddPoint(double x, double y, DrwColor? color = null)

@@ -24,11 +24,13 @@ namespace ScottPlot.Plottable
     public class ArrowCoordinated
     {
         private readonly SP.Plottables.Arrow arrow;
+        private readonly float lineWidth;
 
-        internal ArrowCoordinated(SP.Plottables.Arrow arrow) { this.arrow = arrow; }
+        internal ArrowCoordinated(SP.Plottables.Arrow arrow, float lineWidth) { this.arrow = arrow; this.lineWidth = lineWidth; }
 
-        public float ArrowheadLength { get => arrow.ArrowheadLength; set => arrow.ArrowheadLength = value; }
-        public float ArrowheadWidth { get => arrow.ArrowheadWidth; set => arrow.ArrowheadWidth = value; }
+        // ScottPlot 4 sizes the arrowhead in line widths; ScottPlot 5 in pixels, along its edge and along its axis.
+        public float ArrowheadLength { get => arrow.ArrowheadLength / lineWidth; set => arrow.ArrowheadLength = arrow.ArrowheadAxisLength = value * lineWidth; }
+        public float ArrowheadWidth { get => arrow.ArrowheadWidth / lineWidth; set => arrow.ArrowheadWidth = value * lineWidth; }
         public string Label { get => arrow.LegendText; set => arrow.LegendText = value ?? string.Empty; }
     }
 
