@@ -20,6 +20,7 @@ namespace Pelvetro.WPF
         private const string defaultTypeInferencingXmlElement = "DefaultTypeInferencing";
         private const string fixTypeErrorsEnabledXmlElement = "FixTypeErrorsEnabled";
         private const string showGettingStartedXmlElement = "ShowGettingStarted";
+        private const string semanticScholarAddressXmlElement = "SemanticScholarAddress";
 
         private const string dontShowListXmlElement = "DontShowList";
         private const string dontShowXmlElement = "DontShow";
@@ -153,6 +154,7 @@ namespace Pelvetro.WPF
         public string DocumentsDirectory = string.Empty;
         public string ScreenConfigDirectory = string.Empty;
         public string ExportDirectory = string.Empty;
+        public string SemanticScholarAddress = "https://api.semanticscholar.org/graph/v1";
 
         public SymLocationList PelvetroLocations { get; set; } = new SymLocationList();
         public List<SymFileInfo> ExampleFiles = new List<SymFileInfo>();
@@ -423,6 +425,12 @@ namespace Pelvetro.WPF
                 }
             }
 
+            XElement semanticScholarElement = xml.Element(semanticScholarAddressXmlElement);
+            if (semanticScholarElement != null)
+            {
+                SemanticScholarAddress = semanticScholarElement.Value;
+            }
+
             XElement pluginElement = XMLHelper.GetElement("PluginConfigurationData", xml);
             if (pluginElement != null)
             {
@@ -467,6 +475,8 @@ namespace Pelvetro.WPF
                 }
                 xml.Add(dontShowList);
             }
+
+            xml.Add(new XElement(semanticScholarAddressXmlElement, SemanticScholarAddress));
 
             xml.Add(PluginConfigurationData.ToXml());
 

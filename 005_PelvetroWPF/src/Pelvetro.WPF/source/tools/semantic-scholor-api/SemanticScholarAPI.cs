@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
 {
     public static class SemanticScholarAPI
     {
-        static readonly ISematicScholorApi sematicScholorApi = RestClient.For<ISematicScholorApi>("https://api.semanticscholar.org/graph/v1");
+        static readonly ISematicScholorApi sematicScholorApi = RestClient.For<ISematicScholorApi>(UICommon.Configuration.SemanticScholarAddress);
 
         public static MathOnlyObj GetErrorExpression(Exception ex)
         {
