@@ -101,6 +101,7 @@ namespace Pelvetro.Engine
 
         public static MathInfo BuildExecutableUnitTest(MathInfo execExprInfo, MathContext context, MathBindingList bindings)
         {
+            if (context.TypeComparer.GetObjectDefinitionList(NamesBuild.BuildClause) is null) { return execExprInfo; }
             return BuildClause(execExprInfo, context, bindings) ?? execExprInfo;
         }
 

@@ -112,6 +112,7 @@ namespace Pelvetro.Engine
 
             if (typeList == null)
             {
+                TypeInferenceStatistics statistics = new(null);
                 try
                 {
                     typeList = GenerateInference(expr, typeComparer, config);
@@ -122,6 +123,14 @@ namespace Pelvetro.Engine
                     AddErrorMessage(expr.ToString(), e.Message);
                     typeList ??= [];
                 }
+                statistics.Done();
+                statistics.Expression = MathInfo.ApplyTypeList(expr, typeList, typeComparer);
+                lock (StatisticsList)
+                {
+                    statistics.InferenceNumber = StatisticsList.Count + 1;
+                    StatisticsList.Add(statistics);
+                }
+                return statistics.Expression;
             }
 
             return MathInfo.ApplyTypeList(expr, typeList, typeComparer);
