@@ -73,7 +73,7 @@ namespace Zenlavik.WPF
                 }
                 else
                 {
-                    PelvetroList map = new PelvetroList(uri);
+                    SymList map = new SymList(uri);
                     message = map.Error == null ? "Success!" : $"Error - {map.Error}";
                 }
             }
