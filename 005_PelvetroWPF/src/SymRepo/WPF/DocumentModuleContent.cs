@@ -390,7 +390,7 @@ namespace Pelvetro.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.AddToContainer:
+                case ActionCommandType.AddContent:
                     var insertCmd = command as DocumentInsertPositionedContent;
                     if (insertCmd != null)
                     {
@@ -399,7 +399,7 @@ namespace Pelvetro.WPF
                         UpdateProperties();
                     }
                     break;
-                case ActionCommandType.RemoveFromContainer:
+                case ActionCommandType.DeleteContent:
                     if (command is DocumentDeletePositionedContent deleteCmd)
                     {
                         RemoveContent(deleteCmd.PositionedContent);

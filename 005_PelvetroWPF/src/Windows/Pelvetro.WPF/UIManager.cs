@@ -195,7 +195,8 @@ namespace Pelvetro.WPF
                             }
 
                         break;
-                    case ActionCommandType.DeleteContent:
+                    case ActionCommandType.DeleteDocumentModule:
+                    case ActionCommandType.DeleteFolder:
                         var deleteContainerCmd = (ActionCommandDelete)command;
                         view = this.FindView(deleteContainerCmd.Link.Child);
                         view?.Close();
