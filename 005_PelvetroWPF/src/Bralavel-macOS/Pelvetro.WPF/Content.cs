@@ -377,7 +377,7 @@ namespace Pelvetro.WPF
 
         internal virtual void UpdateEditMode(EditType newEditMode, bool newUndoGroup, bool hasUndo = true)
         {
-            if (newEditMode != EditMode && newEditMode != EditType.Expression)
+            if (newEditMode != EditMode && newEditMode != EditType.Unchanged)
             {
                 ProcessCommand(new EditModeChangeCommand(EditMode, newEditMode, newUndoGroup, true) { HasUndo = hasUndo });
             }

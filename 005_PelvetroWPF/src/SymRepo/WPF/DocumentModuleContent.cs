@@ -434,7 +434,7 @@ namespace Pelvetro.WPF
                 var highlightedItem = GetHighlightedItems().FirstOrDefault();
                 if (highlightedItem is MathExpressionContent mathContent)
                 {
-                    if ((EditMode == EditType.Expression || EditMode == EditType.Expression)
+                    if ((EditMode == EditType.Expression || EditMode == EditType.Name)
                     && mathContent.HighlightExpression == mathContent.SubExpr)
                     {
                         return DragType.DragDrop;
@@ -461,7 +461,7 @@ namespace Pelvetro.WPF
                 var commonContainer = GetCommonContainer(positionedContent.PositionedObject.ParentObj as ExpressionContainer, activeContainer);
                 if (commonContainer != null)
                 {
-                    if (EditMode == EditType.Expression)
+                    if (EditMode == EditType.Name)
                     {
                         ActiveContent.SetRenderingChanged(true);
                         ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, true));
