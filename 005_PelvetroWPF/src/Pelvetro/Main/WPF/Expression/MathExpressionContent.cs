@@ -886,7 +886,7 @@ namespace Pelvetro.WPF
 
         internal override void SetNamespace()
         {
-            ShowAutocomplete command = new ShowAutocomplete(AutocompleteMode.Expression);
+            ShowAutocomplete command = new ShowAutocomplete(AutocompleteMode.Namespace);
             this.ProcessCommand(command);
         }
 
