@@ -9,7 +9,7 @@ namespace Pelvetro.DataController
     public AutocompleteSetting ShowsAutocomplete = AutocompleteSetting.Hide;
 
     public SetNotation(IAssignedNotation target, int notationId, MemberContainer container)
-      : base(ActionCommandType.UpdateAssignedNotation, container)
+      : base(ActionCommandType.UpdateNotation, container)
       {
       Target = target;
       NotationID = notationId;
