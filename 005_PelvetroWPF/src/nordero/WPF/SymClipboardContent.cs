@@ -60,6 +60,7 @@ namespace Zenlavik.WPF
 						itemList.Clear();
 						break;
 					case ActionCommandType.ClipboardClear:
+					case ActionCommandType.NotifyClipboardChanged:
 						UpdateClipboard();
 						break;
 				}
