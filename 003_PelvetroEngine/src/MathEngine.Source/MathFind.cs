@@ -238,7 +238,7 @@ namespace Zenlavik.Engine {
         private IEnumerable<FindResult> BuildResults(MathInfo exprInfo) {
             switch (mode) {
                 // We want to find all expressions; Each sub expression
-                case FindReplaceMode.FindInEach:
+                case FindReplaceMode.Replace:
                 // We want to find all matches; Do not recurse once we found an expression
                 case FindReplaceMode.Find:
                     return BuildResultsFind(exprInfo, exprInfo);

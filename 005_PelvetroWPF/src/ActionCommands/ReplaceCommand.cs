@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
 
         public override void Execute()
         {
-            Controller.FormManager.ShowFindReplace(FindReplaceMode.FindReplace, FindExpr);
+            Controller.FormManager.ShowFindReplace(FindReplaceMode.Replace, FindExpr);
             SetHasChanged = false;
             Status = ActionCommandStatus.Success;
         }

@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
 
         public override MemberContainer Container { get { return container; } }
         public QuickAccessDisplayItem(FindItem item, ContentBase parentContent) :
-            base(item, FindReplaceMode.ReplaceInObjectModule, parentContent) {
+            base(item, FindReplaceMode.Find, parentContent) {
             container = DataProvider.Doc.ActiveLinkList.Get(item.ContainerID);
             ViewModel.CurrentMenu = QuickAccessContextMenu.Menu;
         }

@@ -6,8 +6,5 @@ namespace Zenlavik.Engine
         Find,
         Replace,
         Advanced,
-        FindInEach,
-        FindReplace,
-        ReplaceInObjectModule,
     }
 }
