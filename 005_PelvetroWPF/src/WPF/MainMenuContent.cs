@@ -77,7 +77,7 @@ namespace Zenlavik.WPF
                     }
                     break;
 
-                case ActionCommandType.NotifyClearCache:
+                case ActionCommandType.NotifyExecDetailsOnOff:
                     ExecutionDetailsMenuItemText = DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? "Execution details ON" : "Execution details OFF";
                     ViewModel.OnPropertyChanged("ExecutionDetailsMenuItemText");
                     break;
@@ -1165,11 +1165,11 @@ namespace Zenlavik.WPF
             DataProvider.CalculationDetailsStatus = 
                 DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? 
                 ExecDetailStatus.DetailsOff : ExecDetailStatus.DetailsOn;
-            if (DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn)
+            if (DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOff)
             {
                 DataProvider.CalculationDetailLocked = false;
             }
-            var command = new NotifyCommand(ActionCommandType.NotifyClearCache);
+            var command = new NotifyCommand(ActionCommandType.NotifyExecDetailsOnOff);
             DataProvider.ProcessCommand(command);
         }
         private void ExecuteDetailsLocked(object sender, ExecutedRoutedEventArgs e)
@@ -1177,13 +1177,13 @@ namespace Zenlavik.WPF
             DataProvider.CalculationDetailLocked = !DataProvider.CalculationDetailLocked;
             if (DataProvider.CalculationDetailLocked)
             {
-                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
+                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
             }
             else
             {
-                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
             }
-            var command = new NotifyCommand(ActionCommandType.NotifyClearCache);
+            var command = new NotifyCommand(ActionCommandType.NotifyExecDetailsOnOff);
             DataProvider.ProcessCommand(command);
         }
         #endregion

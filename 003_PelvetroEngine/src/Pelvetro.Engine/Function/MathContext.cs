@@ -141,7 +141,7 @@ namespace Pelvetro.Engine
 
 		private void ExecuteMatchFunction(MathFunction function, MathInfo matchExpr)
 		{
-			if (DetailsStatus == ExecDetailStatus.DetailsOff) Details = new DetailBuilder(null);
+			if (DetailsStatus == ExecDetailStatus.DetailsOn) Details = new DetailBuilder(null);
 			try
 			{
 				if (Details == null)

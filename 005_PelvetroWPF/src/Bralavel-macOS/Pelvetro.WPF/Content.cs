@@ -309,7 +309,7 @@ namespace Pelvetro.WPF
                 MathOnlyObj settings = BuildModuleSettings();
                 CommandFunctionInfo info = new CommandFunctionInfo(validate, DataProvider, DataProvider.TypeComparer);
                 info.UpdateModuleSettings(settings);
-                info.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                info.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
                 MathInfo result = info.ProcessExpression(new MathOnlyObj(expr), DataProvider);
                 if (info.ErrorMessage.HasError || info.ErrorMessage.HasWarnings)
                 {

@@ -38,9 +38,9 @@ namespace Pelvetro.WPF
             get { return EditType.Unchanged; }
             }
 
-        public Brush ExecutionDetailsStatusColor => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff ? Brushes.LawnGreen : SystemColors.ControlBrush;
+        public Brush ExecutionDetailsStatusColor => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? Brushes.LawnGreen : SystemColors.ControlBrush;
 
-        public string ExecutionDetailsStatus => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? "Details OFF" : "Details ON";
+        public string ExecutionDetailsStatus => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff ? "Details OFF" : "Details ON";
 
         public string ExecutionDetailLockStatus => ((IObjectDataProvider)DataProvider).CalculationDetailLocked ? "Locked" : string.Empty;
 
@@ -105,7 +105,7 @@ namespace Pelvetro.WPF
                         this.Clear();
                         break;
                     case ActionCommandType.NotifyExecDetailsOnOff:
-                        if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff 
+                        if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn 
                             && !((IObjectDataProvider)DataProvider).CalculationDetailLocked)
                             this.Clear();
                         Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -121,7 +121,7 @@ namespace Pelvetro.WPF
                     case ActionCommandType.WindowCloseAll:
                     case ActionCommandType.FileNew:
                         this.Clear();
-                        ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                        ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
                         ((IObjectDataProvider)DataProvider).CalculationDetailLocked = false;
                         Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
@@ -132,7 +132,7 @@ namespace Pelvetro.WPF
                         if (((NotifyBuildProgressCommand)command).BuildStatus == BuildProgress.Starting)
                             {
                             this.Clear();
-                            ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                            ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
                             ((IObjectDataProvider)DataProvider).CalculationDetailLocked = false;
                             Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
@@ -152,9 +152,9 @@ namespace Pelvetro.WPF
                 this.AddCalculationDetails(detailsCmd.Details,detailsCmd.OverflowStack,detailsCmd.TypeComparer);
             UpdateDisplay();
             }));
-            if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff 
+            if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn 
                 && !((IObjectDataProvider)DataProvider).CalculationDetailLocked)
-                ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
             }
 
         private void UpdateDisplay()
@@ -192,7 +192,7 @@ namespace Pelvetro.WPF
             if (cmd is PelvetroCommandFunction cmdFuncInfo)
                 {
                 var cmdInfo = new CommandFunctionInfo(cmdFuncInfo, this.DataProvider, this.TypeComparer);
-                cmdInfo.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                cmdInfo.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
                 MathInfo output = cmdInfo.ProcessExpression(expr, this.DataProvider);
                 if (cmdInfo.ErrorMessage.HasError || cmdInfo.ErrorMessage.HasWarnings)
                     {
