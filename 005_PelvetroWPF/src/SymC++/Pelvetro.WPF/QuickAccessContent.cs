@@ -137,7 +137,7 @@ namespace Pelvetro.WPF
 
         public override void ExternalCommandComplete(IActionCommand command)
         {
-            if (command.Command == ActionCommandType.NotifyObjectDefinitionChanged && UpdateQuickAccessList())
+            if (command.Command == ActionCommandType.NotifyQuickAccessUpdate && UpdateQuickAccessList())
             {
                 // Schedule for re-build at next opportunity.
                 Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
