@@ -923,7 +923,7 @@ namespace Zenlavik.WPF
             var notifyClearCacheCommand = new NotifyClearCacheCommand();
             controller.ProcessCommand(notifyClearCacheCommand);
 
-            var buildCodeCommand = new BuildCodeCommand(BuildType.All);
+            var buildCodeCommand = new BuildCodeCommand(BuildType.Changed);
             controller.ProcessCommand(buildCodeCommand);
             e.Handled = true;
         }
