@@ -55,7 +55,7 @@ namespace Pelvetro.WPF
         testInfoEnum = content.HighlightedItems;
       foreach (UnitTestItemContent item in testInfoEnum.Where(i => !i.TestInfo.Disabled))
       {
-        item.TestInfo.TestStatus = UnitTestStatus.New;
+        item.TestInfo.TestStatus = UnitTestStatus.Running;
         item.Update();
       }
 
