@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
     {
         public string ScreenLayoutFileName;
 
-        public WindowSelectScreenLayout(string screenLayoutFileName) : base(ActionCommandType.WindowShow)
+        public WindowSelectScreenLayout(string screenLayoutFileName) : base(ActionCommandType.WindowSelectScreenLayout)
         {
             ScreenLayoutFileName = screenLayoutFileName;
         }

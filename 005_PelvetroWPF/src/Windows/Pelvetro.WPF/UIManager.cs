@@ -204,7 +204,7 @@ namespace Pelvetro.WPF
                     case ActionCommandType.FileClose:
                         this.CloseDocuments(false);
                         break;
-                    case ActionCommandType.WindowShow:
+                    case ActionCommandType.WindowSelectScreenLayout:
                         if (command is WindowSelectScreenLayout selScreenLayoutCmd)
                         {
                             var moduleList = OpenModuleList1();
