@@ -167,7 +167,7 @@ namespace Pelvetro.WPF
         case ActionCommandType.FileClose:
         case ActionCommandType.AddUnitTest:
         case ActionCommandType.DeleteLink:
-        case ActionCommandType.DeleteContent:
+        case ActionCommandType.DeleteFolder:
         case ActionCommandType.UpdateMemberName:
           if (Cancel == null)
             Initialize();
