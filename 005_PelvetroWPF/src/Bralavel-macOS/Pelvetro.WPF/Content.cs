@@ -309,7 +309,7 @@ namespace Pelvetro.WPF
                 MathOnlyObj settings = BuildModuleSettings();
                 CommandFunctionInfo info = new CommandFunctionInfo(validate, DataProvider, DataProvider.TypeComparer);
                 info.UpdateModuleSettings(settings);
-                info.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                info.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
                 MathInfo result = info.ProcessExpression(new MathOnlyObj(expr), DataProvider);
                 if (info.ErrorMessage.HasError || info.ErrorMessage.HasWarnings)
                 {
@@ -377,7 +377,7 @@ namespace Pelvetro.WPF
 
         internal virtual void UpdateEditMode(EditType newEditMode, bool newUndoGroup, bool hasUndo = true)
         {
-            if (newEditMode != EditMode && newEditMode != EditType.Expression)
+            if (newEditMode != EditMode && newEditMode != EditType.Unchanged)
             {
                 ProcessCommand(new EditModeChangeCommand(EditMode, newEditMode, newUndoGroup, true) { HasUndo = hasUndo });
             }

@@ -390,7 +390,7 @@ namespace Pelvetro.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.AddToContainer:
+                case ActionCommandType.AddContent:
                     var insertCmd = command as DocumentInsertPositionedContent;
                     if (insertCmd != null)
                     {
@@ -399,7 +399,7 @@ namespace Pelvetro.WPF
                         UpdateProperties();
                     }
                     break;
-                case ActionCommandType.RemoveFromContainer:
+                case ActionCommandType.DeleteContent:
                     if (command is DocumentDeletePositionedContent deleteCmd)
                     {
                         RemoveContent(deleteCmd.PositionedContent);
@@ -434,7 +434,7 @@ namespace Pelvetro.WPF
                 var highlightedItem = GetHighlightedItems().FirstOrDefault();
                 if (highlightedItem is MathExpressionContent mathContent)
                 {
-                    if ((EditMode == EditType.Expression || EditMode == EditType.Expression)
+                    if ((EditMode == EditType.Expression || EditMode == EditType.Name)
                     && mathContent.HighlightExpression == mathContent.SubExpr)
                     {
                         return DragType.DragDrop;
@@ -461,7 +461,7 @@ namespace Pelvetro.WPF
                 var commonContainer = GetCommonContainer(positionedContent.PositionedObject.ParentObj as ExpressionContainer, activeContainer);
                 if (commonContainer != null)
                 {
-                    if (EditMode == EditType.Expression)
+                    if (EditMode == EditType.Name)
                     {
                         ActiveContent.SetRenderingChanged(true);
                         ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, true));

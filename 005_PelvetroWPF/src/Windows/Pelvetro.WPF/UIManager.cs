@@ -196,7 +196,8 @@ namespace Pelvetro.WPF
                             }
 
                         break;
-                    case ActionCommandType.DeleteContent:
+                    case ActionCommandType.DeleteDocumentModule:
+                    case ActionCommandType.DeleteFolder:
                         var deleteContainerCmd = (ActionCommandDelete)command;
                         view = this.FindView(deleteContainerCmd.Link.Child);
                         view?.Close();
@@ -204,7 +205,7 @@ namespace Pelvetro.WPF
                     case ActionCommandType.FileClose:
                         this.CloseDocuments(false);
                         break;
-                    case ActionCommandType.WindowShow:
+                    case ActionCommandType.WindowSelectScreenLayout:
                         if (command is WindowSelectScreenLayout selScreenLayoutCmd)
                         {
                             var moduleList = OpenModuleList1();
