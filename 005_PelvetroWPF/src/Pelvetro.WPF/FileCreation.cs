@@ -206,6 +206,7 @@ namespace Zenlavik.WPF
             if (currentLocation.Status != LocationStatus.Valid)
             {
                 UICommon.MessageBox(string.Format("The location {0} did not validate", relativeFileName), "Location error", Controller, null);
+                UICommon.FileLoadInProgress = false;
                 return;
             }
 

@@ -202,6 +202,7 @@ namespace Zenlavik.WPF
                 var recentFile = UICommon.Configuration.RecentList.Get(index);
 
                 var validation = controller.CommandValidator.ValidateCloseFile(controller);
+                UICommon.FileLoadInProgress = validation.Valid; // cleared when the user cancels
                 if (validation.Valid)
                 {
                     var fileClose = new FileClose();
@@ -227,6 +228,7 @@ namespace Zenlavik.WPF
                     var file = UICommon.Configuration.ExampleFiles[index];
 
                     var validation = controller.CommandValidator.ValidateCloseFile(controller);
+                    UICommon.FileLoadInProgress = validation.Valid; // cleared when the user cancels
                     if (validation.Valid)
                     {
                         var fileClose = new FileClose();
@@ -466,6 +468,7 @@ namespace Zenlavik.WPF
                 UICommon.FileLoadInProgress = true; // This will be cleared in the Task
 
                 var validation = controller.CommandValidator.ValidateCloseFile(controller);
+                UICommon.FileLoadInProgress = validation.Valid; // cleared when the user cancels
                 if (validation.Valid)
                 {
                     var dialog = new OpenFileDialog();
