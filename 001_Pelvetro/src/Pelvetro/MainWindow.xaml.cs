@@ -143,7 +143,7 @@ namespace Pelvetro
             ChangeValidInfo canCloseFile = controller.CommandValidator.ValidateCloseFile(controller);
             if (canCloseFile.Valid)
             {
-                if (UICommon.Configuration.SaveLayout)
+                if (UICommon.Configuration.SaveLayout || Properties.Settings.Default.ScreenConfig.Length == 0) // a first run saves its layout too
                 {
                     Properties.Settings.Default.ScreenConfig = controller.FormManager.GetScreenLayoutString();
                 }
