@@ -639,6 +639,10 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
         {
             InitializeDocument();
         }
+        else
+        {
+            throw new ApplicationException(string.Join("\n\n", errors)); // the open task reports it and closes the file
+        }
     }
 
     public void CloseFile()
