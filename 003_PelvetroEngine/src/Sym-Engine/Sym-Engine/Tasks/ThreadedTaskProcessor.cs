@@ -43,7 +43,7 @@ namespace Zenlavik.Engine
             {
                 ThreadStatus thread = new ThreadStatus() {
                     CurrentThread = new Thread(new ParameterizedThreadStart(DoWork), maxStackSize) {
-                        Name = "TaskThread" + i.ToString() } };
+                        Name = "TaskThread" + i.ToString(), IsBackground = true } };
                 thread.CurrentThread.Start(thread);
                 threadList.Add(thread);
             }
@@ -79,13 +79,8 @@ namespace Zenlavik.Engine
             Clear();
             appRunning = false;
             threadEvent.Set();
-            foreach (ThreadStatus thread in threadList)
-            {
-                if (thread.Running)
-                {
-                    thread.CurrentThread.Abort();
-                }
-            }
+            // idle threads end on appRunning; .NET has no Thread.Abort, so a thread still running a task
+            // is a background thread and ends with the program
             threadList.Clear();
         }
 
