@@ -433,7 +433,7 @@ namespace Pelvetro.WPF
                         }
                         break;
 
-                    case MemberType.Module:
+                    case MemberType.DocumentModule:
                         if (DeletePrompt(content))
                         {
                             command = new DeleteDocumentModule(content.Link);
@@ -470,9 +470,9 @@ namespace Pelvetro.WPF
             {
                 case MemberType.Folder:
                 case MemberType.Reference:
-                case MemberType.Module:
-                case MemberType.SubtitleModule:
-                case MemberType.SubItem:
+                case MemberType.DocumentModule:
+                case MemberType.ObjectModule:
+                case MemberType.UnitTest:
                     if (itemContent.IsOwnerChangeable())
                     {
                         return true;
