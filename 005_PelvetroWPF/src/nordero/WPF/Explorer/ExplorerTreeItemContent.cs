@@ -229,6 +229,8 @@ namespace Zenlavik.WPF
 				case ActionCommandType.AddContent:
 				case ActionCommandType.AddDocumentModule:
 				case ActionCommandType.AddFolder:
+				case ActionCommandType.AddUnitTest:
+				case ActionCommandType.ObjectModuleAdd:
 					if (command is ActionCommandAddContainer containerAdd)
 					{
 						var newItem = Add(containerAdd.NewLink);
@@ -282,10 +284,10 @@ namespace Zenlavik.WPF
 			bool result = true;
 			switch (container.Member.ExplorerNodeType)
 			{
-				case MemberType.FunctionDefinition:
-				case MemberType.DefinitionSet:
-				case MemberType.Text:
-				case MemberType.Directory:
+				case MemberType.ObjectModule:
+				case MemberType.UnitTest:
+				case MemberType.DocumentModule:
+				case MemberType.Folder:
 					if (DataProvider.Doc != null)
 					{
 						var link = ((MemberLinkList)DataProvider.Doc.ActiveLinkList).Parent(container);
