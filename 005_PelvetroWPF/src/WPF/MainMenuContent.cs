@@ -728,7 +728,7 @@ namespace Zenlavik.WPF
             var notify = new NotifySaveCommand();
             controller.ProcessCommand(notify);
 
-            MemberLink link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Document);
+            MemberLink link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
             var fileSave = new FileSaveAll(true, link.Child);
             controller.ProcessCommand(fileSave);
 
@@ -771,7 +771,7 @@ namespace Zenlavik.WPF
             var notify = new NotifySaveCommand();
             controller.ProcessCommand(notify);
 
-            var link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Document);
+            var link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
 
             if (link != null && link.Child.Member is RootMember)
             {
@@ -791,7 +791,7 @@ namespace Zenlavik.WPF
             var notify = new NotifySaveCommand();
             controller.ProcessCommand(notify);
 
-            var link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Document);
+            var link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
             var saveAs = new FileSaveAs(link.Child);
             controller.ProcessCommand(saveAs);
             e.Handled = true;
@@ -816,7 +816,7 @@ namespace Zenlavik.WPF
             var notify = new NotifySaveCommand();
             controller.ProcessCommand(notify);
 
-            MemberLink link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Document);
+            MemberLink link = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
 
             var fileSave = new FileSaveAll(false, link.Child);
             controller.ProcessCommand(fileSave);
