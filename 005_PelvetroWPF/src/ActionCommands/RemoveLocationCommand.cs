@@ -53,7 +53,7 @@ namespace Pelvetro.WPF
         {
             if (this.Controller.Doc != null)
             {
-                MemberLink doc = this.Controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Document);
+                MemberLink doc = this.Controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
                 foreach (MemberLink link in this.Controller.Doc.ActiveLinkList.GetReferences(doc.Child))
                 {
                     MathReference reference = link.Child.Member as MathReference;

@@ -22,7 +22,7 @@ namespace Pelvetro.WPF
         {
             if (controller.Doc == null)
                 yield break;
-            MemberLink doc = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Document);
+            MemberLink doc = controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
             if (doc == null)
                 yield break;
             foreach (MemberLink link in controller.Doc.ActiveLinkList.GetReferences(doc.Child))

@@ -33,7 +33,7 @@ namespace Pelvetro.WPF
 
             // update document version
             if (ReferencesRoot.ParentContent is ExplorerTreeItemContent parentContent
-                && parentContent.Container.MemberType == MemberType.Document)
+                && parentContent.Container.MemberType == MemberType.ObjectsRoot)
             {
                 LocationVersionList versions = Controller.Doc.Settings.Versions;
                 versions.Clear();

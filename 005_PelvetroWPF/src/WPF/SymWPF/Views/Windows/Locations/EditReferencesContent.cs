@@ -25,7 +25,7 @@ namespace Pelvetro.WPF
                 Versions.Set(locationKey, documentVersions.Get(locationKey).SelectedVersion);
 
             LocationTreeType treeType = referencesRoot.ParentContent is ExplorerTreeItemContent parentContent
-                && parentContent.Container.MemberType == MemberType.Document
+                && parentContent.Container.MemberType == MemberType.ObjectsRoot
                 ? LocationTreeType.EditReferences
                 : LocationTreeType.EditReferencesLibrary;
             TreeContent = new LocationsTreeContent(this, UICommon.Configuration.PelvetroLocations.Items, treeType, dataProvider);
