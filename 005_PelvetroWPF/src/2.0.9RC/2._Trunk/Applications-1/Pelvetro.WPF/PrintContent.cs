@@ -72,7 +72,7 @@ namespace Pelvetro.WPF
 
     private IEnumerable<ObservableCollection<VisualViewModel>> PrintPages(double pageHeight)
     {
-      var margin = dataProvider.Doc.Settings.GetMargins(MemberType.Document);
+      var margin = dataProvider.Doc.Settings.GetMargins(MemberType.DocumentModule);
       var effectivePageHeight = pageHeight - margin.Top - margin.Bottom;
       var completed = new List<ContentBase>();
       var offset = 0.0;
