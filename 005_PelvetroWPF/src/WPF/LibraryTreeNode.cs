@@ -99,7 +99,7 @@ namespace Pelvetro.WPF
 
             if (this.ErrorList.Count == 0)
             {
-                var linkList = loadedObject.ActiveLinkList.GetContainerList(MemberType.EQ);
+                var linkList = loadedObject.ActiveLinkList.GetContainerList(MemberType.Reference);
                 foreach(Member nxtContainer in linkList)
                 {
                     var errorList = LocationValidator.ValidateReference(nxtContainer, this.NodeName);
