@@ -290,10 +290,10 @@ namespace Zenlavik.WPF
 		{
 			switch (whichMember.ExplorerNodeType)
 			{
-				case MemberType.CommandRoot:
+				case MemberType.LibraryRoot:
 					return GetImageString(ImageType.LibraryRoot);
 
-				case MemberType.ReferencesRoot:
+				case MemberType.ReferenceRoot:
 					return GetImageString(ImageType.ReferencesRoot);
 
 				case MemberType.Folder:
@@ -302,7 +302,7 @@ namespace Zenlavik.WPF
 				case MemberType.Library:
 					return GetImageString(ImageType.Library, editable);
 
-				case MemberType.Module:
+				case MemberType.ObjectModule:
 					return GetImageString(ImageType.Module);
 
 				case MemberType.Reference:

@@ -35,7 +35,7 @@ namespace Pelvetro.WPF
 
 		public ObservableCollection<TreeViewItemBaseOld> Items { get; } = new ObservableCollection<TreeViewItemBaseOld>();
 
-		public virtual MemberType ContextMenuType => MemberType.RootFolder;
+		public virtual MemberType ContextMenuType => MemberType.Root;
 
 		protected TreeViewItemBaseOld(string displayName)
 		{

@@ -17,7 +17,7 @@ namespace Pelvetro.WPF
 
 	public class TestFolder : TreeViewItemBaseOld
 	{
-		public override MemberType ContextMenuType => MemberType.FunctionNode;
+		public override MemberType ContextMenuType => MemberType.Folder;
 
 		public TestFolder(string displayName) : base(displayName)
 		{
