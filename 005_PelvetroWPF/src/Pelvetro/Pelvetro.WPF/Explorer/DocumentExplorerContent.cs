@@ -137,7 +137,7 @@ namespace Pelvetro.WPF
                 case ActionCommandType.UpdateDynamicObjectModules:
                     {
                         UpdateGeneratedObjectModules gomCommand = (UpdateGeneratedObjectModules)command;
-                        var tree = objectRoot.Find(gomCommand.Parent);
+                        var tree = libraryRoot.Find(gomCommand.Parent);
                         if (tree != null)
                         {
                             foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.New))
@@ -146,7 +146,7 @@ namespace Pelvetro.WPF
                             }
                             foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Empty))
                             {
-                                ExplorerTreeItemContent oldContent = objectRoot.Find(module.Link.Child);
+                                ExplorerTreeItemContent oldContent = libraryRoot.Find(module.Link.Child);
                                 tree.Remove(oldContent);
                             }
                         }
