@@ -137,7 +137,7 @@ namespace Pelvetro.WPF
                 case ActionCommandType.UpdateDynamicObjectModules:
                     {
                         UpdateGeneratedObjectModules gomCommand = (UpdateGeneratedObjectModules)command;
-                        var tree = objectRoot.Find(gomCommand.Parent);
+                        var tree = libraryRoot.Find(gomCommand.Parent);
                         if (tree != null)
                         {
                             foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.New))
@@ -146,7 +146,7 @@ namespace Pelvetro.WPF
                             }
                             foreach (var module in gomCommand.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Empty))
                             {
-                                ExplorerTreeItemContent oldContent = objectRoot.Find(module.Link.Child);
+                                ExplorerTreeItemContent oldContent = libraryRoot.Find(module.Link.Child);
                                 tree.Remove(oldContent);
                             }
                         }
@@ -433,7 +433,7 @@ namespace Pelvetro.WPF
                         }
                         break;
 
-                    case MemberType.Module:
+                    case MemberType.DocumentModule:
                         if (DeletePrompt(content))
                         {
                             command = new DeleteDocumentModule(content.Link);
@@ -470,9 +470,9 @@ namespace Pelvetro.WPF
             {
                 case MemberType.Folder:
                 case MemberType.Reference:
-                case MemberType.Module:
-                case MemberType.SubtitleModule:
-                case MemberType.SubItem:
+                case MemberType.DocumentModule:
+                case MemberType.ObjectModule:
+                case MemberType.UnitTest:
                     if (itemContent.IsOwnerChangeable())
                     {
                         return true;
