@@ -17,6 +17,7 @@ namespace Pelvetro.WPF
         public TextEditToolbar()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) => (e.NewValue as TextEditToolbarViewModel)?.Connect(this);
         }
 
         internal void PopulateNumberingGrid(List<NumberingType> numberingTypeList)
