@@ -13,6 +13,7 @@ namespace Pelvetro.WPF
         public MathProperties()
         {
             InitializeComponent(); 
+            DataContextChanged += (sender, e) => (e.NewValue as MathPropertiesViewModel)?.Connect(this);
         }
     }
 }
