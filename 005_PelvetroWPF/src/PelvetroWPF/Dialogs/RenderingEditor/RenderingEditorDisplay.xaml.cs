@@ -15,5 +15,6 @@ public partial class RenderingEditorDisplay : UserControl
     public RenderingEditorDisplay()
     {
         InitializeComponent();
+        DataContextChanged += (sender, e) => data?.Connect(renderingPanel);
     }
 }
