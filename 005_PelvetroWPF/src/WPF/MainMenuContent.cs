@@ -857,7 +857,7 @@ namespace Zenlavik.WPF
 
                 if (printDialog.ShowDialog() == true)
                 {
-                    var doc = UICommon.FocusedContent.View.DataContext as DocumentViewModelBase;
+                    var doc = UICommon.FocusedContent.View.DataContext as EditableViewModelBase;
                     if (doc != null)
                     {
                         var module = doc.Content as ModuleContentBase;
