@@ -10,6 +10,7 @@ namespace Pelvetro.WPF
         public ObjectModuleRenderingGroupView()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
         }
     }
 }

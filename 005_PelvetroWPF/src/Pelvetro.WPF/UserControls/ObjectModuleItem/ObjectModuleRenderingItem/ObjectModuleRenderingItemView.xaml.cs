@@ -14,6 +14,7 @@ public partial class ObjectModuleRenderingItemView : UserControl
     public ObjectModuleRenderingItemView()
     {
         InitializeComponent();
+        DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
     }
     #endregion
 }

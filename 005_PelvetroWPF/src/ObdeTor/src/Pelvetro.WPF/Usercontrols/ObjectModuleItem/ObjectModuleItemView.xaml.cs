@@ -10,6 +10,16 @@ namespace Pelvetro.WPF
         public ObjectModuleItemView()
         {
             InitializeComponent();
+            // the item takes its clicks and the end of an edit of its name or description
+            DataContextChanged += (sender, e) =>
+            {
+                if (e.NewValue is ViewModelBase item)
+                {
+                    item.Connect(this);
+                    item.Connect(nameEditBox);
+                    item.Connect(descriptionEditBox);
+                }
+            };
         }
     }
 }
