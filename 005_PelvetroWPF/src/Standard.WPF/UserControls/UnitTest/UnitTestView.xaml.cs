@@ -18,6 +18,7 @@ namespace Pelvetro.WPF
             InitializeComponent();
             primaryGrid = mainGrid;
             unitTestItemsControl.LayoutTransform = data.Zoom;
+            data.Connect(this);
         }
 
         private void UnitTestScrollViewer_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
