@@ -11,6 +11,8 @@ namespace Pelvetro.WPF
         public QuickAccessView()
         {
             InitializeComponent();
+            // the view itself is connected where it is built; its tree gives the view model the selected item
+            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(quickAccessTreeView);
         }
     }
 }
