@@ -1,4 +1,5 @@
 using System.Windows;
+using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace Pelvetro.WPF
 {
@@ -21,6 +22,22 @@ namespace Pelvetro.WPF
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
+        }
+
+        private void buttonLocation_Click(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (OptionsViewModel)DataContext;
+            var dialog = UICommon.MakeDirectoryDialog("Select documents location", viewModel.DocumentPath);
+            if (dialog.ShowDialog(this) == CommonFileDialogResult.Ok)
+                viewModel.DocumentPath = dialog.FileName;
+        }
+
+        private void buttonExportLocation_Click(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (OptionsViewModel)DataContext;
+            var dialog = UICommon.MakeDirectoryDialog("Select export location", viewModel.ExportPath);
+            if (dialog.ShowDialog(this) == CommonFileDialogResult.Ok)
+                viewModel.ExportPath = dialog.FileName;
         }
 
         #endregion Private Methods
