@@ -149,28 +149,8 @@ namespace Pelvetro.WPF
 
             try
             {
-                SymAssemblyLoadContent? asmLoadContent = null;
-                string message = string.Format("Sym is going to load an external DLL: \n    {0}\nthis could pose a security risk. Please ensure that you trust the source before proceeding.", pluginFullFileName);
-
-                var content = new ConfirmationMessageContent(null, "Security Warning", message, pluginFullFileName);
-
-                //If it doesn't show the message it will load the assembly safely
-                if (content.DontShow)
-                {
-                    asmLoadContent = assemblyLoader.LoadAssembly(pluginFullFileName);
-                }
-                else
-                {
-                    var messageView = new ConfirmationMessage
-                    {
-                        DataContext = content.ViewModel
-                    };
-
-                    if (messageView.ShowDialog() == true)
-                    {
-                        asmLoadContent = assemblyLoader.LoadAssembly(pluginFullFileName);
-                    }
-                }
+                // the load was confirmed on the UI thread (ConfirmLoad)
+                SymAssemblyLoadContent? asmLoadContent = assemblyLoader.LoadAssembly(pluginFullFileName);
 
                 if (asmLoadContent != null)
                 {

@@ -10,6 +10,7 @@ namespace Pelvetro.WPF
         public PluginConfigurationEditor()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
         }
     }
 }
