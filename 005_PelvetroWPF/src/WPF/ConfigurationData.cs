@@ -394,7 +394,7 @@ namespace Pelvetro.WPF
                 EnableTypeErrorFix = true;
             }
 
-            XElement locationListElement = XMLHelper.GetElement("PelvetroLocationList", xml);
+            XElement locationListElement = XMLHelper.GetElement("SymLocationList", xml);
             if (locationListElement != null)
             {
                 PelvetroLocations = XMLHelper.BuildObject<SymLocationList>(locationListElement);

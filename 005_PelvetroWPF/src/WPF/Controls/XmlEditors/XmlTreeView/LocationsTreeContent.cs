@@ -101,7 +101,7 @@ namespace Pelvetro.WPF
                     break;
 
                 case LocationTreeType.LocationList:
-                    int ver = location.OnlineVersions.OrderByDescending(ver => ver).First();
+                    int ver = location.OnlineVersions.OrderByDescending(ver => ver).FirstOrDefault();
                     return ver.ToString("D4");
             }
 
