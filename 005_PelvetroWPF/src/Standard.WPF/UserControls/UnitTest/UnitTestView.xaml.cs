@@ -18,6 +18,7 @@ namespace Pelvetro.WPF
             InitializeComponent();
             primaryGrid = mainGrid;
             unitTestItemsControl.LayoutTransform = data.Zoom;
+            data.Connect(this);
         }
 
         private void UnitTestScrollViewer_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
@@ -30,7 +31,8 @@ namespace Pelvetro.WPF
         private void UnitTestItem_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             var element = (System.Windows.FrameworkElement)sender;
-            (element.DataContext as ViewModelBase)?.Connect(element);
+            if (element.DataContext is ViewModelBase viewModel && viewModel.View != element)
+                viewModel.Connect(element);
         }
     }
 }
