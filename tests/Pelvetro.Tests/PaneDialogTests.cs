@@ -1,5 +1,5 @@
-using System.Reflection;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Linq;
@@ -37,7 +37,7 @@ namespace Pelvetro.Tests
             Assert.Equal(SymTaskStatus.Completed, child.Status);
             Assert.Equal(SymTaskStatus.Completed, aggregator.Status);
         }
-    
+
         [Fact]
         public void LocationListIsReadBackFromTheConfigurationXml()
         {
