@@ -5,6 +5,9 @@ using System.Threading;
 using System.Xml.Linq;
 using Pelvetro.WPF;
 
+// the tests share the program's static state (the xml type lookup, the task processor): one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Pelvetro.Tests
 {
     // The rules below the panes and dialogs: the unit test runner's aggregator task, the configuration's location list.
