@@ -80,7 +80,7 @@ namespace Pelvetro.DataController;
     public void GetClauses(List <MathInfo> exprParamTypes, MathFunction function, 
       List<int> documentOrder, ITypeComparer typeComparer)
       {
-      if (ClauseStatus == SymObjectStatus.SymTyped || ClauseStatus == SymObjectStatus.BuildError)
+      if (ClauseStatus == SymObjectStatus.TypesInitialized || ClauseStatus == SymObjectStatus.SymInitialized || ClauseStatus == SymObjectStatus.BuildError)
         {
         List<PelvetroObjectDefinition> baseObjectDefinitions = BuildMatchingDefinitionList(exprParamTypes, typeComparer);
         List<PelvetroObjectDefinition> overrideObjectDefinitions = new List<PelvetroObjectDefinition>();

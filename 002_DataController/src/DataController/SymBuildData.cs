@@ -104,7 +104,7 @@ namespace Pelvetro.DataController
         private bool AddObjectDefinition(ObjectDefinitionTypeList objTypeList, bool all, Canceler cancel)
         {
             bool needSymFn = false;
-            if ((objTypeList.Changed || all || objTypeList.BuiltObject.ClauseStatus != SymObjectStatus.SymTyped))
+            if ((objTypeList.Changed || all || objTypeList.BuiltObject.ClauseStatus != SymObjectStatus.SymInitialized))
             {
                 PelvetroObjectTypeList builtObject = objTypeList.Build();
                 objTypeList.BuiltObject = builtObject;
@@ -162,7 +162,7 @@ namespace Pelvetro.DataController
                 //Have to replace all the Sym functions becasue the ExprBuilder caches functions
                 foreach (PelvetroObjectTypeList item in buildItemList)
                 {
-                    BuildItem(item, SymObjectStatus.SymInitialized);
+                    BuildItem(item, SymObjectStatus.TypesInitialized);
                 }
 
                 foreach(IErrorMessage msg in Predefined.InitializePredefined(dataProvider.StartupTypeComparer))
@@ -173,7 +173,7 @@ namespace Pelvetro.DataController
                 //Second pass using built-in symbols
                 foreach (PelvetroObjectTypeList item in symItemList)
                 {
-                    BuildItem(item, SymObjectStatus.SymInitialized);
+                    BuildItem(item, SymObjectStatus.TypesInitialized);
                 }
 
                 TypeInferencer.ClearCache();
@@ -185,7 +185,7 @@ namespace Pelvetro.DataController
                 foreach (PelvetroObjectTypeList item in buildItemList)
                 {
                     ClearObjectClauses(item);
-                    BuildItem(item, SymObjectStatus.SymTyped);
+                    BuildItem(item, SymObjectStatus.SymInitialized);
                 }
 
                 foreach (IErrorMessage msg in Predefined.InitializePredefined(dataProvider.BuildTypeComparer))
@@ -197,7 +197,7 @@ namespace Pelvetro.DataController
                 foreach (PelvetroObjectTypeList item in symItemList)
                 {
                     ClearObjectClauses(item);
-                    BuildItem(item, SymObjectStatus.SymTyped);
+                    BuildItem(item, SymObjectStatus.SymInitialized);
                     if(item.ClauseStatus == SymObjectStatus.BuildError)
                     {
                         break;
@@ -256,7 +256,7 @@ namespace Pelvetro.DataController
             {
                 BuildLogInfo logInfo = null;
                 ITypeComparer typeComparer = dataProvider.BuildTypeComparer;
-                if (status == SymObjectStatus.SymInitialized)
+                if (status == SymObjectStatus.TypesInitialized)
                 {
                     typeComparer = dataProvider.StartupTypeComparer;
                 }
@@ -265,7 +265,7 @@ namespace Pelvetro.DataController
                 nxtObject.ClauseStatus = status;
 
                 bool wellknownObject = false;
-                if (status == SymObjectStatus.SymInitialized)
+                if (status == SymObjectStatus.TypesInitialized)
                 {
                     wellknownObject = true;            //must be in Build or Sym namespace
                 }
@@ -382,7 +382,7 @@ namespace Pelvetro.DataController
                 return;
         }
 
-            if (selectedObjDef.ClauseStatus != SymObjectStatus.SymTyped)
+            if (selectedObjDef.ClauseStatus != SymObjectStatus.SymInitialized)
             {
                 foreach(var childItem in selectedObjDef.Items)
                 {
@@ -393,7 +393,7 @@ namespace Pelvetro.DataController
                 }
                 if(BuildClauses(selectedObjDef))
                 {
-                    selectedObjDef.ClauseStatus = SymObjectStatus.SymTyped;
+                    selectedObjDef.ClauseStatus = SymObjectStatus.SymInitialized;
                 }
             }
         }
@@ -459,7 +459,7 @@ namespace Pelvetro.DataController
         {
             foreach (PelvetroObjectTypeList selectedObjDef in objDefList)
             {
-                if (selectedObjDef.ClauseStatus != SymObjectStatus.SymTyped) 
+                if (selectedObjDef.ClauseStatus != SymObjectStatus.SymInitialized) 
                 {  //if selected object has changed, then its task would be one of the changed objects
                     BuildClausesProcessorTask buildDefinitionTask = selectedObjDef.BuildTask;
                     if (buildDefinitionTask.NotifyTask == this)
