@@ -48,6 +48,12 @@ namespace Zenlavik.WPF
          base.Shutdown();
       }
 
+      public override void ProcessCommand(IActionCommand command)
+      {
+         UpdateCommand(command);
+         dataProvider.ProcessCommand(command);
+      }
+
       internal override CommandBindingCollection SetupCommands()
       {
          if (View is CommandTestingView view)

@@ -47,6 +47,7 @@ namespace Zenlavik.WPF
          {
             base.Connect(frameworkElement);
             this.view = view;
+            Connect(view.commandTestTreeView);
          }
          else if (frameworkElement.Name == "commandTestTreeView")
          {
