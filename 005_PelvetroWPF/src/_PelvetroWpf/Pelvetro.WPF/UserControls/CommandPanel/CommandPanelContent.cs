@@ -29,7 +29,13 @@ public class CommandPanelContent : ContentBase
         dataProvider.AddCommandProcessor(this);
     }
 
-    public override void CommandComplete(IActionCommand command)
+    public override void ProcessCommand(IActionCommand command)
+    {
+        UpdateCommand(command);
+        dataProvider.ProcessCommand(command);
+    }
+
+    public override void ExternalCommandComplete(IActionCommand command)
     {
         switch (command)
         {
@@ -106,13 +112,16 @@ public class CommandPanelItem : ICommand
     public override string ToString() => DisplayString;
 }
 
-public class CommandPanelViewModel : ViewModelBase
+public class CommandPanelViewModel : KeyViewModelBase
 {
     private readonly CommandPanelContent content;
 
     public override ContentBase Content => content;
     public ObservableCollection<CommandPanelItem> Commands => content.Commands;
     public ObservableCollection<CommandPanelItem> Group => content.Group;
+
+    // no control of its own takes the keyboard: the editor that was active stays the one a picked command goes to
+    public override System.Windows.FrameworkElement KeyboardFocusedControl => null;
 
     public CommandPanelViewModel(CommandPanelContent content)
     {
