@@ -141,6 +141,29 @@ namespace Pelvetro.WPF
             }
         }
 
+        // the node's menu (ContextMenus.cs), by the tree it stands in and its kind
+        internal ContextMenu GetContextMenu()
+        {
+            bool editReferences = TreeType == LocationTreeType.EditReferences || TreeType == LocationTreeType.EditReferencesLibrary;
+            switch (NodeType)
+            {
+                case LibraryTreeNodeType.Location:
+                    if (editReferences)
+                        return EditReferencesLocationContextMenu.Menu;
+                    if (TreeType == LocationTreeType.OpenOnlineDoc || !((LibraryLocationsItemContent)this).Location.Editable)
+                        return OnlineLocationContextMenu.Menu;
+                    return LocationContextMenu.Menu;
+                case LibraryTreeNodeType.Folder when TreeType != LocationTreeType.OpenOnlineDoc:
+                    return editReferences ? EditReferencesFolderContextMenu.Menu : FolderContextMenu.Menu;
+                case LibraryTreeNodeType.Library when editReferences:
+                    EditReferencesLibraryContextMenu.Update(this);
+                    return EditReferencesLibraryContextMenu.Menu;
+                case LibraryTreeNodeType.Library when TreeType == LocationTreeType.LocationList:
+                    return LibraryContextMenu.Menu;
+            }
+            return null;
+        }
+
         internal void ExecuteToggleIncluded()
         {
             IsIncluded = !IsIncluded;

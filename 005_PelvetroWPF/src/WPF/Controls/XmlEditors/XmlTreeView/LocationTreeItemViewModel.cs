@@ -41,6 +41,8 @@ namespace Pelvetro.WPF
             {
                 content.IsSelected = value;
                 OnPropertyChanged(nameof(IsSelected));
+                if (value)
+                    CurrentMenu = content.GetContextMenu();
             }
         }
 

@@ -51,7 +51,32 @@ namespace Pelvetro.WPF
             commands.Add(new CommandBinding(LocationsCommands.LocationPropertiesCommand,
                 ExecuteLocationPropertiesCommand,
                 CanExecuteLocationPropertiesCommand));
+            commands.Add(new CommandBinding(LocationsCommands.SelectLocationVersionCommand,
+                ExecuteSelectLocationVersion,
+                CanExecuteLocationPropertiesCommand));
             return commands;
+        }
+
+        // shows the location at the version picked, and keeps it in the document's versions
+        private void ExecuteSelectLocationVersion(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (TreeContent.ActiveContent is not LibraryLocationsItemContent itemContent)
+                return;
+            SelectLocationVersionContent versionContent = new SelectLocationVersionContent(itemContent, itemContent.TreeType);
+            SelectLocationVersion dialog = new SelectLocationVersion
+            {
+                Owner = View as Window,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                ShowInTaskbar = true,
+                ResizeMode = ResizeMode.NoResize,
+                DataContext = versionContent.ViewModel
+            };
+            if (dialog.ShowDialog().GetValueOrDefault() && versionContent.SelectedItem != null)
+            {
+                itemContent.Update(versionContent.SelectedItem);
+                if (Versions != null)   // a document is open
+                    ProcessCommand(new NotifySetLocationVersion(itemContent.Location.Key, versionContent.SelectedItem));
+            }
         }
 
         private void CanExecuteNewLibrary(object sender, CanExecuteRoutedEventArgs e)

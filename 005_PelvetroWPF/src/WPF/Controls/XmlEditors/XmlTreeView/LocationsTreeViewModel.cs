@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Pelvetro.WPF
 {
@@ -33,6 +34,13 @@ namespace Pelvetro.WPF
             if (frameworkElement is TreeView view)
                 view.SelectedItemChanged -= SelectedItemChanged;
             base.Disconnect(frameworkElement);
+        }
+
+        // a right click selects the node under the mouse, so that its menu opens and its commands act on it
+        protected override void PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if ((e.OriginalSource as FrameworkElement)?.DataContext is LocationTreeItemViewModel item)
+                item.IsSelected = true;
         }
 
         private void SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
