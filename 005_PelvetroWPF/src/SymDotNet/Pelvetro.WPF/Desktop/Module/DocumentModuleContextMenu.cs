@@ -4,7 +4,7 @@ namespace Pelvetro.WPF;
 
 /// <summary>
 /// The context menu of a document module where no expression is highlighted: insert an expression, paste,
-/// insert or delete space, switch the drag mode (its header shows the current mode), show the positioners.
+/// insert or delete space, switch the drag mode (its header shows the current mode), show and validate the positioners.
 /// </summary>
 public class DocumentModuleContextMenu : SymContextMenu
 {
@@ -24,6 +24,7 @@ public class DocumentModuleContextMenu : SymContextMenu
         dragMode = new MenuItem { Command = CommandList.DragModeCommand };
         Items.Add(dragMode);
         Items.Add(new MenuItem { Command = CommandList.ShowPositioners });
+        Items.Add(new MenuItem { Command = CommandList.ValidatePositioners });
         Items.Add(new Separator());
         Items.Add(new MenuItem { Command = CommandList.SelectItemInDocumentExplorer });
     }
