@@ -17,6 +17,7 @@ namespace Pelvetro.WPF
             this.content.ViewModel = this;
             this.DragSource = new ExplorerTreeDragSource(content.DataProvider);
             this.DropHandler = new ExplorerTreeDropHandler(content);
+            this.CurrentMenu = DocumentExplorerContextMenu.Menu;
 
         }
 
@@ -63,6 +64,7 @@ namespace Pelvetro.WPF
             if (frameworkElement.Name == "explorerTreeView")
             {
                 ((TreeView)frameworkElement).SelectedItemChanged += SelectedItemChanged;
+                DragSource?.Attach(frameworkElement);   // drags start from the tree's items
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Pelvetro.WPF
 {
@@ -27,6 +28,19 @@ namespace Pelvetro.WPF
                 newViewModel.Connect(explorerTreeView);
                 newViewModel.BuildProgress?.Connect(buildProgressView);
             }
+        }
+
+        // a right click selects the item, on which the commands of its context menu then act
+        private void TreeViewItem_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ((TreeViewItem)sender).IsSelected = true;
+        }
+
+        // a double click views the item's module (each item above it gets the double click too: only the selected one acts)
+        private void TreeViewItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (sender is TreeViewItem { IsSelected: true, DataContext: ExplorerTreeItemViewModel item })
+                CommandList.ViewContainer.Execute(item, explorerTreeView);
         }
 
         // a name edited in place is handed to the item
