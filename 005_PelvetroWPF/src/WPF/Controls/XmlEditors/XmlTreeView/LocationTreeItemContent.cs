@@ -150,9 +150,9 @@ namespace Pelvetro.WPF
                 case LibraryTreeNodeType.Location:
                     if (editReferences)
                         return EditReferencesLocationContextMenu.Menu;
-                    if (TreeType == LocationTreeType.OpenOnlineDoc || !((LibraryLocationsItemContent)this).Location.Editable)
-                        return OnlineLocationContextMenu.Menu;
-                    return LocationContextMenu.Menu;
+                    if (TreeType == LocationTreeType.LocationList && this is LibraryLocationsItemContent { Location.Editable: true })
+                        return LocationContextMenu.Menu;
+                    return OnlineLocationContextMenu.Menu;
                 case LibraryTreeNodeType.Folder when TreeType != LocationTreeType.OpenOnlineDoc:
                     return editReferences ? EditReferencesFolderContextMenu.Menu : FolderContextMenu.Menu;
                 case LibraryTreeNodeType.Library when editReferences:
