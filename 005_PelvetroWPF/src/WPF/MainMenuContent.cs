@@ -245,7 +245,7 @@ namespace Zenlavik.WPF
                             UICommon.Configuration.PelvetroLocations.Add(loc);
                         }
 
-                        var version = loc.OnlineVersions.OrderByDescending((ver) => ver).First();
+                        var version = loc.OnlineVersions.OrderByDescending((ver) => ver).FirstOrDefault(); // none when the location can't be reached: the task reports it
                         var versionString = version.ToString("D4");
                         var ot = new FileOpenOnlineTask(file.FileName, loc, versionString, controller, null);
                         ot.QueueTask(0);
