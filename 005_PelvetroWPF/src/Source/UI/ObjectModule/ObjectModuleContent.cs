@@ -84,7 +84,7 @@ public class ObjectModuleContent : ModuleContentBase
     private void HighlightClause(GoToClause cmd)
     {
         ClearHighlight();
-        UpdateEditMode(EditType.Unchanged, false, true);
+        UpdateEditMode(EditType.Expression, false, true);
         foreach (ObjectModuleNamespaceContent nxtNS in itemList)
         {
             foreach (ObjectModuleItemContent nxtObj in nxtNS)
