@@ -53,6 +53,7 @@ namespace Pelvetro.WPF
         {
             if (findExpr != null)
             {
+                FindExpression.ViewModel.Disconnect(FindExpression.View);
                 FindExpression.Shutdown();
                 FindExpression = new MathExpressionContent(findExpr, (SymContextMenu)null, this);
                 FindExpression.GenerateDisplay(true);
@@ -119,7 +120,7 @@ namespace Pelvetro.WPF
         }
     }
 
-    public class FindAndReplaceViewModel : KeyViewModelBase
+    public class FindAndReplaceViewModel : EditableViewModelBase
     {
         private readonly FindAndReplaceContent content;
         public override ContentBase Content { get { return content; } }
@@ -135,10 +136,10 @@ namespace Pelvetro.WPF
 
         public override FrameworkElement KeyboardFocusedControl
         {
-            get { return (View as FindAndReplaceView)?.findReplaceSearch.findReplaceCanvas; }
+            get { return (View as FindAndReplaceView)?.findReplaceSearch.findReplaceScrollViewer; }
         }
 
-        public FindAndReplaceViewModel(FindAndReplaceContent content)
+        public FindAndReplaceViewModel(FindAndReplaceContent content) : base(content)
         {
             this.content = content;
         }
@@ -149,6 +150,9 @@ namespace Pelvetro.WPF
             {
                 base.Connect(frameworkElement);
                 view.findReplaceSearch.cmdFind.Command = CommandList.ExecuteFindCommand;
+                view.findReplaceSearch.TextInput += TextInput;
+                view.findReplaceSearch.PreviewKeyDown += PreviewKeyDown;
+                view.findReplaceSearch.KeyDown += KeyDown;
                 UpdateView();
             }
         }
@@ -163,6 +167,10 @@ namespace Pelvetro.WPF
                 view.findReplaceSearch.findReplaceCanvas.Expression = content.FindExpression.ViewModel as IVisual;
                 view.findReplaceSearch.replaceCanvas.Expression = content.ReplaceExpression.ViewModel as IVisual;
                 view.findReplaceSearch.replaceCanvas.Visibility = ReplaceVisibility;
+                if (content.FindExpression.View != view.findReplaceSearch.findReplaceCanvas)
+                    content.FindExpression.ViewModel.Connect(view.findReplaceSearch.findReplaceCanvas);
+                if (content.ReplaceExpression.View != view.findReplaceSearch.replaceCanvas)
+                    content.ReplaceExpression.ViewModel.Connect(view.findReplaceSearch.replaceCanvas);
             }
         }
 
