@@ -32,6 +32,9 @@ namespace Pelvetro.WPF
             }
         }
 
+        // the expressions entered in the pane stand under the document's find and replace node
+        public override MemberContainer Container => DataProvider.Doc?.ActiveLinkList.GetFindAndReplaceRoot();
+
         public string SearchButtonText
         {
             get { return Results.SearchInProgess ? "Cancel" : "Find"; }
