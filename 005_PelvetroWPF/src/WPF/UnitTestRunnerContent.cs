@@ -136,6 +136,8 @@ namespace Pelvetro.WPF
       if (Cancel != null)
         return null;
       Initialize();
+      if (!items.Any(item => item.TestCount > 0))
+        return null; // no test to run: the runner would wait for none and stay running
       foreach (UnitTestRunnerItemContent item in items)
         item.Reset();
       Cancel = new Canceler();
