@@ -465,7 +465,7 @@ namespace Pelvetro.WPF
 
     internal void Update()
     {
-      (View as ReferenceSearch).ScrollToTop();
+      (View as ReferenceSearch)?.ScrollToTop();
       if(searchTab == 0)
         UpdateFullTextSearch();
       else if(searchTab == 1)
