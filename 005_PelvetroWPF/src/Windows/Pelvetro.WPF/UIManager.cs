@@ -202,7 +202,7 @@ namespace Pelvetro.WPF
                         view = this.FindView(deleteContainerCmd.Link.Child);
                         view?.Close();
                         break;
-                    case ActionCommandType.FileClose:
+                    case ActionCommandType.WindowCloseAll:
                         this.CloseDocuments(false);
                         break;
                     case ActionCommandType.WindowSelectScreenLayout:
