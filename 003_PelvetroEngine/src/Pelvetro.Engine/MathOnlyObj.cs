@@ -608,9 +608,13 @@ namespace Zenlavik.Engine {
       return GetHighlightMark(whichMark) != null;
     }
 
+    /// <summary>
+    /// True if the highlight of this expression itself (not of a sub expression) carries the mark.
+    /// </summary>
     public bool HasHighlightMark(MarkType whichMark)
     {
-      return HasMark(whichMark);
+      var highlight = GetHighlightProperty();
+      return highlight != null && (highlight.MarkStart == whichMark || highlight.MarkEnd == whichMark);
     }
 
     /// <summary>

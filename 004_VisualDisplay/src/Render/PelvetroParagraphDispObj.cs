@@ -300,7 +300,7 @@ namespace Pelvetro.VisualDisplay
 
 			int caretChar = 0;
 
-			HighlightMark mark = new HighlightMark(expr, MarkType.TextHighlight, true);
+			HighlightMark mark = new HighlightMark(expr, MarkType.Caret, true);
 			if (mark.ExprLocation != null)
 			{
 				if (mark.ExprLocation.Count == 0)
@@ -347,7 +347,7 @@ namespace Pelvetro.VisualDisplay
 				{
 					if(paramString.Length >= charPos)
 					{
-						return new HighlightMark(expr, new MathLocation(), charPos - characterCount, MarkType.TextHighlight);						
+						return new HighlightMark(expr, new MathLocation(), charPos - characterCount, MarkType.Caret);						
 					}
 				}
 			}
@@ -362,7 +362,7 @@ namespace Pelvetro.VisualDisplay
 					{
 						if(characterCount + paramString.Length >= charPos)
 						{
-							return new HighlightMark(expr, location.Add(index), charPos - characterCount, MarkType.TextHighlight);
+							return new HighlightMark(expr, location.Add(index), charPos - characterCount, MarkType.Caret);
 						}
 						characterCount += paramString.Length;
 					}
@@ -370,7 +370,7 @@ namespace Pelvetro.VisualDisplay
 					{
 						if(characterCount + "|".Length >= charPos)
 						{
-							return new HighlightMark(expr, location.Add(index), charPos - characterCount, MarkType.TextHighlight);
+							return new HighlightMark(expr, location.Add(index), charPos - characterCount, MarkType.Caret);
 						}
 
 						characterCount += "|".Length;
@@ -384,7 +384,7 @@ namespace Pelvetro.VisualDisplay
 		{
 			int characterCount = 0;
 
-			HighlightMark mark = new HighlightMark(expr, MarkType.TextHighlight, true);
+			HighlightMark mark = new HighlightMark(expr, MarkType.Caret, true);
 			if (mark.ExprLocation != null && mark.ExprLocation.Count == 1)
 			{
 				int locIndex = mark.ExprLocation[0];
@@ -478,7 +478,7 @@ namespace Pelvetro.VisualDisplay
 
 		public bool IsCaretEnabled(MathOnlyObj expr)
 		{
-			HighlightMark mark = new HighlightMark(expr, MarkType.TextHighlight, true);
+			HighlightMark mark = new HighlightMark(expr, MarkType.Caret, true);
 			if (mark.ExprLocation != null && mark.ExprLocation.Count == 1)
 			{
 				int locIndex = mark.ExprLocation[0];
@@ -507,7 +507,7 @@ namespace Pelvetro.VisualDisplay
 			{
 				int charPos = GetCharacterPosition(expr);
 				HighlightMark newMark = BuildCaretMark(expr, charPos);
-				HighlightMark markToApply = new HighlightMark(newMark, MarkType.Original);
+				HighlightMark markToApply = new HighlightMark(newMark, MarkType.Start);
 				expr.ClearHighlight();
 				expr.UpdateTextHighlight(markToApply, newMark, expr, null);
 			}
@@ -551,7 +551,7 @@ namespace Pelvetro.VisualDisplay
 		{
 			if (editMode == EditType.Text)
 			{
-				HighlightMark mark = new HighlightMark(expr, MarkType.TextHighlight, true);
+				HighlightMark mark = new HighlightMark(expr, MarkType.Caret, true);
 				if (mark.ExprLocation != null && mark.ExprLocation.Count == 1)
 				{
 					return true;

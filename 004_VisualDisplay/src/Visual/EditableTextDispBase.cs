@@ -169,7 +169,7 @@ namespace Pelvetro.VisualDisplay
 		/// <param name="expr"></param>
 		/// <returns></returns>
 		public int GetCharacterPosition(MathOnlyObj expr)
-		{	HighlightMark? exprRef = expr.GetHighlightMark(MarkType.Text);
+		{	HighlightMark? exprRef = expr.GetHighlightMark(MarkType.Caret);
 			if (exprRef == null)
 			{return 0;
 				}
@@ -182,7 +182,7 @@ namespace Pelvetro.VisualDisplay
 		/// <param name="expr"></param>
 		/// <returns></returns>
 		public int GetCaretPosition(MathOnlyObj expr)
-		{ HighlightMark hiliteRef = new HighlightMark(expr, MarkType.Text, true);
+		{ HighlightMark hiliteRef = new HighlightMark(expr, MarkType.Caret, true);
 			if (hiliteRef.ExprLocation == null || hiliteRef.ExprLocation.Count > 0)
 			{ return 0;
 			}
@@ -240,7 +240,7 @@ namespace Pelvetro.VisualDisplay
 		public MathOnlyObj AdjustHighlightToExpressionMode(MathOnlyObj expr)
 		{	HighlightProperty? highlight = expr.GetHighlightProperty();
 			if (highlight != null)
-			{ if (highlight.MarkStart == MarkType.Text)
+			{ if (highlight.MarkStart == MarkType.Caret)
 					highlight.HighlightEnd = highlight.HighlightStart;
 				else
 					highlight.HighlightStart = highlight.HighlightEnd;

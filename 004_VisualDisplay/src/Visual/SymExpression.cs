@@ -447,12 +447,12 @@ namespace Pelvetro.VisualDisplay
                     newFirstMark = DisplayExpr.TextSource.BuildCaretMark(MathExpr, 0);
                     if(newFirstMark != null)
                     {
-                        newFirstMark.WhichMark = MarkType.Default;
+                        newFirstMark.WhichMark = MarkType.None;
                     }
                 }
                 else
                 {
-                    newFirstMark = new HighlightMark(MathExpr, new MathLocation(), 0, MarkType.Default);
+                    newFirstMark = new HighlightMark(MathExpr, new MathLocation(), 0, MarkType.None);
                 }
             }
 
@@ -465,12 +465,12 @@ namespace Pelvetro.VisualDisplay
                     newLastMark = DisplayExpr.TextSource.BuildCaretMark(MathExpr, lastCharPosition);
                     if(newLastMark != null)
                     {
-                        newLastMark.WhichMark = MarkType.Default;
+                        newLastMark.WhichMark = MarkType.None;
                     }
                 }
                 else
                 {
-                    newLastMark = new HighlightMark(MathExpr, new MathLocation(), 1, MarkType.Default);
+                    newLastMark = new HighlightMark(MathExpr, new MathLocation(), 1, MarkType.None);
                 }
             }
 
@@ -556,7 +556,7 @@ namespace Pelvetro.VisualDisplay
         }
         public SymExpression GetSubExpr(EditType editMode)
         {
-            if(MathExpr.HasHighlightMark(MarkType.Pending))
+            if(MathExpr.HasHighlightMark(MarkType.Caret))
             {
                 return this;
             }
@@ -816,7 +816,7 @@ namespace Pelvetro.VisualDisplay
                 }
                 else
                 {
-                    var mark = HighlightMark.GetMark(MathExpr, MathExpr, MarkType.Pending);
+                    var mark = HighlightMark.GetMark(MathExpr, MathExpr, MarkType.Caret);
                     if(mark != null)
                     {
                         caret.SetCaretPosition(mark.TextPosition);
@@ -852,7 +852,7 @@ namespace Pelvetro.VisualDisplay
             {
                 location = new MathLocation();
             }
-            return new HighlightMark(MathExpr, location, 0, MarkType.Pending);
+            return new HighlightMark(MathExpr, location, 0, MarkType.Caret);
         }
         public HighlightMark BuildCaretMark(int charPos)
         {

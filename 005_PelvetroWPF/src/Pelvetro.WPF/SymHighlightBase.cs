@@ -872,7 +872,7 @@ namespace Pelvetro.WPF
                 {
                     this.ExprContent.UpdateEditMode(EditType.Text, true, true);
                     HighlightMark textHighlightMark = this.ExprContent.HighlightExpression.BuildHighlightMark(clickedExpr, point);
-                    HighlightMark selectedExprMark = new HighlightMark(textHighlightMark, MarkType.EditBoundry);
+                    HighlightMark selectedExprMark = new HighlightMark(textHighlightMark, MarkType.Start);
                     clickedExpr.MathExpr.ClearHighlight();
                     clickedExpr.MathExpr.UpdateTextHighlight(selectedExprMark, textHighlightMark,
                                                              clickedExpr.MathExpr, null);

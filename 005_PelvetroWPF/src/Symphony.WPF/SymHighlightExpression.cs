@@ -192,7 +192,7 @@ namespace Pelvetro.WPF
                     ExpressionContainer containerObj = pos.PositionedObject.ParentObj as ExpressionContainer;
                     if (containerObj != null)
                     {
-                        pos.SetHighlightMultiple(MarkType.NoMark, MarkType.NoMark);
+                        pos.SetHighlightMultiple(MarkType.None, MarkType.None);
                         int currPos = containerObj.IndexOf(pos.PositionedObject);
                         currPos++;
                         if (currPos < containerObj.Count)
@@ -202,11 +202,11 @@ namespace Pelvetro.WPF
                             if (objToHighlight.IsHighlighted())
                             {
                                 pos.ClearHighlight();
-                                nextObj.SetHighlightMultiple(MarkType.MouseOrShift, MarkType.NoMark);
+                                nextObj.SetHighlightMultiple(MarkType.Caret, MarkType.None);
                             }
                             else
                             {
-                                nextObj.SetHighlightMultiple(MarkType.NoMark, MarkType.MouseOrShift);
+                                nextObj.SetHighlightMultiple(MarkType.None, MarkType.Caret);
                             }
                             return true;
                         }
@@ -241,11 +241,11 @@ namespace Pelvetro.WPF
                             if (objToHighlight.IsHighlighted())
                             {
                                 pos.ClearHighlight();
-                                prevObj.SetHighlightMultiple(MarkType.NoMark, MarkType.MouseOrShift);
+                                prevObj.SetHighlightMultiple(MarkType.None, MarkType.Caret);
                             }
                             else
                             {
-                                prevObj.SetHighlightMultiple(MarkType.MouseOrShift, MarkType.NoMark);
+                                prevObj.SetHighlightMultiple(MarkType.Caret, MarkType.None);
                             }
                             return true;
                         }

@@ -138,7 +138,7 @@ namespace Pelvetro.VisualDisplay
 		{
 			if (TextSource == null)
 			{
-				return new HighlightMark(highlightExpr.MathExpr, new MathLocation(), charPos, MarkType.TextCaret);
+				return new HighlightMark(highlightExpr.MathExpr, new MathLocation(), charPos, MarkType.Caret);
 			}
 			return TextSource.BuildCaretMark(highlightExpr.MathExpr, charPos);
 		}
@@ -157,7 +157,7 @@ namespace Pelvetro.VisualDisplay
 
 					if (caret != null)     // now positioned as text
 					{
-						HighlightMark highlight = new HighlightMark(caret, MarkType.Highlight);
+						HighlightMark highlight = new HighlightMark(caret, MarkType.Start);
 
 						highlightExpr.MathExpr.UpdateTextHighlight(highlight, caret, highlightExpr.MathExpr);
 
@@ -171,8 +171,8 @@ namespace Pelvetro.VisualDisplay
 			{
 				if (charPos == 0 || charPos == 1)
 				{
-					HighlightMark caret = new HighlightMark(expr, new MathLocation(), charPos, MarkType.TextCaret);
-					HighlightMark highlight = new HighlightMark(caret, MarkType.Highlight);
+					HighlightMark caret = new HighlightMark(expr, new MathLocation(), charPos, MarkType.Caret);
+					HighlightMark highlight = new HighlightMark(caret, MarkType.Start);
 
 					highlightExpr.MathExpr.UpdateTextHighlight(highlight, caret, highlightExpr.MathExpr);
 
@@ -198,7 +198,7 @@ namespace Pelvetro.VisualDisplay
 
 					if (mark != null)
 					{
-						HighlightMark existingHighlight = HighlightMark.GetMark(expr, expr, MarkType.Highlight) ?? HighlightMark.GetMark(expr, expr, MarkType.Caret);
+						HighlightMark existingHighlight = HighlightMark.GetMark(expr, expr, MarkType.Start) ?? HighlightMark.GetMark(expr, expr, MarkType.Caret);
 
 						if (existingHighlight == null) return false;
 
@@ -226,7 +226,7 @@ namespace Pelvetro.VisualDisplay
 				}
 			}
 			{
-				if (highlightExpr.MathExpr.GetHighlightMark(MarkType.TextCaret).TextPosition == 0)
+				if (highlightExpr.MathExpr.GetHighlightMark(MarkType.Caret).TextPosition == 0)
 				{
 					return Highlight(1);
 				}
@@ -246,7 +246,7 @@ namespace Pelvetro.VisualDisplay
 				}
 			}
 			{
-				if (highlightExpr.MathExpr.GetHighlightMark(MarkType.TextCaret).TextPosition == 1)
+				if (highlightExpr.MathExpr.GetHighlightMark(MarkType.Caret).TextPosition == 1)
 				{
 					return Highlight(0);
 				}
@@ -267,11 +267,11 @@ namespace Pelvetro.VisualDisplay
 			}
 			{
 				MathOnlyObj expr = highlightExpr.MathExpr;
-				HighlightMark caret = HighlightMark.GetMark(expr, expr, MarkType.TextCaret);
+				HighlightMark caret = HighlightMark.GetMark(expr, expr, MarkType.Caret);
 				if (caret != null && caret.TextPosition == 0)
 				{
 					caret.TextPosition = 1;      // shift to the "stub" position
-					HighlightMark anchor = HighlightMark.GetMark(expr, expr, MarkType.Highlight) ?? HighlightMark.GetMark(expr, expr, MarkType.Caret);
+					HighlightMark anchor = HighlightMark.GetMark(expr, expr, MarkType.Start) ?? HighlightMark.GetMark(expr, expr, MarkType.Caret);
 
 					if (anchor == null) return false;
 
@@ -296,12 +296,12 @@ namespace Pelvetro.VisualDisplay
 			}
 			{
 				MathOnlyObj expr = highlightExpr.MathExpr;
-				HighlightMark caret = HighlightMark.GetMark(expr, expr, MarkType.TextCaret);
+				HighlightMark caret = HighlightMark.GetMark(expr, expr, MarkType.Caret);
 
 				if (caret != null && caret.TextPosition == 1)
 				{
 					caret.TextPosition = 0;      // shift to the "stub" position
-					HighlightMark anchor = HighlightMark.GetMark(expr, expr, MarkType.Highlight) ?? HighlightMark.GetMark(expr, expr, MarkType.Caret);
+					HighlightMark anchor = HighlightMark.GetMark(expr, expr, MarkType.Start) ?? HighlightMark.GetMark(expr, expr, MarkType.Caret);
 
 					if (anchor == null) return false;
 

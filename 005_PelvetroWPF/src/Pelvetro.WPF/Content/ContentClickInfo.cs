@@ -50,8 +50,8 @@ namespace Pelvetro.WPF
                             var mathItem = ClickedContent.HighlightedContent as MathExpressionContent;
                             if (mathItem != null)
                             {
-                                var markA = mathItem.HighlightExpression.MathExpr.GetHighlightMark(MarkType.SubExpressionA);
-                                var markB = mathItem.HighlightExpression.MathExpr.GetHighlightMark(MarkType.SubExpressionB);
+                                var markA = mathItem.HighlightExpression.MathExpr.GetHighlightMark(MarkType.Start);
+                                var markB = mathItem.HighlightExpression.MathExpr.GetHighlightMark(MarkType.Caret);
 
                                 if (markA != null && markB != null)
                                 {

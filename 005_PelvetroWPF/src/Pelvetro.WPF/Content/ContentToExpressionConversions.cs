@@ -35,8 +35,8 @@ namespace Pelvetro.WPF
     private readonly MathLocation location;
     private readonly int highlightStart;
     private readonly int highlightEnd;
-    private readonly MarkType markStart = MarkType.MarkStart;
-    private readonly MarkType markEnd = MarkType.MarkEnd;
+    private readonly MarkType markStart = MarkType.Start;
+    private readonly MarkType markEnd = MarkType.Caret;
 
     public HighlightInfo(ContentBase highlightedContent)
     {

@@ -475,9 +475,9 @@ namespace Pelvetro.WPF
                             var positionedExpr = commonContainer[indx];
                             var nextContent = GetPositionedContent(positionedExpr);
                             if (indx < caretIndex && indx < clickIndex) nextContent.HighlightedContent.ClearHighlight();
-                            else if (indx == caretIndex) nextContent.HighlightedContent.SetHighlightMultiple(MarkType.Start, MarkType.End);
-                            else if (indx == clickIndex) nextContent.HighlightedContent.SetHighlightMultiple(MarkType.End, MarkType.Caret);
-                            else if (IsBetween(indx, caretIndex, clickIndex)) nextContent.HighlightedContent.SetHighlightMultiple(MarkType.End, MarkType.End);
+                            else if (indx == caretIndex) nextContent.HighlightedContent.SetHighlightMultiple(MarkType.Start, MarkType.None);
+                            else if (indx == clickIndex) nextContent.HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.Caret);
+                            else if (IsBetween(indx, caretIndex, clickIndex)) nextContent.HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.None);
                             else nextContent.HighlightedContent.ClearHighlight();
                         }
                         var notifyCmd = new NotifyHighlightChange() { UpdateProperties = true };

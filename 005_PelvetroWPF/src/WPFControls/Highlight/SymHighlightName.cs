@@ -65,8 +65,8 @@ namespace Pelvetro.WPF
                 case ActionCommandType.NotifyAutocompleteClose:
                     if (ExprContent != null && ExprContent.SubExpr != null)
                     {
-                        HighlightMark hiStartMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.Autocomplete, true);
-                        HighlightMark hiStopMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.MouseOrShift, true);
+                        HighlightMark hiStartMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.Start, true);
+                        HighlightMark hiStopMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true);
                         UpdateTextHighlighting(hiStartMark, hiStopMark);
                     }
                     break;

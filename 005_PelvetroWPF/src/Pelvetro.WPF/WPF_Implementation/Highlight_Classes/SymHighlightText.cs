@@ -47,8 +47,8 @@ namespace Pelvetro.WPF
                     else
                     {
                         this.ExprContent.SubExpr.ClearHighlight();
-                        HighlightMark firstMark = new HighlightMark(expr.MathExpr, new MathLocation(), 1, MarkType.Last);
-                        HighlightMark secondMark = new HighlightMark(firstMark, MarkType.First);
+                        HighlightMark firstMark = new HighlightMark(expr.MathExpr, new MathLocation(), 1, MarkType.Caret);
+                        HighlightMark secondMark = new HighlightMark(firstMark, MarkType.Start);
                         expr.MathExpr.UpdateTextHighlight(secondMark, firstMark, expr.MathExpr, null);
                     }
                     this.ExprContent.SetHighlightText(expr);
@@ -161,8 +161,8 @@ namespace Pelvetro.WPF
                     {
                         Point newStartPoint = commonContainer.GetNearestPointInExpr(startPoint);
                         Point newEndPoint = commonContainer.GetNearestPointInExpr(endPoint);
-                        HighlightContainerMark? firstMark = commonContainer.BuildContainerMark(newStartPoint, MarkType.First);
-                        HighlightContainerMark? secondMark = commonContainer.BuildContainerMark(newEndPoint, MarkType.Last);
+                        HighlightContainerMark? firstMark = commonContainer.BuildContainerMark(newStartPoint, MarkType.Start);
+                        HighlightContainerMark? secondMark = commonContainer.BuildContainerMark(newEndPoint, MarkType.Caret);
 
                         if (firstMark != null &&
                             secondMark != null)
@@ -186,7 +186,7 @@ namespace Pelvetro.WPF
             if (startExpr != null)
             {
                 HighlightMark firstMark = expr.BuildHighlightMark(startExpr, startPoint);
-                firstMark.WhichMark = MarkType.First;
+                firstMark.WhichMark = MarkType.Start;
 
                 SymExpression? endExpr = expr.GetSubExprAtTextMode(endPoint);
                 HighlightMark? secondMark = expr.BuildHighlightMark(endExpr, endPoint);
@@ -254,11 +254,11 @@ namespace Pelvetro.WPF
                 return;
 
             HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr,
-                                                        MarkType.First,
+                                                        MarkType.Start,
                                                         true);
 
             HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr,
-                                                        MarkType.Last,
+                                                        MarkType.Caret,
                                                         true);
 
             List<MathLocation> textLocations = BuildParameterTextLocations(this.ExprContent.HighlightExpression).ToList();
@@ -319,9 +319,9 @@ namespace Pelvetro.WPF
                         if (expr.DisplayExpr.TextSource != null)
                             markMember = expr.DisplayExpr.TextSource.BuildCaretMark(expr.MathExpr, newPosition);
                         else
-                            markMember = new HighlightMark(expr.MathExpr, new MathLocation(), newPosition, MarkType.Last);
+                            markMember = new HighlightMark(expr.MathExpr, new MathLocation(), newPosition, MarkType.Caret);
 
-                        return new HighlightContainerMark(MarkType.Last)
+                        return new HighlightContainerMark(MarkType.Caret)
                         {
                             Container = container,
                             ContainerLocation = locationInParent,
@@ -335,7 +335,7 @@ namespace Pelvetro.WPF
                     // The item was a contained container so descend to
                     // the last item in it.
                     //--------------------------------------------------
-                    HighlightContainerMark containerMark = new HighlightContainerMark(MarkType.Last) { Container = container };
+                    HighlightContainerMark containerMark = new HighlightContainerMark(MarkType.Caret) { Container = container };
 
                     while (newTerm is ExpressionContainer nxtContainer && nxtContainer.Count > 0)
                     {
@@ -351,7 +351,7 @@ namespace Pelvetro.WPF
                         if (lastItemBefore.DisplayExpr.TextSource != null)
                             markMember1 = lastItemBefore.DisplayExpr.TextSource.BuildCaretMark(lastItemBefore.MathExpr, newPosition1);
                         else
-                            markMember1 = new HighlightMark(lastItemBefore.MathExpr, new MathLocation(), newPosition1, MarkType.Last);
+                            markMember1 = new HighlightMark(lastItemBefore.MathExpr, new MathLocation(), newPosition1, MarkType.Caret);
 
                         containerMark.Container = container;
                         containerMark.ContainerLocation = locationInParent;
@@ -399,9 +399,9 @@ namespace Pelvetro.WPF
                         if (expr.DisplayExpr.TextSource != null)
                             markMember = expr.DisplayExpr.TextSource.BuildCaretMark(expr.MathExpr, newPosition);
                         else
-                            markMember = new HighlightMark(expr.MathExpr, new MathLocation(), newPosition, MarkType.Last);
+                            markMember = new HighlightMark(expr.MathExpr, new MathLocation(), newPosition, MarkType.Caret);
 
-                        return new HighlightContainerMark(MarkType.Last)
+                        return new HighlightContainerMark(MarkType.Caret)
                         {
                             Container = container,
                             ContainerLocation = loc,
@@ -415,7 +415,7 @@ namespace Pelvetro.WPF
                     // The item was a contained container so descend to
                     // the first item in it.
                     //--------------------------------------------------
-                    HighlightContainerMark containerMark = new HighlightContainerMark(MarkType.Last) { Container = container };
+                    HighlightContainerMark containerMark = new HighlightContainerMark(MarkType.Caret) { Container = container };
 
                     while (newTerm is ExpressionContainer nxtContainer && nxtContainer.Count > 0)
                     {
@@ -431,7 +431,7 @@ namespace Pelvetro.WPF
                         if (firstItemAfter.DisplayExpr.TextSource != null)
                             markMember1 = firstItemAfter.DisplayExpr.TextSource.BuildCaretMark(firstItemAfter.MathExpr, newPosition1);
                         else
-                            markMember1 = new HighlightMark(firstItemAfter.MathExpr, new MathLocation(), newPosition1, MarkType.Last);
+                            markMember1 = new HighlightMark(firstItemAfter.MathExpr, new MathLocation(), newPosition1, MarkType.Caret);
 
                         containerMark.Container = container;
                         containerMark.ContainerLocation = loc;
@@ -755,7 +755,7 @@ namespace Pelvetro.WPF
 
             if ( appliedMark != null)
             {
-                HighlightContainerMark startMark = new HighlightContainerMark(appliedMark, MarkType.First);
+                HighlightContainerMark startMark = new HighlightContainerMark(appliedMark, MarkType.Start);
                 appliedMark.Container.UpdateTextHighlight(startMark, appliedMark);
 
                 SymExpression? dispExpr = GetExpression(appliedMark.Container, appliedMark.ContainerLocation);
@@ -785,7 +785,7 @@ namespace Pelvetro.WPF
                 // rather than the newly created one as we only want
                 // the one that was actually applied to this container.
                 //------------------------------------------------------
-                HighlightContainerMark? startMark = HighlightContainerMark.GetContainerMark(appliedMark.Container, MarkType.First) ?? new HighlightContainerMark(appliedMark, MarkType.First);
+                HighlightContainerMark? startMark = HighlightContainerMark.GetContainerMark(appliedMark.Container, MarkType.Start) ?? new HighlightContainerMark(appliedMark, MarkType.Start);
 
                 //------------------------------------------------------
                 // Set the correct mark type depending on the mark type
@@ -827,7 +827,7 @@ namespace Pelvetro.WPF
                     ///Makes sure we start highlighting at the same level as the original highlighting.
                     appliedMark = appliedMark.ShiftLocation(expr);
 
-                    HighlightMark firstMark = new HighlightMark(appliedMark, MarkType.First);
+                    HighlightMark firstMark = new HighlightMark(appliedMark, MarkType.Start);
                     expr.UpdateTextHighlight(firstMark, appliedMark, expr, null);
                     this.ExprContent.SetHighlightText(subExpr);
                     this.ExprContent.SetRenderingChanged(true);
@@ -856,7 +856,7 @@ namespace Pelvetro.WPF
                     ///Makes sure we start highlighting at the same level as the original highlighting.
                     appliedMark = appliedMark.ShiftLocation(expr);
 
-                    HighlightMark firstMark = new HighlightMark(expr, MarkType.First, true);
+                    HighlightMark firstMark = new HighlightMark(expr, MarkType.Start, true);
                     List<MathLocation> textLocations = BuildParameterTextLocations(this.ExprContent.HighlightExpression).ToList();
 
                     if (textLocations.Count == 0)
@@ -1033,9 +1033,9 @@ namespace Pelvetro.WPF
         {
             if (this.ExprContent != null)
             {
-                HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.First, true);
+                HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Start, true);
 
-                HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Last, true);
+                HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true);
 
                 if (firstMark.ExprLocation.IsSameAs(secondMark.ExprLocation))
                 {
@@ -1068,9 +1068,9 @@ namespace Pelvetro.WPF
         {
             if (this.ExprContent != null)
             {
-                HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.First, true);
+                HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Start, true);
 
-                HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Last, true);
+                HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true);
 
                 if (firstMark.ExprLocation.IsSameAs(secondMark.ExprLocation))
                 {
@@ -1132,7 +1132,7 @@ namespace Pelvetro.WPF
                     // Create a HighlightMark indicating where the new
                     // character is to be inserted.
                     //-------------------------------------------------
-                    HighlightMark insertMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Last, true);
+                    HighlightMark insertMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true);
 
                     ExpressionReplacement insertRepl = new ExpressionReplacementTextInsert(this.ExprContent, insertMark.ExprLocation, insertMark.TextPosition, processGesture.Gesture.Character);
 
@@ -1242,7 +1242,7 @@ namespace Pelvetro.WPF
                 HighlightMark? firstMark = exprContent.HighlightExpression.BuildHighlightMark(clickedExpr, position);
                 if (firstMark != null)
                 {
-                    HighlightMark secondMark = new HighlightMark(firstMark, MarkType.First);
+                    HighlightMark secondMark = new HighlightMark(firstMark, MarkType.Start);
 
                     clickedExpr.MathExpr.UpdateTextHighlight(secondMark, firstMark, clickedExpr.MathExpr, null);
                     exprContent.SetHighlightText(clickedExpr);
@@ -1264,9 +1264,9 @@ namespace Pelvetro.WPF
                 {
                     if (clickedExpr != null && clickedExpr.HighlightWord(Caret))
                     {
-                        HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.First, true);
+                        HighlightMark firstMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Start, true);
 
-                        HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Last, true);
+                        HighlightMark secondMark = new HighlightMark(this.ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true);
 
                         UpdateTextHighlighting(firstMark, secondMark, null);
                         this.ExprContent.RenderVisuals(RenderType.Immediate);
