@@ -187,9 +187,11 @@ namespace Xceed.Wpf.AvalonDock
             return tabControl;
         }
 
+        // a pick or the keyboard inside a pane activates its document; a tool pane is activated by its tab or by the
+        // program, so a pick in it (a clipboard item, a command) leaves the document that is being edited the active one
         private void ActivateSelected(TabControl tabControl)
         {
-            if (!refreshing && tabControl.SelectedItem is TabItem { Tag: LayoutContent content })
+            if (!refreshing && tabControl.SelectedItem is TabItem { Tag: LayoutDocument content })
                 content.IsActive = true;
         }
 
