@@ -69,7 +69,7 @@ namespace Zenlavik.WPF
                 else
                 {
                     highlightItem.HighlightedContent.SetHighlight();
-                    ClearMark(MarkType.End);
+                    ClearMark(MarkType.Caret);
                 }
                 return true;
             }
@@ -80,7 +80,7 @@ namespace Zenlavik.WPF
         {
             if (highlightItem != null)
             {
-                var startIndex = GetMarkIndex(MarkType.End);
+                var startIndex = GetMarkIndex(MarkType.Caret);
                 if (startIndex >= 0)
                 {
                     var stopIndex = IndexOf(highlightItem);
@@ -89,16 +89,16 @@ namespace Zenlavik.WPF
                         this[startIndex].HighlightedContent.SetHighlightMultiple(MarkType.Start, MarkType.None);
                         for (var index = startIndex + 1; index < stopIndex; index++)
                             this[index].HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.None);
-                        this[stopIndex].HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.End);
+                        this[stopIndex].HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.Caret);
                     }
                     else if (stopIndex == startIndex)
-                        this[stopIndex].HighlightedContent.SetHighlightMultiple(MarkType.Start, MarkType.End);
+                        this[stopIndex].HighlightedContent.SetHighlightMultiple(MarkType.Start, MarkType.Caret);
                     else
                     {
                         this[stopIndex].HighlightedContent.SetHighlightMultiple(MarkType.Start, MarkType.None);
                         for (var index = stopIndex + 1; index < startIndex; index++) 
                             this[index].HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.None);
-                        this[startIndex].HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.End);
+                        this[startIndex].HighlightedContent.SetHighlightMultiple(MarkType.None, MarkType.Caret);
                     }
                     highlightItem.ProcessCommand(new NotifyHighlightChange(false));
                     return true;
