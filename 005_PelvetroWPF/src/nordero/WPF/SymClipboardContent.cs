@@ -50,6 +50,7 @@ namespace Zenlavik.WPF
 				switch (command.Command)
 				{
 					case ActionCommandType.ClipboardSelectItem:
+					case ActionCommandType.ClipboardSort:
 						UpdateClipboard();
 						BringSelectedIntoView();
 						break;
@@ -57,7 +58,7 @@ namespace Zenlavik.WPF
 						UpdateClipboard();
 						break;
 					case ActionCommandType.ClipboardDelete:
-						itemList.Clear();
+						UpdateClipboard();
 						break;
 					case ActionCommandType.ClipboardClear:
 					case ActionCommandType.NotifyClipboardChanged:
