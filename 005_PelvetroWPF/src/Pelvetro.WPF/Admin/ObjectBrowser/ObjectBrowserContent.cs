@@ -101,6 +101,13 @@ namespace Pelvetro.WPF
             DataProvider.ProcessCommand(command);
         }
 
+        public override void ExternalCommandComplete(IActionCommand command)
+        {
+            // a build (also after new or open) changes the libraries, types and namespaces the tree selects from
+            if (command is NotifyBuildProgressCommand buildProgress && buildProgress.BuildStatus == BuildProgress.Completed && dataProvider.Doc != null)
+                Tree.Update();
+        }
+
         public override void UpdateRendering()
         {
             foreach (ObjectDefinitionItemContent item in results)
