@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
@@ -174,6 +175,9 @@ namespace Pelvetro.WPF
                     content.FindExpression.ViewModel.Connect(view.findReplaceSearch.findReplaceCanvas);
                 if (content.ReplaceExpression.View != view.findReplaceSearch.replaceCanvas)
                     content.ReplaceExpression.ViewModel.Connect(view.findReplaceSearch.replaceCanvas);
+                // each canvas draws the caret while it stands in its expression (the expression notifies Caret)
+                view.findReplaceSearch.findReplaceCanvas.SetBinding(ExpressionCanvas.CaretProperty, new Binding("Caret") { Source = content.FindExpression.ViewModel });
+                view.findReplaceSearch.replaceCanvas.SetBinding(ExpressionCanvas.CaretProperty, new Binding("Caret") { Source = content.ReplaceExpression.ViewModel });
             }
         }
 
