@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace Pelvetro.WPF
@@ -13,6 +14,8 @@ namespace Pelvetro.WPF
         public OptionsDlg()
         {
             InitializeComponent();
+            CommandBindings.Add(new CommandBinding(OptionsCommandList.SelectDocumentLocation, ExecuteSelectDocumentLocation));
+            CommandBindings.Add(new CommandBinding(OptionsCommandList.SelectExportLocation, ExecuteSelectExportLocation));
         }
 
         #endregion Constructor
@@ -24,7 +27,7 @@ namespace Pelvetro.WPF
             DialogResult = true;
         }
 
-        private void buttonLocation_Click(object sender, RoutedEventArgs e)
+        private void ExecuteSelectDocumentLocation(object sender, ExecutedRoutedEventArgs e)
         {
             var viewModel = (OptionsViewModel)DataContext;
             var dialog = UICommon.MakeDirectoryDialog("Select documents location", viewModel.DocumentPath);
@@ -32,7 +35,7 @@ namespace Pelvetro.WPF
                 viewModel.DocumentPath = dialog.FileName;
         }
 
-        private void buttonExportLocation_Click(object sender, RoutedEventArgs e)
+        private void ExecuteSelectExportLocation(object sender, ExecutedRoutedEventArgs e)
         {
             var viewModel = (OptionsViewModel)DataContext;
             var dialog = UICommon.MakeDirectoryDialog("Select export location", viewModel.ExportPath);
