@@ -13,7 +13,6 @@ WebApplication app = builder.Build();
 
 string dataFile = app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "papers.json");
 List<JsonObject> papers = JsonNode.Parse(File.ReadAllText(dataFile))!.AsArray().Select(paper => paper!.AsObject()).ToList();
-string[] knownFields = { "paperId", "externalIds", "title", "abstract", "venue", "year", "referenceCount", "citationCount", "journal", "authors", "isOpenAccess", "publicationDate" };
 
 RouteGroupBuilder api = app.MapGroup("/graph/v1");
 
@@ -50,12 +49,8 @@ app.Run();
 
 IResult Error(int code, string message) => Results.Json(new { message, code = code.ToString() }, statusCode: code);
 
-IResult Answer(string? fields, Func<string[], IResult> answer)
-{
-    string[] requested = (fields ?? "title").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-    string[] unknown = requested.Except(knownFields).ToArray();
-    return unknown.Length > 0 ? Error(400, $"Unrecognized or unsupported fields: [{string.Join(", ", unknown)}]") : answer(requested);
-}
+IResult Answer(string? fields, Func<string[], IResult> answer) =>
+    answer((fields ?? "title").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
 JsonObject? Find(string id)
 {
@@ -63,7 +58,7 @@ JsonObject? Find(string id)
     int colon = id.IndexOf(':');
     string? idType = colon < 0 ? null : id[..colon].ToUpperInvariant() switch
     {
-        "DOI" => "DOI", "ARXIV" => "ArXiv", "CORPUSID" => "CorpusId", "MAG" => "MAG", "PMID" => "PubMed", _ => null
+        "DOI" => "DOI", "ARXIV" => "ArXiv", "CORPUSID" => "CorpusId", _ => null
     };
     if (idType == null)
         return papers.FirstOrDefault(paper => (string?)paper["paperId"] == id);
