@@ -18,5 +18,6 @@ public class BuildJobTests
 
         Assert.False(context.HasError, context.Result?.ToString());
         Assert.Equal(5, MathCommon.GetReal(new MathOnlyObj(context.Result)));
+        Assert.Null(context.Details);   // details are recorded only when they are on
     }
 }

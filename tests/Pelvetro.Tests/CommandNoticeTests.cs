@@ -26,8 +26,9 @@ public class CommandNoticeTests
         Assert.True(item.ReplaceExpression.IsSameAs(Pair(d, c)), item.ReplaceExpression.ToString());
     }
 
+    // with details off, the same run is the build's test (BuildJobTests), which also finds no details recorded
     [Fact]
-    public void MathContextRecordsDetailsOnlyWhenTheyAreOn()
+    public void MathContextRecordsDetailsWhenTheyAreOn()
     {
         var engine = new TestDocument(built: true);
         int function = MathCommon.NameList.RegisterName("Five", "Test");
@@ -35,17 +36,10 @@ public class CommandNoticeTests
         five.Add(MathCommon.NewNumber(5));
         engine.Declare(function, five, NamesTypes.Integer);
 
-        MathContext Run(ExecDetailStatus status)
-        {
-            var context = new MathContext(null, engine, engine.TypeComparer, status);
-            context.ExecuteFunction(function, MathCommon.NewMatchParametersExpr([], engine.TypeComparer));
-            return context;
-        }
-        MathContext on = Run(ExecDetailStatus.DetailsOn), off = Run(ExecDetailStatus.DetailsOff);
+        var on = new MathContext(null, engine, engine.TypeComparer, ExecDetailStatus.DetailsOn);
+        on.ExecuteFunction(function, MathCommon.NewMatchParametersExpr([], engine.TypeComparer));
 
         Assert.Equal(5, MathCommon.GetReal(new MathOnlyObj(on.Result)));
-        Assert.Equal(5, MathCommon.GetReal(new MathOnlyObj(off.Result)));
         Assert.NotNull(on.Details?.Root);
-        Assert.Null(off.Details);
     }
 }
