@@ -167,8 +167,8 @@ namespace Pelvetro.WPF
                     LibraryTreeNodeContent nodeContent = TreeContent.ActiveContent as LibraryTreeNodeContent;
                     if (nodeContent != null && nodeContent.NodeType == LibraryTreeNodeType.Folder)
                     {
-                        System.Diagnostics.Process.Start(
-                            Path.Combine(nodeContent.GetLocation().EditablePath, nodeContent.RelativeName));
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
+                            Path.Combine(nodeContent.GetLocation().EditablePath, nodeContent.RelativeName)) { UseShellExecute = true });
                     }
                 }
             }
