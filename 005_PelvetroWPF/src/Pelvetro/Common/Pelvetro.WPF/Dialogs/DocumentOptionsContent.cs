@@ -31,6 +31,8 @@ namespace Pelvetro.WPF
         ///
         public override IDataProvider DataProvider => dataProvider;
 
+        internal override IInputElement MouseElement() => View;
+
         ///
         /// Returns the selected object module notation
         ///
