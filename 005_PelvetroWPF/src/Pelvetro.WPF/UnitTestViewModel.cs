@@ -37,15 +37,21 @@ namespace Pelvetro.WPF
             {
                 base.Connect(frameworkElement);
                 unitTestView = view;
+                view.TextInput += TextInput;
+                view.PreviewKeyDown += PreviewKeyDown;
+                view.KeyDown += KeyDown;
             }
         }
 
         public override void Disconnect(FrameworkElement frameworkElement)
         {
-            if (frameworkElement is UnitTestView)
+            if (frameworkElement is UnitTestView view)
             {
                 base.Disconnect(frameworkElement);
                 unitTestView = null;
+                view.TextInput -= TextInput;
+                view.PreviewKeyDown -= PreviewKeyDown;
+                view.KeyDown -= KeyDown;
             }
         }
     }
