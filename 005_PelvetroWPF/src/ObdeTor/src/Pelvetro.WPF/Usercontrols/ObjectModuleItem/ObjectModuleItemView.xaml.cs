@@ -21,5 +21,12 @@ namespace Pelvetro.WPF
                 }
             };
         }
+
+        // each expression takes the clicks on its own canvas (the place in the expression, the caret)
+        private void ExpressionCanvas_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (sender is ExpressionCanvas canvas && canvas.Expression is ViewModelBase expression && expression.View != canvas)
+                expression.Connect(canvas);
+        }
     }
 }
