@@ -258,6 +258,32 @@ namespace Zenlavik.WPF
 			return item != null && item.DeleteNoneBefore();
 		}
 
+		// the namespace's menu: Ctrl+Insert a new object in it, Insert a new namespace before it, Enter one after it
+		internal override bool InsertControl()
+		{
+			if (Editable)
+				ProcessCommand(new ObjectModuleInsertObject(null, items.Count, this));
+			else
+				NotEditableMessage();
+			return true;
+		}
+
+		internal override bool Insert() => InsertNamespace(0);
+
+		internal override bool Enter() => InsertNamespace(1);
+
+		private bool InsertNamespace(int offset)
+		{
+			if (Editable && ParentContent is ObjectModuleContent module)
+			{
+				module.ProcessCommand(new ObjectModuleInsertNamespace(null, module.Module.IndexOf(ModuleNamespace) + offset, module));
+				module.ProcessCommand(new NotifyHighlightChange(false));
+			}
+			else
+				NotEditableMessage();
+			return true;
+		}
+
 		public override MathInfo ToSym()
 		{
 			MathInfo resultInfo = new MathInfo(MathCommon.NameList.RegisterName("ObjectModuleNamespace", "UITest"), null, null, Predefined.TypeObject, TypeComparer);
