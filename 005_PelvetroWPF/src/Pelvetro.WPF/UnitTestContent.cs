@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Input;
 using Pelvetro.DataController;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -204,6 +205,51 @@ namespace Pelvetro.WPF
         #endregion
 
         #region Command handling
+
+        internal override CommandBindingCollection SetupCommands()
+        {
+            var bindings = base.SetupCommands();
+            bindings.Add(new CommandBinding(CommandList.InsertCommand, ExecuteInsert));
+            bindings.Add(new CommandBinding(CommandList.RunUnitTestCommand, ExecuteRunUnitTest, CanExecuteHighlightedUnitTest));
+            bindings.Add(new CommandBinding(CommandList.DisableUnitTestCommand, ExecuteDisableUnitTest, CanExecuteHighlightedUnitTest));
+            return bindings;
+        }
+
+        private void ExecuteInsert(object sender, ExecutedRoutedEventArgs e)
+        {
+            KeyDown(new ProcessKeyGesture(new PelvetroKeyGesture(Key.Insert, ModifierKeys.None)));
+            e.Handled = true;
+        }
+
+        private void CanExecuteHighlightedUnitTest(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = HighlightedItems.Any() && Cancel == null;
+            e.Handled = true;
+        }
+
+        // runs the highlighted unit tests through the task that Run Selected starts
+        private void ExecuteRunUnitTest(object sender, ExecutedRoutedEventArgs e)
+        {
+            Cancel = new Canceler();
+            new UnitTestModuleTask(this, true, SynchronizationContext.Current).Start();
+            CommandManager.InvalidateRequerySuggested();
+            e.Handled = true;
+        }
+
+        // disables the highlighted unit tests, or enables them when the first is disabled
+        private void ExecuteDisableUnitTest(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (Editable)
+            {
+                var items = HighlightedItems.ToList();
+                bool disabled = !items[0].TestInfo.Disabled;
+                foreach (UnitTestItemContent item in items)
+                    ProcessCommand(new DisableUnitTest(Container, item, disabled));
+            }
+            else
+                NotEditableMessage();
+            e.Handled = true;
+        }
 
         public override void ExternalCommandComplete(IActionCommand command)
         {
