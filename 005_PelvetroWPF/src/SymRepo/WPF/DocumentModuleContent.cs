@@ -524,7 +524,7 @@ namespace Pelvetro.WPF
         }
         internal override void ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            if (GetHighlightedItems().SingleOrDefault() is MathExpressionContent mathContent)
+            if (GetHighlightedItems().Count() == 1 && GetHighlightedItems().First() is MathExpressionContent mathContent)
             {
                 ExpressionContextMenu.Menu.Update(mathContent);
                 ViewModel.CurrentMenu = ExpressionContextMenu.Menu;
