@@ -155,6 +155,7 @@ namespace Pelvetro.WPF
                     return OnlineLocationContextMenu.Menu;
                 case LibraryTreeNodeType.Folder when TreeType != LocationTreeType.OpenOnlineDoc:
                     return editReferences ? EditReferencesFolderContextMenu.Menu : FolderContextMenu.Menu;
+                case LibraryTreeNodeType.Plugin when editReferences:
                 case LibraryTreeNodeType.Library when editReferences:
                     EditReferencesLibraryContextMenu.Update(this);
                     return EditReferencesLibraryContextMenu.Menu;

@@ -62,7 +62,7 @@ namespace Pelvetro.WPF
         private void CanExecuteAddRef(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = TreeContent.ActiveContent is LibraryTreeNodeContent nodeContent
-                && nodeContent.NodeType == LibraryTreeNodeType.Library;
+                && (nodeContent.NodeType == LibraryTreeNodeType.Library || nodeContent.NodeType == LibraryTreeNodeType.Plugin);
             e.Handled = true;
         }
 
@@ -87,7 +87,7 @@ namespace Pelvetro.WPF
                 SymLocation location = nodeContent.GetLocation();
                 if (location != null)
                 {
-                    LibraryKey libraryKey = new LibraryKey(location.LocationUri, nodeContent.RelativeName, LibraryKeyType.Regular);
+                    LibraryKey libraryKey = new LibraryKey(location.LocationUri, nodeContent.RelativeName, nodeContent.NodeType == LibraryTreeNodeType.Plugin ? LibraryKeyType.Plugin : LibraryKeyType.Regular);
                     UpdatedReferences.Add(MathCommon.Configuration.GetLibraryIdentifier(libraryKey, Versions));
                 }
             }
