@@ -24,6 +24,10 @@ namespace Pelvetro.WPF
       get { return dataProvider; }
     }
 
+    public override ITypeComparer TypeComparer { get { return dataProvider.TypeComparer; } }
+
+    public override MathObjectGenerator Generator { get { return dataProvider.Generator; } }
+
     public ObservableCollection<VisualViewModel> Expressions
     {
       get { return expressions.Items; }
