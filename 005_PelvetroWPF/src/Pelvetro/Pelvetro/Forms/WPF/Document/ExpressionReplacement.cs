@@ -374,9 +374,9 @@ namespace Zenlavik.WPF
                 if (MathOnlyObj.IsEmptyBox(existingSubExpr) || MathOnlyObj.IsEmptyText(existingSubExpr))
                 {
                     newObject = NewObject(existingSubExpr, newText);
-                    NewEditMode = EditType.Expression;
+                    NewEditMode = EditType.Name;
                 }
-                else if (exprContent.EditMode == EditType.Expression)
+                else if (exprContent.EditMode == EditType.Name)
                 {
                     newObject = EditObject(existingSubExpr, newText);
                 }
