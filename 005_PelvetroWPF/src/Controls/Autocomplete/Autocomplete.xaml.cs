@@ -11,7 +11,12 @@ namespace Pelvetro.WPF
         public Autocomplete()
         {
             InitializeComponent();
-            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
+            DataContextChanged += (sender, e) =>
+            {
+                foreach (StackPanel settingsPanel in new[] { All, Valid, Objects, Functions, Both })
+                    (e.NewValue as ViewModelBase)?.Connect(settingsPanel);
+                (e.NewValue as ViewModelBase)?.Connect(this);
+            };
         }
 
 
