@@ -21,5 +21,10 @@ namespace Pelvetro.WPF
             var notifyCommand = new NotifyShowDialogCommand("SymMessageBox");
             vm.Content.DataProvider.ProcessCommand(notifyCommand);
         }
+
+        private void Button1Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

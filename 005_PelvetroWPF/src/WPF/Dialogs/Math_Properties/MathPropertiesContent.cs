@@ -10,10 +10,16 @@ namespace Pelvetro.WPF;
 /// </summary>
 public class MathPropertiesContent : EditableContentBase
 {
+    private readonly CaretDisplayObj caret = new CaretDisplayObj();
+
     public ExprPropertiesContent ExprContent { get; }
     public ObjDefPropertiesContent ObjDefContent { get; }
     public TypePropertiesContent TypeContent { get; }
     public ImagePropertiesContent ImageContent { get; }
+
+    public override CaretDisplayObj Caret => caret;
+
+    public override ITypeComparer TypeComparer => DataProvider.TypeComparer;
 
     public MathPropertiesContent(IDataProvider dataProvider, ContentBase parentContent)
         : base(null, dataProvider, parentContent)
@@ -44,6 +50,7 @@ public class MathPropertiesContent : EditableContentBase
         ObjDefContent.Shutdown();
         TypeContent.Shutdown();
         ImageContent.Shutdown();
+        caret.Shutdown();
         base.Shutdown();
     }
 }
