@@ -95,6 +95,11 @@ namespace Pelvetro.WPF
             SelectedItem?.SetHighlight();
         }
 
+        internal override MathInfo GetRequiredType(ITypeComparer typeComparer)
+        {
+            return null;
+        }
+
         public override void ProcessCommand(IActionCommand command)
         {
             UpdateCommand(command);
