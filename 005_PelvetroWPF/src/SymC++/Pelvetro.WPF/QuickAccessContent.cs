@@ -199,14 +199,14 @@ namespace Pelvetro.WPF
                         if (!itemGroups.TryGetValue(itemGroup, out QuickAccessDisplayItem groupDisplayItem))
                         {
                             groupDisplayItem = new QuickAccessDisplayItem(new FindItem()
-                            { Expression = new MathOnlyObj(itemGroup), ContainerID = findItem.ContainerID, GoToExpr = findItem.Expression }, this);
+                            { Expression = new MathOnlyObj(itemGroup), ContainerID = findItem.ContainerID, GoToExpr = findItem.GoToExpr }, this);
                             itemGroups.Add(itemGroup, groupDisplayItem);
                         }
                         
                         foreach (MathOnlyObj quickAccessExpression in GetQuickAccessExpressions(findItem.Expression))
                         {
                             QuickAccessDisplayItem childExpression = new QuickAccessDisplayItem(new FindItem()
-                            { Expression = new MathOnlyObj(quickAccessExpression), ContainerID = findItem.ContainerID, GoToExpr = quickAccessExpression }, groupDisplayItem);
+                            { Expression = new MathOnlyObj(quickAccessExpression), ContainerID = findItem.ContainerID, GoToExpr = findItem.GoToExpr }, groupDisplayItem);
                             groupDisplayItem.Add(childExpression);
                         }
                     }
