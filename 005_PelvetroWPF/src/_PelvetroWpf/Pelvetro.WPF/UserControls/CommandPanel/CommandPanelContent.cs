@@ -94,7 +94,7 @@ public class CommandPanelItem : ICommand
     private readonly Action<CommandPanelItem> pick;
 
     public PelvetroCommand Command { get; }
-    public string DisplayString => Command.Shortcut != null ? $"{Command.Shortcut.DisplayString}  {Command}" : Command.ToString();
+    public string DisplayString => Command.Shortcut != null ? $"{Command.Shortcut.DisplayString}  {MathCommon.NameList.GetName(Command.NameID)}" : MathCommon.NameList.GetName(Command.NameID);
     public ICommand PickCommand => this;
 
     public event EventHandler CanExecuteChanged { add { } remove { } }
