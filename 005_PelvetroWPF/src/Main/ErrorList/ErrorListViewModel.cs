@@ -49,6 +49,7 @@ namespace Pelvetro.WPF
         public ErrorListViewModel(ErrorListContent content)
         {
             this.content = content;
+            CurrentMenu = ErrorListContextMenu.Menu;
         }
 
         public override void Connect(FrameworkElement frameworkElement)
