@@ -345,7 +345,7 @@ namespace Pelvetro.WPF
         {
             var content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
 
-            if (content.Container.Member is PluginMember pluginMember)
+            if (content != null && content.Container.Member is PluginMember pluginMember)
             {
                 var container = DocumentController.PluginManager.GetPlugin(pluginMember.FileName);
 
@@ -364,14 +364,14 @@ namespace Pelvetro.WPF
         private void CanExecuteRenameMember(object sender, CanExecuteRoutedEventArgs e)
         {
             ExplorerTreeItemContent content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
-            e.CanExecute = content.IsOwnerChangeable();
+            e.CanExecute = content != null && content.IsOwnerChangeable();
             e.Handled = true;
         }
 
         private void CanExecuteSaveLibrary(object sender, CanExecuteRoutedEventArgs e)
         {
             ExplorerTreeItemContent content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
-            e.CanExecute = content.Container.Member is LibraryMember lm && lm.HasChanged;
+            e.CanExecute = content != null && content.Container.Member is LibraryMember lm && lm.HasChanged;
             e.Handled = true;
         }
 
@@ -630,7 +630,7 @@ namespace Pelvetro.WPF
         private void CanExecuteAddContent(object sender, CanExecuteRoutedEventArgs e)
         {
             ExplorerTreeItemContent content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
-            e.CanExecute = content.IsOwnerChangeable();
+            e.CanExecute = content != null && content.IsOwnerChangeable();
             e.Handled = true;
         }
 
