@@ -364,7 +364,8 @@ namespace Pelvetro.WPF
         private void CanExecuteRenameMember(object sender, CanExecuteRoutedEventArgs e)
         {
             ExplorerTreeItemContent content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
-            e.CanExecute = content != null && content.IsOwnerChangeable();
+            e.CanExecute = content != null && content.IsOwnerChangeable()
+                && content.Container.Member.ExplorerNodeType is MemberType.ObjectModule or MemberType.UnitTest or MemberType.DocumentModule or MemberType.Folder;
             e.Handled = true;
         }
 
@@ -593,7 +594,9 @@ namespace Pelvetro.WPF
         {
             ExplorerTreeItemContent content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
             bool editable = false;
-            if (content != null && content.Editable)
+            if (content != null && content.Editable
+                && (content.Container.MemberType == MemberType.ReferenceRoot
+                    || content.ParentContent is ExplorerTreeItemContent { Container.MemberType: MemberType.Library } && content.EditName == "References"))
             {
                 editable = true;
             }
@@ -630,7 +633,7 @@ namespace Pelvetro.WPF
         private void CanExecuteAddContent(object sender, CanExecuteRoutedEventArgs e)
         {
             ExplorerTreeItemContent content = GetContent((ExplorerTreeItemViewModel)e.Parameter);
-            e.CanExecute = content != null && content.IsOwnerChangeable();
+            e.CanExecute = content != null && content.AcceptsContent();
             e.Handled = true;
         }
 

@@ -365,5 +365,14 @@ namespace Zenlavik.WPF
 			IHasChanged changed = parentlink.Member as IHasChanged;
 			return changed == null || changed.CanSetHasChanged();
 		}
+
+		// content added or dropped here is saved: with its library, or with the document outside Libraries (no reference takes any)
+		public bool AcceptsContent()
+		{
+			if (!IsOwnerChangeable() || Container.MemberType is MemberType.LibraryRoot or MemberType.ReferenceRoot or MemberType.Reference)
+				return false;
+			var links = DataProvider.Doc.ActiveLinkList;
+			return links.Owner(Container).MemberType == MemberType.Library || links.GetParent(MemberType.LibraryRoot, Container) == null;
+		}
 	}
 }

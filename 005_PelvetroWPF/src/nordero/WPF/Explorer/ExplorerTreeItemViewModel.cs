@@ -60,13 +60,14 @@ namespace Zenlavik.WPF
 			return new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.ExplorerTreeItem), content);
 		}
 
-		//an explorer item is accepted by an editable parent that is not the item itself or one of its children
+		//an explorer item is accepted by an editable parent that is not the item itself or one of its children,
+		//where content is saved (AcceptsContent); a library also among the libraries (their order)
 		public override bool CanAccept(IDataObject data, RelativeInsertPosition relativeInsertPosition, int insertIndex)
 		{
 			string format = PelvetroClipboard.FormatName(PelvetroClipboardFormat.ExplorerTreeItem);
 			if (!data.GetDataPresent(format) || data.GetData(format) is not ExplorerTreeItemContent source)
 				return false;
-			ContentBase parent = relativeInsertPosition == RelativeInsertPosition.TargetItemCenter ? content : content.ParentContent as ExplorerTreeItemContent;
+			ExplorerTreeItemContent parent = relativeInsertPosition == RelativeInsertPosition.TargetItemCenter ? content : content.ParentContent as ExplorerTreeItemContent;
 			if (parent == null || parent.Container == null)
 				return false;
 			for (ContentBase item = parent; item != null; item = item.ParentContent)
@@ -74,7 +75,7 @@ namespace Zenlavik.WPF
 				if (item == source)
 					return false;
 			}
-			return parent.Editable;
+			return parent.Editable && (source.Container.MemberType == MemberType.Library || parent.AcceptsContent());
 		}
 	}
 }
