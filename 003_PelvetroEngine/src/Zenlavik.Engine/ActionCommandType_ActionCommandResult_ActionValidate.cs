@@ -57,6 +57,7 @@ namespace Zenlavik.Engine
         FileRefresh,
         FileSaveAll,
         FileClose,
+        ReferenceChange,
 
         GoToDefinition,
         GoToClause,

@@ -354,7 +354,7 @@ namespace Zenlavik.WPF
 
     public class FileSaveOnReferenceChange : FileSaveBase
     {
-        public FileSaveOnReferenceChange(MemberContainer container) : base(ActionCommandType.FileSave, container)
+        public FileSaveOnReferenceChange(MemberContainer container) : base(ActionCommandType.ReferenceChange, container)
         {
         }
 
