@@ -6,12 +6,12 @@ namespace Zenlavik.DataController
 
   public class UpdateGeneratedObjectModules : ActionCommandBase, IActionCommandController
   {
-    public IEnumerable<SymObjectModule>  Modules;
+    public IEnumerable<PelvetroObjectModule>  Modules;
     public MemberContainer Parent;
 
     public IContentEditor Controller { get; set; }
 
-    public UpdateGeneratedObjectModules(MemberContainer parent, List<SymObjectModule> modules)
+    public UpdateGeneratedObjectModules(MemberContainer parent, List<PelvetroObjectModule> modules)
       : base(ActionCommandType.UpdateHiddcutGeneratedFiles)
     {
       Parent = parent;
@@ -28,7 +28,7 @@ namespace Zenlavik.DataController
         {
           case PelvetroObjectModuleStatus.Empty:
             // delete this module
-            if (pelvetroObjectModule.Link == null) throw new System.ApplicationException("Invalid SymObjectModule in UpdateGeneratedObjectModule.Execute");
+            if (pelvetroObjectModule.Link == null) throw new System.ApplicationException("Invalid PelvetroObjectModule in UpdateGeneratedObjectModule.Execute");
             Controller.DeleteLink(pelvetroObjectModule.Link);
             break;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.DataController;
 using Zenlavik.VisualDisplay;
@@ -9,7 +10,7 @@ namespace Zenlavik.WPF
     public class AddNewObjectModule : ActionCommandAddContainer
     {
         public string ModuleName;
-        public AddNewObjectModule (MemberContainer parent, string moduleName) : base(ActionCommandType.ObjectModuleAdd, parent)
+        public AddNewObjectModule (MemberContainer parent, string moduleName) : base(ActionCommandType.AddNewObjectModule, parent)
         {
             ModuleName = moduleName;
         }
@@ -18,7 +19,7 @@ namespace Zenlavik.WPF
             ObjectModule  newModule = new ObjectModule(ModuleName, Parent.Member.NamespaceForChildren);
             NewLink = Controller.AddContainer(Parent, newModule);
             Controller.IndexManager.AddToIndexer(NewLink.Child, Owner);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
             if (Undo == null)
             {
                 Undo = new ActionCommandDeleteLink(NewLink) { CommandSource = CommandSource };
@@ -38,7 +39,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             Controller.FormManager.ShowObjectBrowser(Name);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
     public class ObjectModuleInsertNamespace : ActionCommandContainer
@@ -47,7 +48,7 @@ namespace Zenlavik.WPF
         public int InsertIndex;
         public ObjectModuleContent ParentContent;
         public ObjectModuleNamespaceContent NamespaceContent;
-        public ObjectModuleInsertNamespace(ObjectModuleNamespaceContent namespaceContent, int index, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleNamespaceInsert)
+        public ObjectModuleInsertNamespace(ObjectModuleNamespaceContent namespaceContent, int index, ObjectModuleContent parentContent) : base(ActionCommandType.ObjectModuleInsertNamespace)
         {
             InsertIndex = index;
             ParentContent = parentContent;
@@ -76,7 +77,7 @@ namespace Zenlavik.WPF
             }
             Controller.IndexManager.AddExprToIndexer(NamespaceContent.ModuleNamespace.NamespaceExpr, Container);
             NamespaceContent.NamespaceExpression.SetRenderingChanged(true);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
 
             if (Undo == null)
             {
@@ -103,7 +104,7 @@ namespace Zenlavik.WPF
         public ObjectModuleNamespaceContent NamespaceContent;
         public ObjectModuleDeleteNamespace (ObjectModuleNamespaceContent namespaceContent, 
                                             ObjectModuleContent parentContent)
-            : base(ActionCommandType.ObjectModuleNamespaceDelete)
+            : base(ActionCommandType.ObjectModuleDeleteNamespace)
         {
             ParentContent = parentContent;
             NamespaceContent = namespaceContent;
@@ -117,7 +118,7 @@ namespace Zenlavik.WPF
                Controller.IndexManager.DeleteObjectFromIndexer(item);
             }
             Controller.IndexManager.DeleteExprFromIndexer(NamespaceContent.ModuleNamespace.NamespaceExpr);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
 
             if (Undo == null)
             {
@@ -132,7 +133,7 @@ namespace Zenlavik.WPF
         public ObjectModuleItem Item;
         public ObjectModuleItemContent ItemContent;
         public ObjectModuleNamespaceContent ParentContent;
-        public ObjectModuleInsertObject(ObjectModuleItemContent itemContent, int index, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleItemInsert)
+        public ObjectModuleInsertObject(ObjectModuleItemContent itemContent, int index, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleInsertObject)
         {
             InsertIndex = index;
             ParentContent = parentContent;
@@ -158,7 +159,7 @@ namespace Zenlavik.WPF
                     ParentContent.ModuleNamespace.Namespace),
                     "Change namespace", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                 {
-                    Status = ActionCommandStatus.Cancelled;
+                    Status = ActionCommandStatus.NotExecuted;
                     return;
                 }
                 else
@@ -177,7 +178,7 @@ namespace Zenlavik.WPF
             {
                 ItemContent.Status = ObjectModuleItemStatus.EditingName;
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
 
             if (Undo == null)
             {
@@ -190,7 +191,7 @@ namespace Zenlavik.WPF
         public int DeleteIndex;
         public ObjectModuleItemContent ItemContent;
         public ObjectModuleNamespaceContent ParentContent;
-        public ObjectModuleDeleteObject(ObjectModuleItemContent item, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleItemDelete)
+        public ObjectModuleDeleteObject(ObjectModuleItemContent item, ObjectModuleNamespaceContent parentContent) : base(ActionCommandType.ObjectModuleDeleteObject)
         {
             ItemContent = item;
             ParentContent = parentContent;
@@ -203,7 +204,7 @@ namespace Zenlavik.WPF
             int nameID = ItemContent.ObjectItem.Item.NameID;
             ((ObjectDefinitionTypeList)Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(nameID)).Changed = true;
             Controller.IndexManager.DeleteObjectFromIndexer(ItemContent.ObjectItem);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
 
             if (Undo == null)
             {
@@ -257,7 +258,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemRemoveProperty(PropertyContent, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
     public class ObjectModuleItemRemoveProperty : ActionCommandContainer
@@ -267,7 +268,7 @@ namespace Zenlavik.WPF
         public ObjectModuleItemContent ParentContent;
 
         public ObjectModuleItemRemoveProperty(MathPropertyContent propertyContent, ObjectModuleItemContent parentContent) 
-            : base(ActionCommandType.ObjectModuleItemDeleteProperty)
+            : base(ActionCommandType.ObjectModuleItemRemoveProperty)
         {
             PropertyContent = propertyContent;
             ParentContent = parentContent;
@@ -286,7 +287,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemInsertProperty(PropertyContent, DeleteIndex, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
     public class ObjectModuleItemInsertClause : ActionCommandContainer
@@ -337,7 +338,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemRemoveClause(ClauseContent, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 
@@ -347,7 +348,7 @@ namespace Zenlavik.WPF
         public ObjectClauseContent ClauseContent;
         public int DeleteIndex;
         public ObjectModuleItemRemoveClause(ObjectClauseContent clauseContent, ObjectModuleItemContent parentContent) 
-            : base(ActionCommandType.ObjectModuleItemDeleteClause)
+            : base(ActionCommandType.ObjectModuleItemRemoveClause)
         {
             ClauseContent = clauseContent;
             ParentContent = parentContent;
@@ -372,7 +373,7 @@ namespace Zenlavik.WPF
             {
                 Undo = new ObjectModuleItemInsertClause(ClauseContent, DeleteIndex, ParentContent) { CommandSource = CommandSource };
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 }

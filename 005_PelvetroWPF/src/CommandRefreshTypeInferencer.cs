@@ -1,3 +1,4 @@
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 
@@ -8,7 +9,7 @@ namespace Zenlavik.WPF
         public RefreshTypeInferencerViewCommand() : base(ActionCommandType.RefreshTypeInferencer) { }
         public override void Execute()
         {
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
 
         }
     }
@@ -18,7 +19,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             TypeInferencer.StatisticsList.Clear();
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
 
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
+using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 using Zenlavik.DataController;
@@ -13,7 +14,7 @@ namespace Zenlavik.WPF
     {
         public IContentEditor Controller { get; set; }
         public MathOnlyObj FindExpr;
-        public FindCommand(MathOnlyObj findExpr) : base(ActionCommandType.FindExpression)
+        public FindCommand(MathOnlyObj findExpr) : base(ActionCommandType.Find)
         {
             FindExpr = findExpr;
         }
@@ -23,7 +24,7 @@ namespace Zenlavik.WPF
             Controller.FormManager.ShowFindReplace(FindReplaceMode.Find, FindExpr);
 
             SetHasChanged = false;
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
 
     }
@@ -34,7 +35,7 @@ namespace Zenlavik.WPF
         public MathOnlyObj FindExpr;
         public MathOnlyObj ReplaceExpr;
 
-        public ReplaceCommand(MathOnlyObj findExpr) : base(ActionCommandType.FindReplaceExpression)
+        public ReplaceCommand(MathOnlyObj findExpr) : base(ActionCommandType.Replace)
         {
             FindExpr = findExpr;
         }
@@ -43,7 +44,7 @@ namespace Zenlavik.WPF
         {
             Controller.FormManager.ShowFindReplace(FindReplaceMode.Replace, FindExpr);
             SetHasChanged = false;
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
     public class MakeReplacementCommmand : ActionCommandBase, IActionCommandController, IActionCommandDocChanged
@@ -81,8 +82,8 @@ namespace Zenlavik.WPF
                     IsBuildChanged = true;
                 }
             }
-            isDocChanged = HasChangedType.SetHasChanged;
-            Status = ActionCommandStatus.Success;
+            isDocChanged = HasChangedType.OwnerChanged;
+            Status = ActionCommandStatus.Executed;
         }
 
 
@@ -131,7 +132,7 @@ namespace Zenlavik.WPF
             }
             foreach (var item in containers)
             {
-                yield return new OwnerChanged(item, HasChangedType.SetHasChanged);
+                yield return new OwnerChanged(item, HasChangedType.OwnerChanged);
             }
         }
     }

@@ -1,3 +1,4 @@
+using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.DataController;
 
@@ -15,7 +16,7 @@ namespace Zenlavik.WPF
         public override void Execute()
         {
             Controller.BuildCode(whichBuild);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 }

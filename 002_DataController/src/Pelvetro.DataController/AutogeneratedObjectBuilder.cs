@@ -26,11 +26,11 @@ namespace Zenlavik.DataController
 
         public IEnumerable<int> Build(List<ObjectDefinitionTypeList> objectGenerators)
         {
-            ObjectModuleList.RemoveAll(m => m.Status == PelvetroObjectModuleStatus.Empty);
+            ObjectModuleList.RemoveAll(m => m.Status == SymObjectModuleStatus.Empty);
 
-            foreach (var module in ObjectModuleList.Where(m => m.Status == default(PelvetroObjectModuleStatus)))
+            foreach (var module in ObjectModuleList.Where(m => m.Status == default(SymObjectModuleStatus)))
             {
-                module.Status = PelvetroObjectModuleStatus.Updated;
+                module.Status = SymObjectModuleStatus.Updated;
             }
 
             var generatedNameIdList = new List<int>();
@@ -48,7 +48,7 @@ namespace Zenlavik.DataController
             {
                 if (symModule.Module.Count == 0)
                 {
-                    symModule.Status = PelvetroObjectModuleStatus.Empty;
+                    symModule.Status = SymObjectModuleStatus.Empty;
                 }
             }
 
@@ -267,9 +267,9 @@ namespace Zenlavik.DataController
                 {
                     objDefNamespace = new ObjectModuleNamespace(newObjItem.Item.MemberNamespace, new List<ObjectModuleItem>());
                     symModule.Module.Insert(symModule.Module.Count, objDefNamespace);
-                    if (symModule.Status == PelvetroObjectModuleStatus.Empty)
+                    if (symModule.Status == SymObjectModuleStatus.Empty)
                     {
-                        symModule.Status = PelvetroObjectModuleStatus.Updated;
+                        symModule.Status = SymObjectModuleStatus.Updated;
                     }
                 }
                 objDefNamespace.Insert(objDefNamespace.Count, newObjItem);

@@ -8,8 +8,8 @@ namespace Zenlavik.DataController
 {
     public class CommandIndexer
     {
-        private readonly List<PelvetroCommand> commandList = new List<PelvetroCommand>();
-        private readonly List<PelvetroCommand> defaultCommands = new List<PelvetroCommand>();
+        private readonly List<SymCommand> commandList = new List<SymCommand>();
+        private readonly List<SymCommand> defaultCommands = new List<SymCommand>();
 
 
         public CommandIndexer()
@@ -19,21 +19,21 @@ namespace Zenlavik.DataController
 
         private void BuildDefaultCommands()
         {
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Backspace, new SymKeyGesture(Key.Back, ModifierKeys.None)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Enter, new SymKeyGesture(Key.Return, ModifierKeys.None)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Delete, new SymKeyGesture(Key.Delete, ModifierKeys.None)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Escape, new SymKeyGesture(Key.Escape, ModifierKeys.None)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Insert, new SymKeyGesture(Key.Insert, ModifierKeys.None)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Tab, new SymKeyGesture(Key.Tab, ModifierKeys.None)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.ShiftTab, new SymKeyGesture(Key.Tab, ModifierKeys.Shift)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.CtrlDelete, new SymKeyGesture(Key.Delete, ModifierKeys.Control)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.CtrlInsert, new SymKeyGesture(Key.Insert, ModifierKeys.Control)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Backspace, new SymKeyGesture(Key.Back, ModifierKeys.None)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Enter, new SymKeyGesture(Key.Return, ModifierKeys.None)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Delete, new SymKeyGesture(Key.Delete, ModifierKeys.None)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Escape, new SymKeyGesture(Key.Escape, ModifierKeys.None)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Insert, new SymKeyGesture(Key.Insert, ModifierKeys.None)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Tab, new SymKeyGesture(Key.Tab, ModifierKeys.None)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.ShiftTab, new SymKeyGesture(Key.Tab, ModifierKeys.Shift)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.CtrlDelete, new SymKeyGesture(Key.Delete, ModifierKeys.Control)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.CtrlInsert, new SymKeyGesture(Key.Insert, ModifierKeys.Control)));
 
             // these commands are not executed at the document controller level - they are place holders for the
             // view to intercept and handle.
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Cut, new SymKeyGesture(Key.X, ModifierKeys.Control)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Copy, new SymKeyGesture(Key.C, ModifierKeys.Control)));
-            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Paste, new SymKeyGesture(Key.V, ModifierKeys.Control)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Cut, new SymKeyGesture(Key.X, ModifierKeys.Control)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Copy, new SymKeyGesture(Key.C, ModifierKeys.Control)));
+            defaultCommands.Add(new SymCommandDefault(NamesCommands.Paste, new SymKeyGesture(Key.V, ModifierKeys.Control)));
         }
 
         /*
@@ -65,7 +65,7 @@ namespace Zenlavik.DataController
         {
             if (item.IsCommand)
             {
-                PelvetroCommand cmd = PelvetroCommand.CreateCommand(item, owner);
+                SymCommand cmd = SymCommand.CreateCommand(item, owner);
                 if (cmd != null)
                 {
                     commandList.Add(cmd);
@@ -134,14 +134,14 @@ namespace Zenlavik.DataController
         // Updates the command and returns true if its
         // validation state no longer matches its type,
         // so that it has to be recreated.
-        private bool RemoveCommand(PelvetroCommand cmd)
+        private bool RemoveCommand(SymCommand cmd)
         {
-            PelvetroCmdValidation val = cmd.Update();
-            if (val != PelvetroCmdValidation.OK && !(cmd is PelvetroCommandError))
+            SymCmdValidation val = cmd.Update();
+            if (val != SymCmdValidation.OK && !(cmd is SymCommandError))
             {
                 return true;
             }
-            else if (val == PelvetroCmdValidation.OK && (cmd is PelvetroCommandError))
+            else if (val == SymCmdValidation.OK && (cmd is SymCommandError))
             {
                 return true;
             }
@@ -149,10 +149,10 @@ namespace Zenlavik.DataController
             return false;
         }
 
-        internal PelvetroCommand GetCommand(PelvetroGesture gesture)
+        internal SymCommand GetCommand(SymGesture gesture)
         {
             // first check program commands
-            List<PelvetroCommand> cmds = commandList.Where(nxt => nxt.Shortcut.Matches(gesture)).ToList();
+            List<SymCommand> cmds = commandList.Where(nxt => nxt.Shortcut.Matches(gesture)).ToList();
 
             // if there are none, check the defaults
             if (cmds.Count == 0)
@@ -165,17 +165,17 @@ namespace Zenlavik.DataController
             }
             else
             {
-                return new PelvetroCommandMultiple(cmds);
+                return new SymCommandMultiple(cmds);
             }
         }
 
-        internal PelvetroCommand GetCommand(int nameId)
+        internal SymCommand GetCommand(int nameId)
         {
             var cmd = commandList.FirstOrDefault(nxt => nxt.NameID == nameId);
             return cmd ?? defaultCommands.FirstOrDefault(nxt => nxt.NameID == nameId);
         }
 
-        internal IEnumerable<PelvetroCommand> GetCommands()
+        internal IEnumerable<SymCommand> GetCommands()
         {
             return commandList;
         }

@@ -1,4 +1,6 @@
 using Pelvetro.Engine;
+using Sym.IO;
+using Sym.ObjectConstruction;
 
 namespace Pelvetro.Engine
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using Zenlavik.Core;
 
 #pragma warning disable IDE0066
 namespace Zenlavik.Engine

@@ -1,3 +1,4 @@
+using Sym.Core;
 using System.Collections.Generic;
 using System.Linq;
 

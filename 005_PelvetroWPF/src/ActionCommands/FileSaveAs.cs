@@ -17,20 +17,20 @@ namespace Pelvetro.WPF
             SaveStatus saveStatus = saveController.SaveAs();
             switch (saveStatus)
             {
-                case SaveStatus.Success:
+                case SaveStatus.Saved:
                     RootMember rootMember = this.Container.Member as RootMember;
                     if (rootMember != null)
                     { rootMember.FileInfo = this.Controller.Doc.FileInfo; }
                     this.changedContainers = saveController.Changed.ToList();
-                    this.isDocChanged = HasChangedType.SetHasChanged;
+                    this.isDocChanged = HasChangedType.Inside;
                     this.Controller.FormManager.SetTitle(this.Controller.Doc.FileInfo, false);
-                    this.Status = ActionCommandStatus.Success;
+                    this.Status = ActionCommandStatus.Complete;
                     break;
                 case SaveStatus.Cancelled:
                     this.Status = ActionCommandStatus.Cancelled;
                     break;
-                case SaveStatus.Error:
-                    this.Status = ActionCommandStatus.Error;
+                case SaveStatus.SaveError:
+                    this.Status = ActionCommandStatus.CompleteError;
                     break;
             }
         }

@@ -23,11 +23,11 @@ namespace Pelvetro.WPF
         {
             if (this.Controller.SaveController.SaveLibrary(this.Controller.Doc.ActiveLinkList, this.Container))
             {
-                this.isDocChanged = HasChangedType.SetHasChanged;
-                this.Status = ActionCommandStatus.Success;
+                this.isDocChanged = HasChangedType.Inside;
+                this.Status = ActionCommandStatus.Complete;
             }
             else
-            { this.Status = ActionCommandStatus.Error; }
+            { this.Status = ActionCommandStatus.CompleteError; }
         }
 
         public virtual IEnumerable<OwnerChanged> GetChangedOwners()

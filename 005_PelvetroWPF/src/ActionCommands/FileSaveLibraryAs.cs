@@ -9,7 +9,7 @@ namespace Pelvetro.WPF
         public MemberContainer Owner { get; set; }
         public MemberContainer Container { get; protected set; }
         public override HasChangedType IsDocumentChanged
-        { get { return HasChangedType.None; }}
+        { get { return HasChangedType.NoChange; }}
         public IContentEditor Controller { get; set; }
 
         public FileSaveLibraryAs(MemberContainer libraryContainer) : base(ActionCommandType.FileSaveLibrary)
@@ -22,11 +22,11 @@ namespace Pelvetro.WPF
             SaveStatus saveStatus = this.Controller.SaveController.SaveLibraryAs(this.Controller.Doc.ActiveLinkList, this.Container);
             switch (saveStatus)
             {
-                case SaveStatus.Success:
-                    this.Status = ActionCommandStatus.Success;
+                case SaveStatus.Saved:
+                    this.Status = ActionCommandStatus.Complete;
                     break;
-                case SaveStatus.Error:
-                    this.Status = ActionCommandStatus.Error;
+                case SaveStatus.SaveError:
+                    this.Status = ActionCommandStatus.CompleteError;
                     break;
                 default:
                     this.Status = ActionCommandStatus.Cancelled;

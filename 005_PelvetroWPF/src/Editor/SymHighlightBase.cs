@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Zenlavik.Core;
 
 namespace Zenlavik.WPF
 {
@@ -59,7 +60,7 @@ namespace Zenlavik.WPF
 
         public bool ProcessSymCommandNameId(int cmdNameId, MathOnlyObj addedParameters = null)
         {
-            PelvetroCommand command = DataProvider.GetCommand(cmdNameId);
+            SymCommand command = DataProvider.GetCommand(cmdNameId);
             if (command != null)
                 return ProcessSymCommand(command, addedParameters);
 
@@ -67,7 +68,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        public bool ProcessSymCommand(PelvetroCommand command, MathOnlyObj addedParameters = null)
+        public bool ProcessSymCommand(SymCommand command, MathOnlyObj addedParameters = null)
         {
             if (AutoComplete != null && AutoComplete.HasPending)
                 throw new Exception("Autocomplete has pending results");
@@ -75,7 +76,7 @@ namespace Zenlavik.WPF
             return CanProcessCommand(command) && cmdProcessor.ProcessCommand(command, addedParameters);
         }
 
-        protected virtual bool CanProcessCommand(PelvetroCommand command)
+        protected virtual bool CanProcessCommand(SymCommand command)
         {
             return (AutoComplete == null || (!AutoComplete.IsOpen));
         }
@@ -179,7 +180,7 @@ namespace Zenlavik.WPF
 
         private void UpdateHighlightDragNotify(NotifyHighlightDrag notifyHighlightDrag)
         {
-            docContent.RenderVisuals(RenderType.Immediate);
+            docContent.RenderVisuals(RenderType.Foreground);
 
             ActiveContent = docContent.GetActiveContent();
 
@@ -201,7 +202,7 @@ namespace Zenlavik.WPF
                     if (notifyHighlightDrag.UpdateCaretXPos)
                         Caret.XPos = Caret.X;
 
-                    ExprContent.RenderVisuals(RenderType.Immediate);
+                    ExprContent.RenderVisuals(RenderType.Foreground);
                 }
             }
         }
@@ -238,9 +239,9 @@ namespace Zenlavik.WPF
             timerSize.Stop();
 
             NamedTimer timerRender = SymTimer.Start("RenderVisuals");
-            RenderType renderType = RenderType.Immediate;
+            RenderType renderType = RenderType.None;
             if (AutoComplete.IsOpen || notifyHighlightChange.BackgroundRendering)
-                renderType = RenderType.Immediate;
+                renderType = RenderType.None;
 
             docContent.RenderVisuals(renderType);
             timerRender.Stop();
@@ -262,12 +263,12 @@ namespace Zenlavik.WPF
                     if (notifyHighlightChange.UpdateSubExpr)
                     {
                         ExprContent.UpdateSubExpr();
-                        ExprContent.RenderVisuals(RenderType.Immediate);
+                        ExprContent.RenderVisuals(RenderType.Foreground);
                     }
 
                     ExprContent.SetCaretPosition();
                     if (ExprContent.EditModeAfterChangeHighlight())
-                        docContent.RenderVisuals(RenderType.Immediate);
+                        docContent.RenderVisuals(RenderType.Foreground);
 
                     if (notifyHighlightChange.UpdateCaretXPos)
                         Caret.XPos = Caret.X;
@@ -304,8 +305,8 @@ namespace Zenlavik.WPF
         {
             if (docContent.EditMode != EditType.Text)
             {
-                if (EditMode != EditType.Expression)
-                    docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, false, true));
+                if (EditMode != EditType.EditExpression)
+                    docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.EditExpression, false, true));
 
                 Rect selectionRect = new Rect(startPoint, endPoint);
                 foreach (PositionedContent positionedContent in docContent.InRect(selectionRect))
@@ -410,7 +411,7 @@ namespace Zenlavik.WPF
         {
             if (CanProcessPreviewCommand(processGesture))
             {
-                PelvetroCommand command = DataProvider.GetCommand(processGesture.Gesture);
+                SymCommand command = DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command))
                     processGesture.Handled = true;
             }
@@ -422,7 +423,7 @@ namespace Zenlavik.WPF
                 processGesture.Handled = true;
         }
 
-        private bool IsShiftKey(PelvetroKeyGesture gesture)
+        private bool IsShiftKey(SymKeyGesture gesture)
         {
             switch (gesture.Key)
             {
@@ -437,7 +438,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        protected bool IsArrowKey(PelvetroKeyGesture gesture)
+        protected bool IsArrowKey(SymKeyGesture gesture)
         {
             switch (gesture.Key)
             {
@@ -639,12 +640,12 @@ namespace Zenlavik.WPF
         {
             SymTimer.ClearAll();
 
-            PelvetroCommand symKeyCommand = DataProvider.GetCommand(processGesture.Gesture);
+            SymCommand symKeyCommand = DataProvider.GetCommand(processGesture.Gesture);
 
             processGesture.Handled = ProcessKeyCommand(symKeyCommand);
         }
 
-        private bool ProcessKeyCommand(PelvetroCommand command)
+        private bool ProcessKeyCommand(SymCommand command)
         {
             if (command != null)
             {
@@ -657,7 +658,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        private bool ProcessBeforeCommand(PelvetroCommand command)
+        private bool ProcessBeforeCommand(SymCommand command)
         {
             if (command.Shortcut.Matches(KeyAssignments.gestureEscape))
                 return docContent.EscapeNoneBefore();
@@ -667,7 +668,7 @@ namespace Zenlavik.WPF
             return false;
         }
 
-        private bool ProcessDefault(PelvetroCommand command)
+        private bool ProcessDefault(SymCommand command)
         {
             if (command.Shortcut.Matches(KeyAssignments.gestureBackspace))
             {
@@ -717,7 +718,7 @@ namespace Zenlavik.WPF
         {
             EditType newEditMode = EditType.Text;
             if (docContent.EditMode == EditType.Text)
-                newEditMode = EditType.Expression;
+                newEditMode = EditType.EditExpression;
             
             if (ActiveContent is PositionedContent mathContent)
             {
@@ -789,7 +790,7 @@ namespace Zenlavik.WPF
 
             if (!processGesture.Handled)
             {
-                PelvetroCommand command = DataProvider.GetCommand(processGesture.Gesture);
+                SymCommand command = DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command))
                     processGesture.Handled = true;
             }
@@ -841,8 +842,8 @@ namespace Zenlavik.WPF
 
         protected virtual void ClickNothing(ContentClickInfo info)
         {
-            if (EditMode == EditType.Name)
-                docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.Expression, false, true));
+            if (EditMode == EditType.EditName)
+                docContent.ProcessCommand(new EditModeChangeCommand(EditMode, EditType.EditExpression, false, true));
 
             if (info.Modifiers != ModifierKeys.Control)
             {
@@ -941,7 +942,7 @@ namespace Zenlavik.WPF
                 else if (CanSwitchToExpressionMode(clickedExpr))
                 {
                     ExprContent.SetHighlightSubExpr(clickedExpr);
-                    ExprContent.UpdateEditMode(EditType.Expression, true, true);
+                    ExprContent.UpdateEditMode(EditType.EditExpression, true, true);
                     ExprContent.ProcessCommand(new NotifyHighlightChange(false));
                     return;
                 }

@@ -2,11 +2,13 @@ using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 using System;
 using System.Collections.Generic;
+using System.Runtime.Remoting;
 using Zenlavik.DataController;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Windows.Media.Animation;
 using System.Linq;
+using Zenlavik.Core;
 
 namespace Zenlavik.WPF
 {

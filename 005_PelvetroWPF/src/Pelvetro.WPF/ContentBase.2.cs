@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -220,7 +221,7 @@ namespace Zenlavik.WPF
                 var settings = BuildModuleSettings();
                 var calcInfo = new CommandFunctionInfo(validateCommand, DataProvider, DataProvider.TypeComparer);
                 calcInfo.UpdateModuleSettings(settings);
-                calcInfo.CalculationDetailsStatus = ExecDetailStatus.DetailsOn;
+                calcInfo.CalculationDetailsStatus = ExecDetailStatus.Execute;
                 var result = calcInfo.ProcessExpression(new MathOnlyObj(expr), DataProvider);
                 // error means that there is an error in the validation or validation is not set up for
                 // this command.
@@ -325,7 +326,7 @@ namespace Zenlavik.WPF
                 throw new NotImplementedException();
         }
 
-        internal virtual bool CanProcess(PelvetroGesture gesture)
+        internal virtual bool CanProcess(SymGesture gesture)
         {
             return false;
         }
@@ -449,12 +450,12 @@ namespace Zenlavik.WPF
         internal virtual void GenerateDisplay(bool normalPriority = true)
         {
         }
-        internal virtual IEnumerable<PelvetroClipboardFormat> SupportedClipboardFormats()
+        internal virtual IEnumerable<SymClipboardFormat> SupportedClipboardFormats()
         {
             if (GetExpressionList().Count(nxt => nxt.HasHighlight()) > 0)
             {
-                yield return PelvetroClipboardFormat.Expression;
-                yield return PelvetroClipboardFormat.Text;
+                yield return SymClipboardFormat.MathObj;
+                yield return SymClipboardFormat.Html;
             }
         }
         internal virtual bool ReadyToRender()
@@ -464,7 +465,7 @@ namespace Zenlavik.WPF
         internal virtual void UpdateSize()
         {
         }
-        internal virtual string ClipboardData(PelvetroClipboardFormat format)
+        internal virtual string ClipboardData(SymClipboardFormat format)
         {
             return null;
         }
@@ -564,12 +565,12 @@ namespace Zenlavik.WPF
                 return null;
             return dataObject;
         }
-        bool AddCopyData(DataObject dataObject, PelvetroClipboardFormat format)
+        bool AddCopyData(DataObject dataObject, SymClipboardFormat format)
         {
             var data = ClipboardData(format);
             if (data != null)
             {
-                dataObject.SetData(PelvetroClipboard.FormatName(format), data);
+                dataObject.SetData(Zenlavik.DataController.SymClipboard.FormatName(format), data);
                 return true;
             }
             return false;

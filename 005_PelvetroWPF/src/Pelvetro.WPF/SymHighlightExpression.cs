@@ -1,3 +1,4 @@
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -367,7 +368,7 @@ namespace Zenlavik.WPF
             }
             else
             {
-               PelvetroCommand command = DataProvider.GetCommand( processGesture.Gesture );
+               SymCommand command = DataProvider.GetCommand( processGesture.Gesture );
                if ( ProcessSymCommand( command ) )
                {
                   processGesture.Handled = true;

@@ -160,7 +160,7 @@ namespace Zenlavik.WPF
       {
          TextInputNameMode( processGesture, true );
       }
-      protected override bool CanProcessCommand( PelvetroCommand command )
+      protected override bool CanProcessCommand( SymCommand command )
       {
          return ( ActiveContent is MathExpressionContent || ActiveContent is ExpressionContainerContent );
       }

@@ -5,12 +5,12 @@ namespace Pelvetro.WPF
 {
     public class CloseAllWindows : ActionCommandBase
     {
-        public CloseAllWindows() : base(ActionCommandType.WindowCloseAll)
+        public CloseAllWindows() : base(ActionCommandType.CloseAllWindows)
         { }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Pelvetro.WPF
         internal bool Disabled;
         internal UnitTestItemContent ItemContent;
 
-        internal DisableUnitTest(MemberContainer container, UnitTestItemContent itemContent, bool disabled) : base(ActionCommandType.UnitTestDisable, container)
+        internal DisableUnitTest(MemberContainer container, UnitTestItemContent itemContent, bool disabled) : base(ActionCommandType.DisableUnitTest, container)
         {
             Disabled = disabled;
             ItemContent = itemContent;
@@ -25,7 +25,7 @@ namespace Pelvetro.WPF
             ItemContent.Update();
             ItemContent.ParentContent.ViewModel.OnPropertyChanged("TotalsText");
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Pelvetro.WPF
 
         internal override ExpressionReplacement MakeReplacement()
         {
-            NamedTimer timer = SymTimer.Start("TextInsertReplace");
+            NamedTimer timer = PelvetroTimer.Start("TextInsertReplace");
             ExpressionReplacement undo = BuildUndo();
 
             MathOnlyObj subExpr = location.Get(ExprContent.HighlightExpression.MathExpr);

@@ -5,12 +5,12 @@ namespace Pelvetro.WPF
 {
     public class RefreshAllWindows : ActionCommandBase
     {
-        public RefreshAllWindows() : base(ActionCommandType.WindowRefreshAll)
+        public RefreshAllWindows() : base(ActionCommandType.RefreshAllWindows)
         { }
 
         public override void Execute()
         {
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Pelvetro.WPF
                     formManager.ShowForm("DocumentExplorer");
                     break;
                 case FormType.Clipboard:
-                    formManager.ShowForm(UIManager.SymClipboardId);
+                    formManager.ShowForm("PelvetroClipboard");
                     break;
                 case FormType.UnitTestRunner:
                     formManager.ShowForm("UnitTestRunner");
@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
                     break;
             }
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Executed;
         }
     }
 }

@@ -8,11 +8,11 @@ using System.Windows.Threading;
 
 namespace Zenlavik.WPF
 {
-  public class GenerateRenderingTask : SymTaskBase
+  public class GenerateRenderingTask : PelvetroTaskBase
   {
 
     public ContentBase Content { get; private set; }
-    public override SymTaskType TaskType { get { return SymTaskType.Rendering; } }
+    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.GenerateRendering; } }
 
     List<ContentBase> pendingList;
     readonly DispatcherPriority priority;
@@ -41,7 +41,7 @@ namespace Zenlavik.WPF
     public override void Run(SynchronizationContext uiContext)
     {
 
-      NamedTimer timer = SymTimer.Start("RenderingTask");
+      NamedTimer timer = PelvetroTimer.Start("RenderingTask");
 
       try
       {
@@ -62,7 +62,7 @@ namespace Zenlavik.WPF
 
     public override void UpdateUIError(object state)
     {
-      MathCommon.ErrorManager.Add(new ExceptionErrorMessage(ErrorMessageLevel.ApplicationError, "Render", Error));
+      MathCommon.ErrorManager.Add(new ExceptionErrorMessage(ErrorMessageLevel.Critical, "Render", Error));
     }
 
     protected override void UpdateUICompleted(object state)

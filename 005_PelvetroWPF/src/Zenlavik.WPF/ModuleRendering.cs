@@ -13,7 +13,7 @@ namespace Zenlavik.WPF
     bool shutdown = false;
     readonly EditableContentBase module;
 
-    public override SymTaskType TaskType { get { return SymTaskType.ModuleRendering; } }
+    public override PelvetroTaskType TaskType { get { return PelvetroTaskType.ModuleRendering; } }
 
     readonly List<ContentBase> pendingList = new List<ContentBase>();
 
@@ -34,7 +34,7 @@ namespace Zenlavik.WPF
 
     public void ShutDownOnComplete()
     {
-      foreach (ISymTask task in taskList.Values)
+      foreach (IPelvetroTask task in taskList.Values)
       {
         task.Cancel();
       }

@@ -7,7 +7,7 @@ namespace Zenlavik.DataController
    public class ActiveDocument : XMLRegistered
    {
       public Zenlavik.Engine.DocumentLinkList ActiveLinkList { get; private set; }
-      public SymFileInfo FileInfo;
+      public Zenlavik.Engine.PelvetroFileInfo FileInfo;
       public Zenlavik.VisualDisplay.DocumentSettings Settings;
 
       public bool HasChanged
@@ -33,7 +33,7 @@ namespace Zenlavik.DataController
 
       public ActiveDocument(string fileName)
       {
-         FileInfo = new Engine.SymFileInfo(fileName, false, string.Empty, "");
+         FileInfo = new Engine.PelvetroFileInfo(fileName, false, string.Empty, "");
          Settings = new VisualDisplay.DocumentSettings();
          SetupNewDocument();
       }
@@ -82,7 +82,7 @@ namespace Zenlavik.DataController
       {
          ActiveLinkList = new Zenlavik.Engine.DocumentLinkList();
 
-         Zenlavik.Engine.MemberContainer root = ActiveLinkList.BuildRootNode(null, new Zenlavik.Engine.RootMember(new SymFileInfo(FileInfo)), 0);
+         Zenlavik.Engine.MemberContainer root = ActiveLinkList.BuildRootNode(null, new Zenlavik.Engine.RootMember(new Zenlavik.Engine.PelvetroFileInfo(FileInfo)), 0);
          Zenlavik.Engine.MemberContainer objectsRoot = ActiveLinkList.BuildRootNode(root, new Zenlavik.Engine.MathFolder("Objects", Zenlavik.Engine.MemberType.ObjectDefinition), 0);
          Zenlavik.Engine.MemberContainer unused = ActiveLinkList.BuildRootNode(objectsRoot, new Zenlavik.Engine.MathFolder("References", Zenlavik.Engine.MemberType.ClauseReference), 1);
          ActiveLinkList.BuildFindReplace();

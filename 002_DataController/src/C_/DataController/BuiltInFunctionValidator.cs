@@ -1,6 +1,6 @@
 using System.Linq;
 using Zenlavik.Engine;
-using static Pelvetro.Engine.MathCommon;
+using Zenlavik.Engine.MathCommon;
 using System.Collections.Generic;
 
 namespace Zenlavik.DataController
@@ -9,9 +9,9 @@ namespace Zenlavik.DataController
    {
       const string validatorName = "BuiltInFunctionValidator";
 
-      readonly SymBuildData buildData;
+      readonly PelvetroBuildData buildData;
 
-      public BuiltInFunctionValidator(SymBuildData buildData)
+      public BuiltInFunctionValidator(PelvetroBuildData buildData)
       {
          this.buildData = buildData;
       }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Zenlavik.Engine;
-using static Pelvetro.Engine.MathCommon;
+using Zenlavik.Engine.MathCommon;
 using System.Linq;
 
 namespace Zenlavik.DataController
@@ -11,13 +11,13 @@ namespace Zenlavik.DataController
       readonly List<DeprecatedObject> deprecatedObjects = new List<DeprecatedObject>();
       static readonly string validatorName = "Deprecated Object Validator";
 
-      public DeprecatedObjectValidator(SymBuildData buildData, IDataProvider dataProvider)
+      public DeprecatedObjectValidator(PelvetroBuildData buildData, IDataProvider dataProvider)
       {
          this.dataProvider = dataProvider;
          BuildDeprecatedObjectList(buildData);
       }
 
-      private void BuildDeprecatedObjectList(SymBuildData buildData)
+      private void BuildDeprecatedObjectList(PelvetroBuildData buildData)
       {
          foreach (PelvetroObjectTypeList nxtList in buildData.ObjectList)
          {

@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using Zenlavik.Engine;
-using static Pelvetro.Engine.MathCommon;
+using Zenlavik.Engine.MathCommon;
 using System.Linq;
 
 namespace Zenlavik.DataController
 {
    class DeprecatedRenameValidator : DeprecatedObjectValidatorBase
    {
-      readonly SymBuildData buildData;
+      readonly PelvetroBuildData buildData;
       readonly List<DeprecatedRenameObject> deprecatedObjects = new List<DeprecatedRenameObject>();
       static readonly string validatorName = "Deprecated Rename Object Validator";
 
-      public DeprecatedRenameValidator(SymBuildData buildData, IDataProvider dataProvider) : base(dataProvider)
+      public DeprecatedRenameValidator(PelvetroBuildData buildData, IDataProvider dataProvider) : base(dataProvider)
       {
          this.buildData = buildData;
          BuildDeprecatedObjectList();
@@ -144,9 +144,9 @@ namespace Zenlavik.DataController
                         PelvetroObjectDefinition pelvetroObjDef = objDef as PelvetroObjectDefinition;
                         if (pelvetroObjDef != null)
                         {
-                           foreach (SymObjectItem nxtItem in pelvetroObjDef.PelvetroItems)
+                           foreach (PelvetroObjectItem nxtItem in pelvetroObjDef.PelvetroItems)
                            {
-                              foreach (SymClause nxtClause in nxtItem.Clauses)
+                              foreach (PelvetroClause nxtClause in nxtItem.Clauses)
                               {
                                  if (nxtClause.Clause.ContainsChangedName(deprecatedNames))
                                  {

@@ -51,7 +51,7 @@ namespace Pelvetro.DataController
         }
         public int FunctionNameId { get; private set; } = -1;
         ITypeComparer TypeComparer { get; }
-        public ISymComparer Comparer { get; private set; }
+        public IPelvetroComparer Comparer { get; private set; }
         public void Update(MathOnlyObj commandParameters, MathOnlyObj expressionParameterType = null)
         {
             this.commandParameters = commandParameters;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
+using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 

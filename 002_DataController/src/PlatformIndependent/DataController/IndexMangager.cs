@@ -238,20 +238,20 @@ namespace Zenlavik.DataController
             LibraryIdList.Add(libraryContainer.ID);
         }
 
-        public IEnumerable<PelvetroCommand> GetAllCommands()
+        public IEnumerable<SymCommand> GetAllCommands()
         {
-            IEnumerable<PelvetroCommand> commands = commandIndex.GetCommands();
+            IEnumerable<SymCommand> commands = commandIndex.GetCommands();
             foreach (var command in commands)
             {
                 yield return command;
             }
         }
 
-        internal PelvetroCommand GetCommand(PelvetroGesture gesture)
+        internal SymCommand GetCommand(SymGesture gesture)
         {
             return commandIndex.GetCommand(gesture);
         }
-        internal PelvetroCommand GetCommand(int nameId)
+        internal SymCommand GetCommand(int nameId)
         {
             return commandIndex.GetCommand(nameId);
         }

@@ -181,9 +181,9 @@ namespace Zenlavik.DataController
                 item.Validate(nameId);
             }
         }
-        internal PelvetroObjectDefinition Build()
+        internal SymObjectDefinition Build()
         {
-            return new PelvetroObjectDefinition(this);
+            return new SymObjectDefinition(this);
         }
         public override string ToString()
         {

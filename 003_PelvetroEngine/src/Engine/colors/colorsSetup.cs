@@ -1,3 +1,4 @@
+using SymCore;
 
 namespace Pelvetro.Engine;
 

@@ -2,6 +2,7 @@
 
 using System.Collections.Generic;
 using Zenlavik.Engine;
+using Zenlavik.Engine.Moments;
 using System.Xml.Linq;
 
 #endregion Using Directives

@@ -1,6 +1,8 @@
 #region Using Directives
 
 using Zenlavik.Engine;
+using Zenlavik.Engine.Moments;
+using Pelvetro.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -220,7 +220,7 @@ namespace Zenlavik.WPF
                         var exprMath = new MathOnlyObj(NamesText.Text);
                         exprMath.Properties.SetText(subString);
                         var subExpr = new SymExpression(exprMath);
-                        subExpr.LocateAt(expr.AbsX, expr.AbsY + textLine.Y + textLine.ExtraSpace, DispBoxCorner.TL);
+                        subExpr.LocateAt(expr.AbsX, expr.AbsY + textLine.Y + textLine.ExtraSpace, DispBoxCorner.UpperLeft);
 
                         pos += length;
                         yield return BuildPrintExpression(subExpr);
@@ -233,7 +233,7 @@ namespace Zenlavik.WPF
         {
             var originalPosition = new Point(expr.AbsX, expr.AbsY);
             var plainExpression = new SymExpression(expr);
-            plainExpression.LocateAt(originalPosition.X, originalPosition.Y, DispBoxCorner.TL);
+            plainExpression.LocateAt(originalPosition.X, originalPosition.Y, DispBoxCorner.UpperLeft);
             var printExpression = new MathExpressionContent(plainExpression, this);
             printExpression.GeneratePrintDisplay();
             return printExpression;
@@ -341,7 +341,7 @@ namespace Zenlavik.WPF
         {
             var yOffset = expr.AbsY - previousBottom;
             var plainExpression = new SymExpression(expr);
-            plainExpression.LocateAt(0, 0, DispBoxCorner.TL);
+            plainExpression.LocateAt(0, 0, DispBoxCorner.UpperLeft);
             var printExpression = new PrintExpressionContent(plainExpression, yOffset, this);
             printExpression.GenerateDisplay();
             return printExpression;

@@ -27,7 +27,7 @@ namespace Zenlavik.WPF
             if (Controller.Doc.ActiveLinkList.Get(Container.ID) != null)
             {
                 Controller.FormManager.ViewContainer(Container, true);
-                Status = ActionCommandStatus.Success;
+                Status = ActionCommandStatus.Done;
                 return;
             }
 
@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
                 string.Format("The module \"{0}\" was not found.  It may have been deleted since the last build.",
                     Container.Member.Name), "Go to error", MessageBoxButton.OK);
 
-            Status = ActionCommandStatus.Error;
+            Status = ActionCommandStatus.Failed;
         }
     }
 }

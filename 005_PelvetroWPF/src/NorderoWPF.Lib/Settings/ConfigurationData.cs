@@ -104,13 +104,13 @@ namespace Zenlavik.WPF
 
         public string ExportDirectory = string.Empty;
 
-        public List<SymFileInfo> ExampleFiles = new List<SymFileInfo>();
+        public List<PelvetroFileInfo> ExampleFiles = new List<PelvetroFileInfo>();
 
         public List<LibraryKey> DefaultReferences = new List<LibraryKey>();
 
         public bool DefaultTypeInferencing { get; set; }
 
-        public SymLocationList PelvetroLocations { get; set; } = new SymLocationList();
+        public PelvetroLocationList PelvetroLocations { get; set; } = new PelvetroLocationList();
 
         public bool ShowGettingStarted { get; set; }
 
@@ -127,27 +127,27 @@ namespace Zenlavik.WPF
 
         private void BuildDefaultLocations()
         {
-            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://mathdocs.example/Locations/Published/Libraries"));
-            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://mathdocs.example/Locations/Published/Documents"));
-            PelvetroLocations.Add(SymLocation.CreateLocalLocation("Local", NameManager.PelvetroDocumentsDirectory));
+            PelvetroLocations.Add(PelvetroLocation.CreatePublicLocation("", "http://mathdocs.example/Locations/Published/Libraries"));
+            PelvetroLocations.Add(PelvetroLocation.CreatePublicLocation("", "http://mathdocs.example/Locations/Published/Documents"));
+            PelvetroLocations.Add(PelvetroLocation.CreateLocalLocation("Local", NameManager.PelvetroDocumentsDirectory));
         }
 
         private void BuildExampleFileList()
         {
-            ExampleFiles.Add(new SymFileInfo("GettingStarted.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("PelvetroCommands.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("MathExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("TrigExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("CalcExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("LinearAlgebraExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("GraphAndImageExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("MatrixExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("VectorExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("LaTeXExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("HTMLExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("ReferenceExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("TensorExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("UnitsExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("GettingStarted.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("PelvetroCommands.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("MathExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("TrigExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("CalcExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("LinearAlgebraExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("GraphAndImageExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("MatrixExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("VectorExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("LaTeXExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("HTMLExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("ReferenceExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("TensorExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new PelvetroFileInfo("UnitsExamples.equ", true, "http://mathdocs.example/Locations/Published/Documents", ""));
         }
 
         public LibraryIdentifier GetLibraryIdentifier(LibraryKey libraryId, LocationVersionList versions)
@@ -160,7 +160,7 @@ namespace Zenlavik.WPF
             foreach (string nxtKey in versions.Keys.ToList())
             {
                 LocationVersion version = versions.Get(nxtKey);
-                SymLocation location = PelvetroLocations.GetLocation(nxtKey);
+                PelvetroLocation location = PelvetroLocations.GetLocation(nxtKey);
                 if (location != null)
                 {
                     int numVer = 0;
@@ -230,7 +230,7 @@ namespace Zenlavik.WPF
             }
         }
 
-        public void SetCurrentFile(SymFileInfo fileInfo)
+        public void SetCurrentFile(PelvetroFileInfo fileInfo)
         {
             RecentList.SetCurrentFile(fileInfo);
         }
@@ -313,7 +313,7 @@ namespace Zenlavik.WPF
             XElement pelvetroLocXml = XMLHelper.GetElement("PelvetroLocationList", xml);
             if (pelvetroLocXml != null)
             {
-                PelvetroLocations = XMLHelper.BuildObject<SymLocationList>(pelvetroLocXml);
+                PelvetroLocations = XMLHelper.BuildObject<PelvetroLocationList>(pelvetroLocXml);
             }
             else
             {

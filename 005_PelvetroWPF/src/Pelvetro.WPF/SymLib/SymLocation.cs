@@ -1,4 +1,6 @@
+using Zenlavik.Core;
 using Zenlavik.Engine;
+using Zenlavik.WPF.Virtual;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -242,7 +244,7 @@ namespace Zenlavik.WPF
 
         internal bool Validate()
         {
-            if (Status == LocationStatus.Uninitialized || Status == LocationStatus.NewLocation)
+            if (Status == LocationStatus.Default || Status == LocationStatus.NewLocation)
             {
                 if (Editable)
                 {

@@ -1,4 +1,5 @@
 using Zenlavik.Engine;
+using Zenlavik.WPF.Virtual;
 using System.Collections.Generic;
 using System.Xml.Linq;
 

@@ -31,7 +31,7 @@ namespace Pelvetro.WPF
       {
         switch (editableContent.EditMode)
         {
-          case EditType.Name:
+          case EditType.NameEdit:
             return new SolidColorBrush(ResourceManager.NameHighlightBackground);
           case EditType.TextEdit:
             return new SolidColorBrush(ResourceManager.TextHighlightBackground);
@@ -67,7 +67,7 @@ namespace Pelvetro.WPF
 
     protected void KeyDown(object sender, KeyEventArgs e)
     {
-      NamedTimer t = SymTimer.Start("KeyDown");
+      NamedTimer t = PelvetroTimer.Start("KeyDown");
       var gesture = new ProcessKeyGesture(e);
       editableContent.KeyDown(gesture);
       e.Handled = gesture.Handled || IsHandled(gesture.Gesture);

@@ -20,7 +20,7 @@ namespace Pelvetro.WPF
 
       switch (EditMode)
       {
-        case EditType.Name:
+        case EditType.NameEdit:
           if (!Editable)
             newMode = EditType.NonEdit;
           if (!CanBeNameMode(TypeComparer))

@@ -52,7 +52,7 @@ namespace Pelvetro.WPF
 		{
 			var module = GetModule();
 			var newExpr = new SymExpression(new MathOnlyObj(resultExpr));
-			newExpr.LocateAt(info.X, info.Y, DispBoxCorner.TL);
+			newExpr.LocateAt(info.X, info.Y, DispBoxCorner.UpperLeft);
 
 			ProcessCommand(new DocumentInsertPositionedContent(new MathExpressionContent(newExpr, module)), info);
 
@@ -65,7 +65,7 @@ namespace Pelvetro.WPF
 		{
 			var module = GetModule();
 			var container = new ExpressionContainer(NamesRegions.ContentList);
-			container.LocateAt(info.X, info.Y, DispBoxCorner.TL);
+			container.LocateAt(info.X, info.Y, DispBoxCorner.UpperLeft);
 			if (resultExpr.GetHighlightProperty() != null)
 			{
 				container.SetHighlight(true);
@@ -117,7 +117,7 @@ namespace Pelvetro.WPF
 				functionInfo.ErrorMessage.AddError($"The format expression \"{formatObj}\" is invalid and will be ignored");
 			}
 
-			container.LocateAt(info.X, info.Y, DispBoxCorner.TL);
+			container.LocateAt(info.X, info.Y, DispBoxCorner.UpperLeft);
 			if (resultExpr.HasHighlightProperty())
 			{
 				container.SetHighlight(true);

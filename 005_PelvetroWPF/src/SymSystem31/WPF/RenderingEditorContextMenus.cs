@@ -95,12 +95,12 @@ namespace Pelvetro.WPF
         {
             switch (direction)
             {
-                case Pelvetro.VisualDisplay.HorVerType.Vertical:
+                case Pelvetro.VisualDisplay.HorVerType.hv_Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
 
-                case Pelvetro.VisualDisplay.HorVerType.Horizontal:
+                case Pelvetro.VisualDisplay.HorVerType.hv_Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;
@@ -239,12 +239,12 @@ namespace Pelvetro.WPF
                 addRemoveItem.Header = "Remove from scaling";
             switch (direction)
             {
-                case Pelvetro.VisualDisplay.HorVerType.Vertical:
+                case Pelvetro.VisualDisplay.HorVerType.hv_Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
 
-                case Pelvetro.VisualDisplay.HorVerType.Horizontal:
+                case Pelvetro.VisualDisplay.HorVerType.hv_Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;
@@ -297,12 +297,12 @@ namespace Pelvetro.WPF
                 addRemoveItem.Header = "Remove from scaling";
             switch (direction)
             {
-                case Pelvetro.VisualDisplay.HorVerType.Vertical:
+                case Pelvetro.VisualDisplay.HorVerType.hv_Vertical:
                     scalingDirItem.Header = "Set scaling to horizontal";
                     scalingDirItem.IsEnabled = true;
                     break;
 
-                case Pelvetro.VisualDisplay.HorVerType.Horizontal:
+                case Pelvetro.VisualDisplay.HorVerType.hv_Horizontal:
                     scalingDirItem.Header = "Set scaling to vertical";
                     scalingDirItem.IsEnabled = true;
                     break;

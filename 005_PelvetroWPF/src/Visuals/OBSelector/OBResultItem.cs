@@ -1,5 +1,5 @@
 using Zenlavik.Engine;
-using static Pelvetro.Engine.MathCommon;
+using static Zenlavik.Engine.MathCommon;
 
 namespace Zenlavik.WPF
 {

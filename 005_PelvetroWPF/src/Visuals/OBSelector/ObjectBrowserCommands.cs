@@ -30,7 +30,7 @@ namespace Zenlavik.WPF
                     }
                 }
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
         }
     }
 }

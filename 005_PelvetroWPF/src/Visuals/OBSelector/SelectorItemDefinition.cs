@@ -1,7 +1,7 @@
 using Zenlavik.Engine;
 using System;
 using Zenlavik.DataController;
-using static Pelvetro.Engine.MathCommon;
+using static Zenlavik.Engine.MathCommon;
 
 namespace Zenlavik.WPF
 {
@@ -29,7 +29,7 @@ namespace Zenlavik.WPF
 
         internal override bool Includes(IObjectDefinition nxtObjDef)
         {
-            if (nxtObjDef is PelvetroObjectDefinition symObjDef)
+            if (nxtObjDef is SymObjectDefinition symObjDef)
             {
                 foreach (var item in symObjDef.ModuleItems)
                 {

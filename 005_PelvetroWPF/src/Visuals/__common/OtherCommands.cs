@@ -41,12 +41,12 @@ namespace Zenlavik.WPF
                 settings.ObjectModuleNotationID = content.ObjectModuleNotationID;
                 settings.UnitTestModuleNotationID = content.UnitTestModuleNotationID;
                 settings.DocumentModuleNotationID = content.DocumentModuleNotationID;
-                Result = ActionCommandResult.Update;
+                Result = ActionCommandResult.DocumentChanged;
             }
             else
-                Result = ActionCommandResult.NoAction;
+                Result = ActionCommandResult.Unchanged;
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
         }
 
         public IEnumerable<OwnerChanged> GetChangedOwners()

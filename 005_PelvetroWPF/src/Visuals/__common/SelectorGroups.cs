@@ -4,7 +4,7 @@ using System.Linq;
 using Zenlavik.Engine;
 using Zenlavik.DataController;
 using System.Windows;
-using static Pelvetro.Engine.MathCommon;
+using static Zenlavik.Engine.MathCommon;
 
 namespace Zenlavik.WPF
 {
@@ -15,13 +15,13 @@ namespace Zenlavik.WPF
         public override IEnumerable<PaintObj> ContentList => ExprList.Select(item => item.HighlightExpression);
 
         public DocumentInsertExpressionList(List<MathExpressionContent> exprList)
-            : base(ActionCommandType.InsertList)
+            : base(ActionCommandType.DocumentInsertExpressionList)
         {
             ExprList = exprList;
         }
 
         public DocumentInsertExpressionList(IEnumerable<PositionedPaintObj> symContentList, ContentBase parentContent)
-            : base(ActionCommandType.InsertList)
+            : base(ActionCommandType.DocumentInsertExpressionList)
         {
             ExprList = new List<MathExpressionContent>();
             foreach (PositionedPaintObj item in symContentList)
@@ -46,7 +46,7 @@ namespace Zenlavik.WPF
                 Controller.IndexManager.AddExprToIndexer(item.MathExpr, Container);
             }
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
             if (Undo == null)
             {
                 Undo = new DocumentDeleteExpressionList(ExprList) { CommandSource = CommandSource };
@@ -61,7 +61,7 @@ namespace Zenlavik.WPF
         public override IEnumerable<PaintObj> ContentList => ExprList.Select(item => item.HighlightExpression);
 
         public DocumentDeleteExpressionList(IEnumerable<MathExpressionContent> exprList)
-            : base(ActionCommandType.DeleteList)
+            : base(ActionCommandType.DocumentDeleteExpressionList)
         {
             ExprList = exprList.ToList();
         }
@@ -70,7 +70,7 @@ namespace Zenlavik.WPF
         {
             if (!(Container.Member is DocumentModule module))
             {
-                Status = ActionCommandStatus.Error;
+                Status = ActionCommandStatus.Failed;
                 return;
             }
 
@@ -84,7 +84,7 @@ namespace Zenlavik.WPF
                 Controller.IndexManager.DeleteExprFromIndexer(item.MathExpr);
             }
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
             if (Undo == null)
             {
                 Undo = new DocumentInsertExpressionList(ExprList) { CommandSource = CommandSource };
@@ -116,7 +116,7 @@ namespace Zenlavik.WPF
                 item.RenderVisuals(RenderType.Full);
             }
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
             if (Undo == null)
             {
                 Undo = new DocumentInsertSpace(exprList, -SpaceAdded) { CommandSource = CommandSource };

@@ -1,7 +1,7 @@
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 using Zenlavik.DataController;
-using static Pelvetro.Engine.MathCommon;
+using static Zenlavik.Engine.MathCommon;
 using System.Windows;
 using System.Collections.Generic;
 
@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
         public ExpressionReplacement Replacement { get; private set; }
 
         public DocumentReplaceExpression(ExpressionReplacement replacement)
-            : this(ActionCommandType.ReplaceExpression, replacement)
+            : this(ActionCommandType.DocumentReplaceExpression, replacement)
         {
         }
 
@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
 
             BuildUndo(undo);
             UpdateIndexingAndCache();
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
         }
 
         protected virtual void UpdateIndexingAndCache()
@@ -56,7 +56,7 @@ namespace Zenlavik.WPF
         public ObjectModuleItem ObjectItem { get; }
 
         public DocumentReplaceTypeExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem)
-            : base(ActionCommandType.ReplaceTypeExpr, replacement)
+            : base(ActionCommandType.DocumentReplaceTypeExpression, replacement)
         {
             IsBuildChanged = true;
             ObjectItem = objectItem;
@@ -72,7 +72,7 @@ namespace Zenlavik.WPF
 
         protected override void UpdateIndexingAndCache()
         {
-            if (Processing == ActionCommandProcessing.Initial && Result == ActionCommandResult.Update)
+            if (Processing == ActionCommandProcessing.Initial && Result == ActionCommandResult.DocumentChanged)
             {
                 Controller.Doc.ActiveLinkList.Owner(Container);
                 Controller.IndexManager.ReindexObject(ObjectItem.Item, Owner);
@@ -86,7 +86,7 @@ namespace Zenlavik.WPF
         private readonly RenderingGroupDefinition group;
 
         public DocumentReplaceRenderingDefinitionExpression(ExpressionReplacement replacement, ObjectModuleItem objectItem, RenderingGroupDefinition group)
-            : base(ActionCommandType.ReplaceRenderingDefinitionExpr, replacement)
+            : base(ActionCommandType.DocumentReplaceRenderingDefinitionExpression, replacement)
         {
             this.objectItem = objectItem;
             this.group = group;
@@ -100,11 +100,11 @@ namespace Zenlavik.WPF
                 ExpressionReplacement undo = Replacement.MakeReplacement();
                 BuildUndo(undo);
                 UpdateIndexingAndCache();
-                Status = ActionCommandStatus.Success;
+                Status = ActionCommandStatus.Finished;
             }
             else
             {
-                Status = ActionCommandStatus.Error;
+                Status = ActionCommandStatus.Failed;
             }
         }
 
@@ -148,7 +148,7 @@ namespace Zenlavik.WPF
     public class DocumentReplaceClauseExpression : DocumentReplaceExpression
     {
         public DocumentReplaceClauseExpression(ExpressionReplacement replacement, ObjectModuleItem item)
-            : base(ActionCommandType.ReplaceClauseExpr, replacement)
+            : base(ActionCommandType.DocumentReplaceClauseExpression, replacement)
         {
             IsBuildChanged = !replacement.ExprContent.HighlightExpression.MathExpr.IsSameAs(replacement.NewHighlightExpr);
             ObjectItem = item;
@@ -176,7 +176,7 @@ namespace Zenlavik.WPF
         public ObjectProperty Property { get; private set; }
 
         public DocumentReplacePropertyExpression(ExpressionReplacement replacement, ObjectProperty property, ObjectModuleItem item)
-            : base(ActionCommandType.ReplacePropertyExpr, replacement)
+            : base(ActionCommandType.DocumentReplacePropertyExpression, replacement)
         {
             IsBuildChanged = true;
             Property = property;
@@ -207,7 +207,7 @@ namespace Zenlavik.WPF
         public int OriginalNamespaceNameID = -1;
 
         public DocumentReplaceNamespaceExpression(ExpressionReplacement replacement, ObjectModuleNamespace moduleNamespace)
-            : base(ActionCommandType.ReplaceNamespaceExpr, replacement)
+            : base(ActionCommandType.DocumentReplaceNamespaceExpression, replacement)
         {
             IsBuildChanged = true;
             ModuleNamespace = moduleNamespace;
@@ -235,7 +235,7 @@ namespace Zenlavik.WPF
             }
             else
             {
-                Status = ActionCommandStatus.Error;
+                Status = ActionCommandStatus.Failed;
             }
 
             foreach (ObjectModuleItem mod in ModuleNamespace)
@@ -275,7 +275,7 @@ namespace Zenlavik.WPF
                 newList.Add(undoReplacement);
             }
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Finished;
             if (Undo == null)
             {
                 Undo = new DocumentReplaceExpressionList(newList) { CommandSource = CommandSource };

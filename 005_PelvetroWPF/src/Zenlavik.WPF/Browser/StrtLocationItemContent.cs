@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using Pelvetro.Locations;
+using Zenlavik.WPF.Resources;
 
 namespace Zenlavik.WPF
 {
@@ -7,7 +9,7 @@ namespace Zenlavik.WPF
     {
         private readonly bool isOnline;
 
-        public SymLocation Location { get; private set; }
+        public PelvetroLocation Location { get; private set; }
 
         public string DisplayName => Location.LocationName;
 
@@ -15,7 +17,7 @@ namespace Zenlavik.WPF
 
         public int Index { get; private set; }
 
-        public StrtLocationItemContent(SymLocation location, int index, bool isOnline, ContentBase parentContent)
+        public StrtLocationItemContent(PelvetroLocation location, int index, bool isOnline, ContentBase parentContent)
             : base(parentContent)
         {
             this.Location = location;

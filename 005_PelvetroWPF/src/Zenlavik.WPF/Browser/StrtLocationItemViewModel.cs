@@ -1,5 +1,7 @@
 using System.Windows;
 using Pelvetro.WPF;
+using Pelvetro.Locations;
+using Zenlavik.WPF.Resources;
 
 namespace Zenlavik.WPF
 {

@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using Pelvetro.Locations;
+using Zenlavik.WPF.Resources;
 
 namespace Zenlavik.WPF
 {

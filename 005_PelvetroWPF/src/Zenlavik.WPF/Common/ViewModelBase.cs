@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Zenlavik.Core;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
 
@@ -131,7 +132,7 @@ namespace Zenlavik.WPF
         {
             if (!e.Handled && Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down);
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Pressed);
                 if (preProcess.ClickCount == 2)
                     doubleClick = true;
 
@@ -142,10 +143,10 @@ namespace Zenlavik.WPF
 
         protected virtual void MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var namedTimer = SymTimer.Start("MouseLeftButtonUp");
+            var namedTimer = PelvetroTimer.Start("MouseLeftButtonUp");
             if (!e.Handled&& Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Up);
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Released);
                 if (doubleClick)
                 {
                     doubleClick = false;
@@ -161,7 +162,7 @@ namespace Zenlavik.WPF
         {
             if (!e.Handled && Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down)
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Pressed)
                     {
                         Button = ClickButton.Right
                     };
@@ -179,7 +180,7 @@ namespace Zenlavik.WPF
         {
             if (!e.Handled && Content.DataProvider.Doc != null)
             {
-                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Down);
+                var preProcess = new ContentClickInfo(Content, e, Content.MouseElement(), ClickDirection.Pressed);
                 Content.ProcessPreviewMouseClick(preProcess);
                 e.Handled = preProcess.Handled;
             }

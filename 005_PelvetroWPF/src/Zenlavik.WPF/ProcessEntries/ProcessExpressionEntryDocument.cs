@@ -152,7 +152,7 @@ internal class ProcessExpressionEntryDocument : ProcessEntryDocumentBase
 
     private void SetLocation(FunctionParameterType parameterType)
     {
-        if (parameterType == FunctionParameterType.HighlightExpression)
+        if (parameterType == FunctionParameterType.Highlight)
         {
             var property = OriginalExpr.HighlightExpression.MathExpr.FindHighlightProperty();
             location = MathLocation.Create(OriginalExpr.HighlightExpression.MathExpr, property);
@@ -169,7 +169,7 @@ internal class ProcessExpressionEntryDocument : ProcessEntryDocumentBase
 
         if (!originalExpr.IsSameAs(resultExpr) || !originalExpr.IsPropertiesSameAs(resultExpr, true))
         {
-            if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.HighlightExpression)
+            if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.Highlight)
                 resultExpr.SetHighlightProperty(1);
 
             var replaceInfo = new ExpressionReplacement(OriginalExpr, resultExpr, location);
@@ -197,7 +197,7 @@ internal class ProcessExpressionEntryDocument : ProcessEntryDocumentBase
 
         if (!originalExpr.IsSameAs(resultExpr) || !originalExpr.IsPropertiesSameAs(resultExpr, true))
         {
-            if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.HighlightExpression)
+            if (!resultExpr.HasHighlight() && functionInfo.ParameterType == FunctionParameterType.Highlight)
                 resultExpr.SetHighlightProperty(1);
             
             var replaceInfo = new ExpressionReplacement(OriginalExpr, resultExpr, location);

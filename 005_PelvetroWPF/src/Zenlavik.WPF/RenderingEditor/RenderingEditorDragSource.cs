@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.VisualDisplay;
 
@@ -94,7 +95,7 @@ namespace Zenlavik.WPF
             MathDispObj highlight = docData.SelectedChild(position);
             if (highlight != null && docData.HighlightChild == highlight)
             {
-                result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj), docData.HighlightChild);
+                result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyMathDispObj), docData.HighlightChild);
             }
             return result;
         }
@@ -105,7 +106,7 @@ namespace Zenlavik.WPF
             if (docData.InConnectBox(position, out var connectType))
             {
                 if (connectType == ConnectType.MyConnect)
-                    result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect), docData.HighlightChild);
+                    result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyConnect), docData.HighlightChild);
                 else
                     result = new DataObject(PelvetroClipboard.FormatName(PelvetroClipboardFormat.RefConnect), docData.HighlightChild);
             }

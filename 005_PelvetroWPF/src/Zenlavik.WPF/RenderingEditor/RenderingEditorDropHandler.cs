@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -19,7 +20,7 @@ namespace Zenlavik.WPF
             this.element = ((FrameworkElement) element).FindName("renderingCanvas") as UIElement;
             this.data = data;
             startPosition = e.GetPosition(this.element);
-            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj)) as MathDispObj;
+            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyMathDispObj)) as MathDispObj;
             Rect rect = source.GetDispRect();
             isMoveable = !(HasSingleDisconnectedElement(source) && source.OffsetObj == null);
             if (isMoveable)
@@ -80,7 +81,7 @@ namespace Zenlavik.WPF
         {
             this.element = ((FrameworkElement) element).FindName("renderingCanvas") as UIElement;
             this.data = data;
-            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect)) as MathDispObj;
+            var source = e.Data.GetData(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyConnect)) as MathDispObj;
             var offset = data.GetGroupOffset();
             var startPt = new Point(source.GetCornerX(source.MyOffsetCorner)-source.XOffset + offset.X, source.GetCornerY(source.MyOffsetCorner)-source.YOffset + offset.Y);
             var endPt = e.GetPosition(this.element);
@@ -176,11 +177,11 @@ namespace Zenlavik.WPF
 
         protected override IDropProcessor GenerateDropProcessor(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MathDispObj)))
+            if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyMathDispObj)))
             {
                 return new MathDispObjDropProcessor((UIElement) sender, e, data);
             }
-            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.Connect)))
+            else if (e.Data.GetDataPresent(PelvetroClipboard.FormatName(PelvetroClipboardFormat.MyConnect)))
             {
                 return new MyConnectDropProcessor((UIElement) sender, e, data);
             }

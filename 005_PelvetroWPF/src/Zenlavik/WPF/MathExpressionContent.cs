@@ -597,13 +597,13 @@ namespace Zenlavik.WPF
         /// </summary>
         /// <param name="gesture">The gesture to check.</param>
         /// <returns>True is the gesture can be processed.</returns>
-        internal override bool CanProcess(PelvetroGesture gesture)
+        internal override bool CanProcess(SymGesture gesture)
         {
             if (!Editable)
             {
                 return false;
             }
-            PelvetroKeyGesture keyGesture = gesture as PelvetroKeyGesture;
+            SymKeyGesture keyGesture = gesture as SymKeyGesture;
             if (keyGesture != null)
             {
                 if (keyGesture.Modifiers == ModifierKeys.None)
@@ -832,15 +832,15 @@ namespace Zenlavik.WPF
                     if (Editable)
                     {
 
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
+                        if (SymClipboard.ContainsData(SymClipboardFormat.SymExpressionDataFormat))
                         {
                             return true;
                         }
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.MathMLDataFormat))
+                        if (SymClipboard.ContainsData(SymClipboardFormat.MathMLDataFormat))
                         {
                             return true;
                         }
-                        if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.InkMLDataFormat))
+                        if (SymClipboard.ContainsData(SymClipboardFormat.InkMLDataFormat))
                         {
                             return true;
                         }

@@ -21,7 +21,7 @@ namespace Zenlavik.DataController
 
         private readonly Dictionary<MathTypeKey, IObjectDefinition> objectList = new Dictionary<MathTypeKey, IObjectDefinition>();
         private readonly ObjectName objName;
-        public PelvetroObjectTypeList BuiltObject;
+        public SymObjectTypeList BuiltObject;
         private bool changed = true;
 
 
@@ -165,9 +165,9 @@ namespace Zenlavik.DataController
             return null;
         }
 
-        internal PelvetroObjectTypeList Build()
+        internal SymObjectTypeList Build()
         {
-            PelvetroObjectTypeList result = new PelvetroObjectTypeList(this);
+            SymObjectTypeList result = new SymObjectTypeList(this);
 
             foreach (var objectDef in Items)
             {

@@ -1,3 +1,4 @@
+using Zenlavik.Common;
 using System;
 using System.Linq;
 using System.Xml.Linq;

@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using System.Collections.Generic;
 using System.Linq;
+using Zenlavik.Core;
 
 namespace Zenlavik.VisualDisplay
 {

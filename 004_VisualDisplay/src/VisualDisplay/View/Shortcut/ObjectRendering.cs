@@ -1,3 +1,4 @@
+using Zenlavik.Core;
 using Zenlavik.Engine;
 using System;
 using System.Xml.Linq;

@@ -213,7 +213,7 @@ namespace Pelvetro.WPF
           return GetImageString(ImageType.Module);
 
         case MemberType.Reference:
-          return (((MathReference)whichMember).Status == ReferenceStatus.Loaded) ? GetImageString(ImageType.Reference) : GetImageString(ImageType.ReferenceMissing);
+          return (((MathReference)whichMember).Status == ReferenceStatus.Active) ? GetImageString(ImageType.Reference) : GetImageString(ImageType.ReferenceMissing);
 
         case MemberType.Symbology:
           return GetImageString(ImageType.Sym);

@@ -15,7 +15,7 @@ namespace Zenlavik.WPF
       public override void Execute() 
       {
          runnerContent.RunAll();
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
       }
    }
 
@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
          NotifyRunAllUnitTestsFromRunner notify = new NotifyRunAllUnitTestsFromRunner();
          runnerContent.ProcessCommand(notify);
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
       }
    }
 }

@@ -30,7 +30,7 @@ namespace Zenlavik.WPF
          var parentDef = Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(ClauseContent.Item.ObjectItem.Item.NameID);
          parentDef.Changed = true;
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
       }
    }
 }

@@ -27,7 +27,7 @@ namespace Zenlavik.WPF
 
          ItemContent.UpdateProperties();
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
       }
    }
 }

@@ -20,7 +20,7 @@ namespace Zenlavik.WPF
          NewLink = Controller.AddContainer(Parent, unitTest);
          Controller.IndexManager.AddToIndexer(NewLink.Child, Owner);
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
 
          if (Undo == null)
          {

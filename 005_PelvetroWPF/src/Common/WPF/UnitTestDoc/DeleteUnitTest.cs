@@ -39,7 +39,7 @@ namespace Zenlavik.WPF
             Controller.IndexManager.AddExprToIndexer(expr.UnitTest.Expression.HighlightExpression.MathExpr, Container);
          }
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
 
          var unitTestList = ExprList.Select(u => u.UnitTest).Cast<UnitTestItemContent>().ToList();
          if (Undo == null)
@@ -55,7 +55,7 @@ namespace Zenlavik.WPF
 
       internal UnitTestContent ParentContent;
 
-      internal DeleteUnitTest(UnitTestItemContent itemContent) : base(ActionCommandType.UnitTestDeleteTest)
+      internal DeleteUnitTest(UnitTestItemContent itemContent) : base(ActionCommandType.DeleteUnitTest)
       {
          ItemContent = itemContent;
          ParentContent = itemContent.ParentContent as UnitTestContent;
@@ -70,9 +70,9 @@ namespace Zenlavik.WPF
          int index = ParentContent.DeleteUnitTest(ItemContent);
          ParentContent.ViewModel.OnPropertyChanged("TotalsText");
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
 
-         ItemContent.TestInfo.TestStatus = UnitTestStatus.New;
+         ItemContent.TestInfo.TestStatus = UnitTestStatus.None;
          ItemContent.TestInfo.ActualResult = null;
          ItemContent.TestInfo.ErrorMessage = null;
          ItemContent.Update();
@@ -111,7 +111,7 @@ namespace Zenlavik.WPF
 
          ParentContent.ViewModel.OnPropertyChanged("TotalsText");
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
          
          if (Undo == null)
          {

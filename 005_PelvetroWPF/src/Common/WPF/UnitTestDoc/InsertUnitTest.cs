@@ -16,7 +16,7 @@ namespace Zenlavik.WPF
       internal UnitTestContent ParentContent;
 
       // From a redo
-      internal InsertUnitTest(UnitTestItemContent itemContent, int index, UnitTestContent parentContent) : base(ActionCommandType.UnitTestInsertTest)
+      internal InsertUnitTest(UnitTestItemContent itemContent, int index, UnitTestContent parentContent) : base(ActionCommandType.InsertUnitTest)
       {
          InsertIndex = index;
          ParentContent = parentContent;
@@ -40,7 +40,7 @@ namespace Zenlavik.WPF
          ParentContent.InsertUnitTest(InsertIndex, ItemContent);
          Controller.IndexManager.AddExprToIndexer(ItemContent.TestInfo.UnitTestExpression, Container);
 
-         Status = ActionCommandStatus.Success;
+         Status = ActionCommandStatus.Complete;
          
          if (Undo == null)
          {

@@ -111,7 +111,7 @@ namespace Zenlavik.WPF
                 ImageType.Folder, selectorItem);
             additionalRoot.Add(selectorNode);
 
-            Status = Engine.ActionCommandStatus.Success;
+            Status = Engine.ActionCommandStatus.Done;
         }
     }
 }

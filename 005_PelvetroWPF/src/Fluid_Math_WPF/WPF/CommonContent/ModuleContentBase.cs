@@ -135,7 +135,7 @@ namespace Zenlavik.WPF
         {
             if (command is NotifyBuildProgressCommand buildCommand)
             {
-                if (buildCommand.BuildStatus == BuildProgress.InProgress)
+                if (buildCommand.BuildStatus == BuildProgress.Build)
                 {
                     this.UpdateProperties();
                 }

@@ -2,6 +2,8 @@ namespace Zenlavik.WPF
 {
     using System.Collections.Generic;
 
+    using Engine;
+
     /// <summary>
     /// Maintains the list of available numbering groups.
     /// </summary>

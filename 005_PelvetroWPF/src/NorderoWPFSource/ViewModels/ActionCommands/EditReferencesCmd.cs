@@ -100,13 +100,13 @@ namespace Zenlavik.WPF
             }
             if (changed)
             {
-                Result = ActionCommandResult.Update;
+                Result = ActionCommandResult.Changed;
             }
             else
             {
-                Result = ActionCommandResult.NoAction;
+                Result = ActionCommandResult.None;
             }
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Completed;
         }
 
         private Dictionary<LibraryKey, int> GetDisplayOrderLookup()

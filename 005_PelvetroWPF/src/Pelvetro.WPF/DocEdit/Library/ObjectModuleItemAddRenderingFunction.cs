@@ -15,7 +15,7 @@ namespace Pelvetro.WPF
         public override void Execute()
         {
             group.ChangeRenderingDefinitionFunction(true);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Complete;
 
             if (Undo == null)
                 Undo = new ObjectModuleItemDeleteRenderingFunction(group);
@@ -34,7 +34,7 @@ namespace Pelvetro.WPF
         public override void Execute()
         {
             group.ChangeRenderingDefinitionFunction(false);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.Complete;
 
             if (Undo == null)
                 Undo = new ObjectModuleItemAddRenderingFunction(group);

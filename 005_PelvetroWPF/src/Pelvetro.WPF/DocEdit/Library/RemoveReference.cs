@@ -19,9 +19,9 @@ namespace Pelvetro.WPF
         public MemberContainer Container => ReferenceLink?.Child;
         public MemberContainer Owner { get; set; }
 
-        public RemoveReference(MemberLink link) : base(ActionCommandType.DeleteReference)
+        public RemoveReference(MemberLink link) : base(ActionCommandType.RemoveReference)
         {
-            Result = ActionCommandResult.NoAction;
+            Result = ActionCommandResult.NoChange;
             ReferenceLink = link;
         }
 
@@ -45,8 +45,8 @@ namespace Pelvetro.WPF
             RemovedLibraryLinks = new List<MemberLink>();
             Controller.UpdateChangedLibraries(RemovedLibraryLinks, addedLinks);
 
-            Result = ActionCommandResult.Update;
-            Status = ActionCommandStatus.Success;
+            Result = ActionCommandResult.ItemRemoved;
+            Status = ActionCommandStatus.Complete;
         }
 
         public virtual IEnumerable<OwnerChanged> GetChangedOwners()

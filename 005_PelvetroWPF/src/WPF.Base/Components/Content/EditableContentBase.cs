@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -105,7 +106,7 @@ namespace Zenlavik.WPF
         #region Close, Shutdown, GotFocus
         public override void Close()
         {
-            if (moduleRenderingTask != null && moduleRenderingTask.Status != SymTaskStatus.Completed)
+            if (moduleRenderingTask != null && moduleRenderingTask.Status != SymTaskStatus.TaskComplete)
             {
                 moduleRenderingTask.ShutDownOnComplete();
                 return;
@@ -384,7 +385,7 @@ namespace Zenlavik.WPF
                 return;
             }
 
-            if (command.Status == ActionCommandStatus.Success && command.Undo != null)
+            if (command.Status == ActionCommandStatus.Completed && command.Undo != null)
             {
                 undoList.Push(command, highlightList);
                 highlightList = BuildHighlightList();
@@ -467,7 +468,7 @@ namespace Zenlavik.WPF
             {
                 if (UICommon.FocusedContent == this)
                 {
-                    ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.V, ModifierKeys.Control));
+                    ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.V, ModifierKeys.Control));
                     KeyDown(processGesture);
                 }
             }
@@ -475,14 +476,14 @@ namespace Zenlavik.WPF
             {
                 switch (nxtProgress.BuildStatus)
                 {
-                    case BuildProgress.Starting:
+                    case BuildProgress.ReRun:
                         HasInitialRendering = false;
                         foreach (ContentBase item in GetContentList())
                         {
                             item.SetRenderingChanged(true);
                         }
                         break;
-                    case BuildProgress.Completed:
+                    case BuildProgress.Ended:
                         if (nxtProgress.BuildType != BuildType.ReRun)
                         {
                             UpdateTypeComparer();
@@ -540,7 +541,7 @@ namespace Zenlavik.WPF
         #region  Rendering
         public void InitialRendering()
         {
-            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.Completed)
+            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.TaskComplete)
             {
                 moduleRenderingTask =
                     new ModuleRenderingTask(this, SynchronizationContext.Current, new Canceler());
@@ -558,7 +559,7 @@ namespace Zenlavik.WPF
 
         public override void UpdateRendering()
         {
-            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.Completed)
+            if (moduleRenderingTask == null || moduleRenderingTask.Status == SymTaskStatus.TaskComplete)
             {
                 moduleRenderingTask =
                     new ModuleRenderingTask(this, SynchronizationContext.Current, new Canceler());
@@ -826,11 +827,11 @@ namespace Zenlavik.WPF
             {
                 if (ActiveContent == null)
                 {
-                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
+                    if (SymClipboard.ContainsData(SymClipboardFormat.MathOnlyObject))
                     {
                         return true;
                     }
-                    if (PelvetroClipboard.ContainsData(PelvetroClipboardFormat.Expression))
+                    if (SymClipboard.ContainsData(SymClipboardFormat.XML))
                     {
                         return true;
                     }
@@ -1009,7 +1010,7 @@ namespace Zenlavik.WPF
         void ExecuteCopy(object sender, ExecutedRoutedEventArgs e)
         {
             NamedTimer timer = SymTimer.Start("ExecuteCopy");
-            ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.C, ModifierKeys.Control));
+            ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.C, ModifierKeys.Control));
             KeyDown(processGesture);
             e.Handled = true;
             timer.Stop();
@@ -1023,7 +1024,7 @@ namespace Zenlavik.WPF
 
         void ExecuteCut(object sender, ExecutedRoutedEventArgs e)
         {
-            ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.X, ModifierKeys.Control));
+            ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.X, ModifierKeys.Control));
             KeyDown(processGesture);
             e.Handled = true;
         }
@@ -1037,7 +1038,7 @@ namespace Zenlavik.WPF
         {
             if (Editable)
             {
-                ProcessKeyGesture processGesture = new ProcessKeyGesture(new PelvetroKeyGesture(Key.V, ModifierKeys.Control));
+                ProcessKeyGesture processGesture = new ProcessKeyGesture(new SymKeyGesture(Key.V, ModifierKeys.Control));
                 KeyDown(processGesture);
                 e.Handled = processGesture.Handled;
             }

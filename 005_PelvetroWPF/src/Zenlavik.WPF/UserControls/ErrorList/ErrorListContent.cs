@@ -124,7 +124,7 @@ namespace Zenlavik.WPF
                 case ErrorMessageLevel.Warning:
                     shown = ShowWarnings;
                     break;
-                case ErrorMessageLevel.Info:
+                case ErrorMessageLevel.Message:
                     shown = ShowMessages;
                     break;
 
@@ -170,7 +170,7 @@ namespace Zenlavik.WPF
         {
 
             FunctionException funcExcep = ((ExceptionErrorMessage)SelectedItem).FunctionException;
-            MathContext mathContext = new(null, (IObjectDataProvider)DataProvider, this.TypeComparer, ExecDetailStatus.DetailsOff)
+            MathContext mathContext = new(null, (IObjectDataProvider)DataProvider, this.TypeComparer, ExecDetailStatus.NoDetail)
             {
                 Details = new DetailBuilder(null)
             };

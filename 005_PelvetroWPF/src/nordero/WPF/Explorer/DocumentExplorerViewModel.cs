@@ -1,3 +1,4 @@
+using Zenlavik.Core;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;

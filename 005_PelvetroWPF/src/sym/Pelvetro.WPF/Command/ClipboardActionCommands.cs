@@ -7,7 +7,7 @@ namespace Pelvetro.WPF
   // The **Paste Clipboard** action pastes the selected clipboard items into the document.
   public class PasteClipboardCommand : ActionCommandBase
   {
-    public PasteClipboardCommand() : base(ActionCommandType.ClipboardPaste) { }
+    public PasteClipboardCommand() : base(ActionCommandType.PasteClipboard) { }
 
     public override void Execute()
     {
@@ -19,7 +19,7 @@ namespace Pelvetro.WPF
   {
     public DeleteClipboardCommand() : base(ActionCommandType.DeleteItemClipboard)
     {
-      Result = ActionCommandResult.NoAction;
+      Result = ActionCommandResult.DontRecord;
     }
 
     public override void Execute()
@@ -31,9 +31,9 @@ namespace Pelvetro.WPF
   // The **Clear Clipboard** action removes all the clipboard items.
   public class ClearClipboardCommand : ActionCommandBase
   {
-    public ClearClipboardCommand() : base(ActionCommandType.ClipboardClear)
+    public ClearClipboardCommand() : base(ActionCommandType.ClearClipboard)
     {
-      Result = ActionCommandResult.NoAction;
+      Result = ActionCommandResult.DontRecord;
     }
 
     public override void Execute()
@@ -47,9 +47,9 @@ namespace Pelvetro.WPF
   // The chronological order is based on the the last time the expression was saved.
   public class SortClipboardCommand : ActionCommandBase
   {
-    public SortClipboardCommand() : base(ActionCommandType.ClipboardSort)
+    public SortClipboardCommand() : base(ActionCommandType.SortClipboard)
     {
-      Result = ActionCommandResult.NoAction;
+      Result = ActionCommandResult.DontRecord;
     }
 
     public override void Execute()

@@ -1,4 +1,4 @@
-using static Pelvetro.Engine.MathCommon;
+using MathCommon;
 using System.Collections.Generic;
 
 namespace Zenlavik.Engine

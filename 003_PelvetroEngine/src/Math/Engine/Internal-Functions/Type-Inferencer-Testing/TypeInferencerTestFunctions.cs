@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Pelvetro.Engine.MathCommon;
+using MathCommon;
 
 namespace Zenlavik.Engine
 {

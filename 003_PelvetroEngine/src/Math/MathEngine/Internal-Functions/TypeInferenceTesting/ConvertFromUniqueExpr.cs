@@ -1,4 +1,4 @@
-using static Pelvetro.Engine.MathCommon;
+using MathCommon;
 
 namespace Zenlavik.Engine
 {

@@ -163,7 +163,7 @@ namespace Pelvetro.WPF
             switch (command.Command)
             {
                 case ActionCommandType.FileClosed:
-                case ActionCommandType.FileSave:
+                case ActionCommandType.FileSaved:
                 case ActionCommandType.FileOpened:
                 case ActionCommandType.FileCreated:
                 case ActionCommandType.FileSavedAsWithWarnings:
@@ -245,12 +245,12 @@ namespace Pelvetro.WPF
             {
                 #region Determine Valid Locations
 
-                if (location.Status == LocationStatus.Uninitialized)
+                if (location.Status == LocationStatus.NotSet)
                     location.Validate();
 
                 if (location.Status == LocationStatus.Valid)
                 {
-                    if (location.LocationType == LocationType.Public || location.LocationType == LocationType.Development)
+                    if (location.LocationType == LocationType.HTTP || location.LocationType == LocationType.Development)
                     {
                         location.Initialize();
 
@@ -274,10 +274,10 @@ namespace Pelvetro.WPF
             {
                 #region Determine Valid Locations
 
-                if (location.Status == LocationStatus.Uninitialized)
+                if (location.Status == LocationStatus.NotSet)
                     location.Validate();
 
-                if (location.Status == LocationStatus.Valid && location.LocationType != LocationType.Public)
+                if (location.Status == LocationStatus.Valid && location.LocationType != LocationType.HTTP)
                 {
                     location.Initialize();
 

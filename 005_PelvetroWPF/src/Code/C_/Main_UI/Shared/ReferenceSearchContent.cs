@@ -4,6 +4,7 @@ using System.Windows.Input;
 
 using Zenlavik.Engine;
 using Zenlavik.DataController;
+using Zenlavik.Core;
 using System.Windows;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;

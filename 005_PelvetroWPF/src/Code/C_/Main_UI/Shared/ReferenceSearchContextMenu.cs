@@ -1,3 +1,4 @@
+using Zenlavik.WPF.Platform.CommonUI;
 using System.Windows.Controls;
 
 namespace Zenlavik.WPF

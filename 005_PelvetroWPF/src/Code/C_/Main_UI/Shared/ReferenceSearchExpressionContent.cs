@@ -1,3 +1,4 @@
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -15,7 +16,7 @@ namespace Zenlavik.WPF
 
 		public override EditType EditMode
 		{
-			get { return EditType.Expression; }
+			get { return EditType.MathObject; }
 		}
 
 
@@ -35,7 +36,7 @@ namespace Zenlavik.WPF
 
 			SubExpr = HighlightExpression;
 			GenerateDisplay(true);
-			RenderVisuals(RenderType.Immediate);
+			RenderVisuals(RenderType.Paint);
 
 		}
 

@@ -53,14 +53,14 @@ namespace Zenlavik.WPF {
 
     private MathInfo BuildDefinedTypes() {
       MathInfo definedType              = null;
-      PelvetroCommand command                = content.DataProvider.GetCommand(NamesCommands.DefinedTypes);
+      SymCommand command                = content.DataProvider.GetCommand(NamesCommands.DefinedTypes);
 
       if(command != null) {
         CommandFunctionInfo exec        = new CommandFunctionInfo(command, content.DataProvider, this);
         MathOnlyObj settings            = content.BuildModuleSettings();
 
         exec.UpdateModuleSettings(settings);
-        exec.CalculationDetailsStatus   = ExecDetailStatus.DetailsOn;
+        exec.CalculationDetailsStatus   = ExecDetailStatus.ThisLevel;
         definedType                     = exec.ProcessExpression(null, content.DataProvider);
 
         if(exec.ErrorMessage.HasError || exec.ErrorMessage.HasWarnings) {

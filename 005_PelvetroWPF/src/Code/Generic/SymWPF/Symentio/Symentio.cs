@@ -22,18 +22,18 @@ namespace Zenlavik.WPF {
       double startTime              = SymLogs.Elapsed;
 
       MathContext mathContext       = new MathContext(null, context.DataProvider, context.TypeComparer,
-                                        ExecDetailStatus.DetailsOn, ExprBuilderVersion.Nordero3);
+                                        ExecDetailStatus.ThisLevel, ExprBuilderVersion.Nordero3);
       mathContext.Builder.FunctionCache.Clear();
 
       BuildTypeComparer typeComparer= new BuildTypeComparer((SymTypeComparer)context.TypeComparer);
       TypeInferencer.ClearCache();
 
-      PelvetroObjectTypeList typeList    = (PelvetroObjectTypeList)context.TypeComparer.GetObjectDefinitionList(parameterExpr.NameID);
+      SymObjectTypeList typeList    = (SymObjectTypeList)context.TypeComparer.GetObjectDefinitionList(parameterExpr.NameID);
       if(typeList != null) {
         double typeStart            = SymLogs.Elapsed;
 
         foreach(IObjectDefinition item in typeList.Items) {
-          PelvetroObjectDefinition obj   = item as PelvetroObjectDefinition;
+          SymObjectDefinition obj   = item as SymObjectDefinition;
           if(obj != null) {
             obj.InitializeClauses(typeComparer, logInfo);
           }
@@ -41,7 +41,7 @@ namespace Zenlavik.WPF {
         logInfo.InitializeTime      = SymLogs.Elapsed - typeStart;
 
         foreach(IObjectDefinition item in typeList.Items) {
-          PelvetroObjectDefinition obj   = item as PelvetroObjectDefinition;
+          SymObjectDefinition obj   = item as SymObjectDefinition;
           if(obj != null) {
             obj.BuildClauses(context.DataProvider, typeComparer, false, logInfo);
           }

@@ -91,7 +91,7 @@ namespace Zenlavik.WPF
       }
       public override void ExternalCommandComplete(IActionCommand command)
       {
-         if (command.Status == ActionCommandStatus.Success)
+         if (command.Status == ActionCommandStatus.Complete)
          {
             switch (command.Command)
             {
@@ -134,11 +134,11 @@ namespace Zenlavik.WPF
                var parentContent = objectRoot.Find(objectModulesCmd.Parent);
                if (parentContent != null)
                {
-                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.New))
+                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == SymObjectModuleStatus.added))
                   {
                      parentContent.Add(module.Link);
                   }
-                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == PelvetroObjectModuleStatus.Empty))
+                  foreach (var module in objectModulesCmd.Modules.Where(m => m.Status == SymObjectModuleStatus.deleted))
                   {
                      var itemToRemove = objectRoot.Find(module.Link.Child);
                      parentContent.Remove(itemToRemove);
@@ -161,7 +161,7 @@ namespace Zenlavik.WPF
                UpdateReferences(null);
             }
             break;
-            case ActionCommandType.EditReferences:
+            case ActionCommandType.EditReferencesCmd:
             {
                var ciscCmd = command as EditReferencesCmd;
                if (ciscCmd != null)
@@ -368,7 +368,7 @@ namespace Zenlavik.WPF
                }
                break;
             }
-            if (deleteCommand != null && deleteCommand.Status == ActionCommandStatus.Success)
+            if (deleteCommand != null && deleteCommand.Status == ActionCommandStatus.Complete)
             {
                itemContent.ParentContent.Remove(itemContent);
             }

@@ -10,9 +10,13 @@ namespace Zenlavik.WPF
     using System.Windows.Media.Animation;
     using System.Windows.Shapes;
     using System.Windows.Threading;
+    using Zenlavik.Core;
     using Zenlavik.VisualDisplay;
     using Exceptionless;
-    using static Pelvetro.Engine.MathCommon;
+
+    using DataController;
+    using Engine;
+    using Engine.MathCommon;
 
     using Point = System.Windows.Point;
     using MessageBox = System.Windows.MessageBox;
@@ -153,7 +157,7 @@ namespace Zenlavik.WPF
             editedObject.Update(renderingNameId, renderingGenerator, DataProvider.GetClassConverter(parentContent.NotationID), false);
             this.maxParamCount = maxParamCount;
             Generate (editedObject);
-            editedObject.LocateAt (0.0, 0.0, DispBoxCorner.BL);
+            editedObject.LocateAt (0.0, 0.0, DispBoxCorner.bottomLeft);
             highlightGroup = editedObject.Group;
             highlightGroup.SetColor(ColorLocation.form, Colors.Beige);
 
@@ -206,7 +210,7 @@ namespace Zenlavik.WPF
                 }
                 return new PropertiesSymbolString(this);
             }
-            if (selected is PelvetroLineObj) {
+            if (selected is SymLineObj) {
                 HighlightedObjectType = "Line:";
                 HighlightedObjectName = string.Empty;
                 if (!(selected.OffsetObj is ParamDispObj) && !(selected.OffsetObj is MathGroupObj)) {
@@ -297,7 +301,7 @@ namespace Zenlavik.WPF
         {
             var result = false;
             var group = highlightChild as MathGroupObj;
-            if (group != null && group.GroupType == MathGroupType.Mirror) {
+            if (group != null && group.GroupType == MathGroupType.mirror) {
                 result = true;
             }
             return result;
@@ -361,7 +365,7 @@ namespace Zenlavik.WPF
             childObj.CalculateDefaultSize();
             parentGroup.AddChild(childObj);
             parentGroup.InitConnects();
-            if (childObj is PelvetroLineObj) {
+            if (childObj is SymLineObj) {
                 childObj.UpdateOffsets();
             }
             editedObject.CalculateSize();
@@ -386,7 +390,7 @@ namespace Zenlavik.WPF
 
         internal void AddLine(Point start, Point end)
         {
-            var lineObj = new PelvetroLineObj(start, end);
+            var lineObj = new SymLineObj(start, end);
             lineObj.CalculateSize();
             AddChild(lineObj);
             Mode = prevMode;
@@ -434,7 +438,7 @@ namespace Zenlavik.WPF
             //Find closest object to endPoint
             if (NearGrip (endPoint.X, endPoint.Y, out childObj, out corner)) {
                 if (childObj == HighlightChild) {
-                    if (corner == DispBoxCorner.ML || corner == DispBoxCorner.TM) {
+                    if (corner == DispBoxCorner.middleLeft || corner == DispBoxCorner.middleTop) {
                         if (HighlightChild is ParamDispObj) {
                             corner = SwapConnect(corner);
                         }
@@ -444,7 +448,7 @@ namespace Zenlavik.WPF
                     Update();
                     Changed = true;
                 } else if (HighlightChild.OffsetObj == null && HighlightChild.TestConnect(childObj)) {
-                    if (corner == DispBoxCorner.ML || corner == DispBoxCorner.TM) {
+                    if (corner == DispBoxCorner.middleLeft || corner == DispBoxCorner.middleTop) {
                         if (childObj is ParamDispObj) {
                             corner = SwapConnect(corner);
                         }
@@ -467,7 +471,7 @@ namespace Zenlavik.WPF
             //Find closest object to endPoint
             if (NearGrip(endPoint.X, endPoint.Y, out childObj, out corner)) {
                 if (childObj != HighlightChild && HighlightChild.TestConnect(childObj)) {
-                    if (corner == DispBoxCorner.ML || corner == DispBoxCorner.TM) {
+                    if (corner == DispBoxCorner.middleLeft || corner == DispBoxCorner.middleTop) {
                         if (childObj is ParamDispObj) {
                             corner = SwapConnect(corner);
                         }
@@ -480,7 +484,7 @@ namespace Zenlavik.WPF
                 } else {
                     UICommon.WarningBeep();
                 }
-            } else if (HighlightChild is MathGroupObj && ((MathGroupObj) HighlightChild).GroupType == MathGroupType.Mirror) {
+            } else if (HighlightChild is MathGroupObj && ((MathGroupObj) HighlightChild).GroupType == MathGroupType.mirror) {
                 UICommon.WarningBeep();
             } else {
                 HighlightChild.OffsetObj = null;
@@ -494,14 +498,14 @@ namespace Zenlavik.WPF
         private DispBoxCorner SwapConnect (DispBoxCorner corner)
         {
             switch (corner) {
-                case DispBoxCorner.ML:
-                    return DispBoxCorner.MR;
-                case DispBoxCorner.TM:
-                    return DispBoxCorner.TM;
-                case DispBoxCorner.MR:
-                    return DispBoxCorner.ML;
-                case DispBoxCorner.TM:
-                    return DispBoxCorner.TM;
+                case DispBoxCorner.middleLeft:
+                    return DispBoxCorner.middleRight;
+                case DispBoxCorner.middleTop:
+                    return DispBoxCorner.centerTop;
+                case DispBoxCorner.middleRight:
+                    return DispBoxCorner.middleLeft;
+                case DispBoxCorner.centerTop:
+                    return DispBoxCorner.middleTop;
                 default:
                     throw new ApplicationException("Invalid corner");
             }
@@ -516,10 +520,10 @@ namespace Zenlavik.WPF
             x -= groupOffset.X;
             y -= groupOffset.Y;
             childObj = null;
-            corner = DispBoxCorner.BL;
+            corner = DispBoxCorner.bottomLeft;
             foreach (var item in highlightGroup) {
                 double distance;
-                for (var testCorner = DispBoxCorner.BL; testCorner <= DispBoxCorner.TR; testCorner++) {
+                for (var testCorner = DispBoxCorner.bottomLeft; testCorner <= DispBoxCorner.topRight; testCorner++) {
                     distance = Math.Sqrt(Math.Pow(x - item.GetCornerX(testCorner), 2) +
                         Math.Pow(y - item.GetCornerY(testCorner), 2));
                     if (distance < shortestDistance) {
@@ -565,9 +569,9 @@ namespace Zenlavik.WPF
 
         private bool UpdateMirrorGroup()
         {
-            var listGroup = EditedObject.Group.GetListGroup(MathGroupType.List);
+            var listGroup = EditedObject.Group.GetListGroup(MathGroupType.list);
             if (listGroup != null) {
-                var mirrorGroup = EditedObject.Group.GetListGroup(MathGroupType.Mirror);
+                var mirrorGroup = EditedObject.Group.GetListGroup(MathGroupType.mirror);
                 if (mirrorGroup != null) {
                     var newGroup = new MathGroupObj(listGroup);
                     var param = newGroup.Parameters.Single();
@@ -603,13 +607,13 @@ namespace Zenlavik.WPF
             if (Mode == EditGraphicMode.eg_View || Mode == EditGraphicMode.eg_Connects) {
                 ConnectType whichConnect;
                 if (InConnectBox(exprPosition, out whichConnect)) {
-                    return DragType.Object;
+                    return DragType.localDrag;
                 }
 
                 var childExprObj = highlightGroup.SelectedChild(exprPosition);
-                return (childExprObj != null && HighlightChild == childExprObj) ? DragType.Object : DragType.None;
+                return (childExprObj != null && HighlightChild == childExprObj) ? DragType.localDrag : DragType.none;
             }
-            return (Mode == EditGraphicMode.eg_Line) ? DragType.Object : DragType.None;
+            return (Mode == EditGraphicMode.eg_Line) ? DragType.localDrag : DragType.none;
         }
 
         internal bool InConnectBox(Point location, out ConnectType whichConnect)
@@ -722,7 +726,7 @@ namespace Zenlavik.WPF
                 }
                 var group = HighlightChild as MathGroupObj;
                 if (group != null) {
-                    if (group.GroupType != MathGroupType.Normal) {
+                    if (group.GroupType != MathGroupType.normal) {
                         MessageBox.Show("Can't delete the list groups - these groups are required for rendering list objects (Type :: type[] -> type)", 
                             "Object Editor Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                         return;
@@ -914,10 +918,10 @@ namespace Zenlavik.WPF
                 }
             }
             var symbol = ((REDisplayItemContent) item.ParentContent).DisplayObject as SymObj;
-            if (symbol.ScalesTo.Direction == HorVerType.Vertical) {
-                symbol.ScalesTo.Direction = HorVerType.Horizontal;
-            } else if (symbol.ScalesTo.Direction == HorVerType.Horizontal) {
-                symbol.ScalesTo.Direction = HorVerType.Vertical;
+            if (symbol.ScalesTo.Direction == HorVerType.hv_ver) {
+                symbol.ScalesTo.Direction = HorVerType.hv_hor;
+            } else if (symbol.ScalesTo.Direction == HorVerType.hv_hor) {
+                symbol.ScalesTo.Direction = HorVerType.hv_ver;
             }
             EditorTree.SetSelected(item);
             item.UpdateData();
@@ -974,8 +978,8 @@ namespace Zenlavik.WPF
                             {
                                 Dir = target.ScalesTo.Direction,
                             };
-                if (scale.Dir == HorVerType.None) {
-                    scale.Dir = HorVerType.Horizontal;
+                if (scale.Dir == HorVerType.hv_none) {
+                    scale.Dir = HorVerType.hv_hor;
                 }
                 target.ScalesTo.Add (scale);
                 item.Add(new REScalesToContent(scale, item));
@@ -1063,7 +1067,7 @@ namespace Zenlavik.WPF
                     RenderingEditorScalingSymbolContextMenu.Update(symStr.ScalesTo.Direction);
                 }
             } else {
-                var symLine = rightClickObject as PelvetroLineObj;
+                var symLine = rightClickObject as SymLineObj;
                 if (symLine != null) {
                     if (rightClickObject == highlightChild) {
                         ViewModel.CurrentMenu = (rightClickObject == HighlightChild) ? RenderingEditorScalingSymbolContextMenu.Menu : null;
@@ -1092,7 +1096,7 @@ namespace Zenlavik.WPF
                 RenderingEditorSymbolContextMenu.Update (EditorTree.HasScalingNode(symStr));
                 return;
             }
-            var symLine = rightClickObject as PelvetroLineObj;
+            var symLine = rightClickObject as SymLineObj;
             if (symLine != null) {
                 ViewModel.CurrentMenu = RenderingEditorLineContextMenu.Menu;
                 RenderingEditorLineContextMenu.Update (EditorTree.HasScalingNode(symLine));
@@ -1164,10 +1168,10 @@ namespace Zenlavik.WPF
                 } else {
                     var SymObj = childObject as SymObj;
                     if (SymObj != null) {
-                        if (SymObj.ScalesTo.Direction == HorVerType.Vertical) {
-                            SymObj.ScalesTo.Direction = HorVerType.Horizontal;
-                        } else if (SymObj.ScalesTo.Direction == HorVerType.Horizontal) {
-                            SymObj.ScalesTo.Direction = HorVerType.Vertical;
+                        if (SymObj.ScalesTo.Direction == HorVerType.hv_ver) {
+                            SymObj.ScalesTo.Direction = HorVerType.hv_hor;
+                        } else if (SymObj.ScalesTo.Direction == HorVerType.hv_hor) {
+                            SymObj.ScalesTo.Direction = HorVerType.hv_ver;
                         }
                         PropertiesObject = BuildPropertyObject(highlightChild);
                         SetupDisplayMode();

@@ -14,7 +14,7 @@ namespace Pelvetro.WPF
             get { return this.exprContent; }
         }
 
-        public SymExpression Expression
+        public PelvetroExpression Expression
         {
             get { return this.exprContent.HighlightExpression; }
         }

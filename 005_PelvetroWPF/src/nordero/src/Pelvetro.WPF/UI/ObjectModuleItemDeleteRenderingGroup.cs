@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
         readonly ObjectModuleRenderingGroupContent Group;
 
         public ObjectModuleItemDeleteRenderingGroup(ObjectModuleRenderingGroupContent group, ObjectModuleRenderingContent parentContent)
-            : base(ActionCommandType.DeleteRenderingGroup)
+            : base(ActionCommandType.ObjectModuleItemDeleteRenderingGroup)
         {
             Group = group;
             ParentContent = parentContent;
@@ -30,7 +30,7 @@ namespace Zenlavik.WPF
             ObjectDefinitionTypeList objList = Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(ParentContent.ObjectItem.Item.ID);
             objList.Changed = true;
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.CommandSuccessful;
             if (Undo == null)
                 Undo = new ObjectModuleItemInsertRenderingGroup(Group, index, ParentContent)
                 { Container = this.Container, CommandSource = CommandSource };

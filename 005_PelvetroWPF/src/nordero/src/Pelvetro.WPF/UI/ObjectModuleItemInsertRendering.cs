@@ -15,13 +15,13 @@ namespace Zenlavik.WPF
 
 
         public ObjectModuleItemInsertRendering(ObjectRendering newRendering, ObjectModuleRenderingGroupContent parentContent)
-            : base(ActionCommandType.AddRendering)
+            : base(ActionCommandType.ObjectModuleItemInsertRendering)
         {
             ParentContent = parentContent;
             RenderingItem = newRendering;
 
             IsBuildChanged = true;
-            Result = ActionCommandResult.Update;
+            Result = ActionCommandResult.Insert;
         }
 
         public override void Execute()
@@ -32,7 +32,7 @@ namespace Zenlavik.WPF
             ObjectDefinitionTypeList objList = Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(NewItem.NameID);
             objList.Changed = true;
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.CommandSuccessful;
             if (Undo == null)
                 Undo = new ObjectModuleItemDeleteRendering(RenderingItem, ParentContent)
                 { Container = this.Container, CommandSource = CommandSource };
@@ -47,11 +47,11 @@ namespace Zenlavik.WPF
         public ObjectModuleRenderingGroupContent ParentContent;
 
         public ObjectModuleItemDeleteRendering(ObjectRendering renderingItem, ObjectModuleRenderingGroupContent parentContent)
-            : base(ActionCommandType.DeleteRendering)
+            : base(ActionCommandType.ObjectModuleItemDeleteRendering)
         {
             ParentContent = parentContent;
             RenderingItem = renderingItem;
-            this.Result = ActionCommandResult.Update;
+            this.Result = ActionCommandResult.Delete;
         }
 
         public override void Execute()
@@ -65,7 +65,7 @@ namespace Zenlavik.WPF
             objList.Changed = true;
 
             ParentContent.DeleteRendering(RenderingItem);
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.CommandSuccessful;
             if (Undo == null)
                 Undo = new ObjectModuleItemInsertRendering(RenderingItem, ParentContent)
                 { Container = this.Container, CommandSource = CommandSource };
@@ -81,7 +81,7 @@ namespace Zenlavik.WPF
         public ObjectModuleRenderingItemContent ParentContent;
 
         public ObjectModuleItemEditRendering(ObjectRendering rendering, MathOnlyObj newRendering, ObjectModuleRenderingItemContent parentContent)
-            : base(ActionCommandType.UpdateEditRendering)
+            : base(ActionCommandType.ObjectModuleItemEditRendering)
         {
             NewRendering = newRendering;
             RenderingItem = rendering;
@@ -103,7 +103,7 @@ namespace Zenlavik.WPF
 
             ParentContent.UpdateRendering();
 
-            Status = ActionCommandStatus.Success;
+            Status = ActionCommandStatus.CommandSuccessful;
             if (Undo == null)
                 Undo = new ObjectModuleItemEditRendering(RenderingItem, existingExpr, ParentContent)
                 { Container = this.Container, CommandSource = CommandSource };

@@ -15,7 +15,7 @@ namespace Zenlavik.WPF
         public ObjectModuleRenderingGroupContent NewGroup;
 
         public ObjectModuleItemInsertRenderingGroup(MathOnlyObj renderingDefinitionExpr, int insertIndex, ObjectModuleRenderingContent parentContent)
-            : base(ActionCommandType.AddRenderingGroup)
+            : base(ActionCommandType.ObjectModuleItemInsertRenderingGroup)
         {
             Item = parentContent.ObjectItem;
             InsertIndex = insertIndex;
@@ -29,7 +29,7 @@ namespace Zenlavik.WPF
         }
 
         public ObjectModuleItemInsertRenderingGroup(ObjectModuleRenderingGroupContent group, int insertIndex, ObjectModuleRenderingContent parentContent)
-            : base(ActionCommandType.AddRenderingGroup)
+            : base(ActionCommandType.ObjectModuleItemInsertRenderingGroup)
         {
             Item = parentContent.ObjectItem;
             InsertIndex = insertIndex;
@@ -56,13 +56,13 @@ namespace Zenlavik.WPF
                 ObjectDefinitionTypeList objList = Controller.IndexManager.ObjectIndex.GetObjectDefinitionList(ParentContent.ObjectItem.Item.ID);
                 objList.Changed = true;
 
-                Status = ActionCommandStatus.Success;
+                Status = ActionCommandStatus.CommandSuccessful;
                 if (Undo == null)
                     Undo = new ObjectModuleItemDeleteRenderingGroup(NewGroup, ParentContent)
                     { Container = this.Container, CommandSource = CommandSource };
             }
             else
-                Status = ActionCommandStatus.Error;
+                Status = ActionCommandStatus.CommandException;
         }
 
         bool ValidateInsert()

@@ -172,7 +172,7 @@ namespace Zenlavik.WPF
         protected override MathInfo ExecuteValid(IDataProvider dataProvider, SynchronizationContext uiContext)
         {
             // Create the gesture object we'll pass to the key handlers.
-            ProcessKeyGesture gesture = new ProcessKeyGesture(new PelvetroKeyGesture(key, modifiers));
+            ProcessKeyGesture gesture = new ProcessKeyGesture(new SymKeyGesture(key, modifiers));
 
             uiContext.Send(ExecuteKeyDown, gesture);
             return result;
@@ -250,7 +250,7 @@ namespace Zenlavik.WPF
 
         protected override MathInfo ExecuteValid(IDataProvider dataProvider, SynchronizationContext uiContext)
         {
-            ProcessCharGesture textGesture = new ProcessCharGesture(new PelvetroCharGesture(inputText));
+            ProcessCharGesture textGesture = new ProcessCharGesture(new SymCharGesture(inputText));
             uiContext.Send(ExecuteTextInput, textGesture);
             return result;
         }

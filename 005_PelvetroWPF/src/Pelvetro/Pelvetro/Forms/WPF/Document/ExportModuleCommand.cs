@@ -35,15 +35,15 @@ namespace Zenlavik.WPF
                 switch (WriteExportFile())
                 {
                     case ExportFileResult.Completed:
-                        Result = Info.Changed ? ActionCommandResult.Update : ActionCommandResult.NoAction;
-                        Status = ActionCommandStatus.Success;
+                        Result = Info.Changed ? ActionCommandResult.Yes : ActionCommandResult.No;
+                        Status = ActionCommandStatus.Complete;
                         break;
                     case ExportFileResult.Error:
-                        Result = ActionCommandResult.NoAction;
+                        Result = ActionCommandResult.No;
                         Status = ActionCommandStatus.Error;
                         break;
                     case ExportFileResult.Cancelled:
-                        Result = ActionCommandResult.NoAction;
+                        Result = ActionCommandResult.No;
                         Status = ActionCommandStatus.Cancelled;
                         break;
                     default:

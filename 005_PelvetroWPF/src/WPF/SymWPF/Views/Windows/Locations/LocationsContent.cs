@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
         {
             switch (command.Command)
             {
-                case ActionCommandType.LocationRemove:
+                case ActionCommandType.RemoveLocation:
                     {
                         if (command is RemoveLocationCommand removeLocationCommand)
                         {
@@ -50,11 +50,11 @@ namespace Pelvetro.WPF
 
                     break;
 
-                case ActionCommandType.LocationAddPublic:
-                case ActionCommandType.LocationAddLocal:
-                case ActionCommandType.LocationAddDevelopment:
+                case ActionCommandType.AddPublicLocation:
+                case ActionCommandType.AddLocalLocation:
+                case ActionCommandType.AddDevelopmentLocation:
                     {
-                        if (command.Status == ActionCommandStatus.Success)
+                        if (command.Status == ActionCommandStatus.Complete)
                         {
                             TreeContent.Setup();
                         }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using Zenlavik.Core;
 using Zenlavik.DataController;
 using Zenlavik.Engine;
 using Zenlavik.VisualDisplay;
@@ -56,7 +57,7 @@ namespace Zenlavik.WPF {
         /// resulting in an updated expression.
         /// </summary>
         /// <param name="cmdExpr"></param>
-        public bool ProcessCommand(PelvetroCommand command, MathOnlyObj addedParameters) {
+        public bool ProcessCommand(SymCommand command, MathOnlyObj addedParameters) {
             
             if(Process(command, addedParameters)) {
                 ProcessClipboardExpressions();
@@ -73,14 +74,14 @@ namespace Zenlavik.WPF {
             }
         }
 
-        private bool ShouldGoToDefaultCommandGroup(PelvetroCommand command) {
+        private bool ShouldGoToDefaultCommandGroup(SymCommand command) {
             if(command.NameID == NamesCommands.TextInput) {
                 return false;
             }
             return true;
         }
 
-        private bool Process(PelvetroCommand command, MathOnlyObj addedParameters = null) {
+        private bool Process(SymCommand command, MathOnlyObj addedParameters = null) {
 
             if(clipExpressions != null && clipExpressions.HasClipboardData) {
                 throw new Exception("Clipboard data found from previous command.");
@@ -89,7 +90,7 @@ namespace Zenlavik.WPF {
 
             // create function: Includes called expressions.
             var context = BuildCommandInfo(command, addedParameters);
-            if(context.Command is PelvetroCommandFunction function) {
+            if(context.Command is SymCommandFunction function) {
                 if(function.CommandTarget == NamesProperties.CommandList || function.CommandTarget == NamesProperties.CommandGroups) {
                     if(ProcessToCommandList(function.NameID)) {
                         return true;
@@ -101,7 +102,7 @@ namespace Zenlavik.WPF {
                     }
                 }
             }
-            else if(context.Command is PelvetroCommandMultiple multiple){
+            else if(context.Command is SymCommandMultiple multiple){
                 var commandList = multiple.GetCommandList(DataProvider.GetLibraryContainers().ToList());
                 foreach(var command1 in commandList) {
                     if(Process(command1)) {
@@ -129,7 +130,7 @@ namespace Zenlavik.WPF {
             }
         }
 
-        private CommandFunctionInfo BuildCommandInfo(PelvetroCommand command, MathOnlyObj addedParameters) {
+        private CommandFunctionInfo BuildCommandInfo(SymCommand command, MathOnlyObj addedParameters) {
             var functionInfo = new CommandFunctionInfo(command, DataProvider, moduleContent.TypeComparer);
             var theModuleSettings = moduleContent.BuildModuleSettings();
             functionInfo.UpdateModuleSettings(theModuleSettings);

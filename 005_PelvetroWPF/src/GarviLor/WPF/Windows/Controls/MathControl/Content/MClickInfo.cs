@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Zenlavik.Core;
 using Zenlavik.VisualDisplay;
 
 namespace Zenlavik.WPF
