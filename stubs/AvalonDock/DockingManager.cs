@@ -18,9 +18,7 @@ namespace Xceed.Wpf.AvalonDock
     [Flags]
     public enum AnchorableShowStrategy
     {
-        Most = 0x01,
         Left = 0x02,
-        Right = 0x04,
         Top = 0x10,
         Bottom = 0x20
     }

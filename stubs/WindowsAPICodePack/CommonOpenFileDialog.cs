@@ -8,7 +8,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 {
     public enum CommonFileDialogResult
     {
-        None,
         Ok,
         Cancel
     }

@@ -29,11 +29,6 @@ namespace Zenlavik.Engine
     {
         private readonly List<Vertex<T>> vertices = new List<Vertex<T>>();
 
-        public IEnumerable<Vertex<T>> Vertices
-        {
-            get { return vertices; }
-        }
-
         /// <summary>
         /// True if the component is a cycle: more than one vertex, or one vertex that depends on itself.
         /// </summary>

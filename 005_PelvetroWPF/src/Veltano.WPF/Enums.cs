@@ -36,8 +36,7 @@ namespace Zenlavik.WPF
         Location,
         Document,
         Namespace,
-        PropertyEditor,
-        Plugin
+        PropertyEditor
     }
 
     public enum LibraryTreeNodeType

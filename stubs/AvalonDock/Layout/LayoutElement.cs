@@ -12,7 +12,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     public interface ILayoutElement
     {
         ILayoutContainer Parent { get; }
-        LayoutRoot Root { get; }
     }
 
     public interface ILayoutContainer : ILayoutElement

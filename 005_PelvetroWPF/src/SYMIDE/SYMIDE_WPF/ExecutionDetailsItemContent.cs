@@ -46,8 +46,6 @@ namespace Pelvetro.WPF
 
         public bool HasResult { get { return this.Details.Result != null; } }
 
-        public bool HasChildren { get { return this.Details.Items != null && this.Details.Items.Any(); } }
-
         // filtering of the children: all clauses or only those that matched / gave a result, and the same for the matches
         public bool ShowAllClauses { get; protected set; }
         public bool ShowAllMatches { get; protected set; }

@@ -20,13 +20,7 @@ namespace Pelvetro.WPF
 
         public string DetailsOnOffText { get { return this.content.ExecutionDetailsStatus; } }
 
-        public string ExecutionDetailsStatus { get { return this.content.ExecutionDetailsStatus; } }
-
-        public string ExecutionDetailLockStatus { get { return this.content.ExecutionDetailLockStatus; } }
-
         public Brush ExecutionDetailsStatusColor { get { return this.content.ExecutionDetailsStatusColor; } }
-
-        public ExecutionDetailsVariablesViewModel BoundVariables { get { return this.content.BoundVariables; } }
 
         public ExecutionDetailsViewModel(ExecutionDetailsContent content)
             {

@@ -6,7 +6,5 @@ namespace Zenlavik.DataController
     public enum DeprecateType
     {
         DeprecateNoChange,
-        DeprecateRename,
-        DeprecateUpdate,
     }
 }

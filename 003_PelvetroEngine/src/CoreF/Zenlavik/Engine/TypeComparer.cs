@@ -100,9 +100,6 @@ namespace Zenlavik.Engine
             : base(symTypeComparer.dataProvider, symTypeComparer.objectIndex)
         {
         }
-        public virtual void UpdateDeclarations()
-        {
-        }
         public override void VerifyObjectBuildStatus(int exeFunctionNameId, IObjectTypeList objDef)
         {
             if ((objDef.ClauseStatus != SymObjectStatus.SymInitialized) && (objDef.ClauseStatus != SymObjectStatus.BuildError))

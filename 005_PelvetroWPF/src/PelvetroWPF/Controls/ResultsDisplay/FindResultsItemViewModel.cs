@@ -87,14 +87,6 @@ namespace Pelvetro.WPF
 			}
 		}
 
-		public Visibility FindVisibility
-		{
-			get
-			{
-				return content.Mode == FindReplaceMode.Replace ? Visibility.Collapsed : Visibility.Visible;
-			}
-		}
-
 		public FindResultsItemViewModel(FindResultsItemContent content)
 		{
 			this.content = content;

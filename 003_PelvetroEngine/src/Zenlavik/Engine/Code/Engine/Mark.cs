@@ -5,10 +5,7 @@ namespace Zenlavik.Engine
         None = 0,
         Start = 1,
         Caret,
-        End,
         TextPointer,
         ExprInputMarker,
-        CurPos,
-        Anchor,
     }
 }

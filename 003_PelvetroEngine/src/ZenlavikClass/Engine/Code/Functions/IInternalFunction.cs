@@ -8,7 +8,6 @@ namespace Zenlavik.Engine
         Code,
         TypeInferenceTest,
         UserInterface,
-        MathUI,
         None,
     }
 

@@ -28,8 +28,6 @@ namespace Pelvetro.WPF
 
         public FontStyle SymbolFontStyle => content.SymbolFontStyle;
 
-        public Visibility SymbolVisibility => content.ShowSymbol ? Visibility.Visible : Visibility.Collapsed;
-
         public ObservableCollection<RETreeItemViewModel> Items => content.Items;
 
         public bool IsExpanded

@@ -36,11 +36,6 @@ namespace Pelvetro.WPF
         // the expressions entered in the pane stand under the document's find and replace node
         public override MemberContainer Container => DataProvider.Doc?.ActiveLinkList.GetFindAndReplaceRoot();
 
-        public string SearchButtonText
-        {
-            get { return Results.SearchInProgess ? "Cancel" : "Find"; }
-        }
-
         public FindAndReplaceContent(IDataProvider dataProvider)
             : base(null, dataProvider, null)
         {
@@ -119,7 +114,6 @@ namespace Pelvetro.WPF
                 Results.StartSearch();
                 Results.RunSearch(FindExpression.HighlightExpression.MathExpr, replaceExpr, whichFind, whichInclude);
             }
-            ViewModel.OnPropertyChanged("SearchButtonText");
             e.Handled = true;
         }
     }
@@ -129,10 +123,7 @@ namespace Pelvetro.WPF
         private readonly FindAndReplaceContent content;
         public override ContentBase Content { get { return content; } }
 
-        public ViewModelBase FindExpression { get { return content.FindExpression.ViewModel; } }
-        public ViewModelBase ReplaceExpression { get { return content.ReplaceExpression.ViewModel; } }
         public ViewModelBase Results { get { return content.Results.ViewModel; } }
-        public string SearchButtonText { get { return content.SearchButtonText; } }
         public Visibility ReplaceVisibility
         {
             get { return content.Mode == FindReplaceMode.Replace ? Visibility.Visible : Visibility.Collapsed; }

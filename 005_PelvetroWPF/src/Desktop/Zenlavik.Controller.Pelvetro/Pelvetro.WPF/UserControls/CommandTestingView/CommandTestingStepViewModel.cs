@@ -9,8 +9,6 @@ namespace Zenlavik.WPF
 
       public string Command => step.Command.Command.ToString();
 
-      public string WaitFor => step.WaitComparer?.ToString() ?? string.Empty;
-
       public CommandTestStatus Status => step.Status;
 
       public string Error => step.Error;
