@@ -180,7 +180,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                autocompleteView = frameworkElement as Autocomplete;
+                Autocomplete autocompleteView = frameworkElement as Autocomplete;
                 if (autocompleteView != null)
                 {
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonDown += MouseLeftButtonDown;
@@ -208,7 +208,7 @@ namespace Pelvetro.WPF
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonDown -= MouseLeftButtonDown;
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonUp -= MouseLeftButtonUp;
                     autocompleteContent.Scroller = null ;
-                    this.autocompleteView = null;
+                    autocompleteView = null;
                 }
             }
         }
@@ -261,7 +261,7 @@ namespace Pelvetro.WPF
         }
 
         bool doubleClick;
-        private Autocomplete autocompleteView;
+        private readonly Autocomplete autocompleteView;
 
         #endregion
 
