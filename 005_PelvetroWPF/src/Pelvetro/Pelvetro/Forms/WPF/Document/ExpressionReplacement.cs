@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
         public MathExpressionContent ExprContent { get; protected set; }
         public MathOnlyObj NewHighlightExpr { get; set; }
         public EditType NewEditMode;
-        public AutocompleteSetting NewAutocomplete { get; set; } = AutocompleteSetting.Hide;
+        public AutocompleteSetting NewAutocomplete { get; set; } = AutocompleteSetting.NoChange;
         public bool ValidReplacement { get; protected set; } = true;
 
         protected MathLocation location;
