@@ -29,5 +29,10 @@ namespace Zenlavik.WPF
         {
             Clause = clause;
         }
+
+        internal override DocumentReplaceExpression GetReplaceExprCommand(ExpressionReplacement replacement)
+        {
+            return new DocumentReplaceClauseExpression(replacement, Item.ObjectItem);
+        }
     }
 }
