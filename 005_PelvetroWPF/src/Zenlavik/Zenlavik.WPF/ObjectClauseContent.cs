@@ -34,5 +34,10 @@ namespace Zenlavik.WPF
         {
             return new DocumentReplaceClauseExpression(replacement, Item.ObjectItem);
         }
+
+        internal override void ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
+        {
+            ObjectModuleClauseContextMenu.Menu.Update(Clause);
+        }
     }
 }
