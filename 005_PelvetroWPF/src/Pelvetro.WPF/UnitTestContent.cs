@@ -181,6 +181,16 @@ namespace Pelvetro.WPF
                 item.UpdateBeforeSave();
         }
 
+        internal override ContentBase GetActiveContent()
+        {
+            foreach (UnitTestItemContent item in itemList)
+            {
+                if (item.HasHighlight())
+                    return item.Expression;
+            }
+            return this;
+        }
+
         internal override IEnumerable<MathExpressionContent> GetExpressionList()
         {
             foreach (UnitTestItemContent item in itemList)

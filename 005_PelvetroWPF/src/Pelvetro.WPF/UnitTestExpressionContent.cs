@@ -11,6 +11,16 @@ namespace Pelvetro.WPF
             : base(expr, menu, parentContent)
         {
         }
+
+        internal override bool Enter()
+        {
+            return ParentContent.Enter();
+        }
+
+        internal override bool Insert()
+        {
+            return ParentContent.Insert();
+        }
     }
 
     /// <summary>
