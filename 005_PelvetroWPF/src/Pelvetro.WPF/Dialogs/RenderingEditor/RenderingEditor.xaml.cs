@@ -10,6 +10,8 @@ namespace Pelvetro.WPF
         public RenderingEditor()
         {
             InitializeComponent();
+            // the canvas stands in the display's own name scope; the drag source and drop handlers look it up from the window
+            RegisterName(RenderingEditorDragSource.RenderingCanvasName, renderingEditorDisplay1.renderingCanvas);
         }
 
         private void buttonOk_Click(object sender, RoutedEventArgs e)
