@@ -5,8 +5,8 @@ namespace Pelvetro.WPF
     /// </summary>
     public enum EditGraphicMode
     {
+        eg_Connects,   // the mode the editor opens in (connections shown)
         eg_View,
-        eg_Connects,
         eg_CenterLine,
         eg_Scales,
         eg_Line,
