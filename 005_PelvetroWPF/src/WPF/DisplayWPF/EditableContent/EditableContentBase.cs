@@ -1368,7 +1368,9 @@ namespace Pelvetro.WPF
         {
             if (ActiveContent is MathExpressionContent exprContent && exprContent.SubExpr != null)
             {
-                OpenLink(exprContent.HighlightExpression.MathExpr.FindHighlightProperty());
+                // the link CanExecuteLinkExists found: the highlighted expression or the link around its text
+                SymExpression linkExpr = exprContent.SubExpr.MathExpr.NameID == NamesCore.Hyperlink ? exprContent.SubExpr : exprContent.HighlightExpression.Parent(exprContent.SubExpr);
+                OpenLink(linkExpr.MathExpr);
             }
         }
 
