@@ -29,5 +29,15 @@ namespace Zenlavik.WPF
         {
             Clause = clause;
         }
+
+        internal override DocumentReplaceExpression GetReplaceExprCommand(ExpressionReplacement replacement)
+        {
+            return new DocumentReplaceClauseExpression(replacement, Item.ObjectItem);
+        }
+
+        internal override void ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
+        {
+            ObjectModuleClauseContextMenu.Menu.Update(Clause);
+        }
     }
 }
