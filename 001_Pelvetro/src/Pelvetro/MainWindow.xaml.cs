@@ -107,7 +107,7 @@ namespace Pelvetro
         {
             // the jump list passes "f=<file>", a document opened from the shell its plain path
             string fileName = UICommon.StartupFileName.StartsWith("f=") ? UICommon.StartupFileName.Substring(2) : UICommon.StartupFileName;
-            var openAtStart = new FileOpenAtStartTask(new SymFileInfo(fileName, false, string.Empty, string.Empty), controller, controller.FormManager as UIManager, new Canceler());
+            var openAtStart = new FileOpenTask(new SymFileInfo(fileName, false, string.Empty, string.Empty), controller, new Canceler());
             openAtStart.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
             return true;
         }
