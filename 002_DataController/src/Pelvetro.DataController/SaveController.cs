@@ -116,6 +116,8 @@ namespace Pelvetro.DataController
 
                     document.FileInfo = new SymFileInfo(dialog.FileName, false, string.Empty, "");
                     MathCommon.Configuration.SetCurrentFile(document.FileInfo);
+                    Changed.Clear();
+                    Changed.Add(document.ActiveLinkList.GetSingleNode(MemberType.Root).Child);
                 }
                 else
                 {
