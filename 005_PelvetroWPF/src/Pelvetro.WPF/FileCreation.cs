@@ -255,9 +255,9 @@ namespace Zenlavik.WPF
 
         public override void Execute()
         {
-            Controller.FormManager.SetTitle(null,false);
             Controller.FormManager.CloseDocuments(false);
             Controller.CloseFile();
+            Controller.FormManager.SetTitle(null,false);
             this.Status = ActionCommandStatus.Success;
         }
     }
