@@ -132,6 +132,8 @@ namespace Zenlavik.WPF
         }
         public void ExecuteResumeLastFileCommand(object sender, ExecutedRoutedEventArgs e)
         {
+            if (!dataProvider.CommandValidator.ValidateCloseFile(dataProvider).Valid)
+                return;
             RecentFile currentFile = UICommon.Configuration.RecentList.CurrentFile;
             if (currentFile.FileName != string.Empty && System.IO.File.Exists(currentFile.FileName))
             {
@@ -150,6 +152,8 @@ namespace Zenlavik.WPF
         }
         internal void ExecuteNewFileCommand(object sender, ExecutedRoutedEventArgs e)
         {
+            if (!dataProvider.CommandValidator.ValidateCloseFile(dataProvider).Valid)
+                return;
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog
             {
                 DefaultExt = ".equ", // Default file extension
@@ -179,6 +183,8 @@ namespace Zenlavik.WPF
         }
         internal void ExecuteOpenFileCommand(object sender, ExecutedRoutedEventArgs e)
         {
+            if (!dataProvider.CommandValidator.ValidateCloseFile(dataProvider).Valid)
+                return;
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog
             {
                 DefaultExt = ".equ", // Default file extension
