@@ -278,7 +278,7 @@ namespace Zenlavik.WPF
                     if (symLocation.LocationType == LocationType.Public || symLocation.LocationType == LocationType.Development)
                     {
                         symLocation.Initialize();
-                        if (symLocation.HasDocuments && symLocation.LocationUri != null && symLocation.DevelopmentVersion > 1)
+                        if (symLocation.HasDocuments && symLocation.LocationUri != null && symLocation.OnlineVersions.Any())
                         {
                             StrtLocationItemContent docContent = new StrtLocationItemContent(symLocation, onlineLocations.Count, true, this);
                             onlineLocations.Add(docContent);
