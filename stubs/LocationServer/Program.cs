@@ -4,8 +4,9 @@
 // folders as Pelvetro's publishing leaves them: each location's files, and its Published folder with SymList.xml and
 // the zip file of each version. A file is served as it stands; a version's zip file that isn't there is made as
 // publishing makes it, from the files that the version lists in SymList.xml. It listens on this machine only,
-// http://127.0.0.1:5181 (--urls to change it): add http://127.0.0.1:5181/Libraries/Published as a public location
-// in Pelvetro's library locations dialog.
+// http://127.0.0.1:5181 (--urls to change it). A location is named by its Published folder or by its own folder:
+// Pelvetro's configuration value PublisherAddress set to http://127.0.0.1:5181/ makes its default locations
+// (Libraries, Documents) and references, and its example files, read from here.
 using System.IO.Compression;
 using System.Xml.Linq;
 
@@ -20,6 +21,8 @@ app.MapGet("/{**path}", (string? path) =>
     string file = Path.GetFullPath(Path.Combine(root, string.Join('/', (path ?? string.Empty).Split('/', StringSplitOptions.RemoveEmptyEntries))));
     if (Path.GetRelativePath(root, file).StartsWith(".."))
         return Results.NotFound();
+    if (!File.Exists(file) && !File.Exists(Path.Combine(Path.GetDirectoryName(file)!, "SymList.xml")))   // a location named by its folder, as the publisher's address names it
+        file = Path.Combine(Path.GetDirectoryName(file)!, "Published", Path.GetFileName(file));
     if (File.Exists(file))
         return Results.File(file, Path.GetExtension(file) == ".xml" ? "application/xml" : "application/octet-stream");
     byte[]? zip = ZipOfVersion(file);

@@ -21,6 +21,7 @@ namespace Pelvetro.WPF
         private const string fixTypeErrorsEnabledXmlElement = "FixTypeErrorsEnabled";
         private const string showGettingStartedXmlElement = "ShowGettingStarted";
         private const string semanticScholarAddressXmlElement = "SemanticScholarAddress";
+        private const string publisherAddressXmlElement = "PublisherAddress";
 
         private const string dontShowListXmlElement = "DontShowList";
         private const string dontShowXmlElement = "DontShow";
@@ -155,6 +156,7 @@ namespace Pelvetro.WPF
         public string ScreenConfigDirectory = string.Empty;
         public string ExportDirectory = string.Empty;
         public string SemanticScholarAddress = "https://api.semanticscholar.org/graph/v1";
+        public string PublisherAddress = NameManager.LocationUrl;
 
         public SymLocationList PelvetroLocations { get; set; } = new SymLocationList();
         public List<SymFileInfo> ExampleFiles = new List<SymFileInfo>();
@@ -173,38 +175,38 @@ namespace Pelvetro.WPF
             DefaultReferences.Add(new LibraryKey()
             {
                 RelativeFileName = "Math.eql",
-                LocationUri = new Uri("http://publisher.example/Locations/Published/Libraries")
+                LocationUri = new Uri(PublisherAddress + "Libraries")
             });
             DefaultReferences.Add(new LibraryKey()
             {
                 RelativeFileName = "TextFormatting.eql",
-                LocationUri = new Uri("http://publisher.example/Locations/Published/Libraries")
+                LocationUri = new Uri(PublisherAddress + "Libraries")
             });
         }
 
         private void BuildDefaultLocations()
         {
-            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Libraries"));
-            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", "http://publisher.example/Locations/Published/Documents"));
+            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", PublisherAddress + "Libraries"));
+            PelvetroLocations.Add(SymLocation.CreatePublicLocation("", PublisherAddress + "Documents"));
             PelvetroLocations.Add(SymLocation.CreateLocalLocation("Local", NameManager.SymDocumentsDirectory));
         }
 
         private void BuildExampleFileList()
         {
-            ExampleFiles.Add(new SymFileInfo("GettingStarted.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("PelvetroCommands.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("MathExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("TrigExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("CalcExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("LinearAlgebraExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("GraphAndImageExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("MatrixExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("VectorExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("LaTeXExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("HTMLExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("ReferenceExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("TensorExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
-            ExampleFiles.Add(new SymFileInfo("UnitsExamples.equ", true, "http://publisher.example/Locations/Published/Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("GettingStarted.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("PelvetroCommands.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("MathExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("TrigExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("CalcExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("LinearAlgebraExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("GraphAndImageExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("MatrixExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("VectorExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("LaTeXExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("HTMLExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("ReferenceExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("TensorExamples.equ", true, PublisherAddress + "Documents", ""));
+            ExampleFiles.Add(new SymFileInfo("UnitsExamples.equ", true, PublisherAddress + "Documents", ""));
         }
 
         public LibraryIdentifier GetLibraryIdentifier(LibraryKey libraryId, LocationVersionList versions)
@@ -396,6 +398,12 @@ namespace Pelvetro.WPF
                 EnableTypeErrorFix = true;
             }
 
+            XElement publisherElement = xml.Element(publisherAddressXmlElement);
+            if (publisherElement != null)
+            {
+                PublisherAddress = publisherElement.Value;
+            }
+
             XElement locationListElement = XMLHelper.GetElement("SymLocationList", xml);
             if (locationListElement != null)
             {
@@ -477,6 +485,7 @@ namespace Pelvetro.WPF
             }
 
             xml.Add(new XElement(semanticScholarAddressXmlElement, SemanticScholarAddress));
+            xml.Add(new XElement(publisherAddressXmlElement, PublisherAddress));
 
             xml.Add(PluginConfigurationData.ToXml());
 

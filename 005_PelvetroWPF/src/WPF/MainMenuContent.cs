@@ -240,7 +240,7 @@ namespace Zenlavik.WPF
                         var loc = UICommon.Configuration.PelvetroLocations.GetLocation(keyUri);
                         if (loc == null)
                         {
-                            loc = SymLocation.CreatePublicLocation("Vendor Documents", "http://vendor.example/Locations/Published/Documents");
+                            loc = SymLocation.CreatePublicLocation("Vendor Documents", file.URL);
                             loc.Initialize();
                             UICommon.Configuration.PelvetroLocations.Add(loc);
                         }
