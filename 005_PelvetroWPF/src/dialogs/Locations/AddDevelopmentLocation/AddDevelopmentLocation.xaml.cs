@@ -12,6 +12,7 @@ namespace Zenlavik.WPF
     public AddDevelopmentLocation()
     {
       InitializeComponent();
+      DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
     }
 
     private void TextBox_GotFocus(object sender, RoutedEventArgs e)

@@ -15,6 +15,7 @@ namespace Zenlavik.WPF
     public AddLocalLocation()
     {
       InitializeComponent();
+      DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
     }
 
     private void TextBox_GotFocus(object sender, RoutedEventArgs e)

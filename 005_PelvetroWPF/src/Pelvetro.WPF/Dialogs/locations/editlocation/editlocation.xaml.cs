@@ -9,6 +9,7 @@ namespace Zenlavik.WPF
         public EditLocation()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) => (e.NewValue as ViewModelBase)?.Connect(this);
         }
 
         private void TextBox_GotFocus(object sender, RoutedEventArgs e)
