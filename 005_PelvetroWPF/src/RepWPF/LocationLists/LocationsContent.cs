@@ -144,7 +144,10 @@ namespace Zenlavik.WPF
                 if (errors.Count == 0)
                 {
                     UICommon.Configuration.PelvetroLocations = list;
+                    FrameworkElement treeView = TreeContent.ViewModel.View;
+                    TreeContent.ViewModel.Disconnect(treeView);
                     TreeContent = new LocationsTreeContent(this, UICommon.Configuration.PelvetroLocations.Items, LocationTreeType.LocationList, dataProvider);
+                    TreeContent.ViewModel.Connect(treeView);
                     ViewModel.OnPropertyChanged("TreeViewModel");
                 }
                 else
