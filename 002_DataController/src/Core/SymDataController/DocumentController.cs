@@ -747,6 +747,8 @@ public class DocumentController : IContentEditor, IDataProvider, IObjectDataProv
     /// <param name="removedLibraries">Any libraries that are removed by this are added to the list of removedLibraries</param>
     public void UpdateChangedLibraries(List<MemberLink> removedLibraries, List<MemberLink> newLibraries)
     {
+        if (Doc == null)
+            return; // no document: no libraries to update
         IndexManager.LibraryReferenceIndex.SetReferencesStatus(ReferenceStatus.NotLoaded);
         RemoveUnusedLibraries(removedLibraries);
         LoadLibraries(newLibraries);
