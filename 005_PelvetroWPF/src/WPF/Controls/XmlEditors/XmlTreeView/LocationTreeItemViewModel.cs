@@ -53,8 +53,14 @@ namespace Pelvetro.WPF
             {
                 isEditing = value;
                 OnPropertyChanged(nameof(IsEditing));
+                OnPropertyChanged(nameof(EditBoxVisibility));
+                OnPropertyChanged(nameof(TextVisibility));
             }
         }
+
+        // the name's in-place edit box shows while the node is renamed, its text otherwise
+        public Visibility EditBoxVisibility => isEditing ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility TextVisibility => isEditing ? Visibility.Collapsed : Visibility.Visible;
 
         public LocationTreeItemViewModel(LocationTreeItemContent content)
         {

@@ -27,5 +27,13 @@ namespace Pelvetro.WPF
                 newViewModel.TreeViewModel?.Connect(locationsTreeView);
             }
         }
+
+        // a name edited in place is handed to the node (Rename)
+        private void EditBox_EndEditing(object sender, RoutedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is LocationTreeItemViewModel item)
+                ((LocationTreeItemContent)item.Content).EndEditing(sender, e);
+            e.Handled = true;
+        }
     }
 }
