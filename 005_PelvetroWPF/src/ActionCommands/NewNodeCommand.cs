@@ -53,7 +53,7 @@ namespace Pelvetro.WPF
         {
             if (newLibNode.NodeType == LibraryTreeNodeType.Folder)
             {
-                if (newLibNode.TreeType == LocationTreeType.LocationList || newLibNode.TreeType == LocationTreeType.LocationList || newLibNode.TreeType == LocationTreeType.LocationList)
+                if (newLibNode.TreeType == LocationTreeType.EditReferences || newLibNode.TreeType == LocationTreeType.LocationList || newLibNode.TreeType == LocationTreeType.EditReferencesLibrary)
                 { return true; }
             }
             return false;
