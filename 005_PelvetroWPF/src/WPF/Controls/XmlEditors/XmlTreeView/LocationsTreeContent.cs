@@ -101,6 +101,8 @@ namespace Pelvetro.WPF
                     break;
 
                 case LocationTreeType.LocationList:
+                    if (location.LocationType == LocationType.Development)
+                        break; // its files carry its development version (below)
                     int ver = location.OnlineVersions.OrderByDescending(ver => ver).FirstOrDefault();
                     return ver.ToString("D4");
             }
