@@ -40,11 +40,11 @@ namespace Pelvetro.WPF
         }
 
         /// <summary>
-        /// The path of a file relative to the location's folder, with '/' separators (as zip entries and SymList hold them).
+        /// The path of a file relative to the location's folder, with the platform's separators (as SymList and SymLocation hold them).
         /// </summary>
         public static string GetRelativePath(FileInfo file, DirectoryInfo root)
         {
-            return Path.GetRelativePath(root.FullName, file.FullName).Replace('\\', '/');
+            return Path.GetRelativePath(root.FullName, file.FullName);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace Pelvetro.WPF
                 foreach (FileInfo file in files)
                 {
                     string relativePath = GetRelativePath(file, root);
-                    archive.CreateEntryFromFile(file.FullName, relativePath);
+                    archive.CreateEntryFromFile(file.FullName, relativePath.Replace('\\', '/'));   // zip entries hold '/'
                     result.Add(new PublishedFile(file, relativePath));
                 }
             }
