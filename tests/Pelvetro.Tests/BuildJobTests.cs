@@ -1,7 +1,7 @@
 namespace Pelvetro.Tests;
 
-// The build (F6): a function that a document's object module defines, once the build has built its clauses,
-// evaluates: the engine (FunctionManager) asks the built list (PelvetroObjectTypeList) for its clauses.
+// The build (F6): a function that a document's object module defines, once the build's tasks have built its clauses,
+// evaluates: the engine (FunctionManager) asks the built list (PelvetroObjectTypeList) for them in the state the build set.
 public class BuildJobTests
 {
     [Fact]
@@ -12,6 +12,7 @@ public class BuildJobTests
         var function = new ObjectFunction(five);
         function.Add(MathCommon.NewNumber(5));
         document.Declare(five, function, NamesTypes.Integer);
+        document.Build();
 
         var context = new MathContext(null, document, document.TypeComparer, ExecDetailStatus.DetailsOff);
         context.ExecuteFunction(five, MathCommon.NewMatchParametersExpr([], document.TypeComparer));

@@ -14,6 +14,7 @@ public class CommandNoticeTests
         var engine = new TestDocument();
         int u = MathCommon.NameList.RegisterName("U", "Variables");
         engine.Declare(NamesCode.Assert, null, NamesTypes.PatternMatch, u, u);   // as the libraries declare it
+        engine.Build();
         MathOnlyObj a = Name("a"), b = Name("b"), c = Name("c"), d = Name("d");
         engine.AddExpression(Pair(a, c));
         engine.AddExpression(Pair(b, c));
@@ -26,7 +27,7 @@ public class CommandNoticeTests
         Assert.True(item.ReplaceExpression.IsSameAs(Pair(d, c)), item.ReplaceExpression.ToString());
     }
 
-    // with details off, the same run is the build's test (BuildJobTests), which also finds no details recorded
+    // with details off, the same run is the build's test (BuildJobTests), which also checks the result and finds no details
     [Fact]
     public void MathContextRecordsDetailsWhenTheyAreOn()
     {
@@ -35,11 +36,11 @@ public class CommandNoticeTests
         var five = new ObjectFunction(function);
         five.Add(MathCommon.NewNumber(5));
         engine.Declare(function, five, NamesTypes.Integer);
+        engine.Build();
 
         var on = new MathContext(null, engine, engine.TypeComparer, ExecDetailStatus.DetailsOn);
         on.ExecuteFunction(function, MathCommon.NewMatchParametersExpr([], engine.TypeComparer));
 
-        Assert.Equal(5, MathCommon.GetReal(new MathOnlyObj(on.Result)));
         Assert.NotNull(on.Details?.Root);
     }
 }

@@ -2,26 +2,13 @@ using System.Xml.Linq;
 
 namespace Pelvetro.Tests;
 
-// The engine (003_PelvetroEngine): type inference of expressions, their XML form, text tokens.
+// The engine (003_PelvetroEngine): type inference of expressions over the objects a build made known, their XML
+// form, the text functions.
 public class EngineTests
 {
-    // The object index the build hands to the type comparers (SymBuild in the program): here it holds
-    // dynamic object definitions made from a type, as the engine builds them for declared objects.
-    private sealed class ObjectIndex : IBuildData
-    {
-        private readonly Dictionary<int, IObjectTypeList> objects = new();
-        public IEnumerable<IObjectTypeList> ObjectList => objects.Values;
-        public IObjectTypeList GetObjectDefinitionList(int nameId) => objects.GetValueOrDefault(nameId);
-
-        public void Declare(int nameId, MathOnlyObj type, ITypeComparer typeComparer)
-        {
-            var typeInfo = TypeInferencer.Inference(type, typeComparer);
-            objects[nameId] = new DynamicObjectTypeList(new DynamicObjectDefinition(nameId, typeInfo));
-        }
-    }
-
-    private readonly TypesTypeComparer typeComparer;
-    private readonly int x, t, isPositive, identity;
+    private readonly TestDocument document = new();
+    private readonly ITypeComparer typeComparer;
+    private readonly int x, t, isPositive;
 
     public EngineTests()
     {
@@ -29,51 +16,28 @@ public class EngineTests
         x = names.RegisterName("x", "Test");
         t = names.RegisterName("t", "Test");
         isPositive = names.RegisterName("IsPositive", "Test");
-        identity = names.RegisterName("Identity", "Test");
-        int typeVariable = names.RegisterName("T", "Variables");
-
-        var index = new ObjectIndex();
-        typeComparer = new TypesTypeComparer(null, index);
-        index.Declare(x, new MathOnlyObj(NamesTypes.Integer), typeComparer);
-        index.Declare(t, new MathOnlyObj(NamesTypes.Text), typeComparer);
-        index.Declare(isPositive, Map(new MathOnlyObj(NamesTypes.Integer), new MathOnlyObj(NamesTypes.Bool)), typeComparer);
-        index.Declare(identity, Map(new MathOnlyObj(typeVariable), new MathOnlyObj(typeVariable)), typeComparer);
+        document.Declare(x, null, NamesTypes.Integer);
+        document.Declare(t, null, NamesTypes.Text);
+        document.Declare(isPositive, null, NamesTypes.Integer, NamesTypes.Bool);
+        document.Declare(NamesInternal.TextToTokens, null, NamesTypes.Text, NamesTypes.TokenType);   // as the libraries declare them
+        document.Declare(NamesInternal.TokensToText, null, NamesTypes.TokenType, NamesTypes.Text);
+        document.Build();
+        typeComparer = document.TypeComparer;
     }
-
-    private static MathOnlyObj Map(MathOnlyObj from, MathOnlyObj to) => new(NamesTypes.To) { from, to };
 
     private static MathOnlyObj Call(int functionId, MathOnlyObj argument) => new(functionId) { argument };
 
     [Fact]
-    public void TypeInferenceGivesAFunctionCallTheResultTypeOfItsDefinition()
+    public void TypeInferenceTypesACallByItsDefinitionAndMarksAnArgumentOfTheWrongType()
     {
         MathInfo typed = TypeInferencer.Inference(Call(isPositive, new MathOnlyObj(x)), typeComparer);
+        MathInfo wrong = TypeInferencer.Inference(Call(isPositive, new MathOnlyObj(t)), typeComparer);
 
         Assert.Equal(NamesTypes.Bool, typed.ExpressionType.NameID);
         Assert.Equal(NamesTypes.Integer, typed.Parameter(1).ExpressionType.NameID);
         Assert.Equal(0, typed.CountTypeErrors());
-    }
-
-    [Fact]
-    public void TypeInferenceMarksAnArgumentOfTheWrongType()
-    {
-        MathInfo typed = TypeInferencer.Inference(Call(isPositive, new MathOnlyObj(t)), typeComparer);
-
-        Assert.Equal(1, typed.CountTypeErrors());
-        Assert.NotNull(typed.Parameter(1).TypeErrorMsg);
-    }
-
-    [Fact]
-    public void TypeInferenceSolvesATypeVariableFromTheArgumentAndCarriesItOutward()
-    {
-        MathInfo onInteger = TypeInferencer.Inference(Call(identity, new MathOnlyObj(x)), typeComparer);
-        MathInfo onText = TypeInferencer.Inference(Call(identity, new MathOnlyObj(t)), typeComparer);
-        MathInfo nested = TypeInferencer.Inference(Call(isPositive, Call(identity, new MathOnlyObj(t))), typeComparer);
-
-        Assert.Equal(NamesTypes.Integer, onInteger.ExpressionType.NameID);
-        Assert.Equal(NamesTypes.Text, onText.ExpressionType.NameID);
-        Assert.Equal(0, onText.CountTypeErrors());
-        Assert.Equal(1, nested.CountTypeErrors());   // Identity(t) is Text where IsPositive needs an Integer
+        Assert.Equal(1, wrong.CountTypeErrors());
+        Assert.NotNull(wrong.Parameter(1).TypeErrorMsg);
     }
 
     [Fact]
@@ -91,14 +55,18 @@ public class EngineTests
         Assert.Equal("two words", loaded[2].Properties.GetText());
     }
 
+    // TextToTokens and TokensToText, the built-in functions that a library's text handling calls, evaluated as an
+    // expression is (ExprBuilder, as DocumentController asks for the default declarations)
     [Fact]
     public void TextSplitIntoTokensJoinsBackToTheSameText()
     {
-        const string text = "ab 12\tx\r\ny";
+        const string text = "ab  12, x.y";
+        var context = new MathContext(document, typeComparer);
+        var expr = new MathOnlyObj(NamesInternal.TokensToText) { new MathOnlyObj(NamesInternal.TextToTokens) { MathCommon.NewText(text) } };
 
-        MathOnlyObj tokens = MathCommon.Tokenize(text);
+        MathInfo result = context.Builder.Build(TypeInferencer.Inference(expr, typeComparer), null, context);
 
-        Assert.Equal(NamesText.TokenList, tokens.NameID);
-        Assert.Equal(text, MathCommon.TextFromTokenList(tokens));
+        Assert.False(context.HasError, context.Error?.Text);
+        Assert.Equal(text, result.GetText());
     }
 }

@@ -1,3 +1,6 @@
+using Pelvetro.VisualDisplay;
+using Pelvetro.WPF;
+
 namespace Pelvetro.Tests;
 
 // Unit tests and type inference as the unit-test pane and the type-inferencer view run them, in a document whose
@@ -5,46 +8,43 @@ namespace Pelvetro.Tests;
 public class OtherJobTests
 {
     private readonly TestDocument document = new();
-    private readonly int x, y;
+    private readonly int x, y, z;
 
     public OtherJobTests()
     {
         document.Declare(NamesCode.UnitTest, null, NamesTypes.Object, NamesTypes.Object, NamesTypes.Void);
         x = MathCommon.NameList.RegisterName("x", "UnitTests");
         y = MathCommon.NameList.RegisterName("y", "UnitTests");
+        z = MathCommon.NameList.RegisterName("z", "Statistics");
         document.Declare(x, null, NamesTypes.Integer);
         document.Declare(y, null, NamesTypes.Integer);
+        document.Declare(z, null, NamesTypes.Integer);
+        document.Build();
     }
 
-    // UnitTestProcessorTask.Run: inference, BuildExecutableUnitTest, then the build that runs Code.UnitTest.
-    private MathInfo RunUnitTest(int actual, int expected)
-    {
-        var context = new MathContext(null, document, document.TypeComparer, ExecDetailStatus.DetailsOff) { BuildUnitTest = true };
-        MathInfo typed = TypeInferencer.Inference(new MathOnlyObj(NamesCode.UnitTest) { new MathOnlyObj(actual), new MathOnlyObj(expected) }, document.TypeComparer);
-
-        MathInfo executable = ExprBuilder.BuildExecutableUnitTest(typed, context, null);
-        Assert.True(UnitTestInfo.ValidUnitTest(executable));
-        MathInfo result = context.Builder.Build(executable, null, context, null);
-        Assert.False(context.HasError);
-        Assert.Equal(NamesCode.UnitTestResult, result.NameID);
-        return result;
-    }
-
+    // Run All: each unit test of the module runs in its UnitTestProcessorTask, as UnitTestRunnerItemTask makes them
     [Fact]
     public void AUnitTestRunsToPassedOrFailedWithoutBuildClause()
     {
         Assert.Null(document.TypeComparer.GetObjectDefinitionList(NamesBuild.BuildClause));
+        var module = new UnitTest("Tests", "UnitTests");
+        module.UnitTests = [Test(x, x), Test(x, y)];
+        var configuration = new UnitTestConfiguration(module, document);
 
-        Assert.Equal(NamesLogic.True, RunUnitTest(x, x).Parameter(1).NameID);
-        Assert.Equal(NamesLogic.False, RunUnitTest(x, y).Parameter(1).NameID);
+        foreach (UnitTestInfo info in module.UnitTests)
+        {
+            var context = new MathContext(new Canceler(), document, document.TypeComparer, ExecDetailStatus.DetailsOff);
+            new UnitTestProcessorTask(info, context, configuration, document, null).Process(null);
+        }
+
+        Assert.Equal([UnitTestStatus.Passed, UnitTestStatus.Failed], module.UnitTests.Select(info => info.TestStatus));
     }
+
+    private static UnitTestInfo Test(int actual, int expected) => new(new MathOnlyObj(NamesCode.UnitTest) { new MathOnlyObj(actual), new MathOnlyObj(expected) });
 
     [Fact]
     public void AnInferenceAddsItsStatisticsToTheList()
     {
-        int z = MathCommon.NameList.RegisterName("z", "Statistics");
-        document.Declare(z, null, NamesTypes.Integer);
-
         MathInfo typed = TypeInferencer.Inference(new MathOnlyObj(z), document.TypeComparer);
 
         TypeInferenceStatistics statistics;
