@@ -1,25 +1,25 @@
-using System.Reflection;
 using System.Threading;
 
 namespace Pelvetro.Tests
 {
-    // The main window's exit: ValidateSaveFile ends the task threads with ThreadedTaskProcessor.Shutdown.
+    // The main window's exit: ValidateSaveFile ends the task threads with ThreadedTaskProcessor.Shutdown. The threads stay
+    // ended for the tests that follow, which run their queued tasks on their own thread (ThreadedTaskProcessor.Run).
     public class MainWindowJobTests
     {
         // a task that runs until the test releases it, as a build does while the user exits
-        private sealed class BlockingTask : SymTaskBase
+        private sealed class HeldTask : SymTaskBase
         {
             public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
             public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
-            public bool RanOnBackgroundThread;
+            public bool Ran;
 
-            public BlockingTask() : base(new Canceler()) { }
+            public HeldTask() : base(new Canceler()) { }
 
             public override SymTaskType TaskType => SymTaskType.Test;
 
             public override void Run(SynchronizationContext uiContext)
             {
-                RanOnBackgroundThread = Thread.CurrentThread.IsBackground;
+                Ran = true;
                 Started.Set();
                 Release.Wait();
             }
@@ -28,22 +28,24 @@ namespace Pelvetro.Tests
         }
 
         [Fact]
-        public void ExitEndsTheTaskThreadsWhileATaskRuns()
+        public void ExitCancelsTheTasksThatWaitForAThread()
         {
-            var task = new BlockingTask();
-            task.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
-            Assert.True(task.Started.Wait(10000));
-            try
+            var running = new[] { new HeldTask(), new HeldTask(), new HeldTask() };   // one for each task thread
+            foreach (HeldTask task in running)
             {
-                ThreadedTaskProcessor.Shutdown();
-                Assert.True(task.RanOnBackgroundThread); // the running thread does not keep the program alive
+                task.QueueTask(ThreadedTaskProcessorQueue.Prioritized);
+                Assert.True(task.Started.Wait(10000));
             }
-            finally
-            {
+            var waiting = new HeldTask();
+            waiting.Release.Set();
+            waiting.QueueTask(ThreadedTaskProcessorQueue.Standard);
+
+            ThreadedTaskProcessor.Shutdown();
+            foreach (HeldTask task in running)
                 task.Release.Set();
-                // the processor is static: its threads start again for the other tests
-                typeof(ThreadedTaskProcessor).GetMethod("StartThreads", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            }
+
+            Assert.True(SpinWait.SpinUntil(() => waiting.Status == SymTaskStatus.Completed, 10000));
+            Assert.False(waiting.Ran);
         }
     }
 }

@@ -3,27 +3,21 @@ namespace Pelvetro.Tests;
 // The engine's untyped expression (MathOnlyObj): a command's result comes back into the editor.
 public class MathOnlyObjTests
 {
-    // The build's object index (SymBuild in the program); the settings and highlight objects need no declarations.
-    private sealed class EmptyIndex : IBuildData
-    {
-        public IEnumerable<IObjectTypeList> ObjectList => [];
-        public IObjectTypeList GetObjectDefinitionList(int nameId) => null;
-    }
-
-    private readonly TypesTypeComparer typeComparer = new(null, new EmptyIndex());
+    private readonly TestDocument document = new();
     private readonly int f = MathCommon.NameList.RegisterName("f", "Test");
     private readonly int y = MathCommon.NameList.RegisterName("y", "Variables");
 
     private static MathOnlyObj StyleClass(string name) => new(NamesStyleSheets.Class) { MathCommon.NewText(name) };
 
-    // As CommandFunctionInfo.BuildExpressionParameter hands an edited expression to a display command
-    // (its settings and its text highlight become objects), and as CommandProcessor takes the result back.
-    private MathOnlyObj ThroughDisplayCommand(MathOnlyObj edited, EditType editMode, bool highlightFound = false)
+    // A display command (ExpressionType DisplaySettings) is handed the edited expression by CommandFunctionInfo, its settings
+    // and text highlight made objects that the command reads and changes; CommandProcessor converts its result back.
+    private MathInfo HandedToDisplayCommand(MathOnlyObj edited, int editMode)
     {
-        var input = new MathOnlyObj(edited);
-        SettingExpressions.AddHighlightSettings(input, typeComparer);
-        MathInfo result = TypeInferencer.Inference(MathCommon.BuildHighlightObjects(input, editMode), typeComparer);
-        return MathOnlyObj.ConvertDisplayObjects(result, highlightFound);
+        var command = new CommandFunctionInfo(f, document);
+        command.Update(new MathOnlyObj(NamesProperties.CommandParameters) { new MathOnlyObj(NamesProperties.Expression) },
+            new MathOnlyObj(NamesProperties.ExpressionType) { new MathOnlyObj(NamesProperties.DisplaySettings) });
+        command.UpdateModuleSettings(new MathOnlyObj(NamesSettings.EditModeSetting) { new MathOnlyObj(editMode) });
+        return command.BuildMatchExpression(edited).Parameter(1);
     }
 
     [Fact]
@@ -35,8 +29,11 @@ public class MathOnlyObjTests
         var number = MathCommon.NewNumber("2.50");
         var edited = new MathOnlyObj(f) { name, number };
 
-        MathOnlyObj back = ThroughDisplayCommand(edited, EditType.Text);
+        MathInfo handed = HandedToDisplayCommand(edited, NamesSettings.TextMode);
 
+        Assert.Equal(NamesSettings.Settings, handed.Parameter(1).Parameter(1).NameID);   // Highlight1(Settings(y, Class("big")), ...)
+        Assert.Equal(NamesSettings.Settings, handed.Parameter(2).NameID);                // Settings(2.50, DisplayDigits(3))
+        MathOnlyObj back = MathOnlyObj.ConvertDisplayObjects(handed, false);   // as a command that changes nothing returns it
         Assert.True(back.IsSameAs(edited), back.ToString());
         var setting = Assert.Single(back.Parameter(1).GetStyleProperties());
         Assert.True(setting.Expression.IsSameAs(StyleClass("big")));
@@ -55,7 +52,7 @@ public class MathOnlyObjTests
         var edited = new MathOnlyObj(f) { name, MathCommon.NewText("t") };
 
         // CommandProcessor passes highlightFound = true when a result holds both kinds of highlight objects
-        MathOnlyObj back = ThroughDisplayCommand(edited, EditType.Expression, highlightFound: true);
+        MathOnlyObj back = MathOnlyObj.ConvertDisplayObjects(HandedToDisplayCommand(edited, NamesSettings.ExpressionMode), highlightFound: true);
 
         Assert.True(back.IsSameAs(edited), back.ToString());
         Assert.False(back.HasHighlight());
