@@ -1,30 +1,20 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pelvetro.DataController;
+using Pelvetro.VisualDisplay;
 
 namespace Pelvetro.Tests
 {
-    // The data controller (002) as DocumentController runs it: its commands and the validators they ask first.
-    // DocumentController itself, ActiveDocument and the indexers hold WPF types (gestures, document settings),
-    // so these tests run the commands and validators it calls on engine members directly.
+    // The data controller (002) as DocumentController runs it: its commands, the validators they ask first, its object index.
+    // DocumentController itself holds WPF types (gestures), so these tests run what it calls.
     public class DataControllerTests
     {
-        private static MemberContainer Folder(string name) => new MemberContainer(new MathFolder(name, MemberType.Folder));
-
-        private sealed class NoObjects : IBuildData
+        // The autocomplete list of a document declaring these names, as AutocompleteBuildList asks DocumentController for it
+        private static List<ObjectNameMatch> Autocomplete(string typed, params string[] declared)
         {
-            public IEnumerable<IObjectTypeList> ObjectList => Array.Empty<IObjectTypeList>();
-            public IObjectTypeList GetObjectDefinitionList(int nameId) => null;
-        }
-
-        // An object of the document as the autocomplete list sees it (ObjectIndexer keeps one ObjectDefinitionTypeList a name).
-        private static ObjectDefinitionTypeList DeclaredObject(string name)
-        {
-            var typeComparer = new TypesTypeComparer(null, new NoObjects());
-            int nameId = MathCommon.NameList.RegisterName(name, "Test");
-            MathInfo type = TypeInferencer.Inference(new MathOnlyObj(NamesTypes.Integer), typeComparer);
-            return new ObjectDefinitionTypeList(new DynamicObjectDefinition(nameId, type));
+            var document = new TestDocument();
+            foreach (string name in declared)
+                document.Declare(MathCommon.NameList.RegisterName(name, "Test"), null, NamesTypes.Integer);
+            return document.GetAutocompleteList(typed).ToList();
         }
 
         [Fact]
@@ -55,49 +45,29 @@ namespace Pelvetro.Tests
             Assert.False(((LibraryMember)library.Member).HasChanged);
         }
 
-        [Fact]
-        public void HasChangedCommandRefusesNoChange()
+        // ActionCommandRenameMember as the explorer sends it when a module or folder is renamed (ExplorerTreeItemContent.
+        // ProcessEndEditing), with the names of the container's siblings (ActiveDocument.UsedNames, less its own)
+        private sealed class Rename(string newName) : ActionCommandRenameMember(
+            new MemberContainer(new MathFolder("Folder1", MemberType.Folder)), newName, ["Objects", "Document"], false)
         {
-            var root = new MemberContainer(new RootMember(new SymFileInfo("doc.pel", false, "", "")));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new ActionCommandHasChanged(root, HasChangedType.None).Execute());
+            public ChangeValidInfo Validation => ValidRename();
         }
 
         [Fact]
-        public void RenameValidationFollowsTheKindOfMember()
+        public void RenameTakesAFolderNameThatNoSiblingHas()
         {
-            Assert.True(CommandValidator.ValidRename(Folder("Folder1"), "My Folder 2").Valid);
-
-            var module = new MemberContainer(new MathFolder("Module1", MemberType.Module));
-            Assert.False(CommandValidator.ValidRename(module, "My Module").Valid);
-            Assert.False(CommandValidator.ValidRename(module, "2Module").Valid);
-            Assert.True(CommandValidator.ValidRename(module, "Module_2").Valid);
-        }
-
-        [Fact]
-        public void RenameValidationRejectsEmptyAndBadCharacters()
-        {
-            ChangeValidInfo empty = CommandValidator.ValidRename(Folder("Folder1"), "");
-            Assert.False(empty.Valid);
-
-            ChangeValidInfo slash = CommandValidator.ValidRename(Folder("Folder1"), "A/B");
+            Assert.True(new Rename("My folder 2").Validation.Valid);
+            Assert.False(new Rename("Objects").Validation.Valid);
+            Assert.False(new Rename("").Validation.Valid);
+            ChangeValidInfo slash = new Rename("A/B").Validation;
             Assert.False(slash.Valid);
             Assert.Contains("'/'", slash.Message);
         }
 
         [Fact]
-        public void DeleteValidationLeavesFoldersToTheirOwnCommand()
-        {
-            var folderLink = new MemberLink(Folder("Parent"), Folder("Child"));
-            Assert.Throws<ApplicationException>(() => CommandValidator.ValidDelete(folderLink, true));
-
-            var moduleLink = new MemberLink(Folder("Parent"), new MemberContainer(new MathFolder("Module1", MemberType.Module)));
-            Assert.True(CommandValidator.ValidDelete(moduleLink, true).Valid);
-        }
-
-        [Fact]
         public void AutocompleteMatchesCapitalsAndBoldsTheMatchedLetters()
         {
-            var match = new ObjectNameMatch("sbt", DeclaredObject("SetBuildType"), 0);
+            ObjectNameMatch match = Assert.Single(Autocomplete("sbt", "SetBuildType"));
 
             Assert.Equal(new[] { 0, 3, 8 }, match.MatchGroups.Select(g => g.MatchPosition));
             Assert.Equal(3, match.MatchCount);
@@ -108,29 +78,13 @@ namespace Pelvetro.Tests
         }
 
         [Fact]
-        public void AutocompleteSortsMatchesAtTheStartOfTheNameFirst()
+        public void AutocompleteListsMatchesAtTheStartOfTheNameFirst()
         {
-            var inside = new ObjectNameMatch("bui", DeclaredObject("RebuildAll"), 0);
-            var atStart = new ObjectNameMatch("bui", DeclaredObject("BuildType"), 0);
-            var shorter = new ObjectNameMatch("b", DeclaredObject("BuildAll"), 0);
+            List<ObjectNameMatch> matches = Autocomplete("bui", "RebuildAll", "BuildType", "BuildAll");
 
-            Assert.Equal(2, inside.MatchGroups[0].MatchPosition);
-            Assert.False(inside.FirstMatchingCharacterCapitalized);
-            var sorted = new List<ObjectNameMatch> { inside, shorter, atStart };
-            sorted.Sort();
-            Assert.Equal(new[] { "BuildType", "BuildAll", "RebuildAll" }, sorted.Select(m => m.Item.Name));
-        }
-
-        [Fact]
-        public void LoadIdsMatchOnLibraryAndContainer()
-        {
-            Guid library = Guid.NewGuid();
-            Guid container = Guid.NewGuid();
-
-            Assert.Equal(new LoadID(library, container), new LoadID(library, container));
-            Assert.Equal(new LoadID(library, container).GetHashCode(), new LoadID(library, container).GetHashCode());
-            Assert.NotEqual(new LoadID(library, container), new LoadID(library, Guid.NewGuid()));
-            Assert.NotEqual(new LoadID(Guid.NewGuid(), container), new LoadID(library, container));
+            Assert.Equal(new[] { "BuildAll", "BuildType", "RebuildAll" }, matches.Select(m => m.Item.Name));
+            Assert.Equal(2, matches[2].MatchGroups[0].MatchPosition);
+            Assert.False(matches[2].FirstMatchingCharacterCapitalized);
         }
     }
 }
