@@ -21,4 +21,31 @@ public class BuildJobTests
         Assert.Equal(5, MathCommon.GetReal(new MathOnlyObj(context.Result)));
         Assert.Null(context.Details);   // details are recorded only when they are on
     }
+
+    // An edit of a clause in the object module replaces its expression in place (ExpressionReplacement.MakeReplacement on
+    // the clause that ObjectClauseContent shows) and DocumentReplaceClauseExpression marks the definition list changed:
+    // F6 (BuildType.Changed) then rebuilds that object, so the edited clause evaluates.
+    [Fact]
+    public void AClauseEditedInItsObjectModuleIsRebuiltByF6()
+    {
+        var document = new TestDocument(built: true);
+        int seven = MathCommon.NameList.RegisterName("Seven", "BuildJob");
+        var function = new ObjectFunction(seven);
+        function.Add(MathCommon.NewNumber(7));
+        document.Declare(seven, function, NamesTypes.Integer);
+        document.Build();
+        double? Evaluate()
+        {
+            var context = new MathContext(null, document, document.TypeComparer, ExecDetailStatus.DetailsOff);
+            context.ExecuteFunction(seven, MathCommon.NewMatchParametersExpr([], document.TypeComparer));
+            return MathCommon.GetReal(new MathOnlyObj(context.Result));
+        }
+        Assert.Equal(7, Evaluate());
+
+        function[0].Clause.ReplaceBy(MathCommon.NewNumber(70));
+        ((ObjectDefinitionTypeList)document.GetObjectDefinitionList(seven)).Changed = true;
+        document.Build(BuildType.Changed);
+
+        Assert.Equal(70, Evaluate());
+    }
 }

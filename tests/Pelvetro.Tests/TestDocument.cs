@@ -48,11 +48,14 @@ internal sealed class TestDocument : IDataProvider, IBuildData
 
     // The build (F6) as SymBuild.StartBuild runs it: SymBuildData makes each object's built list and its
     // BuildClausesProcessorTask, and BuildClausesTask runs them on the task threads (this thread helps them).
-    public void Build()
+    // BuildType.Changed is F6's build after an edit; All is Ctrl+F6's.
+    public void Build(BuildType whichBuild = BuildType.All)
     {
         SynchronizationContext testContext = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new NoUIThread());
-        build = new SymBuildData(objectIndex, symTypeComparer, this, BuildType.All, new Canceler());
+        builder.FunctionCache.Clear();   // as DocumentController.BuildCode (ClearCache) and SymBuild.Build (Functions.Clear)
+        Functions.Clear();
+        build = new SymBuildData(objectIndex, symTypeComparer, this, whichBuild, new Canceler());
         SynchronizationContext.SetSynchronizationContext(testContext);
         build.BuildClausesTask.Start();
         ThreadedTaskProcessor.Run();
