@@ -1,32 +1,14 @@
 namespace Pelvetro.Tests;
 
-// The build (F6): a function that a document's object module defines, once the build's tasks have built its clauses,
-// evaluates: the engine (FunctionManager) asks the built list (PelvetroObjectTypeList) for them in the state the build set.
+// The build (Ctrl+F6, then F6): a function that a document's object module defines, once the build's tasks have built its
+// clauses, evaluates: the engine (FunctionManager) asks the built list (PelvetroObjectTypeList) for them in the state the
+// build set. An edit of a clause in the object module replaces its expression in place (ExpressionReplacement.MakeReplacement
+// on the clause that ObjectClauseContent shows) and DocumentReplaceClauseExpression marks the definition list changed:
+// F6 (BuildType.Changed) then rebuilds that object, so the edited clause evaluates.
 public class BuildJobTests
 {
     [Fact]
-    public void AFunctionOfAnObjectModuleEvaluatesAfterTheBuild()
-    {
-        var document = new TestDocument(built: true);
-        int five = MathCommon.NameList.RegisterName("Five", "BuildJob");
-        var function = new ObjectFunction(five);
-        function.Add(MathCommon.NewNumber(5));
-        document.Declare(five, function, NamesTypes.Integer);
-        document.Build();
-
-        var context = new MathContext(null, document, document.TypeComparer, ExecDetailStatus.DetailsOff);
-        context.ExecuteFunction(five, MathCommon.NewMatchParametersExpr([], document.TypeComparer));
-
-        Assert.False(context.HasError, context.Result?.ToString());
-        Assert.Equal(5, MathCommon.GetReal(new MathOnlyObj(context.Result)));
-        Assert.Null(context.Details);   // details are recorded only when they are on
-    }
-
-    // An edit of a clause in the object module replaces its expression in place (ExpressionReplacement.MakeReplacement on
-    // the clause that ObjectClauseContent shows) and DocumentReplaceClauseExpression marks the definition list changed:
-    // F6 (BuildType.Changed) then rebuilds that object, so the edited clause evaluates.
-    [Fact]
-    public void AClauseEditedInItsObjectModuleIsRebuiltByF6()
+    public void AFunctionOfAnObjectModuleEvaluatesAfterTheBuildAndAgainAfterItsClauseIsEditedAndF6()
     {
         var document = new TestDocument(built: true);
         int seven = MathCommon.NameList.RegisterName("Seven", "BuildJob");
@@ -38,6 +20,8 @@ public class BuildJobTests
         {
             var context = new MathContext(null, document, document.TypeComparer, ExecDetailStatus.DetailsOff);
             context.ExecuteFunction(seven, MathCommon.NewMatchParametersExpr([], document.TypeComparer));
+            Assert.False(context.HasError, context.Result?.ToString());
+            Assert.Null(context.Details);   // details are recorded only when they are on
             return MathCommon.GetReal(new MathOnlyObj(context.Result));
         }
         Assert.Equal(7, Evaluate());
