@@ -244,6 +244,8 @@ namespace Zenlavik.WPF
                             loc.Initialize();
                             UICommon.Configuration.PelvetroLocations.Add(loc);
                         }
+                        else if (loc.Status == LocationStatus.Uninitialized)
+                            loc.Refresh(); // validates and initializes it, as the start window does
 
                         var version = loc.OnlineVersions.OrderByDescending((ver) => ver).FirstOrDefault(); // none when the location can't be reached: the task reports it
                         var versionString = version.ToString("D4");
