@@ -264,7 +264,9 @@ namespace Zenlavik.WPF
             if (content != null)
             {
                 bool isLibraryOrFolder = (content.NodeType == LibraryTreeNodeType.Library || content.NodeType == LibraryTreeNodeType.Folder);
-                e.CanExecute = isLibraryOrFolder && content.TreeType == LocationTreeType.LocationList;
+                SymLocation location = content.GetLocation();
+                e.CanExecute = isLibraryOrFolder && content.TreeType == LocationTreeType.LocationList &&
+                               location != null && location.EditableNew(content.Version);
             }
             else
             {
