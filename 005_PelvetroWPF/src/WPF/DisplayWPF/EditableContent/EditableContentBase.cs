@@ -1386,9 +1386,9 @@ namespace Pelvetro.WPF
 
         private void ExecuteRemoveLink(object sender, ExecutedRoutedEventArgs e)
         {
-            if (ActiveContent is MathExpressionContent exprContent)
+            if (ActiveContent is MathExpressionContent exprContent && exprContent.SubExpr != null)
             {
-                MathOnlyObj linkExpr = exprContent.HighlightExpression.MathExpr.FindHighlightProperty();
+                MathOnlyObj linkExpr = (exprContent.SubExpr.MathExpr.NameID == NamesCore.Hyperlink ? exprContent.SubExpr : exprContent.HighlightExpression.Parent(exprContent.SubExpr))?.MathExpr;
                 if (linkExpr != null && linkExpr.NameID == NamesCore.Hyperlink && linkExpr.ParameterCount == 2)
                 {
                     linkExpr.ReplaceBy(linkExpr.Parameter(1));
@@ -1438,9 +1438,9 @@ namespace Pelvetro.WPF
         private void ExecuteEditLink(object sender, ExecutedRoutedEventArgs e)
         {
             EditLinkContent linkContent = new EditLinkContent(DataProvider);
-            if (ActiveContent is MathExpressionContent exprContent)
+            if (ActiveContent is MathExpressionContent exprContent && exprContent.SubExpr != null)
             {
-                MathOnlyObj linkExpr = exprContent.HighlightExpression.MathExpr.FindHighlightProperty();
+                MathOnlyObj linkExpr = (exprContent.SubExpr.MathExpr.NameID == NamesCore.Hyperlink ? exprContent.SubExpr : exprContent.HighlightExpression.Parent(exprContent.SubExpr))?.MathExpr;
                 if (linkExpr != null && linkExpr.NameID == NamesCore.Hyperlink && linkExpr.ParameterCount == 2)
                 {
                     MathOnlyObj textExpr = linkExpr.Parameter(2);
