@@ -48,10 +48,11 @@ namespace Zenlavik.WPF
 			content.EndEditing(sender, e);
 		}
 
-		//an item can be dragged when its owner may be changed and it is not being renamed
+		//a module, folder, reference or library can be dragged when its owner may be changed and it is not being renamed
 		public override bool CanDrag(Point point)
 		{
-			return !isEditing && content.IsOwnerChangeable();
+			return !isEditing && content.IsOwnerChangeable() && content.Container.MemberType is MemberType.DocumentModule
+				or MemberType.ObjectModule or MemberType.UnitTest or MemberType.Folder or MemberType.Reference or MemberType.Library;
 		}
 
 		//the dragged data is the content of the item
@@ -61,7 +62,7 @@ namespace Zenlavik.WPF
 		}
 
 		//an explorer item is accepted by an editable parent that is not the item itself or one of its children,
-		//where content is saved (AcceptsContent); a library also among the libraries (their order)
+		//where content is saved (AcceptsContent); a reference or a library only among its own siblings (their order)
 		public override bool CanAccept(IDataObject data, RelativeInsertPosition relativeInsertPosition, int insertIndex)
 		{
 			string format = PelvetroClipboard.FormatName(PelvetroClipboardFormat.ExplorerTreeItem);
@@ -75,7 +76,7 @@ namespace Zenlavik.WPF
 				if (item == source)
 					return false;
 			}
-			return parent.Editable && (source.Container.MemberType == MemberType.Library || parent.AcceptsContent());
+			return parent.Editable && (source.Container.MemberType is MemberType.Reference or MemberType.Library ? parent == source.ParentContent : parent.AcceptsContent());
 		}
 	}
 }
