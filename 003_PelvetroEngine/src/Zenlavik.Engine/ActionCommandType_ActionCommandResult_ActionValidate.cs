@@ -54,6 +54,7 @@ namespace Zenlavik.Engine
         FileOpen,
         FileSave,
         FileSaveAs,
+        FileSaveLibrary,
         FileRefresh,
         FileSaveAll,
         FileClose,

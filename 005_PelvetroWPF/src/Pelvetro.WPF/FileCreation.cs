@@ -478,7 +478,7 @@ namespace Zenlavik.WPF
         public MemberContainer Owner { get; set; }
         public MemberContainer Container { get; protected set; }
         public IContentEditor Controller { get; set; }
-        public FileSaveLibrary(MemberContainer libraryContainer) : base(ActionCommandType.FileSave)
+        public FileSaveLibrary(MemberContainer libraryContainer) : base(ActionCommandType.FileSaveLibrary)
         {
             this.Container = libraryContainer;
         }
@@ -514,7 +514,7 @@ namespace Zenlavik.WPF
         }
         public IContentEditor Controller { get; set; }
 
-        public FileSaveLibraryAs(MemberContainer libraryContainer) : base(ActionCommandType.FileSave)
+        public FileSaveLibraryAs(MemberContainer libraryContainer) : base(ActionCommandType.FileSaveLibrary)
         {
             this.Container = libraryContainer;
         }
