@@ -29,6 +29,7 @@ namespace Zenlavik.WPF
         public void Update()
         {
             ViewModel.OnPropertyChanged("Name");
+            ViewModel.OnPropertyChanged("Count");
             ViewModel.OnPropertyChanged("IsSelected");
         }
 
