@@ -206,36 +206,10 @@ namespace Pelvetro.WPF
             e.Handled = true;
         }
 
-        // copies the failing call of the error to the clipboard through the Copy command, as the execution details copy a function
+        // copies the failing call of the error to the clipboard, as the execution details copy a function
         internal void ExecuteCopy(object sender, ExecutedRoutedEventArgs e)
         {
-            var item = new MathOnlyObj(((ExceptionErrorMessage)SelectedItem).FunctionException.FunctionCallExpr);
-            item.SetHighlightProperty(1);
-            if (DataProvider.GetCommand(NamesCommands.Copy) is PelvetroCommandFunction command)
-            {
-                var info = new CommandFunctionInfo(command, DataProvider, TypeComparer) { CalculationDetailsStatus = ExecDetailStatus.DetailsOff };
-                MathInfo copyList = info.ProcessExpression(new MathOnlyObj(NamesRegions.ItemList) { item }, DataProvider);
-                if (info.ErrorMessage.HasError || info.ErrorMessage.HasWarnings)
-                {
-                    if (info.ErrorMessage.HasError)
-                        copyList = null;
-                    UICommon.ShowErrorMessage(info.ErrorMessage.BuildErrorString());
-                }
-
-                if (copyList != null)
-                {
-                    var clipExpr = new ClipboardExpressionList(DataProvider);
-                    if (copyList.NameID == NamesCode.CommandResult && copyList.ParameterCount > 0)
-                    {
-                        var clips = new MathOnlyObj(copyList);
-                        clips.FromDataNamespace(info.Comparer);
-                        foreach (MathOnlyObj clip in clips)
-                            if (clip.NameID == NamesActiveDotCode.Clipboard && clip.ParameterCount == 1)
-                                clipExpr.AddClipboardExpression(clip.Parameter(1));
-                    }
-                    SymExpressionClipboard.SetDataObject(clipExpr.BuildDataObject());
-                }
-            }
+            ProcessCopyCommand(BuildItemList(new MathOnlyObj(((ExceptionErrorMessage)SelectedItem).FunctionException.FunctionCallExpr)));
             e.Handled = true;
         }
 

@@ -180,50 +180,6 @@ namespace Pelvetro.WPF
             return commands;
             }
 
-        private void ProcessCopyCommand(MathOnlyObj expr)
-            {
-            //
-            // because details have already been expanded we need to bypass our command processing code
-            // let the regular command build process create the output and we can just use that output
-            // ProcessCopyItems expects this built content to be in an item list
-            //
-
-            PelvetroCommand cmd = this.DataProvider.GetCommand(NamesCommands.Copy);
-            if (cmd is PelvetroCommandFunction cmdFuncInfo)
-                {
-                var cmdInfo = new CommandFunctionInfo(cmdFuncInfo, this.DataProvider, this.TypeComparer);
-                cmdInfo.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
-                MathInfo output = cmdInfo.ProcessExpression(expr, this.DataProvider);
-                if (cmdInfo.ErrorMessage.HasError || cmdInfo.ErrorMessage.HasWarnings)
-                    {
-                    if (cmdInfo.ErrorMessage.HasError)
-                        output = null;
-                    UICommon.ShowErrorMessage(cmdInfo.ErrorMessage.BuildErrorString());
-                    }
-
-                if (output is not null)
-                    {
-                    var clipExprList = new ClipboardExpressionList(this.DataProvider);
-
-                    if (output.NameID == NamesCode.CommandResult && output.ParameterCount > 0)
-                        {
-                        var buildExpr = new MathOnlyObj(output);
-                        buildExpr.FromDataNamespace(cmdInfo.Comparer);
-                        foreach (MathOnlyObj item in buildExpr)
-                            AddClipboardItem(item, clipExprList);
-                        }
-
-                    SymExpressionClipboard.SetDataObject(clipExprList.BuildDataObject());
-                    }
-                }
-            }
-
-        private static void AddClipboardItem(MathOnlyObj expr, ClipboardExpressionList clipExprList)
-            {
-            if (expr.NameID == NamesActiveDotCode.Clipboard && expr.ParameterCount == 1)
-                clipExprList.AddClipboardExpression(expr.Parameter(1));
-            }
-
         internal void CanExecuteCopy(object sender, CanExecuteRoutedEventArgs e)
             {
             ExecutionDetailsItemContent content = this.GetContent(e.Parameter);
@@ -264,17 +220,6 @@ namespace Pelvetro.WPF
                 }
             profile.Stop();
             e.Handled = true;
-            }
-
-        private static MathOnlyObj BuildItemList(MathOnlyObj expr)
-            {
-            var item = new MathOnlyObj(expr);
-            item.SetHighlightProperty(1);
-
-            return new MathOnlyObj(NamesRegions.ItemList)
-                {
-                new MathOnlyObj(item)
-                };
             }
 
         private void CanExecuteGoToCommand(object sender, CanExecuteRoutedEventArgs e)
