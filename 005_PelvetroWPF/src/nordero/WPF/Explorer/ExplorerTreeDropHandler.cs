@@ -137,7 +137,7 @@ namespace Zenlavik.WPF
 							parentContent.IsExpanded = true;
 							parentContent.ViewModel.OnPropertyChanged("IsExpanded");
 						}
-						if (makeChangeCommand.Container.MemberType == MemberType.Library)
+						if (makeChangeCommand.Container.MemberType is MemberType.Library or MemberType.Reference)
 						{
 							// Make sure that the library ordering is updated.
 							// Equation list ordering updating is done in ChangeParent.
