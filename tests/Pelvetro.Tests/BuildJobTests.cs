@@ -15,9 +15,12 @@ public class BuildJobTests
         var function = new ObjectFunction(seven);
         function.Add(MathCommon.NewNumber(7));
         document.Declare(seven, function, NamesTypes.Integer);
+        var list = (ObjectDefinitionTypeList)document.GetObjectDefinitionList(seven);
         document.Build();
         double? Evaluate()
         {
+            // the build itself built the clauses and cleared the change, before the engine asks for them
+            Assert.Equal((SymObjectStatus.SymInitialized, false), (list.ClauseStatus, list.Changed));
             var context = new MathContext(null, document, document.TypeComparer, ExecDetailStatus.DetailsOff);
             context.ExecuteFunction(seven, MathCommon.NewMatchParametersExpr([], document.TypeComparer));
             Assert.False(context.HasError, context.Result?.ToString());
@@ -27,7 +30,7 @@ public class BuildJobTests
         Assert.Equal(7, Evaluate());
 
         function[0].Clause.ReplaceBy(MathCommon.NewNumber(70));
-        ((ObjectDefinitionTypeList)document.GetObjectDefinitionList(seven)).Changed = true;
+        list.Changed = true;
         document.Build(BuildType.Changed);
 
         Assert.Equal(70, Evaluate());

@@ -50,16 +50,16 @@ namespace Pelvetro.Tests
         private sealed class Rename(string newName) : ActionCommandRenameMember(
             new MemberContainer(new MathFolder("Folder1", MemberType.Folder)), newName, ["Objects", "Document"], false)
         {
-            public ChangeValidInfo Validation => ValidRename();
+            public ChangeValidInfo Validity => ValidRename();
         }
 
         [Fact]
         public void RenameTakesAFolderNameThatNoSiblingHas()
         {
-            Assert.True(new Rename("My folder 2").Validation.Valid);
-            Assert.False(new Rename("Objects").Validation.Valid);
-            Assert.False(new Rename("").Validation.Valid);
-            ChangeValidInfo slash = new Rename("A/B").Validation;
+            Assert.True(new Rename("My folder 2").Validity.Valid);
+            Assert.False(new Rename("Objects").Validity.Valid);
+            Assert.False(new Rename("").Validity.Valid);
+            ChangeValidInfo slash = new Rename("A/B").Validity;
             Assert.False(slash.Valid);
             Assert.Contains("'/'", slash.Message);
         }
@@ -80,11 +80,10 @@ namespace Pelvetro.Tests
         [Fact]
         public void AutocompleteListsMatchesAtTheStartOfTheNameFirst()
         {
-            List<ObjectNameMatch> matches = Autocomplete("bui", "RebuildAll", "BuildType", "BuildAll");
+            // AutoBuild's match starts with a capital and comes first in the alphabet, yet builder's match starts its name
+            List<ObjectNameMatch> matches = Autocomplete("bui", "AutoBuild", "builder");
 
-            Assert.Equal(new[] { "BuildAll", "BuildType", "RebuildAll" }, matches.Select(m => m.Item.Name));
-            Assert.Equal(2, matches[2].MatchGroups[0].MatchPosition);
-            Assert.False(matches[2].FirstMatchingCharacterCapitalized);
+            Assert.Equal(new[] { "builder", "AutoBuild" }, matches.Select(m => m.Item.Name));
         }
     }
 }

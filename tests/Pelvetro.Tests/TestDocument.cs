@@ -1,5 +1,11 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Pelvetro.VisualDisplay;
+using Pelvetro.WPF;
+
+// the tests share the program's static state (the xml type lookup, the task processor): one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Pelvetro.Tests;
 
@@ -20,6 +26,15 @@ internal sealed class TestDocument : IDataProvider, IBuildData
     private readonly MemberContainer owner = new(new MathFolder("Objects", MemberType.Folder));
     private readonly SymTypeComparer symTypeComparer;
     private SymBuildData build;
+
+    // the program has all its parts loaded when it builds its xml type lookup (MainWindow), so the tests load them first
+    [ModuleInitializer]
+    internal static void LoadAllParts()
+    {
+        foreach (AssemblyName part in typeof(ConfigurationData).Assembly.GetReferencedAssemblies())
+            if (part.Name.StartsWith("Pelvetro."))
+                Assembly.Load(part);
+    }
 
     // built: the document's expressions are typed as after a build (SymTypeComparer), else as at its start
     public TestDocument(bool built = false)

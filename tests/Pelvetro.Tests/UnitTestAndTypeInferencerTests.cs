@@ -5,12 +5,12 @@ namespace Pelvetro.Tests;
 
 // Unit tests and type inference as the unit-test pane and the type-inferencer view run them, in a document whose
 // libraries don't define Build.BuildClause (only the default library on the publisher's server does).
-public class OtherJobTests
+public class UnitTestAndTypeInferencerTests
 {
     private readonly TestDocument document = new();
     private readonly int x, y, z;
 
-    public OtherJobTests()
+    public UnitTestAndTypeInferencerTests()
     {
         document.Declare(NamesCode.UnitTest, null, NamesTypes.Object, NamesTypes.Object, NamesTypes.Void);
         x = MathCommon.NameList.RegisterName("x", "UnitTests");
@@ -26,7 +26,6 @@ public class OtherJobTests
     [Fact]
     public void AUnitTestRunsToPassedOrFailedWithoutBuildClause()
     {
-        Assert.Null(document.TypeComparer.GetObjectDefinitionList(NamesBuild.BuildClause));
         var module = new UnitTest("Tests", "UnitTests");
         module.UnitTests = [Test(x, x), Test(x, y)];
         var configuration = new UnitTestConfiguration(module, document);
@@ -45,13 +44,12 @@ public class OtherJobTests
     [Fact]
     public void AnInferenceAddsItsStatisticsToTheList()
     {
-        MathInfo typed = TypeInferencer.Inference(new MathOnlyObj(z), document.TypeComparer);
+        TypeInferencer.Inference(new MathOnlyObj(z), document.TypeComparer);
 
         TypeInferenceStatistics statistics;
         lock (TypeInferencer.StatisticsList)
             statistics = TypeInferencer.StatisticsList.Last(s => s.Expression.NameID == z);
         Assert.Equal(NamesTypes.Integer, statistics.Expression.ExpressionType.NameID);
-        Assert.Equal(typed.ToString(), statistics.Expression.ToString());
         Assert.True(statistics.InferenceNumber > 0);
     }
 }

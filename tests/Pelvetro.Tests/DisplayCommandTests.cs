@@ -1,7 +1,10 @@
+using System.Reflection;
+using Pelvetro.WPF;
+
 namespace Pelvetro.Tests;
 
-// The engine's untyped expression (MathOnlyObj): a command's result comes back into the editor.
-public class MathOnlyObjTests
+// A display command's result comes back into the editor: the engine's untyped expression (MathOnlyObj) converts it.
+public class DisplayCommandTests
 {
     private readonly TestDocument document = new();
     private readonly int f = MathCommon.NameList.RegisterName("f", "Test");
@@ -20,39 +23,44 @@ public class MathOnlyObjTests
         return command.BuildMatchExpression(edited).Parameter(1);
     }
 
+    // CommandProcessor.ProcessObject: a result holding both kinds of highlight objects counts as its highlight found
+    private static MathOnlyObj Back(MathInfo result) => MathOnlyObj.ConvertDisplayObjects(result,
+        !(bool)typeof(CommandProcessor).GetMethod("IsValidHighlight", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [result]));
+
     [Fact]
     public void ADisplayCommandResultGetsBackItsSettingsDigitsAndTextHighlight()
     {
         var name = new MathOnlyObj(y);
         name.Properties.Add(new SettingProperty(StyleClass("big")));
         name.SetHighlightProperty(1, 2, MarkType.Start, MarkType.Caret);
-        var number = MathCommon.NewNumber("2.50");
-        var edited = new MathOnlyObj(f) { name, number };
+        var edited = new MathOnlyObj(f) { name, MathCommon.NewNumber("2.50") };
 
         MathInfo handed = HandedToDisplayCommand(edited, NamesSettings.TextMode);
 
         Assert.Equal(NamesSettings.Settings, handed.Parameter(1).Parameter(1).NameID);   // Highlight1(Settings(y, Class("big")), ...)
-        Assert.Equal(NamesSettings.Settings, handed.Parameter(2).NameID);                // Settings(2.50, DisplayDigits(3))
-        MathOnlyObj back = MathOnlyObj.ConvertDisplayObjects(handed, false);   // as a command that changes nothing returns it
+        MathInfo digits = handed.Parameter(2).Parameter(2).Parameter(1);                  // Settings(2.50, DisplayDigits(3))
+        MathOnlyObj back = Back(handed.Replace(digits, MathCommon.NewNumber(5, document.TypeComparer)));   // as a command showing five digits returns it
         Assert.True(back.IsSameAs(edited), back.ToString());
         var setting = Assert.Single(back.Parameter(1).GetStyleProperties());
         Assert.True(setting.Expression.IsSameAs(StyleClass("big")));
         HighlightProperty highlight = back.Parameter(1).GetHighlightProperty();
         Assert.Equal((1, 2, MarkType.Start, MarkType.Caret), (highlight.HighlightStart, highlight.HighlightEnd, highlight.MarkStart, highlight.MarkEnd));
         Assert.Same(back.Parameter(1), back.FindHighlightProperty());
-        Assert.Equal(number.Value.Digits, back.Parameter(2).Value.Digits);
+        Assert.Equal(5, back.Parameter(2).Value.Digits);
         Assert.Equal(2.5, back.Parameter(2).Value.Value);
     }
 
+    // in name mode a highlighted empty box is handed as a Highlight object, a highlighted name as a Highlight1 object
     [Fact]
-    public void AResultWithAnInvalidHighlightComesBackWithoutHighlights()
+    public void AResultWithBothKindsOfHighlightComesBackWithoutHighlights()
     {
         var name = new MathOnlyObj(y);
         name.SetHighlightProperty();
-        var edited = new MathOnlyObj(f) { name, MathCommon.NewText("t") };
+        var box = new MathOnlyObj(NamesCore.EmptyBox);
+        box.SetHighlightProperty();
+        var edited = new MathOnlyObj(f) { name, box };
 
-        // CommandProcessor passes highlightFound = true when a result holds both kinds of highlight objects
-        MathOnlyObj back = MathOnlyObj.ConvertDisplayObjects(HandedToDisplayCommand(edited, NamesSettings.ExpressionMode), highlightFound: true);
+        MathOnlyObj back = Back(HandedToDisplayCommand(edited, NamesSettings.NameMode));
 
         Assert.True(back.IsSameAs(edited), back.ToString());
         Assert.False(back.HasHighlight());

@@ -1,8 +1,8 @@
 namespace Pelvetro.Tests;
 
-// What one class sends, the class waiting for it receives: the engine side of the find/replace pane and of
-// the execution details switch, run as the program joins them (DocumentController is their host there).
-public class CommandNoticeTests
+// The engine side of the find/replace pane and of the execution details switch, run as the program joins them
+// (DocumentController is their host there).
+public class FindReplaceAndExecutionDetailsTests
 {
     private static MathOnlyObj Name(string name) => new(MathCommon.NameList.RegisterName(name, "Test"));
 
