@@ -53,6 +53,7 @@ namespace Pelvetro
 
         private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
+            Console.WriteLine(e.Exception);
             e.Handled = true;
         }
     }
