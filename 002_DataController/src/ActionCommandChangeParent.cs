@@ -68,6 +68,7 @@ namespace Zenlavik.DataController
 
       // change parent
       Link.Parent = NewParent;
+      Link.DisplayOrderId = NewIndex;
 
       // if new parent
       if (OriginalParent != NewParent)
