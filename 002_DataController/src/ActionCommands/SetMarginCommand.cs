@@ -9,6 +9,7 @@ namespace Zenlavik.DataController
         private readonly PositionedPaintObj expr;
         private readonly AlignmentType alignment;
         private Point location;
+        private bool locationSet;
 
         public SetMarginCommand(PositionedPaintObj expr, AlignmentType alignment)
             : base(ActionCommandType.SETMARGIN)
@@ -28,7 +29,11 @@ namespace Zenlavik.DataController
             if (expr.MarginAlignment == AlignmentType.NONE)
             {
                 undoCommand.location = new Point(expr.AbsX, expr.AbsY);
+                undoCommand.locationSet = true;
             }
+
+            if (!locationSet)
+                location = new Point(expr.AbsX, expr.AbsY);
 
             expr.MarginAlignment = alignment;
 
