@@ -207,7 +207,7 @@ namespace Pelvetro.DataController
         protected int? BuildIntegerProperty(int propertyNameId, MathInfo properties)
         {
             MathInfo? propertyValue = GetGraphProperty(propertyNameId, properties);
-            if (propertyValue is not null && propertyValue.NameID != NamesMath.Num)
+            if (propertyValue is not null)
             {
                 EvalResult evalResult = Evaluator.EvaluateExpression(propertyValue, typeComparer);
                 if (evalResult.Valid && evalResult.Status == EvaluateStatus.Numeric)
