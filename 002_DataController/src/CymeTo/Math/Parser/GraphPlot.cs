@@ -28,7 +28,7 @@ namespace Pelvetro.DataController
             GraphDefinition graphDef = new GraphDefinition(expr2, typeComparer);
             if (graphDef.Valid)
             {
-                Bitmap bmp = BuildGraph(graphDef);
+                using (Bitmap bmp = BuildGraph(graphDef))
                 using (MemoryStream ms = new MemoryStream())
                 {
                     bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
