@@ -163,7 +163,7 @@ namespace Pelvetro.DataController
                         editedIdList.Add(nxtIndexer.ContainerId);
 
                     }
-                    FindItem findItem = new FindItem { Expression = new MathOnlyObj(expr), GoToExpr = expr, ReplaceExpression = undoCloneExpr, ContainerID = nxtOwner.ID };
+                    FindItem findItem = new FindItem { Expression = new MathOnlyObj(expr), GoToExpr = expr, ReplaceExpression = undoCloneExpr, ContainerID = nxtIndexer.ContainerId };
 
                     findItem.Expression.ClearHighlight();
                     this.buildData.DeprecatedResults.Add(findItem);
