@@ -154,7 +154,8 @@ namespace Pelvetro.DataController
                         for (int ii = 3; ii <= numParam; ++ii)
                         {
                             AddGroup(mirrorGroup, mirrorComponents, ii);
-                            mirrorProperties = AddConnectProperty(mirrorProperties, connection, ii - 2 + offset);
+                            if (connection != null)
+                                mirrorProperties = AddConnectProperty(mirrorProperties, connection, ii - 2 + offset);
                         }
                     }
                 }
