@@ -82,8 +82,10 @@ namespace Pelvetro.DataController
                 List<ObjectClause> intersection = new List<ObjectClause>();
                 foreach (ObjectClause nxtClause in clauseList)
                 {
-                    MathOnlyObj p1 = nxtClause.Clause.Parameter(1);
-                    MathOnlyObj p2 = nxtClause.Clause.Parameter(2);
+                    MathOnlyObj normalizedExpr = new MathOnlyObj(nxtClause.Clause);
+                    NormalizeVariables(normalizedExpr, new NormalizedVariables());
+                    MathOnlyObj p1 = normalizedExpr.Parameter(1);
+                    MathOnlyObj p2 = normalizedExpr.Parameter(2);
                     if (nxtComponent.Contains(p1) && nxtComponent.Contains(p2))
                     {
                         intersection.Add(nxtClause);
