@@ -119,6 +119,10 @@ namespace Zenlavik.DataController
             foreach (RenderingGroupDefinition group in item.Groups)
             {
                 Delete(group.RenderingDefinitionExpr);
+                foreach (ObjectRendering rendering in group.Items)
+                {
+                    Delete(rendering.RenderingGeneratorExpression);
+                }
             }
 
             foreach (ObjectProperty op in item.Item.Properties)
