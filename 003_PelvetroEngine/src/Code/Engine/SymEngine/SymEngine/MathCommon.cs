@@ -228,8 +228,8 @@ namespace Pelvetro.Engine
             var nextSubexpression = result;
             for (; numParam >= 1; numParam--)
             {
-                nextSubexpression.Add(new MathOnlyObj(typeNameId));
-                MathOnlyObj newSubexpression = new(NamesTypes.To) { new MathOnlyObj(typeNameId) };
+                MathOnlyObj newSubexpression = new(NamesTypes.To);
+                newSubexpression.Add(new MathOnlyObj(typeNameId));
                 nextSubexpression.Add(newSubexpression);
                 nextSubexpression = newSubexpression;
             }
