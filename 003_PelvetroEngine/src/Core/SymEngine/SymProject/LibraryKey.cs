@@ -125,7 +125,7 @@ namespace Zenlavik.Engine
 
         public override string ToString()
         {
-            string relative = this.RelativeFileName.Replace("\\", "/");
+            string relative = this.RelativeFileName != null ? this.RelativeFileName.Replace("\\", "/") : "(none)";
             string uri = this.Key;
             return uri + "/" + relative;
         }
