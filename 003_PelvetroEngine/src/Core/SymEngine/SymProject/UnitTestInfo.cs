@@ -114,6 +114,10 @@ namespace Zenlavik.Engine
                     return new MathOnlyObj(NamesCore.Declarations, valid);
                 }
             }
+            else if (!HasValidationError(validatedDeclarations))
+            {
+                return validatedDeclarations;
+            }
 
             return new MathOnlyObj(NamesCore.None);
         }
