@@ -99,7 +99,7 @@ namespace Zenlavik.Engine
                     {
                         GenericType genericType = new GenericType(defined.OriginalType, TypeCategory.Map, defined.OriginalType, typeComparer);
                         variableAssignments.Add(genericType.OriginalType, genericType.UniqueType);
-                        GenericTypes.Add(genericType.UniqueType, genericType);
+                        GenericTypes.TryAdd(genericType.UniqueType, genericType);
                     }
                     break;
                 default:
