@@ -699,6 +699,7 @@ namespace Pelvetro.Engine
 
                         return result;
                     case OS_PochhammerSymbol:
+                        result.Status = EvaluateStatus.None;
                         if (param1.ExpressionType.NameID == NamesTypes.Integer && param2.ExpressionType.NameID == NamesTypes.Integer)
                         {
                             try
@@ -710,12 +711,13 @@ namespace Pelvetro.Engine
                                 {
                                     long product = 1;
 
-                                    for (long i = value2 + 1; i <= value1; ++i)
+                                    for (long i = value1 - value2 + 1; i <= value1; ++i)
                                     {
-                                        product *= i;
+                                        product = checked(product * i);
                                     }
 
                                     result.Value = product;
+                                    result.Status = EvaluateStatus.Numeric;
                                 }
                             }
                             catch (Exception ex)
