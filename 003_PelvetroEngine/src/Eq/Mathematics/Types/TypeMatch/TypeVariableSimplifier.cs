@@ -375,6 +375,11 @@ namespace Pelvetro.Engine
                     TypeVariables.Remove(typeVariable);
                 }
             }
+            if (TypeVariables.Count == 0)
+            {
+                ProcessExpr = null;
+                return;
+            }
             HashSet<MathInfo> remaining = new(TypeVariables.Where(variable => TypeVariableProvider.IsDotRVariable(variable) || TypeVariableProvider.IsDotGVariable(variable)));
             if (remaining.Count == 0)
                 remaining.Add(TypeVariables.Last());
@@ -450,6 +455,11 @@ namespace Pelvetro.Engine
                 {
                     TypeVariables.Remove(typeVariable);
                 }
+            }
+            if (TypeVariables.Count == 0)
+            {
+                ProcessExpr = null;
+                return;
             }
             HashSet<MathInfo> remaining = new(TypeVariables.Where(variable => TypeVariableProvider.IsDotRVariable(variable) || TypeVariableProvider.IsDotGVariable(variable)));
             if (remaining.Count == 0)
