@@ -1279,7 +1279,10 @@ namespace Zenlavik.Engine
 				TypeResult result = resultTypes[ID];
 				if (result.Type == null) { throw new SymException("Expression type can't be null"); }
 				newExpr.ExpressionType = result.Type;
-				newExpr.Key = result.ObjectDefinition.Key;
+				if (result.ObjectDefinition != null)
+				{
+					newExpr.Key = result.ObjectDefinition.Key;
+				}
 				newExpr.TypeErrorMsg = result.ErrorMessage;
 				objDef = result.ObjectDefinition;
 			}
