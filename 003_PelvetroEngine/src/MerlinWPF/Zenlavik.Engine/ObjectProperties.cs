@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using System;
+using System.Globalization;
 using System.Linq;
 using Zenlavik.Engine;
 namespace Zenlavik.Engine
@@ -479,7 +480,7 @@ namespace Zenlavik.Engine
 		{
 			if (value == ".")
 				value = "0.";
-			Value = double.Parse(value);
+			Value = double.Parse(value, CultureInfo.InvariantCulture);
 			UpdateMinDigits();
 			if (Value < 0)
 				throw new SymException("Value properties must have a value >= zero");
@@ -488,7 +489,7 @@ namespace Zenlavik.Engine
 		void UpdateMinDigits()
 		{
 			double log10 = Math.Log10(Value);
-			MinDigits = log10 >= 0 ? 0 : (int)Math.Ceiling(-log10);
+			MinDigits = (Value == 0 || log10 >= 0) ? 0 : (int)Math.Ceiling(-log10);
 		}
 
 		public override IProperty CloneMe()
