@@ -594,8 +594,9 @@ internal abstract class PatternMatcherInBase : IPatternMatcher {
           double last = number3.Value.Value;
           double increment = second - first;
           if (increment != 0 && (last - first) / increment > 0) {
+            int index = 0;
             while (increment > 0 ? first <= last : first >= last) {
-              PatternMatcher matcher = new(MatchParamIn(patternInfo, MathCommon.NewNumber(first, context.TypeComparer), 0, context));
+              PatternMatcher matcher = new(MatchParamIn(patternInfo, MathCommon.NewNumber(first, context.TypeComparer), index++, context));
               foreach (MathBindingList m in matcher.MatchList(parentBindings, context, details)) {
                 yield return m;
                 }
