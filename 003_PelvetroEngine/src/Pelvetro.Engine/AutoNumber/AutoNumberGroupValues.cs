@@ -24,6 +24,11 @@ namespace Zenlavik.Engine
 
     public void Increment(int level)
     {
+      if (level < 1)
+      {
+        return;
+      }
+
       if (currentValues.Count >= level)
       {
         ++currentValues[level - 1];
