@@ -68,7 +68,7 @@ namespace Zenlavik.Engine
               }
             }
           }
-          else
+          else if (!multipleSettingValues.Contains(expr))
           {
             var settingProperties = new List<SettingProperty>();
             var settings = from item in expr.Properties.Items
@@ -96,12 +96,13 @@ namespace Zenlavik.Engine
       var settings = from item in expr.Properties.Items
                      where item is SettingProperty
                      select item as SettingProperty;
+      if (settings.Count() != settingList.Count) return false;
       foreach (var setting in settings)
       {
         var foundIt = false;
         foreach (var storedSetting in settingList)
         {
-          if (setting.Expression.NameID == storedSetting.Expression.NameID)
+          if (setting.Expression.Equals(storedSetting.Expression))
           {
             foundIt = true;
             break;
