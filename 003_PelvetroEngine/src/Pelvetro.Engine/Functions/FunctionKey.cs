@@ -136,6 +136,13 @@ namespace Zenlavik.Engine
             {
                 return false;
             }
+            for (int i = 0; i < this.ExprParamCount; i++)
+            {
+                if (!object.Equals(this.ExprParamTypes[i], key.ExprParamTypes[i]))
+                {
+                    return false;
+                }
+            }
 
             return true;
         }
