@@ -803,6 +803,12 @@ namespace Pelvetro.Engine {
           if (!ExpressionType.IsExactSameAs(expr.ExpressionType)) return false;
         }
       }
+
+      // The expected type of a type error also affects equality
+      var localExpected = TypeErrorMsg?.ExpectedType;
+      var otherExpected = expr.TypeErrorMsg?.ExpectedType;
+      if ((localExpected == null) != (otherExpected == null)) return false;
+      if (localExpected != null && !localExpected.IsExactSameAs(otherExpected)) return false;
       return true;
     }
 
@@ -929,7 +935,7 @@ namespace Pelvetro.Engine {
       if (!childList.Contains(subExpr)) {
         return -1;
       }
-      return childList.IndexOf(subExpr);
+      return childList.FindIndex(child => ReferenceEquals(child, subExpr));
     }
 
     /// <summary>
@@ -953,8 +959,12 @@ namespace Pelvetro.Engine {
     public int CountValidationErrors()
     {
       int result = 0;
-      if (TypeErrorMsg != null) {
-        result++;
+      if (properties != null) {
+        foreach (var property in properties) {
+          if (property is SettingProperty setting && setting.Expression.NameID == NamesSettings.ValidationError) {
+            result++;
+          }
+        }
       }
       foreach (var sub in childList) {
         result += sub.CountValidationErrors();
@@ -1550,7 +1560,7 @@ namespace Pelvetro.Engine {
       MathInfo result = null;
       if (replaced) {
         result = new MathInfo(nameId, newParams, this.properties, this.ExpressionType, typeComparer) {
-          IsVariable = Namespace == "Variables" || Namespace == "VariableArrays",
+          IsVariable = MathCommon.NameList.GetNamespaceName(nameId) == "Variables" || MathCommon.NameList.GetNamespaceName(nameId) == "VariableArrays",
           IsMonoid = this.IsMonoid,
           IsFunction = this.IsFunction,
           IsListObject = this.IsListObject,
