@@ -347,7 +347,7 @@ namespace Zenlavik.Engine {
     /// </summary>
     public int IndexOf(MathOnlyObj param)
     {
-      return childList.IndexOf(param);
+      return childList.FindIndex(p => ReferenceEquals(p, param));
     }
 
     /// <summary>
@@ -473,7 +473,7 @@ namespace Zenlavik.Engine {
     /// </summary>
     public MathOnlyObj Parent(MathOnlyObj subExpr)
     {
-      if (childList.Contains(subExpr)) {
+      if (childList.Any(p => ReferenceEquals(p, subExpr))) {
         return this;
       }
       foreach (var param in childList) {
