@@ -30,9 +30,10 @@ namespace Zenlavik.Engine
                         double increment = second - first;
                         if (increment != 0 && ((last - first)/increment) > 0)
                         {
+                            int index = 0;
                             while (increment > 0 ? first <= last : first >= last)
                             {
-                                MathInfo matchExpr = this.MatchParamIn(pattern, MathCommon.NewNumber(first, context.TypeComparer), 0, context);
+                                MathInfo matchExpr = this.MatchParamIn(pattern, MathCommon.NewNumber(first, context.TypeComparer), index++, context);
                                 PatternMatcher pmatch = new PatternMatcher(matchExpr);
                                 foreach (MathBindingList pmBindingList in pmatch.MatchList(parentBindings, context, details))
                                 {
