@@ -127,7 +127,7 @@ namespace Pelvetro.Engine
         {
             if (Digits >= 0 && Digits <= MaxDigits)
             {
-                double pchOffset = 10 ^ offsetDig + 1;
+                double pchOffset = Math.Pow(10, offsetDig);
                 var roundedValue = Math.Round(Value * pchOffset, Digits);
                 roundedValue /= pchOffset;
                 return roundedValue;
