@@ -2642,7 +2642,7 @@ namespace Pelvetro.Engine
 
                     newValue = RemoveKeyFromSetting(nxtKey, newValue);
                     if (newValue == null)
-                        settings.Remove(key);
+                        settings.Remove(nxtKey);
                     else
                         settings[nxtKey] = newValue;
                 }
