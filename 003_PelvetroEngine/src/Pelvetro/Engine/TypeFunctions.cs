@@ -587,7 +587,7 @@ namespace Pelvetro.Engine
 
         public static bool IsTypeNCompatible(MathInfo childType, MathInfo parentType, ITypeComparer typeComparer)
         {
-            if (IsTypeN(childType))
+            if (IsTypeN(childType) && childType.Properties != null)
             {
                 foreach (var child in TypeFunctions.GetTypeNInstances(childType))
                 {
@@ -598,7 +598,7 @@ namespace Pelvetro.Engine
                 }
                 return false;
             }
-            if (IsTypeN(parentType))
+            if (IsTypeN(parentType) && parentType.Properties != null)
             {
                 foreach (var parent in GetTypeNInstances(parentType))
                 {
@@ -868,6 +868,10 @@ namespace Pelvetro.Engine
                         if (typeExpr.NameID == NamesCore.TypeIntersection)
                         {
                             result = ListTypeIntersection(itemResult, result, typeComparer);
+                            if (result == null)
+                            {
+                                break;
+                            }
                         }
                         else
                         {
