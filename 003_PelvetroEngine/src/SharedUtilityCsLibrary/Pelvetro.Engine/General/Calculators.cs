@@ -20,6 +20,8 @@ public static class Calculators
         // This is Euclid's algorithm.
         // Repeatedly replace the larger number by its remainder modulo the smaller one
         // until one of them reaches zero; the other one is then the GCD.
+        a = Math.Abs(a);
+        b = Math.Abs(b);
         while (a != 0 && b != 0)
         {
             if (a > b)
