@@ -319,7 +319,6 @@ namespace Zenlavik.Engine
 
 			while (numParam >= 1)
 			{
-				nextExpr.Add(new MathOnlyObj(typeNameId));
 				MathOnlyObj nextTo = new MathOnlyObj(NamesTypes.To)
 				{ new MathOnlyObj(typeNameId)
 				};
