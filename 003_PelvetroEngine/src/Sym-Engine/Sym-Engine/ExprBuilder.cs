@@ -706,7 +706,7 @@ namespace Zenlavik.Engine
             MathInfo paramExpr = clauseInfo;
             for (int i = 1; i <= matchExpr.ParameterCount; ++i)
             {
-                if (paramExpr.NameID == NamesInternal.LambdaAbstraction && paramExpr.ParameterCount == 2)
+                if (paramExpr != null && paramExpr.NameID == NamesInternal.LambdaAbstraction && paramExpr.ParameterCount == 2)
                 {
                     paramExpr = paramExpr.Add(matchExpr.Parameter(i));
                     paramExpr = Build(paramExpr, null, context, details);
