@@ -167,6 +167,12 @@ namespace Pelvetro.Engine
                     if (appRunning)
                     {
                         threadEvent.Reset();
+
+                        // Pick up any item queued while the event was being reset
+                        if (!prioritizedItemQueue.IsEmpty || !standardItemQueue.IsEmpty || !backgroundItemQueue.IsEmpty)
+                        {
+                            allProcessed = false;
+                        }
                     }
                 }
                 else // Process the item
