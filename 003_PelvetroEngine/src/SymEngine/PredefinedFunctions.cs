@@ -335,7 +335,7 @@ namespace Pelvetro.Engine
             if (exprValue != null)
             {
                 double sn = exprValue.Value;
-                double power = System.Math.Floor(System.Math.Log10(System.Math.Abs(sn)));
+                double power = sn == 0 ? 0 : System.Math.Floor(System.Math.Log10(System.Math.Abs(sn)));
                 sn /= System.Math.Pow(10, power);
                 List<MathInfo> parameters = [EvalResult.BuildNumber(sn, context.TypeComparer), EvalResult.BuildNumber(power, context.TypeComparer)];
                 expr = new MathInfo(NamesMath.SciNum, parameters, (IEnumerable<IProperty>)null, Predefined.TypeReal, context.TypeComparer);
