@@ -72,7 +72,7 @@ internal class TypeVariableBuilder
 				{	if (!variableAssignments.ContainsKey(defined.OriginalType))
 					{	GenericType genericVariable = new GenericType(defined.OriginalType, TypeCategory.Map, defined.OriginalType, typeComparer, null);
 						variableAssignments.Add(genericVariable.OriginalType, genericVariable.UniqueType);
-						GenericTypes.Add(genericVariable.UniqueType, genericVariable);
+						GenericTypes.TryAdd(genericVariable.UniqueType, genericVariable);
 					}
 				}
 				break;
