@@ -81,6 +81,7 @@ public class TypeVariableProvider
 		originalVariableIndex = parentProvider.originalVariableIndex;
 		resultTypeVariableIndex = parentProvider.resultTypeVariableIndex;
 		numberedTypeIndex = parentProvider.numberedTypeIndex;
+		orderTypeIndex = parentProvider.orderTypeIndex;
 		mapTypeVariables = new List<MathInfo>(parentProvider.mapTypeVariables);
 		allVariables = new List<MathInfo>(parentProvider.allVariables);
 	}
