@@ -52,6 +52,7 @@ namespace Pelvetro.Engine
 
         public DefinedTypeList(MathInfo typeExpr, ITypeComparer typeComparer)
         {
+            Valid = true;
             var typeList = GetTypeList(typeExpr, typeComparer);
             foreach(var type in typeList)
                 types.Add(new DefinedType(type, typeComparer));
