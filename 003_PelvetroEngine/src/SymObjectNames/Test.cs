@@ -30,6 +30,7 @@ public static class NamesTest
     SymSettingList = RegisterName("SymSettingList");
     TypeList = RegisterName("TypeList");
     TypeConditionList = RegisterName("TypeConditionList");
+    TypeSets = RegisterName("TypeSets");
     Declarations = RegisterName("Declarations");
     RequiredType = RegisterName("RequiredType");
     StepLimit = RegisterName("StepLimit");
