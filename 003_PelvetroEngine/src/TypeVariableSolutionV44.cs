@@ -2296,7 +2296,7 @@ namespace Pelvetro.Engine
                     temp = RemoveKeyFromSetting(nxtKey, temp!);
                     if (temp == null)
                     {
-                        settings.Remove(key);
+                        settings.Remove(nxtKey);
                     }
                     else
                     {
