@@ -42,6 +42,7 @@ namespace Zenlavik.Engine
         internal TermPair(TermPair pair)
         {
             Level = pair.Level;
+            Equality = pair.Equality;
             LHSType = new DefinedType(pair.LHSType);
             RHSType = new DefinedType(pair.RHSType);
         }
