@@ -525,6 +525,10 @@ namespace Zenlavik.Engine
                break;
                }
 
+            if (!settings.ContainsKey(key))
+               {
+               continue;
+               }
             MathInfo valueExpr = settings[key];
             SplitUnionIntersection intersectionSplit = new SplitUnionIntersection(valueExpr, replaceCategories, settings, typeComparer);
             if (intersectionSplit.TypeVariables.Count > 0)
