@@ -209,7 +209,7 @@ namespace Zenlavik.Engine
 
             string path = Path.GetDirectoryName(fileName);
 
-            if (!Directory.Exists(path))
+            if (!string.IsNullOrEmpty(path) && !Directory.Exists(path))
                 Directory.CreateDirectory(path);
 
             // Add xml root
