@@ -28,8 +28,7 @@ namespace Zenlavik.Engine
             }
 
             var createdGuid = Guid.NewGuid();
-            definedTypeCache.TryAdd(key, createdGuid);
-            return createdGuid;
+            return definedTypeCache.GetOrAdd(key, createdGuid);
         }
     }
 }
