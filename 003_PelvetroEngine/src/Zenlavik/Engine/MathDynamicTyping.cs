@@ -133,7 +133,7 @@ namespace Zenlavik.Engine
                     if (found.Contains(v))
                     {
                         var replacement = VariableFunctions.GenerateNext(v);
-                        while (found.Contains(replacement))
+                        while (found.Contains(replacement) || vars.Contains(replacement))
                         {
                             replacement = VariableFunctions.GenerateNext(replacement);
                         }
