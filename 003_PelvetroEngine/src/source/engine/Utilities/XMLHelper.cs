@@ -434,7 +434,7 @@ public static class XMLHelper
     public static string RemoveInvalidXmlChars(string text)
     {
         // https://stackoverflow.com/questions/397250/unicode-regex-invalid-xml-characters
-        const string regex = @"[^\u0009\u000A\u000D\u0020-\uD7FF\uE000-\uFFFD\u10000-\u10FFFF]";
+        const string regex = @"[^\u0009\u000A\u000D\u0020-\uFFFD]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
         return Regex.Replace(text, regex, string.Empty);
     }
 }
