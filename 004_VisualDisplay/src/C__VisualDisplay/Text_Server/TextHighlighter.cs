@@ -87,7 +87,6 @@ namespace Pelvetro.VisualDisplay
 			{
 				if (wordBreak.Contains(text[cp - 1])) cp = MovePastWordBreakCharacters(text, cp, false);
 				else cp = MovePastWordCharacters(text, cp, false);
-				cp = MovePastSpaces(text, cp, false);
 			}
 			return Math.Max(0, cp);
 		}
