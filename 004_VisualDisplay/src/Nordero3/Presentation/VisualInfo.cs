@@ -547,7 +547,7 @@ namespace Zenlavik.VisualDisplay
                 if (YLength != lineVisual.YLength) { return true; }
                 return false;
             }
-            return false;
+            return true;
         }
 
         #endregion
