@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 using Pelvetro.Engine;
 
@@ -84,12 +85,12 @@ namespace Pelvetro.VisualDisplay
         public override void FromXml(XElement xml)
         {
             base.FromXml(xml);
-            Left = double.Parse(xml.Element("Left").Value);
-            Right = double.Parse(xml.Element("Right").Value);
-            Top = double.Parse(xml.Element("Top").Value);
-            Bottom = double.Parse(xml.Element("Bottom").Value);
+            Left = double.Parse(xml.Element("Left").Value, CultureInfo.InvariantCulture);
+            Right = double.Parse(xml.Element("Right").Value, CultureInfo.InvariantCulture);
+            Top = double.Parse(xml.Element("Top").Value, CultureInfo.InvariantCulture);
+            Bottom = double.Parse(xml.Element("Bottom").Value, CultureInfo.InvariantCulture);
             string totalWidthValue = xml.Element("TotalWidth")?.Value;
-            totalWidth = string.IsNullOrEmpty(totalWidthValue) ? null : double.Parse(totalWidthValue);
+            totalWidth = string.IsNullOrEmpty(totalWidthValue) ? null : double.Parse(totalWidthValue, CultureInfo.InvariantCulture);
         }
     }
 }
