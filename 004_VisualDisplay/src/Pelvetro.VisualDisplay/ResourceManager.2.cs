@@ -274,7 +274,7 @@ namespace Pelvetro.VisualDisplay
 
             if (scaledWidth < 1)
             {
-                thickness = 1/scaledWidth;
+                thickness = 1/line.Scale;
             }
 
             Pen pen = GetPen(line.ForegroundColor, thickness);
