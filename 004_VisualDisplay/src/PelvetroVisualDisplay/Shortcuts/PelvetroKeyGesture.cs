@@ -79,7 +79,7 @@ namespace Pelvetro.VisualDisplay
     public override bool Matches(object targetElement, InputEventArgs inputEventArgs)
     {
       if (inputEventArgs is KeyEventArgs keyEventArgs &&
-        Key == keyEventArgs.Key &&
+        Key == (keyEventArgs.Key == Key.System ? keyEventArgs.SystemKey : keyEventArgs.Key) &&
         Modifiers == keyEventArgs.KeyboardDevice.Modifiers)
         return true;
       return false;
