@@ -142,6 +142,7 @@ namespace Pelvetro.VisualDisplay
             }
             if (offsetObj.OffsetObj != null)
             {
+                offsetList.Add(offsetObj.OffsetObj);
                 DisconnectCircularOffsets(offsetObj.OffsetObj, offsetList);
             }
         }
