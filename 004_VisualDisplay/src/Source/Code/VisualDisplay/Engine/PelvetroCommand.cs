@@ -136,6 +136,7 @@ namespace Pelvetro.VisualDisplay
           if (baseVal != PelvetroCmdValidation.Valid)
             return baseVal;
           Function = null;
+          CommandTarget = -1;
           CommandParameters = null;
           ExpressionParameterType = null;
             foreach (var obj in Item.Properties)
