@@ -9,6 +9,7 @@ namespace Pelvetro.VisualDisplay
 
         private readonly GridInfo info = new GridInfo();
         public readonly List<GridLine> Lines = new List<GridLine>();
+        private readonly MathOnlyObj propertyExpr;
 
         public GridDispObj(GridDispObj grid) : base(grid)
         {
@@ -21,6 +22,9 @@ namespace Pelvetro.VisualDisplay
             }
 
             info.GridRowObjNameId = grid.info.GridRowObjNameId;
+            propertyExpr = grid.propertyExpr;
+            FromRenderingDefinitionProperties(propertyExpr);
+            RelativeScale = grid.RelativeScale;
             CalculateSize();
         }
 
@@ -29,7 +33,7 @@ namespace Pelvetro.VisualDisplay
         {
             ParentObj = parentObj;
             MathOnlyObj components = renderingExpr.Parameter(1);
-            MathOnlyObj propertyExpr = renderingExpr.Parameter(2);
+            propertyExpr = renderingExpr.Parameter(2);
             styleSettings.Update(renderingExpr, classConverter);
             BuildFormatExpression(GetStyleProperties(null, propertyExpr));
             if (StylesAndClasses == null)
