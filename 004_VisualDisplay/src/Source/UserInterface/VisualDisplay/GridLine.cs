@@ -34,7 +34,7 @@ namespace Pelvetro.VisualDisplay
             if (HorizontalLine)
             {
                 double y = info.RowPosition(Index);
-                y += info.RowSpacing(Index) / 2;
+                y -= info.RowSpacing(Index) / 2;
                 start.X = gridObj.GetCornerX(DispBoxCorner.TL);
                 start.Y = gridObj.GetCornerY(DispBoxCorner.TL) + y;
             }
@@ -55,7 +55,7 @@ namespace Pelvetro.VisualDisplay
             if (HorizontalLine)
             {
                 double y = info.RowPosition(Index);
-                y += info.RowSpacing(Index) / 2;
+                y -= info.RowSpacing(Index) / 2;
                 end.X = gridObj.GetCornerX(DispBoxCorner.TR);
                 end.Y = gridObj.GetCornerY(DispBoxCorner.TL) + y;
             }
