@@ -422,7 +422,7 @@ namespace Zenlavik.VisualDisplay
 
       public override bool Matches(object targetElement, InputEventArgs inputEventArgs)
       {
-         return inputEventArgs is KeyEventArgs args && Key == args.Key && Modifiers == args.KeyboardDevice.Modifiers;
+         return inputEventArgs is KeyEventArgs args && Key == (args.Key == Key.System ? args.SystemKey : args.Key) && Modifiers == args.KeyboardDevice.Modifiers;
       }
 
       protected override void SetDisplayString()
