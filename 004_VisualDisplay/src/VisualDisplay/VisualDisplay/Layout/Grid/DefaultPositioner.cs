@@ -54,7 +54,7 @@ namespace Pelvetro.VisualDisplay
                 return null;
             }
 
-            return displayObj;
+            return null;
         }
     }
 }
