@@ -471,7 +471,7 @@ namespace Zenlavik.VisualDisplay
       {
         ContainerExpr.ClearHighlight();
         SetRenderingChanged(true);
-        return exprList.First().AdjustHighlightToEditMode(newEditMode);
+        return exprList.Count > 0 ? exprList.First().AdjustHighlightToEditMode(newEditMode) : this;
       }
       return this;
     }
