@@ -50,7 +50,7 @@ namespace Pelvetro.WPF
             }
             else if (DeleteNode.NodeType == LibraryTreeNodeType.Folder && DeleteNode.TreeType == LocationTreeType.LocationList)
             {
-                string path = Path.Combine(locationNode.Location.EditablePath, DeleteNode.DisplayName);
+                string path = Path.Combine(locationNode.Location.EditablePath, DeleteNode.RelativeName);
                 DirectoryInfo dirInfo = new DirectoryInfo(path);
                 if (dirInfo.Exists)
                 {
