@@ -350,6 +350,7 @@ namespace Pelvetro.WPF
 
             HighlightChild.RoundOffsets(smallMove);
             Update();
+            Changed = true;
          }
          else
          {
@@ -789,12 +790,12 @@ namespace Pelvetro.WPF
 
             var deletedObject = HighlightChild;
             var position = highlightGroup.DeleteChild(HighlightChild);
-            var newHighlight = highlightGroup;
+            MathDispObj newHighlight = highlightGroup;
             if (highlightGroup == editedObject.Group)
                newHighlight = null;
 
             if (position >= 0)
-               newHighlight = (MathGroupObj)highlightGroup[position];
+               newHighlight = (MathDispObj)highlightGroup[position];
 
             EditorTree.DeleteSelected();
             EditorTree.UpdateCenterLines();
