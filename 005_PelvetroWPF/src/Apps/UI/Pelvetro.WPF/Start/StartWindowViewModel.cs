@@ -23,7 +23,7 @@ namespace Pelvetro.WPF
 
         public override FrameworkElement KeyboardFocusedControl => null;
 
-        public GridLength FirstColumnWidth => ShowGettingStarted ? new GridLength(0, GridUnitType.Star) : new GridLength(0, GridUnitType.Pixel);
+        public GridLength FirstColumnWidth => ShowGettingStarted ? new GridLength(1, GridUnitType.Star) : new GridLength(0, GridUnitType.Pixel);
         public Visibility FirstColumnVisibility => ShowGettingStarted ? Visibility.Visible : Visibility.Collapsed;
         public Visibility CurrentItemVisibility => content.ResumeItem is null ? Visibility.Collapsed : Visibility.Visible;
 
