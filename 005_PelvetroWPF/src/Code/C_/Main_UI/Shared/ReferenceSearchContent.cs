@@ -291,6 +291,9 @@ namespace Zenlavik.WPF
 
         private void ExecuteCopySearchReference(object sender, ExecutedRoutedEventArgs e)
         {
+			if (ReferenceExpression == null)
+				return;
+
 			var expression = (ReferenceExpression.Content as ReferenceSearchExpressionContent).HighlightExpression.MathExpr;
 
 			var clip = new MathOnlyObj(NamesClipboard.ClipboardItem)
@@ -375,7 +378,7 @@ namespace Zenlavik.WPF
 				referencesSearch.TotalPages = 0;
 			}
 
-			if (int.TryParse(paper.ReferenceCount, out int citPages))
+			if (int.TryParse(paper.CitationCount, out int citPages))
 			{
 				citationSearch.TotalPages = (int)Math.Ceiling((double)citPages / 25);
 			}
