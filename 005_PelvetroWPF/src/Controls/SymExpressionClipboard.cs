@@ -95,7 +95,7 @@ namespace Pelvetro.WPF
         public static SymExpressionClipboardItem LastSelected()
         {
             int maxSelectedOrder = expressionList.Max(nxt => nxt.SelectedOrder);
-            return expressionList.Single(nxt => nxt.SelectedOrder == maxSelectedOrder);
+            return expressionList.SingleOrDefault(nxt => nxt.Selected && nxt.SelectedOrder == maxSelectedOrder);
         }
         public static void Select(SymExpressionClipboardItem item)
         {
