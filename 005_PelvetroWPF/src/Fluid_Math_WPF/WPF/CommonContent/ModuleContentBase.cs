@@ -100,7 +100,7 @@ namespace Zenlavik.WPF
                 case ActionCommandType.NotifyAddObjectModule:
                 case ActionCommandType.NotifyAddUnitTest:
                     this.UpdateProperties();
-                    this.ViewModel.OnPropertyChanged("StatusText");
+                    this.ViewModel?.OnPropertyChanged("StatusText");
                     break;
 
                 case ActionCommandType.LinkNoFile:
