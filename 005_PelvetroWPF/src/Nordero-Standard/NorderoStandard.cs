@@ -112,7 +112,7 @@ namespace Zenlavik.WPF
 
         public override MathInfo Execute(MathInfo exprInfo, MathBindingList bindings, MathContext context, DetailBuilder details)
         {
-            if (exprInfo.ParameterCount != 1)
+            if (exprInfo.ParameterCount != 2)
             {
                 context.AddError(new ErrorMessage(
                     $"The ImageToFile function must have two parameters."));
@@ -122,10 +122,11 @@ namespace Zenlavik.WPF
             var result = Predefined.LogicTrue;
             MathInfo image; // The image to save
 
-            if (exprInfo.NameID == NamesText.Image && exprInfo.ParameterCount == 1)
-                image = exprInfo;
-            else if (exprInfo.NameID == NamesGraph.Graph && exprInfo.ParameterCount == 1)
-                image = DataController.GraphPlot.Graph(exprInfo.Parameter(1), context.DataProvider);
+            var arg1 = exprInfo.Parameter(1);
+            if (arg1.NameID == NamesText.Image && arg1.ParameterCount == 1)
+                image = arg1;
+            else if (arg1.NameID == NamesGraph.Graph && arg1.ParameterCount == 1)
+                image = DataController.GraphPlot.Graph(arg1.Parameter(1), context.DataProvider);
             else
                 image = null;
 
