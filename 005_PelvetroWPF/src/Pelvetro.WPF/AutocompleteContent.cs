@@ -546,15 +546,21 @@ namespace Pelvetro.WPF
             switch (key)
             {
                 case Key.Up:
-                    while (SelectedIndex > 0 && NameList[SelectedIndex].Name == String.Empty)
+                    if (0 <= SelectedIndex && SelectedIndex < NameList.Count)
                     {
-                        SelectedIndex--;
+                        while (SelectedIndex > 0 && NameList[SelectedIndex].Name == String.Empty)
+                        {
+                            SelectedIndex--;
+                        }
+                        CollapseItem(NameList[SelectedIndex].ItemContent);
                     }
-                    CollapseItem(NameList[SelectedIndex].ItemContent);
                     handled = true;
                     break;
                 case Key.Down:
-                    ExpandItem(NameList[SelectedIndex].ItemContent);
+                    if (0 <= SelectedIndex && SelectedIndex < NameList.Count)
+                    {
+                        ExpandItem(NameList[SelectedIndex].ItemContent);
+                    }
                     handled = true;
                     break;
                 case Key.LeftAlt:
