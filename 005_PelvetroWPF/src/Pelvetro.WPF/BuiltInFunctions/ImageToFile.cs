@@ -23,7 +23,7 @@ partial class ImageToFile : FunctionBase
         DetailBuilder details
     )
     {
-        if (exprInfo.ParameterCount != 1)
+        if (exprInfo.ParameterCount != 2)
         {
             context.AddError(
                 new ErrorMessage(
@@ -36,18 +36,19 @@ partial class ImageToFile : FunctionBase
         MathInfo result = Predefined.LogicTrue;
 
         MathInfo imageExpr = null;
+        MathInfo imageArg = exprInfo.Parameter(1);
 
-        if (exprInfo.NameID == NamesText.Image && exprInfo.ParameterCount == 1)
+        if (imageArg.NameID == NamesText.Image && imageArg.ParameterCount == 1)
         {
-            imageExpr = exprInfo;
+            imageExpr = imageArg;
         }
         else if (
-            exprInfo.NameID == NamesGraph.Graph
-            && exprInfo.ParameterCount == 1
+            imageArg.NameID == NamesGraph.Graph
+            && imageArg.ParameterCount == 1
         )
         {
             imageExpr = GraphPlot.Graph(
-                exprInfo.Parameter(1),
+                imageArg.Parameter(1),
                 context.DataProvider
             );
         }
