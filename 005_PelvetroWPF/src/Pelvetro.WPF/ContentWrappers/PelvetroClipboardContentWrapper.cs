@@ -60,7 +60,7 @@ namespace Pelvetro.WPF
                         UpdateClipboard();
                         break;
                     case ActionCommandType.ClipboardDelete:
-                        itemList.Clear();
+                        UpdateClipboard();
                         break;
                     case ActionCommandType.ClipboardPaste:                       
                         UpdateClipboard();
