@@ -190,7 +190,7 @@ public class DrawingCanvas:Panel,IVisualConnector
         /// </summary>
         public void Clear()
         {
-            foreach (Visual nxt in InternalChildren)
+            foreach (Visual nxt in visuals)
             {
                 RemoveVisualChild(nxt);
                 RemoveLogicalChild(nxt);
