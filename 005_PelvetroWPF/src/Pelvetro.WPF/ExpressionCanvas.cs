@@ -58,6 +58,16 @@ public class ExpressionCanvas:DrawingCanvas
         : base()
     {
         Unloaded += ExpressionCanvas_Unloaded;
+        Loaded += ExpressionCanvas_Loaded;
+    }
+
+    private void ExpressionCanvas_Loaded(object sender, RoutedEventArgs e)
+    {
+        if (expression != null)
+        {
+            expression.OnVisualsChanged -= ItemOnVisualsChanged;
+            expression.OnVisualsChanged += ItemOnVisualsChanged;
+        }
     }
 
     private void ExpressionCanvas_Unloaded(object sender, RoutedEventArgs e)
