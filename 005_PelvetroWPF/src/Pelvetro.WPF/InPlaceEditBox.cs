@@ -35,8 +35,8 @@ public class InPlaceEditBox:TextBox
 
     public bool IsEditing
     {
-        get => (bool) GetValue(IsEditingProperty);
-        set => SetValue(IsEditingProperty, value);
+        get => (string) GetValue(IsEditingProperty) == "True";
+        set => SetValue(IsEditingProperty, value.ToString());
     }
 
     public event RoutedEventHandler EndEditing
