@@ -415,8 +415,11 @@ namespace Pelvetro.WPF
                             groupEntry.EntryList.Add(new AutocompleteEntry(resultItem) {IsAutocompleteFunction = true});
                         }
                     }
-                    groupEntry.Expanded = true;
-                    yield return groupEntry;
+                    if (groupEntry != null)
+                    {
+                        groupEntry.Expanded = true;
+                        yield return groupEntry;
+                    }
                 }
                 else
                 {
