@@ -235,7 +235,7 @@ namespace Zenlavik.WPF
 
         internal void Refresh()
         {
-            this.Status = LocationStatus.Uninitialized;
+            this.Status = LocationStatus.Default;
             this.symList = null;
             this.Clear();
             this.Validate();
