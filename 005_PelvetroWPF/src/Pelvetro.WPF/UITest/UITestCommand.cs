@@ -55,7 +55,7 @@ namespace Pelvetro.WPF
         {
             var activeContent = UICommon.FocusedContent;
             var cmd = GetCommand(commandExpr);
-            cmd?.Execute(null, activeContent.View);
+            if (activeContent != null) cmd?.Execute(null, activeContent.View);
         }
     }
 }
