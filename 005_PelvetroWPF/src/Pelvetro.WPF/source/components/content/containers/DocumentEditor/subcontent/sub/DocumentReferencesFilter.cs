@@ -182,8 +182,20 @@ namespace Pelvetro.WPF
 
             foreach (MathOnlyObj reference in referenceList)
             {
+                tagList.Clear();
+                CollectItems(reference, tagList);
+
                 if (TagFilters.Intersect(tagList).Any())
                     yield return reference;
+            }
+        }
+
+        static void CollectItems(MathOnlyObj expr, HashSet<MathOnlyObj> items)
+        {
+            foreach (MathOnlyObj item in expr)
+            {
+                items.Add(item);
+                CollectItems(item, items);
             }
         }
     }
