@@ -15,9 +15,17 @@ namespace Pelvetro.WPF
         {
             if (ex is ApiException rest)
             {
-                APIExceptionObject? exceptionObj = JsonConvert.DeserializeObject<APIExceptionObject>(rest.Content!);
+                APIExceptionObject? exceptionObj = null;
 
-                return new MathOnlyObj(NamesReference.Error) { MathCommon.NewText(exceptionObj!.Message) };
+                try
+                {
+                    exceptionObj = JsonConvert.DeserializeObject<APIExceptionObject>(rest.Content!);
+                }
+                catch (Exception)
+                {
+                }
+
+                return new MathOnlyObj(NamesReference.Error) { MathCommon.NewText(exceptionObj?.Message ?? ex.Message) };
             }
 
             return new MathOnlyObj(NamesReference.Error) { MathCommon.NewText(ex.Message) };
