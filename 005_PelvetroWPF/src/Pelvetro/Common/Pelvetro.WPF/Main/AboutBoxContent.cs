@@ -5,7 +5,7 @@ namespace Pelvetro.WPF
     using System.Reflection;
     using System.Windows;
     using System.Windows.Media;
-    using Pelvetro.Engine.MathCommon;
+    using static Pelvetro.Engine.MathCommon;
 
     ///
     /// The AboutBox content model
