@@ -410,7 +410,7 @@ namespace Pelvetro.WPF
 
                 foreach (SettingProperty nextProperty in this.SubExpr.MathExpr.GetStyleProperties())
                 {
-                    styleSetting = this.GetStyleProperty(whichSettingId, nextProperty);
+                    styleSetting = this.GetStyleProperty(whichSettingId, nextProperty) ?? styleSetting;
                 }
             }
 
