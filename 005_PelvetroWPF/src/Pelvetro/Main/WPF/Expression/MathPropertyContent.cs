@@ -55,7 +55,14 @@ namespace Pelvetro.WPF
         
         internal override bool Delete()
         {
-            return this.ParentContent.Delete();
+            if (this.HighlightExpression == this.SubExpr)
+            {
+                return this.ParentContent.Delete();
+            }
+            else
+            {
+                return base.Delete();
+            }
         }
         
         internal override bool Insert()
