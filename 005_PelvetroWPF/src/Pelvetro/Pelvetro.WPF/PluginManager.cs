@@ -44,7 +44,16 @@ namespace Pelvetro.WPF
 
             if (pluginAssembly != null)
             {
-                var type = pluginAssembly!.GetTypes().FirstOrDefault(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsInterface);
+                Type? type = null;
+                try
+                {
+                    type = pluginAssembly!.GetTypes().FirstOrDefault(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsInterface);
+                }
+                catch (Exception ex)
+                {
+                    string message = string.Format("Exception reading types from {0}: {1}", fileName, ex.Message);
+                    dataProvider.AddErrorToErrorList(new ErrorMessage(message));
+                }
 
                 if (type != null)
                 {
