@@ -42,7 +42,13 @@ namespace Pelvetro.WPF
 
             var pluginAssembly = LoadAssembly(fileName);
 
-            var type = pluginAssembly?.GetTypes().FirstOrDefault(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsInterface);
+            Type? type = null;
+
+            try
+            {
+                type = pluginAssembly?.GetTypes().FirstOrDefault(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsInterface);
+            }
+            catch (ReflectionTypeLoadException) { }
 
             if (type != null)
             {
