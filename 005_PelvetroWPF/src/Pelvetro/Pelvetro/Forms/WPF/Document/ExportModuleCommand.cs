@@ -138,6 +138,7 @@ namespace Zenlavik.WPF
                 if (exportFunction.ErrorMessage.HasError)
                 {
                     ErrorMessage = exportFunction.ErrorMessage.BuildErrorString();
+                    return null;
                 }
                 else
                 {
@@ -146,6 +147,7 @@ namespace Zenlavik.WPF
                         return new MathOnlyObj(result);
                     }
                     ErrorMessage = $"The CopyText function for exporter '{Info.Exporter}' did not return an export expression" ;
+                    return null;
                 }
             }
             else
