@@ -305,6 +305,10 @@ namespace Zenlavik.WPF
             {
                 DeleteCharacters();
             }
+            else if (MathOnlyObj.IsParagraph(textExpr))
+            {
+                RemoveCharactersFromParagraph(textExpr, textPosition, numChar);
+            }
 
             textExpr.SetHighlightProperty(textPosition);
 
@@ -607,6 +611,10 @@ namespace Zenlavik.WPF
                     MathOnlyObj rtn = RenameValue(subExpr, text);
                     rtn.SetHighlightProperty(caret.TextPosition - 1);
                     return rtn;
+                }
+                else
+                {
+                    this.ValidReplacement = false;
                 }
             }
 
