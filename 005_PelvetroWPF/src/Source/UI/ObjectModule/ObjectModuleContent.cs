@@ -12,7 +12,7 @@ namespace Pelvetro.WPF;
 
 public class ObjectModuleContent : ModuleContentBase
 {
-    public ObjectModule Module { get; }
+    public ObjectModule Module { get; private set; }
 
     public override ITypeComparer TypeComparer
     {
@@ -556,6 +556,7 @@ public class ObjectModuleContent : ModuleContentBase
                     else
                     {
                         container = resultObject;
+                        Module = (ObjectModule)container.Member;
                         BuildItemList();
                         UpdateRendering();
                     }
