@@ -79,8 +79,11 @@ namespace Pelvetro.WPF
 			for (int i = 1; i <= resultExpr.ParameterCount; i++)
 			{
 				var docObject = InsertDocumentResult(resultExpr.Parameter(i), parameterInfo);
-				parameterInfo.Y += docObject.YSize + 10; //add spacing
-				parameterInfo.ParentIndex++;
+				if (docObject != null)
+				{
+					parameterInfo.Y += docObject.YSize + 10; //add spacing
+					parameterInfo.ParentIndex++;
+				}
 			}
 
 			AddToParent(container, info);
@@ -99,6 +102,7 @@ namespace Pelvetro.WPF
 
 				module.GenerateDisplay(true);
 				info.Y += docObject.YSize + 10; //add spacing
+				info.ParentIndex++;
 			}
 
 			return null; //we don't need to create any commands here as we have done so in the above recursive calls
