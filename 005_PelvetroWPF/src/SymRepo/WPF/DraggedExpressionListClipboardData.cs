@@ -32,7 +32,7 @@ namespace Pelvetro.WPF
                 else if (mathContent.SubExpr != null)
                 {
                     var part = new SymExpression(new MathOnlyObj(mathContent.SubExpr.MathExpr));
-                    part.LocateAt(whole.AbsX, whole.AbsY, DispBoxCorner.TL);
+                    part.LocateAt(mathContent.SubExpr.AbsX, mathContent.SubExpr.AbsY, DispBoxCorner.TL);
                     ExprList.Add(part);
                 }
             }
