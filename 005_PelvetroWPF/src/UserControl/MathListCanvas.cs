@@ -69,6 +69,8 @@ namespace Zenlavik.WPF
             if (e.OldValue is ObservableCollection<VisualViewModel> expressionsAsNotifier)
                 expressionsAsNotifier.CollectionChanged -= ExpressionsSourceAsNotifier_CollectionChanged;
 
+            RemoveAllItems();
+
             if (e.NewValue is ObservableCollection<VisualViewModel> expressionsAsNotifierNew)
             {
                 expressionsAsNotifierNew.CollectionChanged += ExpressionsSourceAsNotifier_CollectionChanged;
@@ -117,6 +119,20 @@ namespace Zenlavik.WPF
             }
         }
 
+        private void RemoveAllItems()
+        {
+            foreach (var pair in visualList)
+            {
+                foreach (SymVisualBase visual in pair.Value)
+                    RemoveVisual(visual);
+
+                if (pair.Key is VisualViewModel viewModel)
+                    viewModel.OnVisualsChanged -= ItemOnVisualsChanged;
+            }
+
+            visualList.Clear();
+        }
+
         private void ItemOnVisualsChanged(IVisual item)
         {
             var newItemVisuals = new HashSet<SymVisualBase>();
@@ -158,6 +174,8 @@ namespace Zenlavik.WPF
                     UpdateAdorners();
                     break;
                 case NotifyCollectionChangedAction.Reset:
+                    RemoveAllItems();
+                    UpdateAdorners();
                     break;
                 default:
                     break;
