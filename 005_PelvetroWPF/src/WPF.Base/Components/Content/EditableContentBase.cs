@@ -1147,7 +1147,7 @@ namespace Zenlavik.WPF
                 if (linkString.Length == 0)
                 {
                     testExpr = exprContent.HighlightExpression.Parent(exprContent.SubExpr);
-                    linkString = GetLinkText(testExpr);
+                    linkString = testExpr != null ? GetLinkText(testExpr) : string.Empty;
                 }
                 if (linkString.Length > 0 && Uri.TryCreate(linkString, UriKind.Absolute, out Uri linkUri) && IsWebLink(linkUri))
                 {
