@@ -1667,7 +1667,7 @@ namespace Pelvetro.WPF
         /// <param name="info"></param>
         internal override void MouseLeftUpControl(ContentClickInfo info)
         {
-            if (info.ClickedContent is PositionedContent positionedContent)
+            if (info.ClickedContent is PositionedContent positionedContent && !(info.ClickedContent is ExpressionContainerContent))
             {
                 positionedContent.PositionedObject.ClearParentHighlight();
 
@@ -1713,6 +1713,8 @@ namespace Pelvetro.WPF
             }
             else if (info.ClickedContent is ExpressionContainerContent containerContent)
             {
+                containerContent.PositionedObject.ClearParentHighlight();
+
                 if (EditMode == EditType.Name)
                 {
                     ActiveContent.SetRenderingChanged(true);
