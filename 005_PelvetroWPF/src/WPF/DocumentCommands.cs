@@ -553,7 +553,7 @@ namespace Pelvetro.WPF
                 ErrorMessage = "No content to export";
             }
 
-            return expression;
+            return null;
         }
 
         private MathOnlyObj GetSettings()
