@@ -115,7 +115,7 @@ namespace Pelvetro.WPF
                     string subText = obj.Properties.GetText();
                     if (subText != null)
                     {
-                        if (textPosition > charStart && textPosition <= charStart + subText.Length)
+                        if (textPosition >= charStart && textPosition <= charStart + subText.Length)
                         {
                             return new Tuple<int, MathOnlyObj>(charStart, obj);
                         }
