@@ -48,6 +48,8 @@ namespace Zenlavik.WPF
         internal void SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             RETreeItemViewModel viewModel = e.NewValue as RETreeItemViewModel;
+            if (viewModel == null)
+                return;
             Selected = viewModel.Content as RETreeItemContent;
 
             RenderingEditorContent parentContent = ParentContent as RenderingEditorContent;
