@@ -217,10 +217,17 @@ namespace Pelvetro.WPF
             MathOnlyObj errorExpression;
             if (ex is ApiException restEaseException)
             {
-                var apiExceptionInfo = JsonConvert.DeserializeObject<APIExceptionObject>(restEaseException.Content);
+                APIExceptionObject apiExceptionInfo = null;
+                try
+                {
+                    apiExceptionInfo = JsonConvert.DeserializeObject<APIExceptionObject>(restEaseException.Content ?? string.Empty);
+                }
+                catch (JsonException)
+                {
+                }
                 errorExpression = new MathOnlyObj(NamesReference.Error)
                 {
-                    MathCommon.NewText(apiExceptionInfo.Message)
+                    MathCommon.NewText(apiExceptionInfo?.Message ?? ex.Message)
                 };
             }
             else
