@@ -744,6 +744,7 @@ namespace Pelvetro.WPF
                 switch (container.Member.ExplorerNodeType)
 				{
 					case MemberType.Module:
+						break;
 					case MemberType.DocumentModule:
 					case MemberType.ObjectModule:
 					case MemberType.UnitTest:
