@@ -190,8 +190,8 @@ internal class ProcessContentListEntryDocument : ProcessListEntryDocumentBase
             if(positionedContent != null)
                 ProcessCommand(new DocumentDeletePositionedContent(positionedContent), newInfo);
 
-            if (parentContainer != null)
-                ProcessCommand(new DocumentReplaceInContainer(container, singleContent!, parentContainer), newInfo);
+            if (parentContainer != null && singleContent != null)
+                ProcessCommand(new DocumentReplaceInContainer(container, singleContent, parentContainer), newInfo);
         }
     }
 
