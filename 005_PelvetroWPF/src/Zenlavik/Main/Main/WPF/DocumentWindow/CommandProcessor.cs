@@ -238,6 +238,7 @@ namespace Zenlavik.WPF {
                             // by is ignored.
                             var hltLocation = MathLocation.Create(origHlt, origProperty);
                             hltEntry.ReplaceExpressionAtLocation(highlightParameters[0], hltLocation, groupInfo);
+                            highlightParameters.RemoveAt(0);
                         }
                     }
                 }
