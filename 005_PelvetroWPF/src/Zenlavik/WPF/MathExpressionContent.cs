@@ -404,7 +404,7 @@ namespace Zenlavik.WPF
                     {
                         if (whichSettingId != ifExpr.NameID)
                         {
-                            ifExpr = DataProvider.GetClassConverter(NotationID).ConvertClass(ifExpr);
+                            ifExpr = DataProvider.GetClassConverter(NotationID).ConvertClass(ifExpr) ?? ifExpr;
                             if (ifExpr != null)
                             {
                                 foreach (MathOnlyObj classExpr in ifExpr)
