@@ -50,6 +50,7 @@ namespace Pelvetro.DataController
             }
             int oldIndex = Link.DisplayOrderId;
             Link.Parent = NewParent;
+            Link.DisplayOrderId = NewIndex;
             if (OriginalParent != NewParent)
             {
                 Controller.IndexManager.AddToIndexer(Link.Child, NewOwner);
