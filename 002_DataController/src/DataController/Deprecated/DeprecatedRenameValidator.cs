@@ -208,7 +208,7 @@ namespace Pelvetro.DataController
                   gotoExpr.Expression.ClearHighlight();
                   gotoExpr.GoToExpr = testExpression;
                   gotoExpr.ReplaceExpression = replaceExpression;
-                  gotoExpr.ContainerID = container.ID;
+                  gotoExpr.ContainerID = nxtExpr.ContainerId;
                   buildData.DeprecatedResults.Add(gotoExpr);
                }
             }
