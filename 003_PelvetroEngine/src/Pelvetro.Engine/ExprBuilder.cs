@@ -614,7 +614,7 @@ namespace Pelvetro.Engine
             var resultExpr = clauseInfo;
             for (int i = 1; i <= matchExpr.ParameterCount; i++)
             {
-                if (resultExpr.NameID == NamesInternal.LambdaAbstraction && resultExpr.ParameterCount == 2)
+                if (resultExpr != null && resultExpr.NameID == NamesInternal.LambdaAbstraction && resultExpr.ParameterCount == 2)
                 {
                     resultExpr = resultExpr.Add(matchExpr.Parameter(i));
                     resultExpr = Build(resultExpr, null, context, details);
