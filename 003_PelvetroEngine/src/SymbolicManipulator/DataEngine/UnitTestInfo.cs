@@ -114,6 +114,10 @@ namespace Pelvetro.Engine
                     return new MathOnlyObj(NamesCore.Declarations, declarations);
                 }
             }
+            else if (!UnitTestInfo.HasValidationError(validatedDeclarations))
+            {
+                return validatedDeclarations;
+            }
 
             return new MathOnlyObj(NamesCore.None);
         }
