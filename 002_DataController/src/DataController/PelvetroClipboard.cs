@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using System.Xml;
 using System.Xml.Linq;
 using Pelvetro.Engine;
 using Pelvetro.VisualDisplay;
@@ -170,7 +169,7 @@ namespace Pelvetro.DataController
         private static string RemoveInvalidXmlChars(string text)
         {
             // Remove an invalid XMLChars from the clipboard.  
-            return new string(text.Where(ch => XmlConvert.IsXmlChar(ch)).ToArray());
+            return XMLHelper.RemoveInvalidXmlChars(text);
         }
     }
 }
