@@ -340,7 +340,11 @@ namespace Pelvetro.Engine
                 else 
                 {
                     if (typeExpr.NameID == NamesCore.TypeIntersection)
+                    {
                         intersection = TypeFunctions.ListTypeIntersection(evalType, intersection, typeComparer);
+                        if (intersection == null)
+                            break;
+                    }
                     else
                         intersection = TypeFunctions.ListTypeUnion(evalType, intersection, typeComparer);
                 }
