@@ -469,6 +469,7 @@ namespace Zenlavik.Engine
 			foreach (MathInfo variable in settings.Keys.ToList())
 			{
 				if (Config.Done()) break;
+				if (!settings.ContainsKey(variable)) continue;
 				MathInfo expr = settings[variable];
 				SplitUnionIntersection splitExpr = new SplitUnionIntersection(expr, categories, settings, typeComparer);
 				if (splitExpr.TypeVariables.Count > 0)
