@@ -25,6 +25,8 @@ namespace Zenlavik.Engine
         /// <param name="b"></param>
         /// <returns></returns>
         public static int GreatestCommonDivisor(int a, int b) {
+            a = System.Math.Abs(a);
+            b = System.Math.Abs(b);
             while (a != 0 && b != 0) {
                 if (a > b)
                     a %= b;
