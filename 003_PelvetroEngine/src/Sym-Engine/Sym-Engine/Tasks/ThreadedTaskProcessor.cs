@@ -146,6 +146,7 @@ namespace Zenlavik.Engine
                     if (appRunning)
                     {
                         threadEvent.Reset(); // cause thread to wait
+                        done = prioritizedItemQueue.IsEmpty && standardItemQueue.IsEmpty && backgroundItemQueue.IsEmpty;
                     }
                 }
                 else
