@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml.Linq;
 using Pelvetro.Engine;
 
@@ -95,10 +96,10 @@ namespace Pelvetro.VisualDisplay
          XElement marginXML = xml.Element(marginXMLName);
          if (marginXML is not null)
          {
-            double left = double.Parse(marginXML.Attribute("Left").Value);
-            double top = double.Parse(marginXML.Attribute("Top").Value);
-            double right = double.Parse(marginXML.Attribute("Right").Value);
-            double bottom = double.Parse(marginXML.Attribute("Bottom").Value);
+            double left = double.Parse(marginXML.Attribute("Left").Value, CultureInfo.InvariantCulture);
+            double top = double.Parse(marginXML.Attribute("Top").Value, CultureInfo.InvariantCulture);
+            double right = double.Parse(marginXML.Attribute("Right").Value, CultureInfo.InvariantCulture);
+            double bottom = double.Parse(marginXML.Attribute("Bottom").Value, CultureInfo.InvariantCulture);
             margin = new SymMargin() { Left = left, Right = right, Top = top, Bottom = bottom };
          }
       }
