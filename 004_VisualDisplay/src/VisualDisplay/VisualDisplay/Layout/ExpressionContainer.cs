@@ -462,7 +462,7 @@ namespace Pelvetro.VisualDisplay
             {
                 ContainerExpr.ClearHighlight();
                 SetRenderingChanged(true);
-                return exprList.First().AdjustHighlightToEditMode(newEditMode);
+                return exprList.Count > 0 ? exprList.First().AdjustHighlightToEditMode(newEditMode) : this;
             }
             else
             {
