@@ -244,7 +244,7 @@ namespace Zenlavik.WPF
                     string text = item.Properties.GetText();
                     if (text != null)
                     {
-                        if (textPosition > startPosition && textPosition <= startPosition + text.Length)
+                        if (textPosition >= startPosition && textPosition <= startPosition + text.Length)
                         {
                             return new Tuple<int, MathOnlyObj>(startPosition, item);
                         }
