@@ -270,6 +270,7 @@ namespace Pelvetro.WPF
 							MathOnlyObj highlightProp = highlightExpr.FindHighlightProperty();
 							var location = MathLocation.Create(highlightExpr, highlightProp);
 							highlightedEntry.ReplaceExpressionAtLocation(highlightParams[0], location, groupInfo);
+							highlightParams.RemoveAt(0);
 						}
 					}
 				}
