@@ -313,6 +313,8 @@ namespace Pelvetro.WPF
 
     private void ExecuteCopySearchReference(object sender, ExecutedRoutedEventArgs e)
     {
+      if (ReferenceExpression == null)
+        return;
       MathOnlyObj search = (ReferenceExpression.Content as ReferenceSearchExpressionContent).HighlightExpression.MathExpr;
       MathOnlyObj expr = new MathOnlyObj(NamesClipboard.ClipboardItem)
       {
