@@ -106,6 +106,7 @@ public abstract class ProcessEntryDocumentBase : ProcessEntryBase
             module.GenerateDisplay(true);
 
             info.Y += docResult != null ? docResult.YSize + 10 : 0;
+            info.ParentIndex += 1;
         }
 
         return null;
