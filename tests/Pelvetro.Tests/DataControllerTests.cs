@@ -64,6 +64,27 @@ namespace Pelvetro.Tests
             Assert.Contains("'/'", slash.Message);
         }
 
+        // Sym.Subtypes with two clauses that make a circle through a type variable: Box(a) <: Crate(a), Crate(a) <: Box(a).
+        // The build's subtype check (SubtypeValidator, which SymBuildValidator.ValidateSubtypes runs) disables one of them and warns once.
+        [Fact]
+        public void CircularSubtypeClausesWithATypeVariableAreBrokenByTheBuild()
+        {
+            var document = new TestDocument();
+            var names = MathCommon.NameList;
+            int box = names.RegisterName("Box", "Types"), crate = names.RegisterName("Crate", "Types");
+            int a = names.RegisterName("a", "Variables");
+            MathOnlyObj Subtype(int lhs, int rhs) => new(NamesCore.Subtype) { new MathOnlyObj(lhs) { new MathOnlyObj(a) }, new MathOnlyObj(rhs) { new MathOnlyObj(a) } };
+            var subtypes = new ObjectFunction(NamesSym.Subtypes);
+            subtypes.Add(Subtype(box, crate));
+            subtypes.Add(Subtype(crate, box));
+            document.Declare(NamesSym.Subtypes, subtypes, NamesTypes.Bool);
+
+            IErrorMessage warning = Assert.Single(new SubtypeValidator(document).Validate());
+
+            Assert.Contains("can't be circular", warning.Text);
+            Assert.Single(subtypes.GetClauses());   // the other clause stays enabled
+        }
+
         [Fact]
         public void AutocompleteMatchesCapitalsAndBoldsTheMatchedLetters()
         {

@@ -50,6 +50,17 @@ public class DisplayCommandTests
         Assert.Equal(2.5, back.Parameter(2).Value.Value);
     }
 
+    // a command result Settings(number, DisplayDigits(n)) shows the number rounded to n significant digits
+    [Fact]
+    public void ANumberShownWithFewerDigitsIsRoundedToThem()
+    {
+        string Shown(string number, int digits) => Back(TypeInferencer.Inference(new MathOnlyObj(NamesSettings.Settings)
+            { MathCommon.NewNumber(number), new MathOnlyObj(NamesSettings.DisplayDigits) { MathCommon.NewNumber(digits) } }, document.TypeComparer)).Value.ValueString;
+
+        Assert.Equal("123", Shown("123.456", 3));
+        Assert.Equal("0.0012", Shown("0.001234", 2));
+    }
+
     // in name mode a highlighted empty box is handed as a Highlight object, a highlighted name as a Highlight1 object
     [Fact]
     public void AResultWithBothKindsOfHighlightComesBackWithoutHighlights()

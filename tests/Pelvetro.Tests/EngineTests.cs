@@ -40,11 +40,23 @@ public class EngineTests
         Assert.NotNull(wrong.Parameter(1).TypeErrorMsg);
     }
 
+    // the evaluator's Pochhammer symbol (x)k of integers is the falling factorial x(x-1)...(x-k+1); with k above x it has no value
+    [Fact]
+    public void PochhammerSymbolEvaluatesToTheFallingFactorial()
+    {
+        int pochhammer = MathCommon.NameList.RegisterName("PochhammerSymbol", "Math");
+        EvalResult Pochhammer(int x, int k) => Evaluator.EvaluateExpression(new MathInfo(pochhammer,
+            [MathCommon.NewNumber(x, typeComparer), MathCommon.NewNumber(k, typeComparer)], null, Predefined.TypeInteger, typeComparer), typeComparer);
+
+        Assert.Equal((EvaluateStatus.Numeric, 20d), (Pochhammer(5, 2).Status, Pochhammer(5, 2).Value));
+        Assert.Equal(EvaluateStatus.None, Pochhammer(2, 5).Status);
+    }
+
     [Fact]
     public void ExpressionListsReadBackFromTheXmlTheyAreSavedIn()
     {
         XMLHelper.AddObjectLookup(new RegisteredTypeList());   // as the main window does at start
-        var saved = new List<MathOnlyObj> { Call(isPositive, new MathOnlyObj(x)), MathCommon.NewNumber(2.5), MathCommon.NewText("two words") };
+        var saved = new List<MathOnlyObj> { Call(isPositive, new MathOnlyObj(x)), MathCommon.NewNumber(2.5), MathCommon.NewText("two words"), MathCommon.NewText("𝑥≤𝑦") };
 
         XElement xml = XMLHelper.SerializeList(saved);
         List<MathOnlyObj> loaded = XMLHelper.DeserializeList<MathOnlyObj>(XElement.Parse(xml.ToString()));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Pelvetro.VisualDisplay;
 
 namespace Pelvetro.Tests;
@@ -16,6 +17,22 @@ public class VisualDisplayTests
         // a page without its own width is saved with an empty TotalWidth and keeps the default width
         loaded.FromXml(new PageMargins(24).ToXml());
         Assert.Equal((24.0, PageMargins.DefaultPageWidth * PageMargins.DPI), (loaded.Left, loaded.TotalPageWidth));
+
+        // saved margins load alike on a system whose decimal separator is a comma
+        var culture = CultureInfo.CurrentCulture;
+        var commaCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        commaCulture.NumberFormat.NumberDecimalSeparator = ",";
+        commaCulture.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = commaCulture;
+        try
+        {
+            loaded.FromXml(new PageMargins(12.5).ToXml());
+            Assert.Equal(12.5, loaded.Left);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
