@@ -31,7 +31,7 @@ namespace Pelvetro.VisualDisplay
         public static Color TextHighlightBackground = new Color { R = 150, G = 150, B = 150, A = 50 };
         public static Color TextHighlightFrame = new Color { R = 150, G = 150, B = 150, A = 180 };
         public static PageMargins PageMargins = new PageMargins(0.0);
-        public static PageMargins DocumentPageMargins = new PageMargins(0.5 * 96);
+        public static PageMargins DocumentPageMargins = new PageMargins(0.5 * PageMargins.DPI);
         public static ModuleSettings ModuleSettings = new ModuleSettings();
         #endregion
 

@@ -413,11 +413,11 @@ namespace Pelvetro.WPF
       string fields = "paperId,title,authors,journal,venue,externalIds,citationCount,referenceCount,isOpenAccess,year,publicationDate,abstract";
       SemanticScholarReference paper = await SemanticScholarAPI.GetPaperAsync(searchType, ReferenceSearchString, fields);
       if(Int32.TryParse(paper.ReferenceCount, out int refTotal))
-        referencesSearch.TotalPages = (int)Math.Ceiling((double)refTotal / 25.0);
+        referencesSearch.TotalPages = (int)Math.Ceiling((double)refTotal / ReferenceSearchBase.ItemsPerPage);
       else
         referencesSearch.TotalPages = 0;
       if(Int32.TryParse(paper.CitationCount, out int citTotal))
-        citationSearch.TotalPages = (int)Math.Ceiling((double)citTotal / 25.0);
+        citationSearch.TotalPages = (int)Math.Ceiling((double)citTotal / ReferenceSearchBase.ItemsPerPage);
       else
         citationSearch.TotalPages = 0;
       ViewModel?.OnPropertyChanged(nameof(CurrentPage));

@@ -84,7 +84,7 @@ public abstract class ProcessEntryDocumentBase : ProcessEntryBase
         {
             var docResult = InsertDocumentResult(resultExpr.Parameter(i), newInfo);
 
-            newInfo.Y += docResult != null ? docResult.YSize + 10 : 0;
+            newInfo.Y += docResult != null ? docResult.YSize + MathCommon.InsertSpacing : 0;
             newInfo.ParentIndex += 1;
         }
 
@@ -105,7 +105,7 @@ public abstract class ProcessEntryDocumentBase : ProcessEntryBase
 
             module.GenerateDisplay(true);
 
-            info.Y += docResult != null ? docResult.YSize + 10 : 0;
+            info.Y += docResult != null ? docResult.YSize + MathCommon.InsertSpacing : 0;
             info.ParentIndex += 1;
         }
 
