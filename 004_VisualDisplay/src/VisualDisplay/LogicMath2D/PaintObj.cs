@@ -40,23 +40,23 @@ public double Scale { get; private set; } = 1.0;
 protected virtual void BuildFormatExpression(IEnumerable<MathOnlyObj> styleProperties) {
     Dictionary<int, MathOnlyObj> styleList = new Dictionary<int, MathOnlyObj>();
     Dictionary<int, MathOnlyObj> classList = new Dictionary<int, MathOnlyObj>();
-    foreach (MathOnlyObj test in styleProperties) {
-        if (test.NameID == NamesCode.List) {
-            foreach (MathOnlyObj test2 in test) {
-                if (test2.NameID == NamesStyleSheets.Class) {
-                    BuildStyleItem(classList, test2.Parameter(1));
+    foreach (MathOnlyObj styleProperty in styleProperties) {
+        if (styleProperty.NameID == NamesCode.List) {
+            foreach (MathOnlyObj listItem in styleProperty) {
+                if (listItem.NameID == NamesStyleSheets.Class) {
+                    BuildStyleItem(classList, listItem.Parameter(1));
                 }
                 else {
-                    BuildStyleItem(styleList, test2);
+                    BuildStyleItem(styleList, listItem);
                 }
             }
         }
-        else if (test.ParameterCount == 1) {
-            if (test.NameID == NamesStyleSheets.Class) {
-                BuildStyleItem(classList, test.Parameter(1));
+        else if (styleProperty.ParameterCount == 1) {
+            if (styleProperty.NameID == NamesStyleSheets.Class) {
+                BuildStyleItem(classList, styleProperty.Parameter(1));
             }
             else {
-                BuildStyleItem(styleList, test);
+                BuildStyleItem(styleList, styleProperty);
             }
         }
     }

@@ -194,12 +194,12 @@ namespace Zenlavik.WPF
 						info.ExportFile = content.ExportFile;
 						info.Exporter = content.ExportList[content.ExportSelectedIndex];
 
-						DocumentModuleContent test5 = new DocumentModuleContent(Container, DataProvider, false);
-						ExportModuleCommand command = new ExportModuleCommand(test5) {
+						DocumentModuleContent moduleContent = new DocumentModuleContent(Container, DataProvider, false);
+						ExportModuleCommand command = new ExportModuleCommand(moduleContent) {
 							Container = Container
 						};
 						ProcessCommand(command);
-						test5.Disconnect();
+						moduleContent.Disconnect();
 					}
 				}
 			}
