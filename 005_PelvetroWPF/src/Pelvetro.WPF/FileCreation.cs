@@ -49,7 +49,7 @@ namespace Zenlavik.WPF
                     Controller.OpenFile(FileName);
                     MathCommon.Configuration.SetCurrentFile(fileInfo);
                     Controller.Doc.FileInfo = new SymFileInfo(fileInfo);
-                    RootMember root = (RootMember)((MemberLinkList)Controller.Doc.ActiveLinkList).GetSingleNode(MemberType.Root).Child.Member;
+                    RootMember root = (RootMember)Controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root).Child.Member;
                     root.FileInfo = Controller.Doc.FileInfo;
                     Controller.LoadLibraries(new List<MemberLink>());
                     Controller.UpdateLibraryOrdering();
@@ -126,7 +126,7 @@ namespace Zenlavik.WPF
             base.UpdateUICompleted(state);
             if (Controller.Doc != null)
             {
-                MemberLink link = ((MemberLinkList)(Controller.Doc.ActiveLinkList)).GetFirstDocumentModule();
+                MemberLink link = Controller.Doc.ActiveLinkList.GetFirstDocumentModule();
                 Controller.FormManager.ViewContainer(link.Child, true);
             }
         }
@@ -161,7 +161,7 @@ namespace Zenlavik.WPF
             base.UpdateUICompleted(state);
             if (Controller.Doc != null)
             {
-                MemberLink firstLink = ((MemberLinkList)(Controller.Doc.ActiveLinkList)).GetFirstDocumentModule();
+                MemberLink firstLink = Controller.Doc.ActiveLinkList.GetFirstDocumentModule();
                 Controller.FormManager.ViewContainer(firstLink.Child, true);
             }
         }
@@ -213,7 +213,7 @@ namespace Zenlavik.WPF
             base.UpdateUICompleted(state);
             if (Controller.Doc != null)
             {
-                MemberLink link = ((MemberLinkList)(Controller.Doc.ActiveLinkList)).GetFirstDocumentModule();
+                MemberLink link = Controller.Doc.ActiveLinkList.GetFirstDocumentModule();
                 Controller.FormManager.ViewContainer(link.Child, true);
             }
         }
@@ -291,7 +291,7 @@ namespace Zenlavik.WPF
             Controller.BuildCode(BuildType.InitialBuild);
             if (Controller.Doc != null)
             {
-                MemberLink firstLink = ((MemberLinkList)(Controller.Doc.ActiveLinkList)).GetFirstDocumentModule();
+                MemberLink firstLink = Controller.Doc.ActiveLinkList.GetFirstDocumentModule();
                 Controller.FormManager.ViewContainer(firstLink.Child, true);
             }
             this.Status = ActionCommandStatus.Success;

@@ -29,7 +29,7 @@ namespace Pelvetro.WPF
 
       IContentEditor editor = (IContentEditor)content.DataProvider;
       UnitTestConfiguration config = new UnitTestConfiguration((UnitTest)content.Container.Member, content.DataProvider);
-      MemberContainer owner = ((MemberLinkList)editor.Doc.ActiveLinkList).Owner(content.Container);
+      MemberContainer owner = editor.Doc.ActiveLinkList.Owner(content.Container);
       foreach (UnitTestItemContent item in items.Where(i => !i.TestInfo.Disabled))
       {
         MathContext context = new MathContext(cancel, editor, item.TypeComparer, ExecDetailStatus.DetailsOff);

@@ -22,7 +22,7 @@ namespace Pelvetro.WPF
       NotifyTask = notifyTask;
       whichQueue = ThreadedTaskProcessorQueue.Standard;
 
-      MemberContainer owner = ((MemberLinkList)content.DataProvider.Doc.ActiveLinkList).Owner(content.Container);
+      MemberContainer owner = content.DataProvider.Doc.ActiveLinkList.Owner(content.Container);
 
       UnitTestConfiguration unitTestConfiguration = new UnitTestConfiguration((UnitTest)content.Container.Member, content.DataProvider);
 

@@ -412,7 +412,7 @@ namespace Pelvetro.WPF
 		            var id = GetContainerId(parts);
 		            if (id.HasValue)
 		            {
-			            var container = ((MemberLinkList)this.dataProvider.Doc.ActiveLinkList).Get(id.Value);
+			            var container = this.dataProvider.Doc.ActiveLinkList.Get(id.Value);
 			            if (container != null)
 			            {
 				            e.Content = BuildControl(container, true);

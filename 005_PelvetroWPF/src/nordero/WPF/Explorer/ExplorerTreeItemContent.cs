@@ -290,7 +290,7 @@ namespace Zenlavik.WPF
 				case MemberType.Folder:
 					if (DataProvider.Doc != null)
 					{
-						var link = ((MemberLinkList)DataProvider.Doc.ActiveLinkList).Parent(container);
+						var link = DataProvider.Doc.ActiveLinkList.Parent(container);
 						var unique = DataProvider.Doc.UsedNames(link.Parent).ToList();
 						unique.Remove(container.Member.Name);
 
@@ -358,7 +358,7 @@ namespace Zenlavik.WPF
 		{
 			if (DataProvider == null || DataProvider.Doc == null)
 				return false;
-			var parentlink = ((MemberLinkList)DataProvider.Doc.ActiveLinkList).Owner(Container);
+			var parentlink = DataProvider.Doc.ActiveLinkList.Owner(Container);
 			if (parentlink == null)
 				return false;
 

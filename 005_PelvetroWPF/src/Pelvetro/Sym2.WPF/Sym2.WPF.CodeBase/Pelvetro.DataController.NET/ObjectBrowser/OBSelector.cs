@@ -362,7 +362,7 @@ public class ObjectBrowserTreeCommand(ObjectBrowserTreeContent treeContent) : Ac
             type.Add(otype);
         }
 
-        MemberLink rootNodeContainerLink = (MemberLink)Controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
+        MemberLink rootNodeContainerLink = Controller.Doc.ActiveLinkList.GetSingleNode(MemberType.Root);
         List<string> namespaceList = Controller.GetNamespaceList(rootNodeContainerLink.Child).ToList();
         foreach (string namespaceName in namespaceList)
         {
