@@ -55,7 +55,7 @@ namespace Pelvetro.DataController
             }
             else if (expr.NameID == NamesProperties.ImageContent && expr.ParameterCount == 0)
             {
-                return ((PropertyMember)expr).Properties.GetText();
+                return expr.Properties.GetText();
             }
 
             return null;

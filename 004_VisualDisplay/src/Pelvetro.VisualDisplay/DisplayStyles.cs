@@ -82,7 +82,7 @@ namespace Pelvetro.VisualDisplay
             }
             else if (styleExpr.NameID == NamesStyleSheets.FontFamily)
             {
-                Font = value.NameID == NamesText.Text ? ((PropertyMember)value).Properties.GetText() : value.Name;
+                Font = value.NameID == NamesText.Text ? value.Properties.GetText() : value.Name;
             }
             else if (styleExpr.NameID == NamesStyleSheets.FontStyle)
             {

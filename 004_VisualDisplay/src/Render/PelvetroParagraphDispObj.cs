@@ -314,7 +314,7 @@ namespace Pelvetro.VisualDisplay
 					for (param = 0; param < locIndex; param++)
 					{
 						MathOnlyObj parameter = expr.Parameter(param + 1);
-						string paramString = (parameter as PropertyMember).Properties.GetText();
+						string paramString = parameter.Properties.GetText();
 						if(paramString != null)
 						{
 							caretChar += paramString.Length;
@@ -342,7 +342,7 @@ namespace Pelvetro.VisualDisplay
 			int characterCount = 0;
 			if(expr.NameID == NamesText.Text)
 			{ 
-				string paramString = (expr as PropertyMember).Properties.GetText();
+				string paramString = expr.Properties.GetText();
 				if (paramString != null)
 				{
 					if(paramString.Length >= charPos)
@@ -357,7 +357,7 @@ namespace Pelvetro.VisualDisplay
 				for(int index = 0; index < expr.ParameterCount; index++)
 				{ 
 					MathOnlyObj parameter = expr.Parameter(index + 1);
-					string paramString = (parameter as PropertyMember).Properties.GetText();
+					string paramString = parameter.Properties.GetText();
 					if (paramString != null)
 					{
 						if(characterCount + paramString.Length >= charPos)

@@ -16,7 +16,7 @@ namespace Pelvetro.WPF
 
             if (BulletExpr.NameID == NamesText.Text)
             {
-                BulletChar = ((PropertyMember)BulletExpr).Properties.GetText();
+                BulletChar = BulletExpr.Properties.GetText();
             }
         }
     }
@@ -58,7 +58,7 @@ namespace Pelvetro.WPF
                             if (property.Expression.NameID == Pelvetro.Engine.NamesProperties.DisplayName && property.Expression.ParameterCount == 1)
                             {
                                 MathOnlyObj textObj = property.Expression.Parameter(1);
-                                Name = ((PropertyMember)textObj).Properties.GetText();
+                                Name = textObj.Properties.GetText();
                             }
                         }
                     }

@@ -705,7 +705,7 @@ namespace Zenlavik.WPF
             }
             else if (expr.NameID == NamesProperties.ImageContent && expr.ParameterCount == 0)
             {
-                return (expr as PropertyMember).Properties.GetText();
+                return expr.Properties.GetText();
             }
             return null;
         }

@@ -30,7 +30,7 @@ namespace Pelvetro.VisualDisplay
     {
       if (shortcut.NameID == NamesText.Text && shortcut.ParameterCount == 0)
       {
-        string text = ((PropertyMember)shortcut).Properties.GetText();
+        string text = shortcut.Properties.GetText();
         if (text != null && text.Length == 1)
           return new PelvetroCharGesture(text);
       }

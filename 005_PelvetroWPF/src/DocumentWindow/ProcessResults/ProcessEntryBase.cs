@@ -301,7 +301,7 @@ namespace Pelvetro.WPF
                 if (!expr.HasHighlightProperty())
                 {
                     MathOnlyObj newList = new MathOnlyObj(expr.NameID);
-                    foreach (IProperty prop in ((PropertyMember)expr).Properties.Items)
+                    foreach (IProperty prop in expr.Properties.Items)
                     {
                         newList.Properties.Add(prop.CloneMe());
                     }

@@ -20,7 +20,7 @@ namespace Pelvetro.VisualDisplay
       styleSettings.Update(renderingExpr, classConverter);
       if (Expr.NameID == NamesText.Text)
       {
-        TextProperty text = ((PropertyMember)Expr).Properties.GetTextProperty();
+        TextProperty text = Expr.Properties.GetTextProperty();
         DisplayText = text is not null ? text.Text : Expr.Name;
       }
       else DisplayText = Expr.Name;
@@ -82,7 +82,7 @@ namespace Pelvetro.VisualDisplay
     internal override MathOnlyObj ToExpression()
     {
       MathOnlyObj textExpression = new (NamesText.Text);
-      ((PropertyMember)textExpression).Properties.SetText(DisplayText);
+      textExpression.Properties.SetText(DisplayText);
       return NamesRenderingDefinition.BuildText(textExpression, ToProperties());
     }
 
@@ -93,7 +93,7 @@ namespace Pelvetro.VisualDisplay
 
     public override HighlightMark BuildCaretMark(MathOnlyObj expr, int charPos)
     {
-      string text = ((PropertyMember)expr).Properties.GetText();
+      string text = expr.Properties.GetText();
       if (text != null && charPos <= text.Length)
         return new HighlightMark(expr, new MathLocation(), charPos, MarkType.Caret);
       if (charPos == 0)

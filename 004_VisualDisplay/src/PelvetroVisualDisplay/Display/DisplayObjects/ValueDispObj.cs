@@ -13,7 +13,7 @@ namespace Pelvetro.VisualDisplay
       ParentObj = parentObj;
       MaxWidth = int.MaxValue;
       MathOnlyObj Expr = renderingExpr.Parameter(1);
-      ValueProperty valueProperty = (((PropertyMember)Expr).Properties.GetValue() as ValueProperty);
+      ValueProperty valueProperty = (Expr.Properties.GetValue() as ValueProperty);
       DisplayText = valueProperty is not null ? valueProperty.ValueString : Expr.Name;
       styleSettings.Update(renderingExpr, classConverter);
       MathOnlyObj Properties = renderingExpr.Parameter(2);
@@ -31,7 +31,7 @@ namespace Pelvetro.VisualDisplay
     internal override MathOnlyObj ToExpression()
     {
       MathOnlyObj valueExpression = new (NamesMath.Num);
-      ((PropertyMember)valueExpression).Properties.Add(new ValueProperty(DisplayText));
+      valueExpression.Properties.Add(new ValueProperty(DisplayText));
       return NamesRenderingDefinition.BuildValue(valueExpression, ToProperties());
     }
 

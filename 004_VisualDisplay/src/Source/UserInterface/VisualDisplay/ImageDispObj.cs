@@ -145,7 +145,7 @@ namespace Pelvetro.VisualDisplay
             }
             else if (expr.NameID == NamesProperties.ImageContent && expr.ParameterCount == 0)
             {
-                return ((PropertyMember)expr).Properties.GetText();
+                return expr.Properties.GetText();
             }
             return null;
         }
