@@ -38,11 +38,11 @@ namespace Pelvetro.WPF
             get { return EditType.Unchanged; }
             }
 
-        public Brush ExecutionDetailsStatusColor => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? Brushes.LawnGreen : SystemColors.ControlBrush;
+        public Brush ExecutionDetailsStatusColor => DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn ? Brushes.LawnGreen : SystemColors.ControlBrush;
 
-        public string ExecutionDetailsStatus => ((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOff ? "Details OFF" : "Details ON";
+        public string ExecutionDetailsStatus => DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOff ? "Details OFF" : "Details ON";
 
-        public string ExecutionDetailLockStatus => ((IObjectDataProvider)DataProvider).CalculationDetailLocked ? "Locked" : string.Empty;
+        public string ExecutionDetailLockStatus => DataProvider.CalculationDetailLocked ? "Locked" : string.Empty;
 
         public ExecutionDetailsVariablesViewModel BoundVariables { get { return boundVariableContent.ViewModel as ExecutionDetailsVariablesViewModel; } }
 
@@ -105,8 +105,8 @@ namespace Pelvetro.WPF
                         this.Clear();
                         break;
                     case ActionCommandType.NotifyExecDetailsOnOff:
-                        if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn 
-                            && !((IObjectDataProvider)DataProvider).CalculationDetailLocked)
+                        if (DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn 
+                            && !DataProvider.CalculationDetailLocked)
                             this.Clear();
                         Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
@@ -121,8 +121,8 @@ namespace Pelvetro.WPF
                     case ActionCommandType.WindowCloseAll:
                     case ActionCommandType.FileNew:
                         this.Clear();
-                        ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
-                        ((IObjectDataProvider)DataProvider).CalculationDetailLocked = false;
+                        DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
+                        DataProvider.CalculationDetailLocked = false;
                         Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                             UpdateDisplay();
@@ -132,8 +132,8 @@ namespace Pelvetro.WPF
                         if (((NotifyBuildProgressCommand)command).BuildStatus == BuildProgress.Starting)
                             {
                             this.Clear();
-                            ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
-                            ((IObjectDataProvider)DataProvider).CalculationDetailLocked = false;
+                            DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
+                            DataProvider.CalculationDetailLocked = false;
                             Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                             UpdateDisplay();
@@ -152,9 +152,9 @@ namespace Pelvetro.WPF
                 this.AddCalculationDetails(detailsCmd.Details,detailsCmd.OverflowStack,detailsCmd.TypeComparer);
             UpdateDisplay();
             }));
-            if (((IObjectDataProvider)DataProvider).CalculationDetailsStatus == ExecDetailStatus.DetailsOn 
-                && !((IObjectDataProvider)DataProvider).CalculationDetailLocked)
-                ((IObjectDataProvider)DataProvider).CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
+            if (DataProvider.CalculationDetailsStatus == ExecDetailStatus.DetailsOn 
+                && !DataProvider.CalculationDetailLocked)
+                DataProvider.CalculationDetailsStatus = ExecDetailStatus.DetailsOff;
             }
 
         private void UpdateDisplay()

@@ -253,7 +253,7 @@ namespace Pelvetro.WPF
 
         public override void SetError(Exception ex)
         {
-            ((IObjectDataProvider)data.DataProvider).SubmitException(ex);
+            data.DataProvider.SubmitException(ex);
         }
     }
 }

@@ -166,7 +166,7 @@ namespace Pelvetro.WPF
                         else if (changeCmd.ChangedSetting == HasChangedType.ClearHasChanged)
                         {
                             this.fileChanged = false;
-                            var doc = ((IDataProvider)changeCmd.Controller).Doc;
+                            var doc = changeCmd.Controller.Doc;
                             if (doc.HasChanged)
                                 this.fileChanged = true;
                             else if (doc.ActiveLinkList.GetLibraries()

@@ -12,7 +12,7 @@ namespace Zenlavik.WPF
 		private readonly ViewModelList<PelvetroClipboardItemViewModel, PelvetroClipboardItemContent> itemList;
 
 		public ObservableCollection<PelvetroClipboardItemViewModel> Items => itemList.Items;
-		public override ITypeComparer TypeComparer { get { return ((IObjectDataProvider)DataProvider).TypeComparer; } }
+		public override ITypeComparer TypeComparer { get { return DataProvider.TypeComparer; } }
 
 		public SymClipboardContent (IDataProvider dataProvider) : base (null, dataProvider, null)
 		{

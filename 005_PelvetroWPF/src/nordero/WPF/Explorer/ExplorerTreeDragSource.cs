@@ -48,7 +48,7 @@ namespace Zenlavik.WPF
 		}
 		public override void SetError(Exception ex)
 		{
-			((IObjectDataProvider)dataProvider).SubmitException(ex);
+			dataProvider.SubmitException(ex);
 		}
 	}
 }

@@ -141,7 +141,7 @@ namespace Zenlavik.WPF
 						{
 							// Make sure that the library ordering is updated.
 							// Equation list ordering updating is done in ChangeParent.
-							((IDataProvider)makeChangeCommand.Controller).UpdateLibraryOrdering();
+							makeChangeCommand.Controller.UpdateLibraryOrdering();
 							((DocumentExplorerContent)content).UpdateLibraryItemOrdering();
 
 						}
