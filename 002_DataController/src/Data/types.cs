@@ -125,7 +125,7 @@ namespace Pelvetro.DataController {
       foreach (TypeDefinitionNode definition in flatList.Values)
       {
         if (definition.TypeExpr is null)
-          definition.TypeExpr = new Engine.MathInfo(definition.NameID, (IEnumerable<Engine.MathInfo>)null, (IEnumerable<IProperty>)null, Engine.Predefined.TypeType, typeComparer);
+          definition.TypeExpr = new Engine.MathInfo(definition.NameID, null, null, Engine.Predefined.TypeType, typeComparer);
       }
 
       return this.flatList.Values.Select(t => t.TypeExpr);

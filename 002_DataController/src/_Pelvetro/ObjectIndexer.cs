@@ -142,7 +142,7 @@ namespace Pelvetro.DataController
                         notationList.Add(itemContainer);
                         styleListAll.Add(itemContainer);
                         typeIndex.AddItem(item.Item);
-                        if (((Engine.Member)itemContainer.Item).MemberNamespace == "NamespaceObjects") namespaceList.Add(itemContainer);
+                        if (itemContainer.Item.MemberNamespace == "NamespaceObjects") namespaceList.Add(itemContainer);
                     }
                 }
             }
@@ -156,7 +156,7 @@ namespace Pelvetro.DataController
             notationList.Add(itemContainer);
             styleListAll.Add(itemContainer);
             typeIndex.AddItem(item.Item);
-            if (((Engine.Member)itemContainer.Item).MemberNamespace == "NamespaceObjects") namespaceList.Add(itemContainer);
+            if (itemContainer.Item.MemberNamespace == "NamespaceObjects") namespaceList.Add(itemContainer);
         }
 
         internal void Delete(Engine.MemberContainer container)

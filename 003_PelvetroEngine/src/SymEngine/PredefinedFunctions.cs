@@ -244,7 +244,7 @@ namespace Pelvetro.Engine
             string[] namespaces = namespaceText.Split('.');
             foreach (string subNamespace in namespaces.Reverse())
             {
-                currentLevel = new MathInfo(MathCommon.NameList.GetNameID(subNamespace, "NamespaceObjects"), MathCommon.GetParameters(currentLevel, null, null, null, null), (IEnumerable<IProperty>)null, Predefined.TypeNamespace, typeComparer);
+                currentLevel = new MathInfo(MathCommon.NameList.GetNameID(subNamespace, "NamespaceObjects"), MathCommon.GetParameters(currentLevel, null, null, null, null), null, Predefined.TypeNamespace, typeComparer);
             }
             return currentLevel;
         }
@@ -338,7 +338,7 @@ namespace Pelvetro.Engine
                 double power = sn == 0 ? 0 : System.Math.Floor(System.Math.Log10(System.Math.Abs(sn)));
                 sn /= System.Math.Pow(10, power);
                 List<MathInfo> parameters = [EvalResult.BuildNumber(sn, context.TypeComparer), EvalResult.BuildNumber(power, context.TypeComparer)];
-                expr = new MathInfo(NamesMath.SciNum, parameters, (IEnumerable<IProperty>)null, Predefined.TypeReal, context.TypeComparer);
+                expr = new MathInfo(NamesMath.SciNum, parameters, null, Predefined.TypeReal, context.TypeComparer);
             }
 
             return expr;

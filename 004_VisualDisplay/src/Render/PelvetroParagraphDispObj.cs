@@ -27,7 +27,7 @@ namespace Pelvetro.VisualDisplay
 
 		public override double? Baseline
 		{
-			get { return (double?)formatter.Baseline; }
+			get { return formatter.Baseline; }
 		}
 
 		public ParagraphDispObj(MathOnlyObj renderingExpr, IClassConverter classConverter , PaintObj parentObj) : base()
@@ -65,7 +65,7 @@ namespace Pelvetro.VisualDisplay
 			formatter = new PelvetroTextFormatter(this);
 		}
 
-		public ParagraphDispObj(ParagraphDispObj paragraphDispObj) :  base((GroupDispBase)paragraphDispObj)
+		public ParagraphDispObj(ParagraphDispObj paragraphDispObj) :  base(paragraphDispObj)
 		{
 			DisplayText = BuildDisplayText();
 			formatter = new PelvetroTextFormatter(this);

@@ -79,7 +79,7 @@ namespace Pelvetro.VisualDisplay
 			MExpr = new SymExpression(expr) { ParentObj = this };
 		}
 
-		public ParamDispObj(ParamDispObj paramDispObj) : base((MathDispObj)paramDispObj)
+		public ParamDispObj(ParamDispObj paramDispObj) : base(paramDispObj)
 		{
 			ParamIndex = paramDispObj.ParamIndex;
 			if (paramDispObj.ParamLoc != null)

@@ -212,7 +212,7 @@ namespace Pelvetro.VisualDisplay
 		/// Null if no lines.
 		/// </value>
 		public override double? Baseline => this.formatter == null || this.formatter.NumberOfLines <= 0
-				? (double?)null
+				? null
 				: this.formatter.Baseline; 
 
 		/// <summary>

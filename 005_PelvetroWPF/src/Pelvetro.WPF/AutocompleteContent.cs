@@ -470,7 +470,7 @@ namespace Pelvetro.WPF
                     double topOld = 0;
                     for (int i = 0; i < autocompleteList.NameList.Count; ++i)
                     {
-                        FrameworkElement view = autocompleteList.NameList[i].View as FrameworkElement;
+                        FrameworkElement view = autocompleteList.NameList[i].View;
                         if (topOld >= yOld)
                         {
                             SelectedIndex = i;
@@ -490,7 +490,7 @@ namespace Pelvetro.WPF
 
                     for (int i = 0; i < autocompleteList.NameList.Count; ++i)
                     {
-                        FrameworkElement view = autocompleteList.NameList[i].View as FrameworkElement;
+                        FrameworkElement view = autocompleteList.NameList[i].View;
                         top += view.ActualHeight;
                         if (top >= yNew)
                         {

@@ -273,7 +273,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                PelvetroCommand command = DataProvider.GetCommand((PelvetroGesture)processGesture.Gesture);
+                PelvetroCommand command = DataProvider.GetCommand(processGesture.Gesture);
                 if (ProcessSymCommand(command))
                 {
                     processGesture.Handled = true;

@@ -18,13 +18,13 @@ namespace Zenlavik.WPF
                     DependencyProperty.Register("Expressions",
                                                 typeof(IEnumerable),
                                                 typeof(MathListCanvas),
-                                                new FrameworkPropertyMetadata((IEnumerable)null, OnExpressionsChanged));
+                                                new FrameworkPropertyMetadata(null, OnExpressionsChanged));
 
         public static readonly DependencyProperty CaretProperty =
                     DependencyProperty.Register("Caret",
                                                 typeof(DrawingVisual),
                                                 typeof(MathListCanvas),
-                                                new FrameworkPropertyMetadata((DrawingVisual)null, OnCaretChanged));
+                                                new FrameworkPropertyMetadata(null, OnCaretChanged));
 
         private static void OnCaretChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {

@@ -35,7 +35,7 @@ namespace Zenlavik.WPF
     }
     public override DocumentPage GetPage(int pageNumber)
     {
-      return new DocumentPage((Visual)documentSource.View);
+      return new DocumentPage(documentSource.View);
     }
 
   }

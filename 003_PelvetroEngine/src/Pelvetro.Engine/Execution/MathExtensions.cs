@@ -85,7 +85,7 @@ namespace Pelvetro.Engine
                 
                 if (digits != 0)
                 {
-                    var displayDigitsExpr = new MathOnlyObj(NamesSettings.DisplayDigits) { MathCommon.NewNumber((double)digits) };
+                    var displayDigitsExpr = new MathOnlyObj(NamesSettings.DisplayDigits) { MathCommon.NewNumber(digits) };
                     settingsExpr.Add(displayDigitsExpr);
                 }
             }

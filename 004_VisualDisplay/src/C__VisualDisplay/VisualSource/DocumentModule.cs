@@ -399,7 +399,7 @@ namespace Pelvetro.VisualDisplay
 			{
 				container = new SymExpression(parameter);
 				container.LocateAt(info.XPos + 6, info.YPos, DispBoxCorner.TL);
-				(container as PaintObj).SetPositionChanged(true);     // must resize the containing ExpressionContainer.
+				container.SetPositionChanged(true);     // must resize the containing ExpressionContainer.
 				contentList.Insert(info.Index++, container);
 			}
 

@@ -437,8 +437,8 @@ namespace Pelvetro.WPF
             
             Generator.Update(mathObject, dsInfo, TypeComparer);
 
-            ((PaintObj)mathObject).SetScale(((PaintObj)mathObject).Scale);
-            ((PaintObj)mathObject).CalculateSize();
+            mathObject.SetScale(mathObject.Scale);
+            mathObject.CalculateSize();
         }
 
         #region Content Controls

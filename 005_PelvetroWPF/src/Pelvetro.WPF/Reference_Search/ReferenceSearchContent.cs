@@ -210,7 +210,7 @@ namespace Pelvetro.WPF
 
     internal override CommandBindingCollection SetupCommands()
     {
-      CommandBindingCollection bindingCollection = base.SetupCommands() as CommandBindingCollection;
+      CommandBindingCollection bindingCollection = base.SetupCommands();
       bindingCollection.Add(new CommandBinding(CopyCommand, ExecuteCopySearchReference));
       bindingCollection.Add(new CommandBinding(CommandList.CopyCommand, ExecuteCopy));
       bindingCollection.Add(new CommandBinding(ReferenceSearchCommand, ExecuteReferenceSearch));

@@ -17,7 +17,7 @@ namespace Zenlavik.Engine
         {
             get
             {
-                if (Error != null) yield return (IDetailDisplay)Error;
+                if (Error != null) yield return Error;
 
                 foreach (var item in items)
                 {

@@ -164,7 +164,7 @@ namespace Pelvetro.VisualDisplay
 
         private IEnumerable<ParamDispObj> GetRowParameters(ParamDispObj row)
         {
-            if (((MathOnlyObj)row.MExpr.MathExpr).NameID != GridRowObjNameId)
+            if (row.MExpr.MathExpr.NameID != GridRowObjNameId)
             {
                 yield return row;
             }

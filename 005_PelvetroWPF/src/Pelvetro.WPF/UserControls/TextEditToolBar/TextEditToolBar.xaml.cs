@@ -27,7 +27,7 @@ namespace Pelvetro.WPF
                 int number = numberingTypeList.Count;
                 int numCol = CalculateColumns(number);
                 ClearNumberingGrid();
-                int numRow = (int)Math.Ceiling((double)numberingTypeList.Count() / (double)numCol);
+                int numRow = (int)Math.Ceiling((double)numberingTypeList.Count() / numCol);
                 PopupNumberedGrid.ShowGridLines = false;
                 PopupNumberedGrid.Background = new SolidColorBrush(Colors.White);
 
@@ -68,7 +68,7 @@ namespace Pelvetro.WPF
         private void NumberingGridCell(NumberingType numberingType, int rowNum, int colNum)
         {
             ContentBase matrixContent = (DataContext as ViewModelBase).Content;
-            MathExpressionContent mathExpr = new MathExpressionContent(numberingType.NumberingExpr, (SymContextMenu)null, matrixContent);
+            MathExpressionContent mathExpr = new MathExpressionContent(numberingType.NumberingExpr, null, matrixContent);
             mathExpr.GenerateDisplay(true);
             ExpressionCanvas canvasDisp = new ExpressionCanvas()
             {
@@ -124,7 +124,7 @@ namespace Pelvetro.WPF
                 int number = bulletTypeList.Count;
                 int numCol = CalculateColumns(number);
                 ClearBulletGrid();
-                int numRow = (int)Math.Ceiling((double)bulletTypeList.Count() / (double)numCol);
+                int numRow = (int)Math.Ceiling((double)bulletTypeList.Count() / numCol);
                 PopupBulletGrid.ShowGridLines = false;
                 PopupBulletGrid.Background = new SolidColorBrush(Colors.White);
 

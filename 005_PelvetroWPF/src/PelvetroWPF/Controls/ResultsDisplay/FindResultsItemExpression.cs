@@ -90,12 +90,12 @@ namespace Pelvetro.WPF
 
 		public void Build()
 		{
-			ExpressionContent = new MathExpressionContent(item.Expression, (SymContextMenu)null, this);
+			ExpressionContent = new MathExpressionContent(item.Expression, null, this);
 			ExpressionContent.SetEditable(false);
 
 			if (Mode == FindReplaceMode.Replace)
 			{
-				ReplaceContent = new MathExpressionContent(item.ReplaceExpression, (SymContextMenu)null, this);
+				ReplaceContent = new MathExpressionContent(item.ReplaceExpression, null, this);
 				ReplaceContent.SetEditable(false);
 			}
 			UpdateRendering();

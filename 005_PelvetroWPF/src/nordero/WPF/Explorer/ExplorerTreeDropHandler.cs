@@ -127,7 +127,7 @@ namespace Zenlavik.WPF
 					var makeChangeCommand = new ActionCommandChangeParent(sourceItem.Link, parentContent.Container, insertIndex);
 
 					content.ProcessCommand(makeChangeCommand);
-					if (((ActionCommandBase)makeChangeCommand).Status == ActionCommandStatus.Success)
+					if (makeChangeCommand.Status == ActionCommandStatus.Success)
 					{
 						oldParent.Remove(sourceItem);
 						parentContent.Insert(insertIndex, sourceItem);

@@ -67,7 +67,7 @@ namespace Zenlavik.WPF
 					else if (Link.Child.Member is LibraryMember member)
 					{
 						if (member.LibraryIdent.Editable)
-							return ((FileNameMember)member).FileName;
+							return member.FileName;
 						else if (member.LibraryIdent.LibraryKey.LocationUri != null)
 						{
 							return member.LibraryIdent.LibraryKey.LocationUri.AbsoluteUri;

@@ -7,7 +7,7 @@ namespace Zenlavik.Engine
     {
         public static int Bit(this ulong x, int bit)
         {
-            return unchecked((int) ((x >> bit) & (ulong) 1));
+            return unchecked((int) ((x >> bit) & 1));
         }
 
         public static ulong Bits(this ulong x, int high, int low)

@@ -68,7 +68,7 @@ namespace Pelvetro.VisualDisplay
             double relBase = CenterLineObj.AbsY - AbsY;
             var myBase = CenterLineObj.Baseline;
 
-            return myBase == null ? (double?)null : (relBase + myBase.Value);
+            return myBase == null ? null : (relBase + myBase.Value);
         }
       }
       #endregion

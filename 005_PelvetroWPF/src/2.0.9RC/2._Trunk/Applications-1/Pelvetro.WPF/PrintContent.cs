@@ -66,7 +66,7 @@ namespace Pelvetro.WPF
           var canvas = new MathListCanvas { Expressions = page };
           fixedPage.Children.Add(canvas);
           var pageContent = new PageContent();
-          ((IAddChild)pageContent).AddChild((object)fixedPage);
+          ((IAddChild)pageContent).AddChild(fixedPage);
           document.Pages.Add(pageContent);
         }
       }

@@ -795,7 +795,7 @@ namespace Pelvetro.WPF
                newHighlight = null;
 
             if (position >= 0)
-               newHighlight = (MathDispObj)highlightGroup[position];
+               newHighlight = highlightGroup[position];
 
             EditorTree.DeleteSelected();
             EditorTree.UpdateCenterLines();

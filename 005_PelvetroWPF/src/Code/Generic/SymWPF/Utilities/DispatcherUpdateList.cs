@@ -19,9 +19,9 @@ namespace Zenlavik.WPF {
       if(!rendering.ContainsKey(priority)) {
         rendering.TryAdd(priority, 0);
 
-        Application.Current?.Dispatcher.BeginInvoke(priority, (Action)(() => {
+        Application.Current?.Dispatcher.BeginInvoke(priority, () => {
           DispatchPriority(priority);
-        }));
+        });
       }
     }
 
@@ -49,9 +49,9 @@ namespace Zenlavik.WPF {
         update                          = list.FirstOrDefault(item => item.Priority == priority);
       }
       if(update != null) {
-        Application.Current.Dispatcher.BeginInvoke(priority, (Action)(() => {
+        Application.Current.Dispatcher.BeginInvoke(priority, () => {
           DispatchPriority(priority);
-        }));
+        });
       }
       else {
         rendering.TryRemove(priority, out _);

@@ -52,7 +52,7 @@ namespace Zenlavik.WPF
                     else
                     {
                         //  Clear the existing expression MathExpression highlight when using a new MathExpression
-                        ((PositionedPaintObj)ExprContent.SubExpr).ClearHighlight();
+                        ExprContent.SubExpr.ClearHighlight();
 
                         //  For a single element
                         HighlightMark leftMark = new HighlightMark(subExpr.MathExpr, new MathLocation(), 1, MarkType.TextPointer);
@@ -62,7 +62,7 @@ namespace Zenlavik.WPF
                     }
                     ExprContent.SetHighlightText(subExpr);
                 }
-                ((PositionedPaintObj)ExprContent.HighlightExpression).SetVisualHighlightChanged();
+                ExprContent.HighlightExpression.SetVisualHighlightChanged();
             }
         }
 

@@ -27,7 +27,7 @@ namespace Pelvetro.WPF
         public ObjectDefinitionItemContent(OBResultItem resultItem, ContentBase parentContent) : base(parentContent)
         {
             ResultItem = resultItem;
-            TypeExpression = new MathExpressionContent(resultItem.TypeDefinition, (SymContextMenu)null, this);
+            TypeExpression = new MathExpressionContent(resultItem.TypeDefinition, null, this);
             TypeExpression.SetEditable(false);
 
             items = new ViewModelList<ObjectDefinitionLinkViewModel, ObjectDefinitionLinkContent>();

@@ -70,7 +70,7 @@ namespace Pelvetro.WPF
             if (this.HighlightExpression == this.SubExpr)
             {
                 int position = this.ModuleItemContent.Properties.IndexOf((MathExpressionViewModel)this.ViewModel);
-                ObjectModuleItemInsertProperty command = new ObjectModuleItemInsertProperty((MathPropertyContent)null, position, this.ModuleItemContent);
+                ObjectModuleItemInsertProperty command = new ObjectModuleItemInsertProperty(null, position, this.ModuleItemContent);
                 this.ProcessCommand(command);
                 return true;
             }

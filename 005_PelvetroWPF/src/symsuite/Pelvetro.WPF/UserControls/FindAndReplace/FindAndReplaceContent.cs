@@ -40,8 +40,8 @@ namespace Pelvetro.WPF
             : base(null, dataProvider, null)
         {
             Results = new FindAndReplaceResultsContent(this, dataProvider);
-            FindExpression = new MathExpressionContent(MathCommon.NewEmptyBox(), (SymContextMenu)null, this);
-            ReplaceExpression = new MathExpressionContent(MathCommon.NewEmptyBox(), (SymContextMenu)null, this);
+            FindExpression = new MathExpressionContent(MathCommon.NewEmptyBox(), null, this);
+            ReplaceExpression = new MathExpressionContent(MathCommon.NewEmptyBox(), null, this);
             ViewModel = new FindAndReplaceViewModel(this);
         }
 
@@ -54,7 +54,7 @@ namespace Pelvetro.WPF
             {
                 FindExpression.ViewModel.Disconnect(FindExpression.View);
                 FindExpression.Shutdown();
-                FindExpression = new MathExpressionContent(findExpr, (SymContextMenu)null, this);
+                FindExpression = new MathExpressionContent(findExpr, null, this);
                 FindExpression.GenerateDisplay(true);
                 ViewModel.OnPropertyChanged("FindExpression");
                 (ViewModel as FindAndReplaceViewModel)?.UpdateView();
