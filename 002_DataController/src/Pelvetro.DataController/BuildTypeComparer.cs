@@ -1,20 +1,16 @@
-using Zenlavik.Engine;
+using Pelvetro.Engine;
 
-namespace Zenlavik.DataController
-{
-    public class BuildTypeComparer : SymTypeComparer
-    {
-        public BuildTypeComparer(SymTypeComparer symTypeComparer) : base(symTypeComparer)
-        {
-            this.dataProvider.Functions.Enabled = true;
-            this.Key = symTypeComparer.Key;
-            this.Declarations = symTypeComparer.Declarations;
+namespace Pelvetro.DataController {
+    public class BuildTypeComparer : SymTypeComparer {
+        public BuildTypeComparer(SymTypeComparer symTypeComparer)
+            : base(symTypeComparer) {
+            dataProvider.Functions.Enabled = true;
+            Key = symTypeComparer.Key;
+            Declarations = symTypeComparer.Declarations;
         }
 
-        public override WhichTypeComparer WhichComparer => WhichTypeComparer.Build;
+        public override WhichTypeComparer WhichComparer => WhichTypeComparer.BuildTypecomparer;
 
-        public override void VerifyObjectBuildStatus(int exeFunctionNameId, IObjectTypeList objDef)
-        {
-        }
+        public override void VerifyObjectBuildStatus(int exeFunctionNameId, IObjectTypeList objDef) { }
     }
 }

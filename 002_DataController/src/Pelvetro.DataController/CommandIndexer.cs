@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zenlavik.VisualDisplay;
-using Zenlavik.Engine;
 using System.Windows.Input;
+using Key = System.Windows.Input.Key;
+using Pelvetro.Engine;
+using Pelvetro.VisualDisplay;
 
-namespace Zenlavik.DataController
+namespace Pelvetro.DataController
 {
     public class CommandIndexer
     {
-        private readonly List<SymCommand> commandList = new List<SymCommand>();
-        private readonly List<SymCommand> defaultCommands = new List<SymCommand>();
-
+        private readonly List<PelvetroCommand> commandList = new List<PelvetroCommand>();
+        private readonly List<PelvetroCommand> defaultCommands = new List<PelvetroCommand>();
 
         public CommandIndexer()
         {
@@ -19,74 +19,56 @@ namespace Zenlavik.DataController
 
         private void BuildDefaultCommands()
         {
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Backspace, new SymKeyGesture(Key.Back, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Enter, new SymKeyGesture(Key.Return, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Delete, new SymKeyGesture(Key.Delete, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Escape, new SymKeyGesture(Key.Escape, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Insert, new SymKeyGesture(Key.Insert, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Tab, new SymKeyGesture(Key.Tab, ModifierKeys.None)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.ShiftTab, new SymKeyGesture(Key.Tab, ModifierKeys.Shift)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.CtrlDelete, new SymKeyGesture(Key.Delete, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.CtrlInsert, new SymKeyGesture(Key.Insert, ModifierKeys.Control)));
-
-            // these commands are not executed at the document controller level - they are place holders for the
-            // view to intercept and handle.
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Cut, new SymKeyGesture(Key.X, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Copy, new SymKeyGesture(Key.C, ModifierKeys.Control)));
-            defaultCommands.Add(new SymCommandDefault(NamesCommands.Paste, new SymKeyGesture(Key.V, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Backspace, new PelvetroKeyGesture(Key.Back, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Enter, new PelvetroKeyGesture(Key.Enter, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Delete, new PelvetroKeyGesture(Key.Delete, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Escape, new PelvetroKeyGesture(Key.Escape, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Insert, new PelvetroKeyGesture(Key.Insert, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Tab, new PelvetroKeyGesture(Key.Tab, ModifierKeys.None)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.ShiftTab, new PelvetroKeyGesture(Key.Tab, ModifierKeys.Shift)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.CtrlDelete, new PelvetroKeyGesture(Key.Delete, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.CtrlInsert, new PelvetroKeyGesture(Key.Insert, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Cut, new PelvetroKeyGesture(Key.X, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Copy, new PelvetroKeyGesture(Key.C, ModifierKeys.Control)));
+            defaultCommands.Add(new PelvetroCommandDefault(NamesCommands.Paste, new PelvetroKeyGesture(Key.V, ModifierKeys.Control)));
         }
 
-        /*
-         * Add commands from object module
-         */
-
-        public void Add(MemberContainer container, MemberContainer owner)
+        public void Add(MemberContainer container,
+            MemberContainer owner)
         {
-            if (container.Member.ExplorerNodeType == MemberType.ObjectModule)
-            {
-                ObjectModule module = container.Member as ObjectModule;
-                if (module != null)
-                {
-                    foreach (ObjectModuleNamespace nspace in module.Items)
-                    {
-                        if (nspace.Namespace == "Commands")
-                        {
-                            foreach (ObjectModuleItem objDef in nspace.ItemList)
-                            {
-                                AddItem(objDef.Item, owner);
+            if (container.Member.ExplorerNodeType == MemberType.ObjectModule) {
+                ObjectModule moduleDoc = container.Member as ObjectModule;
+                if (moduleDoc != null) {
+                    foreach (ObjectModuleNamespace moduleNamespaceDef in moduleDoc.Items) {
+                        if (moduleNamespaceDef.Namespace == "Commands") {
+                            foreach (ObjectModuleItem item in moduleNamespaceDef.ItemList) {
+                                AddItem(item.Item, owner);
                             }
-                        } // commands
+                        }
                     }
                 }
             }
         }
 
-        private void AddItem(ModuleItem item, MemberContainer owner)
+        private void AddItem(ModuleItem item,
+            MemberContainer owner)
         {
-            if (item.IsCommand)
-            {
-                SymCommand cmd = SymCommand.CreateCommand(item, owner);
-                if (cmd != null)
-                {
-                    commandList.Add(cmd);
+            if (item.IsCommand) {
+                PelvetroCommand command = PelvetroCommand.CreateCommand(item, owner);
+                if (command != null) {
+                    commandList.Add(command);
                 }
             }
         }
 
         public void Delete(MemberContainer container)
         {
-            // remove any command members
-            if (container.Member.ExplorerNodeType == MemberType.ObjectModule)
-            {
-                ObjectModule module = container.Member as ObjectModule;
-                if (module != null)
-                {
-                    foreach (ObjectModuleNamespace nspace in module.Items)
-                    {
-                        if (nspace.Namespace == "Commands")
-                        {
-                            foreach (ObjectModuleItem nxtObjDef in nspace.ItemList)
-                            {
+            if (container.Member.ExplorerNodeType == MemberType.ObjectModule) {
+                ObjectModule moduleDoc = container.Member as ObjectModule;
+                if (moduleDoc != null) {
+                    foreach (ObjectModuleNamespace moduleNamespaceDef in moduleDoc.Items) {
+                        if (moduleNamespaceDef.Namespace == "Commands") {
+                            foreach (ObjectModuleItem nxtObjDef in moduleNamespaceDef.ItemList) {
                                 commandList.RemoveAll(nxt => nxt.Item == nxtObjDef.Item);
                             }
                         }
@@ -95,87 +77,79 @@ namespace Zenlavik.DataController
             }
         }
 
-        public void Add(ModuleItem item, MemberContainer owner)
+        public void Add(ModuleItem item,
+            MemberContainer owner)
         {
-            if (item.IsCommand)
-            {
+            if (item.IsCommand) {
                 AddItem(item, owner);
             }
         }
 
         public void Delete(ModuleItem item)
         {
-            if (item.IsCommand)
-            {
+            if (item.IsCommand) {
                 commandList.RemoveAll(nxt => nxt.Item == item);
             }
         }
 
-
-        internal void Update(ModuleItem item, MemberContainer owner)
+        internal void Update(ModuleItem item,
+            MemberContainer owner)
         {
-            if (item.IsCommand)
-            {
-                var cmd = commandList.FirstOrDefault(nxt => nxt.Item == item);
-                if (cmd != null && RemoveCommand(cmd))
-                {
-                    owner = cmd.Owner;
-                    commandList.Remove(cmd);
-                    cmd = null;
+            if (item.IsCommand) {
+                PelvetroCommand existingCommand = commandList.FirstOrDefault(nxt => nxt.Item == item);
+                if (existingCommand != null) {
+                    if (RemoveCommand(existingCommand)) {
+                        owner = existingCommand.Owner;
+                        commandList.Remove(existingCommand);
+                        existingCommand = null;
+                    }
                 }
 
-                if (cmd == null)
-                {
+                if (existingCommand == null) {
                     AddItem(item, owner);
                 }
             }
         }
 
-        // Updates the command and returns true if its
-        // validation state no longer matches its type,
-        // so that it has to be recreated.
-        private bool RemoveCommand(SymCommand cmd)
+        private bool RemoveCommand(PelvetroCommand cmd)
         {
-            SymCmdValidation val = cmd.Update();
-            if (val != SymCmdValidation.OK && !(cmd is SymCommandError))
-            {
+            PelvetroCmdValidation validation = cmd.Update();
+            if (validation != PelvetroCmdValidation.Valid && cmd is not PelvetroCommandError) {
                 return true;
             }
-            else if (val == SymCmdValidation.OK && (cmd is SymCommandError))
-            {
+            if (validation == PelvetroCmdValidation.Valid && cmd is PelvetroCommandError) {
                 return true;
             }
-
             return false;
         }
 
-        internal SymCommand GetCommand(SymGesture gesture)
+        internal PelvetroCommand GetCommand(PelvetroGesture gesture)
         {
-            // first check program commands
-            List<SymCommand> cmds = commandList.Where(nxt => nxt.Shortcut.Matches(gesture)).ToList();
+            List<PelvetroCommand> gestureCommands = commandList.Where(nxt =>
+                nxt.Shortcut.Matches(gesture)).ToList();
 
-            // if there are none, check the defaults
-            if (cmds.Count == 0)
-            {
+            if (gestureCommands.Count == 0) {
                 return defaultCommands.FirstOrDefault(nxt => nxt.Shortcut.Matches(gesture));
             }
-            else if (cmds.Count == 1)
-            {
-                return cmds.First();
+            else if (gestureCommands.Count == 1) {
+                return gestureCommands.First();
             }
-            else
-            {
-                return new SymCommandMultiple(cmds);
+            else {
+                return new PelvetroCommandMultiple(gestureCommands);
             }
         }
 
-        internal SymCommand GetCommand(int nameId)
+        internal PelvetroCommand GetCommand(int nameId)
         {
-            var cmd = commandList.FirstOrDefault(nxt => nxt.NameID == nameId);
-            return cmd ?? defaultCommands.FirstOrDefault(nxt => nxt.NameID == nameId);
+            PelvetroCommand command = commandList.FirstOrDefault(nxt => nxt.NameID == nameId);
+            if (command == null) {
+                command = defaultCommands.FirstOrDefault(nxt => nxt.NameID == nameId);
+            }
+
+            return command;
         }
 
-        internal IEnumerable<SymCommand> GetCommands()
+        internal IEnumerable<PelvetroCommand> GetCommands()
         {
             return commandList;
         }

@@ -1,73 +1,176 @@
-using System.Windows;
-using System.Windows.Media;
 using Pelvetro.Engine;
+using ScottPlot;
+using System;
+using System.Collections.Generic;
 
 namespace Pelvetro.DataController
 {
-    class GraphArrowDefinition : GraphDefinitionBase
+    internal class GraphDefinition
     {
-        public Point Tip;
+        public bool Valid = false;
+        public int Width;
+        public int Height;
+        public GraphTextDefinitionBase? Title;
+        public GraphTextDefinitionBase? XAxisLabel;
+        public GraphTextDefinitionBase? YAxisLabel;
+        public GraphLayoutDefinition? Layout;
+        public GraphLegendDefinition? Legend;
+        public GraphGridDefinition? Grid;
+        public GraphAxisDefinition? Axis;
+        private readonly List<string> errorMessages = new();
+        public IEnumerable<string> ErrorMessages { get { return errorMessages; } }
+        public readonly List<GraphDefinitionBase> Components =  new ();
 
-        public Point Base;
-
-        public Color? Color;
-
-        public string Label;
-
-        public int ArrowheadLength = 3;
-
-        public int ArrowheadWidth = 3;
-
-        public float LineWidth = 5;
-
-        public GraphArrowDefinition(MathInfo arrowExpr, ITypeComparer typeComparer) : base(typeComparer)
+        public GraphDefinition(MathInfo expr, ITypeComparer typeComparer)
         {
-            if (arrowExpr.ParameterCount == 3)
+            var parseExpr = expr.ClearHighlightObjects(false);
+            if (parseExpr.NameID == NamesGraph.Graph && parseExpr.ParameterCount == 1)
             {
-                MathInfo pt = arrowExpr.Parameter(1);
-                if (pt.NameID == NamesMath.Point && pt.ParameterCount == 2)
-                {
-                    double x = MathCommon.GetReal(new MathOnlyObj(pt.Parameter(1))) ?? 0;
-                    double y = MathCommon.GetReal(new MathOnlyObj(pt.Parameter(2))) ?? 0;
+                var paramList = GetGraphParameters(parseExpr.Parameter(1));
+                GetSize(paramList);
 
-                    Tip = new Point(x, y);
+                foreach (var subExpr in paramList)
+                {
+                    GraphDefinitionBase? component = null;
+                    if (subExpr.NameID == NamesGraph.Equation)
+                    {
+                        component = new GraphEquationDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.Data)
+                    {
+                        component = new GraphDataDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.Arrow)
+                    {
+                        component = new GraphArrowDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.Text)
+                    {
+                        component = new GraphTextDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.PlotPoint)
+                    {
+                        component = new GraphPlotPointDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.Polygon)
+                    {
+                        component = new GraphPolygonDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.HorizontalLine)
+                    {
+                        component = new GraphLineDefinition(subExpr, typeComparer);
+                    }
+                    else if (subExpr.NameID == NamesGraph.VerticalLine)
+                    {
+                        component = new GraphLineDefinition(subExpr, typeComparer);
+                    }
+
+                    if (component != null)
+                    {
+                        if (component.Valid)
+                        {
+                            Components.Add(component);
+                        }
+                        else
+                        {
+                            foreach (string message in component.ErrorMessages)
+                            {
+                                errorMessages.Add(message);
+                            }
+                        }
+                    }
                 }
 
-                pt = arrowExpr.Parameter(2);
-                if (pt.NameID == NamesMath.Point && pt.ParameterCount == 2)
+                MathInfo? title = GetGraphDefinition(NamesGraph.Title, paramList);
+                if (title != null)
                 {
-                    double x = MathCommon.GetReal(new MathOnlyObj(pt.Parameter(1))) ?? 0;
-                    double y = MathCommon.GetReal(new MathOnlyObj(pt.Parameter(2))) ?? 0;
-
-                    Base = new Point(x, y);
+                    Title = new GraphTextDefinitionBase(title, typeComparer);
                 }
 
-                BuildProperties(arrowExpr.Parameter(3));
+                MathInfo? xLabel = GetGraphDefinition(NamesGraph.XAxisLabel, paramList);
+                if (xLabel != null)
+                {
+                    XAxisLabel = new GraphTextDefinitionBase(xLabel, typeComparer);
+                }
+
+                MathInfo? yLabel = GetGraphDefinition(NamesGraph.YAxisLabel, paramList);
+                if (yLabel != null)
+                {
+                    YAxisLabel = new GraphTextDefinitionBase(yLabel, typeComparer);
+                }
+
+                MathInfo? legend = GetGraphDefinition(NamesGraph.Legend, paramList);
+                if (legend != null)
+                {
+                    Legend = new GraphLegendDefinition(legend, typeComparer);
+                }
+
+                MathInfo? layout = GetGraphDefinition(NamesGraph.Layout, paramList);
+                if (layout != null)
+                {
+                    Layout = new GraphLayoutDefinition(layout, typeComparer);
+                }
+
+                MathInfo? grid = GetGraphDefinition(NamesGraph.Grid, paramList);
+                if (grid != null)
+                {
+                    Grid = new GraphGridDefinition(grid, typeComparer);
+                }
+
+                MathInfo? axis = GetGraphDefinition(NamesGraph.Axis, paramList);
+                if (axis != null)
+                {
+                    Axis = new GraphAxisDefinition(axis, typeComparer);
+                }
+
+                Valid = true;
             }
         }
 
-        protected override void BuildProperties(MathInfo properties)
+        private static IEnumerable<MathInfo> GetGraphParameters(MathInfo parseExpr)
         {
-            int? arrowheadLength = BuildIntegerProperty(NamesGraph.ArrowheadLength, properties);
-            if (arrowheadLength != null)
+            if (parseExpr.NameID == NamesProperties.Properties)
             {
-                ArrowheadLength = arrowheadLength.Value;
+                foreach (MathInfo paramExpr in parseExpr)
+                {
+                    yield return paramExpr;
+                }
             }
-
-            int? arrowheadWidth = BuildIntegerProperty(NamesGraph.ArrowheadWidth, properties);
-            if (arrowheadWidth != null)
+            else
             {
-                ArrowheadWidth = arrowheadWidth.Value;
+                yield return parseExpr;
             }
+        }
 
-            double? lineWidth = BuildRealProperty(NamesGraph.LineWidth, properties, 1);
-            if (lineWidth != null)
+        private static MathInfo? GetGraphDefinition(int definitionNameId, IEnumerable<MathInfo> paramList)
+        {
+            foreach (var paramExpr in paramList)
             {
-                LineWidth = (float)lineWidth.Value;
+                if (paramExpr.NameID == definitionNameId)
+                {
+                    return paramExpr;
+                }
             }
+            return null;
+        }
 
-            Color = BuildColorProperty(NamesGraph.Color, properties, null);
-            Label = BuildTextProperty(NamesGraph.Label, properties, null);
+        private void GetSize(IEnumerable<MathInfo> paramList)
+        {
+            Width = 600;
+            const int ratioWidth = 3;
+            const int ratioHeight = 2;
+            const double diagRatio = ratioHeight / (double)ratioWidth;
+            MathInfo? widthExpr = GetGraphDefinition(NamesProperties.Width, paramList);
+            if (widthExpr != null && widthExpr.ParameterCount == 1)
+            {
+                Width = MathCommon.GetInteger(widthExpr.Parameter(1)) ?? Width;
+            }
+            Height = (int)Math.Round(diagRatio * Width);
+            MathInfo? heightExpr = GetGraphDefinition(NamesProperties.Height, paramList);
+            if (heightExpr != null && heightExpr.ParameterCount == 1)
+            {
+                Height = MathCommon.GetInteger(heightExpr.Parameter(1)) ?? Height;
+            }
         }
     }
 }

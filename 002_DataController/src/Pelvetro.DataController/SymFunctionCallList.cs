@@ -1,66 +1,49 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zenlavik.Engine;
+using Pelvetro.Engine;
 
-namespace Zenlavik.DataController
-{
-    internal class SymFunctionCallList
-    {
-        public HashSet<int> FunctionNameList = new HashSet<int>();
+namespace Pelvetro.DataController {
+    class SymFunctionCallList {
         private readonly ObjectIndexer buildData;
 
-        public SymFunctionCallList(ObjectIndexer buildData)
-        {
+        public HashSet<int> FunctionNameList = new HashSet<int>();
+
+        public SymFunctionCallList(ObjectIndexer buildData) {
             this.buildData = buildData;
             BuildFunctionList();
         }
 
-        private void BuildFunctionList()
-        {
-            foreach (var objDefList in buildData)
-            {
-                if (IsSymFunction(objDefList))
-                {
-                    foreach (var objDefItem in objDefList.Items)
-                    {
+        private void BuildFunctionList() {
+            foreach (var objDefList in buildData) {
+                if (IsSymFunction(objDefList)) {
+                    foreach (var objDefItem in objDefList.Items) {
                         AddNonSymFunctionCalls(objDefItem);
                     }
                 }
             }
 
-            var parsedSet = new HashSet<int>();
-            int lastCount;
-            do
-            {
-                lastCount = FunctionNameList.Count;
-                var nextFunctionsList = FunctionNameList.ToList();
-                foreach (var nextID in nextFunctionsList)
-                {
-                    if (!parsedSet.Contains(nextID))
-                    {
-                        parsedSet.Add(nextID);
-                        foreach (var objDefItem in buildData.GetObjectDefinitionList(nextID).Items)
-                        {
+            var ns = new HashSet<int>();
+            int ct;
+            do {
+                ct = FunctionNameList.Count;
+                foreach (var fnNameId in FunctionNameList.ToList()) {
+                    if (ns.Add(fnNameId)) {
+                        foreach (var objDefItem in buildData.GetObjectDefinitionList(fnNameId).Items) {
                             AddNonSymFunctionCalls(objDefItem);
                         }
                     }
-                }                
-            } while (FunctionNameList.Count > lastCount);
+                }
+            } while (FunctionNameList.Count > ct);
         }
 
-        private void AddNonSymFunctionCalls(IObjectDefinition objDefItem)
-        {
-            if (objDefItem is MathObjectDefinition objDef)
-            {
-                foreach (var container in objDef.ModuleItems)
-                {
-                    if (container.Item.Function != null)
-                    {
-                        foreach (var clause in container.Item.Function)
-                        {
-                            if (clause.Enabled)
-                            {
-                                AddNonSymFunctions(clause.Clause);
+        private void AddNonSymFunctionCalls(IObjectDefinition objDefItem) {
+            if (objDefItem is MathObjectDefinition mathDef) {
+                foreach (var modItemCnr in mathDef.ModuleItems) {
+                    var fn = modItemCnr.Item.Function;
+                    if (fn != null) {
+                        foreach (var functionCall in fn) {
+                            if (functionCall.Enabled) {
+                                AddNonSymFunctions(functionCall.Clause);
                             }
                         }
                     }
@@ -68,54 +51,38 @@ namespace Zenlavik.DataController
             }
         }
 
-        private void AddNonSymFunctions(MathOnlyObj expr)
-        {
-            if (IsFunction(expr) && !AllowedFunctionCall(expr))
-            {
+        private void AddNonSymFunctions(MathOnlyObj expr) {
+            if (IsFunction(expr) && !AllowedFunctionCall(expr)) {
                 FunctionNameList.Add(expr.NameID);
             }
-
-            foreach (MathOnlyObj p in expr)
-            {
+            foreach (var p in expr) {
                 AddNonSymFunctions(p);
             }
         }
 
-        private static bool AllowedFunctionCall(MathOnlyObj expr)
-        {
-            if (expr.MemberNamespace == "Sym")
-                {
-                    return true;
-                }
-
-                if (expr.MemberNamespace == "Internal")
-                {
-                    return true;
-                }
-
-                if (expr.MemberNamespace == "Code")
-                {
-                    return true;
-                }
-
-            return false;
+        private static bool AllowedFunctionCall(MathOnlyObj expr) {
+            if (expr.MemberNamespace == "Sym") {
+                return true;
+            } else if (expr.MemberNamespace == "Internal") {
+                return true;
+            } else if (expr.MemberNamespace == "Code") {
+                return true;
+            } else {
+                return false;
+            }
         }
 
-        private bool IsFunction(MathOnlyObj expr)
-        {
-            foreach (var odl in buildData)
-            {
-                if (odl.NameID == expr.NameID && odl.IsFunction)
-                {
+        private bool IsFunction(MathOnlyObj expr) {
+            var definitions = buildData;
+            foreach (var item in definitions) {
+                if ((item.NameID == expr.NameID) && item.IsFunction) {
                     return true;
                 }
             }
-
             return false;
         }
 
-        private bool IsSymFunction(ObjectDefinitionTypeList nxtObjDefList)
-        {
+        private static bool IsSymFunction(ObjectDefinitionTypeList nxtObjDefList) {
             return MathCommon.NameList.GetNamespaceName(nxtObjDefList.NameID) == "Sym" && nxtObjDefList.IsFunction;
         }
     }
