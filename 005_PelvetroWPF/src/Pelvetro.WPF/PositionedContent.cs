@@ -1,51 +1,49 @@
+using Pelvetro.Engine;
+using Pelvetro.VisualDisplay;
 using System.Windows;
-using Zenlavik.DataController;
-using Zenlavik.Engine;
-using Zenlavik.VisualDisplay;
 
-namespace Zenlavik.WPF
+namespace Pelvetro.WPF
 {
-    public abstract class PositionedContent : ContentBase
+  public abstract class PositionedContent : ContentBase
+  {
+    public abstract PositionedPaintObj PositionedObject { get; }
+
+    protected PositionedContent(ContentBase parentContent) : base(parentContent)
+    { }
+
+    internal abstract Point GetNearestPointInExpr(Point position);
+
+
+    public bool EditModeAfterChangeHighlight()
     {
-        public abstract PositionedPaintObj PositionedObject { get; }
+      EditType newMode = EditMode;
 
-        protected PositionedContent(ContentBase parentContent)
-            : base(parentContent)
-        {
-        }
-
-        internal abstract Point GetNearestPointInExpr(System.Windows.Point position);
-
-        public bool EditModeAfterChangeHighlight()
-        {
-            EditType newEditMode = EditMode;
-            switch (EditMode)
-            {
-                case EditType.Name:
-                    if (!Editable)
-                        newEditMode = EditType.Expression;
-                    if (!CanBeNameMode(TypeComparer))
-                        newEditMode = EditType.Expression;
-                    break;
-                case EditType.Text:
-                    if (!Editable)
-                        newEditMode = EditType.Expression;
-                    break;
-                case EditType.Expression:
-                    break;
-            }
-
-            if (newEditMode != EditMode)
-            {
-                UpdateEditMode(newEditMode, false);
-                return true;
-            }
-            return false;
-        }
-
-        public virtual bool CanBeNameMode(ITypeComparer typeComparer)
-        {
-            return false;
-        }
+      switch (EditMode)
+      {
+        case EditType.NameEdit:
+          if (!Editable)
+            newMode = EditType.NonEdit;
+          if (!CanBeNameMode(TypeComparer))
+            newMode = EditType.NonEdit;
+          break;
+        case EditType.TextEdit:
+          if (!Editable)
+            newMode = EditType.NonEdit;
+          break;
+        case EditType.NonEdit:
+          break;
+      }
+      if (newMode != EditMode)
+      {
+        UpdateEditMode(newMode, false, true);
+        return true;
+      }
+      return false;
     }
+
+    public virtual bool CanBeNameMode(ITypeComparer typeComparer)
+    {
+      return false;
+    }
+  }
 }

@@ -1,407 +1,318 @@
-using Zenlavik.Core;
-using Zenlavik.DataController;
-using Zenlavik.Engine;
-using Zenlavik.VisualDisplay;
 using System.Linq;
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+using Pelvetro.VisualDisplay;
 
-namespace Zenlavik.WPF
+namespace Pelvetro.WPF
 {
-   public abstract class SymHighlightExpressionBase : SymHighlightAutoComplete
-   {
-      public SymHighlightExpressionBase( EditableContentBase docContent )
-        : base( docContent )
-      {
-      }
-      public SymHighlightExpressionBase( SymHighlightBase previousHighlight )
-        : base( previousHighlight )
-      {
-      }
-      protected bool BackspaceName()
-      {
-         if ( ( ExprContent != null ) && ( ExprContent.Editable == true ) )
-         {
-            ExpressionReplacementBackspace exprReplace = new ExpressionReplacementBackspace( ExprContent );
-            if ( exprReplace.ValidReplacement == true )
+    public class SymHighlightExpression : SymHighlightExpressionBase
+    {
+        #region Constructors
+        public SymHighlightExpression(EditableContentBase docContent) : base(docContent) { }
+        public SymHighlightExpression(SymHighlightBase previousHighlight) : base(previousHighlight) 
+        {
+            // if previously there was word wrap change it to a fraction
+            if (ExprContent != null && ExprContent.SubExpr != null)
             {
-               ExprContent.BringIntoViewFlag = true;
-               IActionCommand actionCommand = ExprContent.GetReplaceExprCommand( exprReplace );
-               ExprContent.ProcessCommand( actionCommand );
-               ExprContent.ProcessCommand( new NotifyHighlightChange( true ) );
-               return true;
+                MathOnlyObj mathExpr = ExprContent.SubExpr.MathExpr;
+                ValueProperty valProp = mathExpr.Properties.GetValue() as ValueProperty;
+                if (valProp != null)
+                {
+                    mathExpr.Value = valProp.SetFullDisplay(false);
+                    ExprContent.SetRenderingChanged(true);
+                }
             }
-         }
-         return false;
-      }
-      protected override bool UpArrowNone()
-      {
-         if ( ( ActiveContent != null ) && ( ActiveContent.Editable == true ) )
-         {
-            if ( ExprContent != null && ExprContent.SubExpr != ExprContent.HighlightExpression )
+        }
+        #endregion
+
+        #region Properties
+        public override EditType EditMode
+        {
+            get { return EditType.Expression; }
+        }
+        #endregion
+
+        #region Methods
+
+        #region Edit
+        protected override bool BackspaceNoneDefault()
+        {
+            if (ExprContent != null)
             {
-               SymExpression foundExpr = ExprContent.HighlightExpression.Parent( ExprContent.SubExpr );
-               if ( foundExpr != null )
-               {
-                  ExprContent.SetHighlightSubExpr( foundExpr );
-                  return true;
-               }
+                SymExpression subExpr = ExprContent.SubExpr;
+
+                if (SymExpression.CanBeNameMode(subExpr, ExprContent.TypeComparer))
+                {
+                    // Generic expr modes highlight the name but num renders the value so if the users
+                    // hits backspace use the length of the value
+                    int startIndex = subExpr.MathExpr.Name.Length;
+                    if (subExpr.MathExpr.NameID == NamesMath.Num &&
+                        subExpr.MathExpr.Value != null)
+                    {
+                        startIndex = subExpr.MathExpr.Value.ValueString.Length;
+                    }
+                    subExpr.MathExpr.SetHighlightProperty(startIndex);
+                    docContent.ProcessCommand(new NotifyHighlightChange(true));
+
+                    if (BackspaceName())
+                    {
+                        return true;
+                    }
+                }
+                else if (ExprContent.ParentContent != null)
+                {
+                    return ExprContent.ParentContent.Backspace();
+                }
             }
-            if ( ActiveContent is PositionedContent posContext1 && posContext1.PositionedObject.ParentObj is ExpressionContainer parentExpr )
+            return false;
+        }
+        #endregion
+
+        #region Navigation
+
+        #region LeftArrow
+        protected override bool LeftArrowNone()
+        {
+            PositionedContent pos = ActiveContent as PositionedContent;
+            if (pos != null)
             {
-               PositionedContent posContext2 = docContent.GetPositionedContent( parentExpr );
-               if ( posContext2 != null )
-               {
-                  docContent.ClearHighlight( null );
-                  posContext2.SetHighlight();
-                  ActiveContent = posContext2;
-                  return true;
-               }
+                if (ExprContent != null)
+                {
+                    SymExpression rightLeftExpr = GetRightLeftExpr(ExprContent, KeyDirection.Left);
+                    if (rightLeftExpr != null)
+                    {
+                        ExprContent.SetHighlightSubExpr(rightLeftExpr);
+                        return true;
+                    }
+
+                    if (ExprContent.HighlightExpression != ExprContent.SubExpr)
+                    {
+                        return false;
+                    }
+                }
+                PositionedPaintObj prevObj = docContent.PreviousExpression(pos.PositionedObject);
+                if (prevObj != null)
+                {
+                    PositionedContent pos2 = docContent.GetPositionedContent(prevObj);
+                    if (pos2 != null)
+                    {
+                        ClearHighlight();
+                        pos2.SetHighlight();
+
+                    }
+                    return true;
+                }
             }
-         }
-         return false;
-      }
-      protected override bool DownArrowNone()
-      {
-         if ( ( ActiveContent != null ) && ( ActiveContent.Editable == true ) )
-         {
-            if ( ( ExprContent != null ) && ( ExprContent.SubExpr != null ) )
+            return false;
+        }
+        #endregion
+
+        #region RightArrow
+        protected override bool RightArrowNone()
+        {
+            PositionedContent pos = ActiveContent as PositionedContent;
+            if (pos != null)
             {
-               ParamDispObj param = ExprContent.SubExpr.DisplayExpr.GetParam( 1 );
-               if ( param != null )
-               {
-                  foreach ( ContentBase content in docContent.GetHighlightedItems() )
-                  {
-                     if ( content != ExprContent )
-                     {
-                        content.ClearHighlight( null );
-                     }
-                  }
-                  ExprContent.SetHighlightSubExpr( param.MExpr );
-                  return true;
-               }
-               else if ( SymExpression.CanBeNameMode( ExprContent.SubExpr, ExprContent.TypeComparer ) == true )
-               {
-                  foreach ( var content in docContent.GetHighlightedItems() )
-                  {
-                     if ( content != ExprContent && !content.Contains( ExprContent.HighlightExpression ) )
-                     {
-                        content.ClearHighlight( null );
-                     }
-                  }
-                  ExprContent.UpdateEditMode( EditType.Name, caretOnLeft: true, forceChange: true );
-                  return true;
-               }
+                if (ExprContent != null)
+                {
+                    SymExpression rightLeftExpr = GetRightLeftExpr(ExprContent, KeyDirection.Right);
+                    if (rightLeftExpr != null)
+                    {
+                        ExprContent.SetHighlightSubExpr(rightLeftExpr);
+                        return true;
+                    }
+
+                    if (ExprContent.HighlightExpression != ExprContent.SubExpr)
+                    {
+                        return false;
+                    }
+                }
+
+                PositionedPaintObj nextObj = docContent.NextExpression(pos.PositionedObject);
+                if (nextObj != null)
+                {
+                    PositionedContent pos2 = docContent.GetPositionedContent(nextObj);
+                    if (pos2 != null)
+                    {
+                        ClearHighlight();
+                        pos2.SetHighlight();
+
+                    }
+                    return true;
+                }
             }
-            else if ( ActiveContent is ExpressionContainerContent exprContent )
+            return false;
+        }
+
+        #endregion
+
+        protected override bool RightArrowCtrl()
+        {
+            return RightArrowNone();
+        }
+
+        protected override bool LeftArrowCtrl()
+        {
+            return LeftArrowNone();
+        }
+
+        protected override bool UpArrowCtrl()
+        {
+            return docContent.UpArrowCtrl();
+        }
+
+        protected override bool DownArrowCtrl()
+        {
+            return docContent.DownArrowCtrl();
+        }
+
+        protected override bool DownArrowShift()
+        {
+            return docContent.DownArrowShift();
+        }
+
+        protected override bool UpArrowShift()
+        {
+            return docContent.UpArrowShift();
+        }
+
+        protected override bool RightArrowShift()
+        {
+            return ExecuteShiftArrowFunction(NamesCommands.ShiftRightArrow) || RightArrowShiftPositioner();
+        }
+
+        private bool RightArrowShiftPositioner()
+        {
+            PositionedContent pos = docContent.ActiveContent as PositionedContent;
+            if (pos != null)
             {
-               PositionedPaintObj obj = exprContent.ExprContainer.FirstOrDefault();
-               if ( obj != null )
-               {
-                  PositionedContent posContext = docContent.GetPositionedContent( obj );
-                  if ( posContext != null )
-                  {
-                     exprContent.ClearHighlight( null );
-                     posContext.SetHighlight();
-                     ActiveContent = posContext;
-                     return true;
-                  }
-               }
+                DocumentModuleContent doc = docContent as DocumentModuleContent;
+                if (doc != null)
+                {
+                    ExpressionContainer containerObj = pos.PositionedObject.ParentObj as ExpressionContainer;
+                    if (containerObj != null)
+                    {
+                        pos.SetHighlightMultiple(MarkType.None, MarkType.None);
+                        int currPos = containerObj.IndexOf(pos.PositionedObject);
+                        currPos++;
+                        if (currPos < containerObj.Count)
+                        {
+                            PositionedPaintObj objToHighlight = containerObj[currPos];
+                            PositionedContent nextObj = doc.GetPositionedContent(objToHighlight);
+                            if (objToHighlight.IsHighlighted())
+                            {
+                                pos.ClearHighlight();
+                                nextObj.SetHighlightMultiple(MarkType.Caret, MarkType.None);
+                            }
+                            else
+                            {
+                                nextObj.SetHighlightMultiple(MarkType.None, MarkType.Caret);
+                            }
+                            return true;
+                        }
+                    }
+                }
             }
-         }
-         return false;
-      }
-      protected override void MouseLeftUpNone( ContentClickInfo info )
-      {
-         if ( info.ClickedContent == docContent )
-         {
-            ClickNothing( info );
-         }
-         else
-         {
-            SetCaretEnable();
-            if ( info.ClickedContent is MathExpressionContent modContent )
+            return false;
+        }
+
+        protected override bool LeftArrowShift()
+        {
+            return ExecuteShiftArrowFunction(NamesCommands.ShiftLeftArrow) || LeftArrowShiftPositioner();
+        }
+
+        private bool LeftArrowShiftPositioner()
+        {
+            PositionedContent pos = docContent.ActiveContent as PositionedContent;
+            if (pos != null)
             {
-               SymExpression oldHighlight = null;
-               if ( ActiveContent is MathExpressionContent exprContentOld )
-               {
-                  oldHighlight = exprContentOld.SubExpr;
-               }
-               docContent.ClearHighlight( null );
-               if ( modContent.Editable == true )
-               {
-                  modContent.HighlightExpression.SetVisualHighlightChanged();
-                  SymExpression newHighlight = modContent.HighlightExpression.GetSubExprAtExpressionMode( info.ScrolledPosition );
-                  if ( newHighlight != null )
-                  {
-                     if ( modContent.EditMode == EditType.Name && newHighlight != oldHighlight )
-                     {
-                        modContent.UpdateEditMode( EditType.Expression, false, false );
-                     }
-                     modContent.SetHighlightSubExpr( newHighlight );
-                     ActiveContent = modContent;
-                     int caretPos = newHighlight.GetCaretPosition( info.ScrolledPosition );
-                     newHighlight.MathExpr.SetHighlightProperty( caretPos );
-                     Caret.XPos = Caret.X;
-                  }
-               }
-               else
-               {
-                  if ( modContent.EditMode == EditType.Name )
-                  {
-                     modContent.UpdateEditMode( EditType.Expression, false, false );
-                  }
-                  docContent.ClearHighlight( null );
-                  modContent.SetHighlightSubExpr( modContent.HighlightExpression );
-               }
+                DocumentModuleContent doc = docContent as DocumentModuleContent;
+                if (doc != null)
+                {
+                    ExpressionContainer containerObj = pos.PositionedObject.ParentObj as ExpressionContainer;
+                    if (containerObj != null)
+                    {
+                        int currPos = containerObj.IndexOf(pos.PositionedObject);
+                        currPos--;
+                        if (currPos >= 0)
+                        {
+                            PositionedPaintObj objToHighlight = containerObj[currPos];
+                            PositionedContent prevObj = doc.GetPositionedContent(objToHighlight);
+                            if (objToHighlight.IsHighlighted())
+                            {
+                                pos.ClearHighlight();
+                                prevObj.SetHighlightMultiple(MarkType.None, MarkType.Caret);
+                            }
+                            else
+                            {
+                                prevObj.SetHighlightMultiple(MarkType.Caret, MarkType.None);
+                            }
+                            return true;
+                        }
+                    }
+                }
             }
-            else
+            return false;
+        }
+        #endregion
+
+        #region TextInput
+        public override void TextInput(ProcessCharGesture processGesture)
+        {
+            base.TextInput(processGesture);
+
+            if (processGesture.Handled)
             {
-               docContent.ClearHighlight( null );
-               info.ClickedContent.SetHighlight();
-               ActiveContent = info.ClickedContent;
+                return;
             }
-            docContent.ProcessCommand( new NotifyHighlightChange( false ) { UpdateCaretXPos = true, UpdateProperties = true } );
-         }
-         info.Handled = true;
-      }
-   }
-   public class SymHighlightExpression : SymHighlightExpressionBase
-   {
-      public override EditType EditMode { get { return EditType.Expression; } }
-      public SymHighlightExpression( EditableContentBase docContent )
-        : base( docContent )
-      {
-      }
-      public SymHighlightExpression( SymHighlightBase previousHighlight )
-        : base( previousHighlight )
-      {
-      }
-      protected override bool BackspaceNoneDefault()
-      {
-         if ( ExprContent != null )
-         {
-            SymExpression expression = ExprContent.SubExpr;
-            if ( SymExpression.CanBeNameMode( expression, ExprContent.TypeComparer ) == true )
+
+            if (docContent.GetHighlightedItems().Count() == 1 && ExprContent != null && SymExpression.IsEmptyBox(ExprContent.SubExpr))
             {
-               int index = expression.MathExpr.Name.Length;
-               if ( expression.MathExpr.NameID == Engine.NamesMath.Num && expression.MathExpr.Value != null )
-               {
-                  index = expression.MathExpr.Value.ValueString.Length;
-               }
-               expression.MathExpr.SetHighlightProperty( index );
-               docContent.ProcessCommand( new NotifyHighlightChange( true ) );
-               if ( BackspaceName() )
-               {
-                  return true;
-               }
-            }
-            else if ( ExprContent.ParentContent != null )
-            {
-               return ExprContent.ParentContent.Backspace();
-            }
-         }
-         return false;
-      }
-      protected override bool LeftArrowNone()
-      {
-         if ( ActiveContent is PositionedContent posContext )
-         {
-            if ( ExprContent != null )
-            {
-               SymExpression expr = GetRightLeftExpr( ExprContent, KeyDirection.Left );
-               if ( expr != null )
-               {
-                  ExprContent.SetHighlightSubExpr( expr );
-                  return true;
-               }
-               if ( ExprContent.HighlightExpression != ExprContent.SubExpr )
-               {
-                  return false;
-               }
-            }
-            PositionedPaintObj obj = docContent.PreviousExpression( posContext.PositionedObject );
-            if ( obj != null )
-            {
-               PositionedContent posContext2 = docContent.GetPositionedContent( obj );
-               if ( posContext2 != null )
-               {
-                  ClearHighlight();
-                  posContext2.SetHighlight();
-               }
-               return true;
-            }
-         }
-         return false;
-      }
-      protected override bool RightArrowNone()
-      {
-         if ( ActiveContent is PositionedContent posContext )
-         {
-            if ( ExprContent != null )
-            {
-               SymExpression expr = GetRightLeftExpr( ExprContent, KeyDirection.Right );
-               if ( expr != null )
-               {
-                  ExprContent.SetHighlightSubExpr( expr );
-                  return true;
-               }
-               if ( ExprContent.HighlightExpression != ExprContent.SubExpr )
-               {
-                  return false;
-               }
-            }
-            PositionedPaintObj obj = docContent.NextExpression( posContext.PositionedObject );
-            if ( obj != null )
-            {
-               PositionedContent posContext2 = docContent.GetPositionedContent( obj );
-               if ( posContext2 != null )
-               {
-                  ClearHighlight();
-                  posContext2.SetHighlight();
-               }
-               return true;
-            }
-         }
-         return false;
-      }
-      protected override bool RightArrowCtrl()
-      {
-         return RightArrowNone();
-      }
-      protected override bool LeftArrowCtrl()
-      {
-         return LeftArrowNone();
-      }
-      protected override bool UpArrowCtrl()
-      {
-         return docContent.UpArrowCtrl();
-      }
-      protected override bool DownArrowCtrl()
-      {
-         return docContent.DownArrowCtrl();
-      }
-      protected override bool DownArrowShift()
-      {
-         return docContent.DownArrowShift();
-      }
-      protected override bool UpArrowShift()
-      {
-         return docContent.UpArrowShift();
-      }
-      protected override bool RightArrowShift()
-      {
-         return ExecuteShiftArrowFunction( NamesCommands.ShiftRightArrow ) || RightArrowShiftPositioner();
-      }
-      private bool RightArrowShiftPositioner()
-      {
-         if ( docContent.ActiveContent is PositionedContent posContext )
-         {
-            if ( docContent is DocumentModuleContent modContext )
-            {
-               if ( posContext.PositionedObject.ParentObj is ExpressionContainer expr )
-               {
-                  posContext.SetHighlightMultiple();
-                  int index = expr.IndexOf( posContext.PositionedObject );
-                  index++;
-                  if ( index < expr.Count )
-                  {
-                     PositionedPaintObj newObj = expr[ index ];
-                     PositionedContent newPos = modContext.GetPositionedContent( newObj );
-                     if ( newObj.IsHighlighted() )
-                     {
-                        posContext.ClearHighlight();
-                        newPos.SetHighlightMultiple( MarkType.Caret );
-                     }
-                     else
-                     {
-                        newPos.SetHighlightMultiple( endmark: MarkType.Caret );
-                     }
-                     return true;
-                  }
-               }
-            }
-         }
-         return false;
-      }
-      protected override bool LeftArrowShift()
-      {
-         return ExecuteShiftArrowFunction( NamesCommands.ShiftLeftArrow ) || LeftArrowShiftPositioner();
-      }
-      private bool LeftArrowShiftPositioner()
-      {
-         if ( docContent.ActiveContent is PositionedContent posContext )
-         {
-            if ( docContent is DocumentModuleContent modContext )
-            {
-               if ( posContext.PositionedObject.ParentObj is ExpressionContainer expr )
-               {
-                  int index = expr.IndexOf( posContext.PositionedObject );
-                  index--;
-                  if ( index >= 0 )
-                  {
-                     PositionedPaintObj newObj = expr[ index ];
-                     PositionedContent newPos = modContext.GetPositionedContent( newObj );
-                     if ( newObj.IsHighlighted() )
-                     {
-                        posContext.ClearHighlight();
-                        newPos.SetHighlightMultiple( endmark: MarkType.Caret );
-                     }
-                     else
-                     {
-                        newPos.SetHighlightMultiple( MarkType.Caret );
-                     }
-                     return true;
-                  }
-               }
-            }
-         }
-         return false;
-      }
-      public override void TextInput( ProcessCharGesture processGesture )
-      {
-         base.TextInput( processGesture );
-         if ( !processGesture.Handled )
-         {
-            if ( ( docContent.GetHighlightedItems().Count() == 1 ) && ExprContent != null && SymExpression.IsEmptyBox( ExprContent.SubExpr ) == true )
-            {
-               TextInputNameMode( processGesture, true );
-               processGesture.Handled = true;
+                TextInputNameMode(processGesture, true);
+                processGesture.Handled = true;
             }
             else
             {
-               SymCommand command = DataProvider.GetCommand( processGesture.Gesture );
-               if ( ProcessSymCommand( command ) )
-               {
-                  processGesture.Handled = true;
-               }
+                PelvetroCommand command = DataProvider.GetCommand(processGesture.Gesture);
+                if (ProcessSymCommand(command))
+                {
+                    processGesture.Handled = true;
+                }
             }
-         }
-      }
-      protected override void MouseLeftDoubleClick( ContentClickInfo info )
-      {
-         if ( info.ClickedContent == ExprContent )
-         {
-            if ( ExprContent.SubExpr != null )
+        }
+        #endregion
+
+        #region MouseLeftDoubleClick
+        protected override void MouseLeftDoubleClick(ContentClickInfo info)
+        {
+            if (info.ClickedContent == ExprContent)
             {
-               if ( SymExpression.CanBeNameMode( ExprContent.SubExpr, ExprContent.TypeComparer ) == true )
-               {
-                  ExprContent.UpdateEditMode( EditType.Name, false, false );
-                  ExprContent.ProcessCommand( new NotifyHighlightChange() );
-                  if ( SymExpression.IsUndefined( ExprContent.SubExpr, 0, ExprContent.TypeComparer ) == true )
-                  {
-                     ShowAutocomplete autoComplete = new ShowAutocomplete( AutocompleteMode.Variable );
-                     ExprContent.ProcessCommand( autoComplete );
-                  }
-               }
-               else
-               {
-                  base.MouseLeftDoubleClick( info );
-               }
+                if (ExprContent.SubExpr != null)
+                {
+                    if (SymExpression.CanBeNameMode(ExprContent.SubExpr, ExprContent.TypeComparer))
+                    {
+                        ExprContent.UpdateEditMode(EditType.Name, false, false);
+                        ExprContent.ProcessCommand(new NotifyHighlightChange(false));
+
+                        if (SymExpression.IsUndefined(ExprContent.SubExpr, 0, ExprContent.TypeComparer))
+                        {
+                            ShowAutocomplete showAutocompleteCommand = new ShowAutocomplete(AutocompleteMode.Expression);
+                            ExprContent.ProcessCommand(showAutocompleteCommand);
+                        }
+                    }
+                    else
+                    {
+                        base.MouseLeftDoubleClick(info);
+                    }
+                }
             }
-         }
-         else
-         {
-            base.MouseLeftDoubleClick( info );
-         }
-      }
-   }
+            else
+            {
+                base.MouseLeftDoubleClick(info);
+            }
+        }
+        #endregion
+
+        #endregion
+    }
 }

@@ -1,263 +1,253 @@
-using Zenlavik.DataController;
-using Zenlavik.Engine;
-using Zenlavik.VisualDisplay;
-using System.Collections.Generic;
+using Pelvetro.DataController;
+using Pelvetro.Engine;
+using Pelvetro.VisualDisplay;
 
-namespace Zenlavik.WPF
+namespace Pelvetro.WPF
 {
-   public class SymHighlightName : SymHighlightTextBase
-   {
-      public override EditType EditMode { get { return EditType.Name; } }
-      public SymHighlightName( SymHighlightBase previousHighlight )
-        : base( previousHighlight )
-      {
-      }
-      protected override void SetCaretEnable()
-      {
-         if ( ExprContent != null && ExprContent.SubExpr != null )
-         {
-            if ( MathOnlyObj.IsNameOnly( ExprContent.SubExpr.MathExpr, ExprContent.TypeComparer ) == true )
+    public class SymHighlightName : SymHighlightTextBase
+    {
+        #region Constructors
+        public SymHighlightName(SymHighlightBase previousHighlight) : base(previousHighlight)   
+        {
+            // if previously there was word wrap change it to a fraction
+            if (ExprContent != null && ExprContent.SubExpr != null)
             {
-               Caret.Enabled = true;
+                MathOnlyObj mathExpr = ExprContent.SubExpr.MathExpr;
+                ValueProperty valProp = mathExpr.Properties.GetValue() as ValueProperty;
+                if (valProp != null)
+                {
+                    mathExpr.Value = valProp.SetFullDisplay(true);
+                    ExprContent.SetRenderingChanged(true);
+                }
+            }
+        }
+        #endregion
+
+        #region Properties
+        public override EditType EditMode
+        {
+            get { return EditType.Name; }
+        }
+        #endregion
+
+        #region Methods
+
+        #region Selection
+        protected override void SetCaretEnable()
+        {
+            if (ExprContent != null && ExprContent.SubExpr != null)
+            {
+                MathOnlyObj mathOnlyObj = ExprContent.SubExpr.MathExpr;
+                if (MathOnlyObj.IsNameOnly(mathOnlyObj, ExprContent.TypeComparer))
+                {
+                    Caret.Enabled = true;
+                }
+                else
+                {
+                    Caret.Enabled = MathOnlyObj.IsNumWithValue(mathOnlyObj);
+                }
             }
             else
             {
-               Caret.Enabled = MathOnlyObj.IsNumWithValue( ExprContent.SubExpr.MathExpr );
+                Caret.Enabled = false;
             }
-         }
-         else
-         {
-            Caret.Enabled = false;
-         }
-      }
-      public override void CommandComplete( IActionCommand command )
-      {
-         base.CommandComplete( command );
-         NamedTimer timer = SymTimer.Start( "SymHighlightName-CommandComplete" );
-         ActionCommandType commandType = command.Command;
-         if ( ( commandType == ActionCommandType.MoveCaretRight ) || ( commandType == ActionCommandType.MoveCaretLeft ) || ( commandType == ActionCommandType.MoveCaretUp ) || ( commandType == ActionCommandType.MoveCaretDown ) ||
-             ( commandType == ActionCommandType.MoveCaretHome ) || ( commandType == ActionCommandType.MoveCaretEnd ) )
-         {
-            if ( ( ExprContent != null ) && ( ExprContent.SubExpr != null ) )
-            {
-               HighlightMark startMark = new HighlightMark( ExprContent.HighlightExpression.MathExpr, MarkType.Start, true );
-               HighlightMark caretMark = new HighlightMark( ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true );
-               UpdateTextHighlighting( startMark, caretMark, textLocations: null );
-            }
-         }
-         timer.Stop();
-      }
-      protected override bool LeftArrowNone()
-      {
-         if ( ExprContent.SubExpr.LeftArrowNone() == true )
-         {
-            ExprContent.ProcessCommand( new NotifyHighlightChange( false ) { UpdateCaretXPos = true, UpdateProperties = true } );
-            return true;
-         }
-         return false;
-      }
-      protected override bool RightArrowNone()
-      {
-         if ( ExprContent.SubExpr.RightArrowNone() == true )
-         {
-            ExprContent.ProcessCommand( new NotifyHighlightChange( false ) { UpdateCaretXPos = true, UpdateProperties = true } );
-            return true;
-         }
-         return false;
-      }
-      protected override bool UpArrowNone()
-      {
-         ExprContent?.UpdateEditMode( EditType.Expression, true, true );
-         return true;
-      }
-      protected override bool DownArrowNone()
-      {
-         ExprContent?.UpdateEditMode( EditType.Expression, true, true );
-         return true;
-      }
-      protected override bool LeftArrowShift()
-      {
-         if ( ( ExprContent.SubExpr.MathExpr.NameID == NamesCore.EmptyBox ) && ( ExprContent.SubExpr.MathExpr.ParameterCount == 0 ) )
-         {
-            if ( ExecuteShiftArrowFunction( NamesCommands.ShiftLeftArrow ) )
-            {
-               ExprContent.UpdateEditMode( EditType.Expression, true, true );
-               return true;
-            }
-         }
-         if ( ExprContent.SubExpr.LeftArrowShift() == true )
-         {
-            ExprContent.ProcessCommand( new NotifyHighlightChange( false ) { UpdateCaretXPos = true, UpdateProperties = true } );
-            return true;
-         }
-         return false;
-      }
-      protected override bool RightArrowShift()
-      {
-         if ( ( ExprContent.SubExpr.MathExpr.NameID == NamesCore.EmptyBox ) && ( ExprContent.SubExpr.MathExpr.ParameterCount == 0 ) )
-         {
-            if ( ExecuteShiftArrowFunction( NamesCommands.ShiftRightArrow ) )
-            {
-               ExprContent.UpdateEditMode( EditType.Expression, true, true );
-               return true;
-            }
-         }
-         if ( ExprContent.SubExpr.RightArrowShift() == true )
-         {
-            ExprContent.ProcessCommand( new NotifyHighlightChange( false ) { UpdateCaretXPos = true, UpdateProperties = true } );
-            return true;
-         }
-         return false;
-      }
-      protected override bool LeftArrowCtrl()
-      {
-         return HomeNone();
-      }
-      protected override bool RightArrowCtrl()
-      {
-         return EndNone();
-      }
-      protected override bool LeftArrowCtrlShift()
-      {
-         return HomeShift();
-      }
-      protected override bool RightArrowCtrlShift()
-      {
-         return EndShift();
-      }
-      protected override bool BackspaceNoneDefault()
-      {
-         if ( BackspaceName() == true )
-         {
-            return true;
-         }
-         else if ( ( ActiveContent != null ) && ( ActiveContent.ParentContent != null ) )
-         {
-            return ActiveContent.ParentContent.Backspace();
-         }
-         return false;
-      }
-      protected override bool DeleteNoneDefault()
-      {
-         if ( docContent.Delete() == true )
-         {
-            return true;
-         }
-         if ( ExprContent != null )
-         {
-            ExpressionReplacementDelete exprReplace = new ExpressionReplacementDelete( ExprContent );
-            if ( exprReplace.ValidReplacement == true )
-            {
-               IActionCommand command = ExprContent.GetReplaceExprCommand( exprReplace );
-               ExprContent.ProcessCommand( command );
-               ExprContent.ProcessCommand( new NotifyHighlightChange() );
-               return true;
-            }
-         }
-         return base.DeleteNoneDefault();
-      }
-      public override void TextInput( ProcessCharGesture processGesture )
-      {
-         TextInputNameMode( processGesture, true );
-      }
-      protected override bool CanProcessCommand( SymCommand command )
-      {
-         return ( ActiveContent is MathExpressionContent || ActiveContent is ExpressionContainerContent );
-      }
-      protected override void MouseLeftDoubleClick( ContentClickInfo info )
-      {
-         if ( info.ClickedContent == ExprContent )
-         {
-            if ( ExprContent.SubExpr != null )
-            {
-               if ( SymExpression.CanBeNameMode( ExprContent.SubExpr, ExprContent.TypeComparer ) == true )
-               {
-                  ExprContent.UpdateEditMode( EditType.Name, false, false );
-                  ExprContent.ProcessCommand( new NotifyHighlightChange() );
+        }
+        #endregion
 
-                  if ( SymExpression.IsUndefined( ExprContent.SubExpr, 0, ExprContent.TypeComparer ) == true )
-                  {
-                     ShowAutocomplete autoComplete = new ShowAutocomplete( AutocompleteMode.Variable );
-                     ExprContent.ProcessCommand( autoComplete );
-                  }
-               }
-               else
-               {
-                  base.MouseLeftDoubleClick( info );
-               }
-            }
-         }
-         else
-         {
-            base.MouseLeftDoubleClick( info );
-         }
-      }
-   }
-   public abstract class SymHighlightTextBase : SymHighlightExpressionBase
-   {
-      public SymHighlightTextBase( SymHighlightBase previousHighlight )
-        : base( previousHighlight )
-      {
-         ExprContent?.SetCaretPosition();
-      }
-      protected void UpdateTextHighlighting( HighlightMark startMark, HighlightMark caretMark, List<MathLocation> textLocations = null )
-      {
-         if ( ( ExprContent != null ) && ( startMark != null ) && ( caretMark != null ) )
-         {
-            ExprContent.HighlightExpression.MathExpr.UpdateTextHighlight( startMark, caretMark, ExprContent.HighlightExpression.MathExpr, textLocations );
-            ExprContent.SetRenderingChanged( true );
-         }
-      }
-      protected void ClearOtherHighlights()
-      {
-         List<ContentBase> highlighItems = new List<ContentBase>() { ExprContent };
-         docContent.ClearHighlight( highlighItems );
-         ExprContent.HighlightExpression.MathExpr.ClearOtherHighlights( ExprContent.SubExpr.MathExpr );
-      }
-      protected override bool HomeNone()
-      {
-         if ( ExprContent != null )
-         {
-            if ( ExprContent.SubExpr.HomeNone() == true )
-            {
-               ClearOtherHighlights();
-               return true;
-            }
-            return true;
-         }
-         return false;
-      }
-      protected override bool EndNone()
-      {
-         if ( ExprContent != null )
-         {
-            if ( ExprContent.SubExpr.EndNone() == true )
-            {
-               ClearOtherHighlights();
-               return true;
-            }
-            return true;
-         }
-         return false;
-      }
-      protected override bool HomeShift()
-      {
-         if ( ExprContent != null )
-         {
-            ExprContent.SubExpr.HomeShift();
-            return true;
-         }
-         return false;
-      }
+        #region Edit
+        public override void CommandComplete(IActionCommand command)
+        {
+            base.CommandComplete(command);
 
-      protected override bool EndShift()
-      {
-         if ( ExprContent != null )
-         {
-            ExprContent.SubExpr.EndShift();
+            NamedTimer timer = SymTimer.Start("SymHighlightName-CommandComplete");
+            switch (command.Command)
+            {
+                case ActionCommandType.NotifyAutocompleteClose:
+                    if (ExprContent != null && ExprContent.SubExpr != null)
+                    {
+                        HighlightMark hiStartMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.Start, true);
+                        HighlightMark hiStopMark = new HighlightMark(ExprContent.HighlightExpression.MathExpr, MarkType.Caret, true);
+                        UpdateTextHighlighting(hiStartMark, hiStopMark);
+                    }
+                    break;
+            }
+            timer.Stop();
+        }
+        #endregion
+
+        #region Navigation
+
+        #region Horizontal Arrow
+        protected override bool LeftArrowNone()
+        {
+            if (ExprContent.SubExpr.LeftArrowNone())
+            {
+                ExprContent.ProcessCommand(new NotifyHighlightChange() { UpdateCaretXPos = true, UpdateProperties = true });
+                return true;
+            }
+            return false;
+        }
+
+        protected override bool RightArrowNone()
+        {
+            if (ExprContent.SubExpr.RightArrowNone())
+            {
+                ExprContent.ProcessCommand(new NotifyHighlightChange() { UpdateCaretXPos = true, UpdateProperties = true });
+                return true;
+            }
+            return false;
+        }
+        #endregion
+
+        #region Vertical Arrow
+        protected override bool UpArrowNone()
+        {
+            ExprContent?.UpdateEditMode(EditType.Expression, true, true);
+            // we still want to return true when it returns false here because we don't want this 
+            // key to be passed down but rather the left over highlight undone.
+            return true;            
+        }
+
+        protected override bool DownArrowNone()
+        {
+            ExprContent?.UpdateEditMode(EditType.Expression, true, true);
             return true;
-         }
-         return false;
-      }
-   }
+        }
+        #endregion
+
+        protected override bool LeftArrowShift()
+        {
+            if (ExprContent.SubExpr.MathExpr.NameID == NamesCore.EmptyBox && ExprContent.SubExpr.MathExpr.ParameterCount == 0)
+            {
+                if (ExecuteShiftArrowFunction(NamesCommands.ShiftLeftArrow))
+                {
+                    ExprContent.UpdateEditMode(EditType.Expression, true, true);
+                    return true;
+                }
+            }
+            if (ExprContent.SubExpr.LeftArrowShift())
+            {
+                ExprContent.ProcessCommand(new NotifyHighlightChange() { UpdateCaretXPos = true, UpdateProperties = true });
+                return true;
+            }
+            return false;
+        }
+
+        protected override bool RightArrowShift()
+        {
+            if (ExprContent.SubExpr.MathExpr.NameID == NamesCore.EmptyBox && ExprContent.SubExpr.MathExpr.ParameterCount == 0)
+            {
+                if (ExecuteShiftArrowFunction(NamesCommands.ShiftRightArrow))
+                {
+                    ExprContent.UpdateEditMode(EditType.Expression, true, true);
+                    return true;
+                }
+            }
+            if (ExprContent.SubExpr.RightArrowShift())
+            {
+                ExprContent.ProcessCommand(new NotifyHighlightChange() { UpdateCaretXPos = true, UpdateProperties = true });
+                return true;
+            }
+            return false;
+        }
+
+        protected override bool LeftArrowCtrl()
+        {
+            return HomeNone();
+        }
+
+        protected override bool RightArrowCtrl()
+        {
+            return EndNone();
+        }
+
+        protected override bool LeftArrowCtrlShift()
+        {
+            return HomeShift();
+        }
+
+        protected override bool RightArrowCtrlShift()
+        {
+            return EndShift();
+        }
+        #endregion
+
+        #region Edit
+        protected override bool BackspaceNoneDefault()
+        {
+            if (BackspaceName())
+            {
+                return true;
+            }
+
+            return ActiveContent is { ParentContent: { } } && ActiveContent.ParentContent.Backspace();
+        }
+
+        protected override bool DeleteNoneDefault()
+        {
+            if (docContent.Delete())
+            {
+                return true;
+            }
+            if (ExprContent != null)
+            {
+                ExpressionReplacementDelete deleteReplacement = new ExpressionReplacementDelete(ExprContent);
+                if (deleteReplacement.ValidReplacement)
+                {
+                    IActionCommand replaceExprCommand = ExprContent.GetReplaceExprCommand(deleteReplacement);
+                    ExprContent.ProcessCommand(replaceExprCommand);
+                    ExprContent.ProcessCommand(new NotifyHighlightChange(false));
+                    return true;
+                }
+            }
+
+            return base.DeleteNoneDefault();
+        }
+        #endregion
+
+        #region TextInput
+        public override void TextInput(ProcessCharGesture processGesture)
+        {
+            TextInputNameMode(processGesture, true);
+        }
+        #endregion
+
+        #region MouseEvents
+        protected override void MouseLeftDoubleClick(ContentClickInfo info)
+        {
+            if (info.ClickedContent == ExprContent)
+            {
+                if (ExprContent.SubExpr != null)
+                {
+                    if (SymExpression.CanBeNameMode(ExprContent.SubExpr, ExprContent.TypeComparer))
+                    {
+                        ExprContent.UpdateEditMode(EditType.Name, false, false);
+                        ExprContent.ProcessCommand(new NotifyHighlightChange(false));
+
+                        if (SymExpression.IsUndefined(ExprContent.SubExpr, 0, ExprContent.TypeComparer))
+                        {
+                            ShowAutocomplete showAutocompleteCommand = new ShowAutocomplete(AutocompleteMode.Expression);
+                            ExprContent.ProcessCommand(showAutocompleteCommand);
+                        }
+                    }
+                    else
+                    {
+                        base.MouseLeftDoubleClick(info);
+                    }
+                }
+            }
+            else
+            {
+                base.MouseLeftDoubleClick(info);
+            }
+        }
+
+        protected override bool CanProcessCommand(PelvetroCommand command)
+        {
+            return ActiveContent is MathExpressionContent || ActiveContent is ExpressionContainerContent;
+        }
+        #endregion
+
+        #endregion
+    }
 }
