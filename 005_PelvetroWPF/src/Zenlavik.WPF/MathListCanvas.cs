@@ -121,16 +121,8 @@ namespace Zenlavik.WPF
 
         private void RemoveAllItems()
         {
-            foreach (var pair in visualList)
-            {
-                foreach (SymVisualBase visual in pair.Value)
-                    RemoveVisual(visual);
-
-                if (pair.Key is VisualViewModel viewModel)
-                    viewModel.OnVisualsChanged -= ItemOnVisualsChanged;
-            }
-
-            visualList.Clear();
+            foreach (VisualViewModel item in visualList.Keys.ToList())
+                RemoveItem(item);
         }
 
         private void ItemOnVisualsChanged(IVisual item)
