@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -13,8 +14,8 @@ public PaintObj ParentObj;
 
 public override void FromXml(System.Xml.Linq.XElement xml) {
     base.FromXml(xml);
-    X = double.Parse(xml.Attribute("X").Value);
-    Y = double.Parse(xml.Attribute("Y").Value);
+    X = double.TryParse(xml.Attribute("X").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double x) ? x : double.Parse(xml.Attribute("X").Value);
+    Y = double.TryParse(xml.Attribute("Y").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double y) ? y : double.Parse(xml.Attribute("Y").Value);
     DispBoxCorner result;
     WhichCorner = Enum.TryParse<DispBoxCorner>(xml.Attribute("WhichCorner").Value, out result) ? result : DispBoxCorner.TL;
     XSize = 0;
@@ -24,8 +25,8 @@ public override void FromXml(System.Xml.Linq.XElement xml) {
 
 public override System.Xml.Linq.XElement ToXml() {
     System.Xml.Linq.XElement x = base.ToXml();
-    x.Add(new System.Xml.Linq.XAttribute("X", X.ToString("0.#####")));
-    x.Add(new System.Xml.Linq.XAttribute("Y", Y.ToString("0.#####")));
+    x.Add(new System.Xml.Linq.XAttribute("X", X.ToString("0.#####", CultureInfo.InvariantCulture)));
+    x.Add(new System.Xml.Linq.XAttribute("Y", Y.ToString("0.#####", CultureInfo.InvariantCulture)));
     x.Add(new System.Xml.Linq.XAttribute("WhichCorner", WhichCorner.ToString()));
 
     return x;
