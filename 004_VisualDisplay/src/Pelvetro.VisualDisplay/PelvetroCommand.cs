@@ -47,6 +47,7 @@ namespace Pelvetro.VisualDisplay
         public virtual PelvetroCmdValidation Update()
         {
           Shortcut = null;
+          SetHasChanged = true;
             foreach (var obj in Item.Properties)
             {
               MathOnlyObj thisTag = obj.Expression;
