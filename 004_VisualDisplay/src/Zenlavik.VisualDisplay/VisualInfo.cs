@@ -307,6 +307,10 @@ namespace Zenlavik.VisualDisplay
                     index++;
                 }
             }
+            else
+            {
+                return true;
+            }
             return base.HasChanged(displayObject);
         }
         #endregion
@@ -327,7 +331,7 @@ namespace Zenlavik.VisualDisplay
         /// <returns></returns>
         public override bool HasChanged(VisualPaintObj displayObject)
         {
-            return false;
+            return !(displayObject is ParamDispObj);
         }
 
         /// <summary>
