@@ -120,6 +120,7 @@ namespace Zenlavik.Engine
             this.originalVariableIndex = parentProvider.originalVariableIndex;
             this.resultTypeVariableIndex = parentProvider.resultTypeVariableIndex;
             this.numberedTypeIndex = parentProvider.numberedTypeIndex;
+            this.orderTypeIndex = parentProvider.orderTypeIndex;
             this.mapTypeVariables = new List<MathInfo>(parentProvider.mapTypeVariables);
             this.allVariables = new List<MathInfo>(parentProvider.allVariables);
         }
