@@ -106,5 +106,26 @@ namespace Pelvetro.Tests
 
             Assert.Equal(new[] { "builder", "AutoBuild" }, matches.Select(m => m.Item.Name));
         }
+
+        // A list object shown by a rendering (RenderNameData, as MathObjectGenerator asks it) whose mirror group has no
+        // connection to its neighbour: Row(1, 2, 3) gets a copy of the mirror group for its third item.
+        [Fact]
+        public void AListRenderingWithoutConnectionsGetsAMirrorGroupForItsThirdItem()
+        {
+            var document = new TestDocument();
+            int row = MathCommon.NameList.RegisterName("Row", "Test"), plain = MathCommon.NameList.RegisterName("Plain", "Test");
+            MathOnlyObj Group(int item, int groupType) => NamesRenderingDefinition.BuildGroup(NamesRenderingDefinition.BuildParameter(
+                MathCommon.NewNumber(item)), new MathOnlyObj(NamesRenderingDefinition.GroupType) { new MathOnlyObj(groupType) });
+            var group = new RenderingGroupDefinition(new MathOnlyObj(NamesObjectDefinition.RenderingDefinition) { new MathOnlyObj(plain) });
+            group.Add(new ObjectRendering(new MathOnlyObj(NamesRenderingDefinition.Rendering) { new MathOnlyObj(NamesRenderingDefinition.Components) {
+                Group(1, NamesRenderingDefinition.ListGroup), Group(2, NamesRenderingDefinition.MirrorGroup) }, new MathOnlyObj(NamesProperties.Properties) }));
+            document.Declare(row, null, NamesTypes.Integer);
+            ((MathObjectDefinition)document.GetObjectDefinitionList(row).Items.Single()).ModuleItems.Single().ObjectItem.InsertRenderingGroup(0, group);
+
+            MathInfo rowInfo = TypeInferencer.Inference(new MathOnlyObj(row) { MathCommon.NewNumber(1), MathCommon.NewNumber(2), MathCommon.NewNumber(3) }, document.TypeComparer);
+            MathInfo rendering = new RenderNameData(rowInfo, TypeInferencer.Inference(new MathOnlyObj(plain), document.TypeComparer), document).RenderingGeneratorInfo;
+
+            Assert.Equal("Group1(Parameter(Num(3)), GroupType(MirrorGroup))", new MathOnlyObj(rendering).Parameter(1).Parameter(2).ToString());
+        }
     }
 }
