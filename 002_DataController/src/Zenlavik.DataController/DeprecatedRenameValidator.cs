@@ -215,7 +215,7 @@ namespace Zenlavik.DataController
                      Expression = new Engine.MathOnlyObj(changedExpr),
                      GoToExpr = changedExpr,
                      ReplaceExpression = renamedExpr,
-                     ContainerID = childContainer.ID
+                     ContainerID = nxt.ContainerId
                   };
 
                   findItem.Expression.ClearHighlight();
