@@ -217,7 +217,7 @@ namespace Pelvetro.Engine
             TypeInferenceConfig config = new TypeInferenceConfig(Predefined.TypeObject, TypeInferenceProcessing.RefineTermPairsPartial);
             config.Limits.DoneStepIndex = stepIndex;
 
-            TermListV45 terms = GetTermList(exprInfo, context.TypeComparer);
+            TermListV45 terms = GetTermList(exprInfo, context, config);
             TypeVariableSolutionV45 solutionV45 = terms.BaseSolution;
             if (solutionV45 == null)
             {

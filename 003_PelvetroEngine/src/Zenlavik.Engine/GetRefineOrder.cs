@@ -188,7 +188,7 @@ namespace Zenlavik.Engine
 
             config.Limits.DoneStepIndex = steps;
 
-            TermListV45 terms = GetTermList(exprInfo, context.TypeComparer);
+            TermListV45 terms = GetTermList(exprInfo, context, config);
             TypeVariableSolutionV45 soln = terms.BaseSolution;
             if (soln == null)
                 return null;
