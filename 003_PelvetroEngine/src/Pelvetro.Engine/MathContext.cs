@@ -381,7 +381,7 @@ namespace Pelvetro.Engine
 
 		public override string ToString()
 		{
-			return ("ObjectProperty: " + ExprInfo.ToString());
+			return ("ObjectProperty: " + ExprInfo?.ToString());
 		}
 	}
 

@@ -194,7 +194,7 @@ namespace Zenlavik.Engine {
 
         #region ToString Methods
         public override string ToString() {
-            return "ObjectProperty: " + ExprInfo.ToString();
+            return "ObjectProperty: " + ExprInfo?.ToString();
         }
         #endregion
     }
