@@ -52,6 +52,18 @@ public class EngineTests
         Assert.Equal(EvaluateStatus.None, Pochhammer(2, 5).Status);
     }
 
+    // the document's numbering asks AutoNumber for each numbered paragraph in turn; a group level of 0 answers 1 and
+    // leaves the group's count where it was
+    [Fact]
+    public void AutoNumberingGoesOnPastAParagraphOfLevelZero()
+    {
+        var numbering = new AutoNumber();
+        MathOnlyObj Numbered(int level) => new(NamesRegions.NumberedFormat)
+            { new MathOnlyObj(NamesRegions.AutoNumberGroup) { MathCommon.NewText("Figures"), MathCommon.NewNumber(level) }, MathCommon.NewText("Style") };
+
+        Assert.Equal([1, 1, 2], new[] { 1, 0, 1 }.Select(level => MathCommon.GetReal(numbering.Update(Numbered(level)))));
+    }
+
     [Fact]
     public void ExpressionListsReadBackFromTheXmlTheyAreSavedIn()
     {
