@@ -325,7 +325,7 @@ namespace Zenlavik.VisualDisplay
         }
 
         /// <summary>
-        /// Parameters can never be changed
+        /// Parameters can never be changed, so only another kind of object in their place counts as a change
         /// </summary>
         /// <param name="displayObject"></param>
         /// <returns></returns>
