@@ -235,7 +235,7 @@ namespace Zenlavik.WPF
 
         internal void Refresh()
         {
-            this.Status = LocationStatus.Default;
+            this.Status = LocationStatus.Uninitialized;
             this.symList = null;
             this.Clear();
             this.Validate();
@@ -244,7 +244,7 @@ namespace Zenlavik.WPF
 
         internal bool Validate()
         {
-            if (Status == LocationStatus.Default || Status == LocationStatus.NewLocation)
+            if (Status == LocationStatus.Uninitialized || Status == LocationStatus.NewLocation)
             {
                 if (Editable)
                 {
