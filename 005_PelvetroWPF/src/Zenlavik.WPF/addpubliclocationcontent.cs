@@ -66,7 +66,8 @@ namespace Zenlavik.WPF
                     var dirInfo = new DirectoryInfo(UICommon.GetUriText(uri));
                     if (!dirInfo.Exists)
                     {
-                        dirInfo.Create();
+                        try { dirInfo.Create(); }
+                        catch (Exception) { } // a folder that can't be made is reported invalid below
                     }
                     dirInfo.Refresh();
                     message = dirInfo.Exists ? "Success!" : $"Error - The location {LocationURL} is invalid.";
