@@ -51,7 +51,17 @@ namespace Pelvetro.VisualDisplay
         {
             if (displayObj.OffsetLocation.Count != 0)
             {
-                return null;
+                PaintObj offsetObj = displayObj.ParentObj;
+                for (int i = 0; i < displayObj.OffsetLocation.Count; i++)
+                {
+                    int childIndex = displayObj.OffsetLocation[i];
+                    if (!(offsetObj is GroupDispBase group) || childIndex < 0 || childIndex >= group.Count)
+                    {
+                        return null;
+                    }
+                    offsetObj = group[childIndex];
+                }
+                return offsetObj as MathDispObj;
             }
 
             return null;
