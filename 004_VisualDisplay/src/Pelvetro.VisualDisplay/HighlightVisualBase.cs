@@ -49,7 +49,7 @@ namespace Pelvetro.VisualDisplay
       UpdateMarginExpr();
       if (marginExpr != null)
       {
-        double posX = 0;
+        double posX = displayObject.AbsX;
         switch (GetAlignmentType())
         {
           case AlignmentType.Left:
@@ -63,8 +63,8 @@ namespace Pelvetro.VisualDisplay
             break;
         }
 
-        Point topLeft = new Point(posX, -2);
-        Point bottomRight = new Point(posX + marginAdornerWidth, 2);
+        Point topLeft = new Point(posX, displayObject.AbsY - 2);
+        Point bottomRight = new Point(posX + marginAdornerWidth, displayObject.AbsY + 2);
         Rect rect = new Rect(topLeft, bottomRight);
         drawingContext.DrawRectangle(marginFillBrush, marginOutlinePen, rect);
       }
