@@ -170,12 +170,12 @@ namespace Pelvetro.WPF
             switch (command.Command)
             {
                 case ActionCommandType.NotifyHighlightDrag:
-                    if (command is NotifyHighlightChange highlightDragChange)
-                        this.UpdateHighlightNotify(highlightDragChange);
-                    break;
-                case ActionCommandType.NotifyHighlight:
                     if (command is NotifyHighlightDrag notifyHighlightDrag)
                         this.UpdateHighlightDragNotify(notifyHighlightDrag);
+                    break;
+                case ActionCommandType.NotifyHighlight:
+                    if (command is NotifyHighlightChange highlightChange)
+                        this.UpdateHighlightNotify(highlightChange);
                     break;
                 case ActionCommandType.NotifyHighlightChange:
                     if (command is NotifyHighlightChange notifyHighlightChange)
