@@ -59,7 +59,7 @@ namespace Pelvetro.WPF
             {
                 displayName = "Centerline";
             }
-            ViewModel.OnPropertyChanged(nameof(DisplayName));
+            ViewModel?.OnPropertyChanged(nameof(DisplayName));
         }
 
         internal void Remove(SymScaleObj scalesTo)
