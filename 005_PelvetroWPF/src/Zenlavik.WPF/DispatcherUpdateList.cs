@@ -47,14 +47,14 @@ namespace Zenlavik.WPF {
 
       lock(list) {
         update                          = list.FirstOrDefault(item => item.Priority == priority);
+        if(update == null) {
+          rendering.TryRemove(priority, out _);
+        }
       }
       if(update != null) {
         Application.Current.Dispatcher.BeginInvoke(priority, () => {
           DispatchPriority(priority);
         });
-      }
-      else {
-        rendering.TryRemove(priority, out _);
       }
     }
 
