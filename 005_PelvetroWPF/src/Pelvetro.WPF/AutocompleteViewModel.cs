@@ -180,7 +180,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                Autocomplete autocompleteView = frameworkElement as Autocomplete;
+                autocompleteView = frameworkElement as Autocomplete;
                 if (autocompleteView != null)
                 {
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonDown += MouseLeftButtonDown;
@@ -202,7 +202,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                Autocomplete autocompleteView = frameworkElement as Autocomplete;
+                autocompleteView = frameworkElement as Autocomplete;
                 if (autocompleteView != null)
                 {
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonDown -= MouseLeftButtonDown;
@@ -261,7 +261,7 @@ namespace Pelvetro.WPF
         }
 
         bool doubleClick;
-        private readonly Autocomplete autocompleteView;
+        private Autocomplete autocompleteView;
 
         #endregion
 
