@@ -70,7 +70,7 @@ namespace Pelvetro.WPF
     {
       if (highlightItem != null)
       {
-        var anchorIndex = GetMarkIndex(MarkType.CurPos);
+        var anchorIndex = GetMarkIndex(MarkType.Anchor);
         if (anchorIndex >= 0)
         {
           var newIndex = IndexOf(highlightItem);

@@ -80,7 +80,7 @@ namespace Zenlavik.WPF
         {
             if (highlightItem != null)
             {
-                var startIndex = GetMarkIndex(MarkType.Caret);
+                var startIndex = GetMarkIndex(MarkType.Start);
                 if (startIndex >= 0)
                 {
                     var stopIndex = IndexOf(highlightItem);
