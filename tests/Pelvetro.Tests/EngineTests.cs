@@ -21,6 +21,7 @@ public class EngineTests
         document.Declare(isPositive, null, NamesTypes.Integer, NamesTypes.Bool);
         document.Declare(NamesInternal.TextToTokens, null, NamesTypes.Text, NamesTypes.TokenType);   // as the libraries declare them
         document.Declare(NamesInternal.TokensToText, null, NamesTypes.TokenType, NamesTypes.Text);
+        document.Declare(NamesInternal.Replace, null, NamesTypes.Text, NamesTypes.Text, NamesTypes.Text, NamesTypes.Text);
         document.Build();
         typeComparer = document.TypeComparer;
     }
@@ -92,5 +93,20 @@ public class EngineTests
 
         Assert.False(context.HasError, context.Error?.Text);
         Assert.Equal(text, result.GetText());
+    }
+
+    // Replace, a text function of the WPF part that MainWindow registers at start, asked to replace an empty text: the
+    // error reaches the document's error list (which the test document answers by throwing it)
+    [Fact]
+    public void ReplacingAnEmptyTextIsReportedAsAnError()
+    {
+        lock (MathCommon.BuiltInFunctions)
+            if (MathCommon.BuiltInFunctions.GetBuiltInFunction(NamesInternal.Replace) is null)
+                MathCommon.BuiltInFunctions.Add(new Pelvetro.WPF.ReplaceFunction());
+        var context = new MathContext(document, typeComparer);
+        var expr = new MathOnlyObj(NamesInternal.Replace) { MathCommon.NewText("abc"), MathCommon.NewText(""), MathCommon.NewText("x") };
+
+        var reported = Assert.Throws<InvalidOperationException>(() => context.Builder.Build(TypeInferencer.Inference(expr, typeComparer), null, context));
+        Assert.Contains("Replace", reported.Message);
     }
 }

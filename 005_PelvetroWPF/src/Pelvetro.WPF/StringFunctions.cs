@@ -101,6 +101,11 @@ class ReplaceFunction : FunctionBase
             string exprStr = new MathOnlyObj(expr).Properties.GetText();
             string whatStr = new MathOnlyObj(what).Properties.GetText();
             string withStr = new MathOnlyObj(with).Properties.GetText();
+            if (string.IsNullOrEmpty(whatStr))
+            {
+                context.AddError(new ErrorMessage("The text to be replaced by the Replace function must not be empty"));
+                return null;
+            }
             result = TypeInferencer.Inference(MathCommon.NewText(exprStr.Replace(whatStr, withStr)), context.TypeComparer);
         }
         else
