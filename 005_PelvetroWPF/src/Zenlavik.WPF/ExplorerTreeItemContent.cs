@@ -200,6 +200,8 @@ namespace Zenlavik.WPF
 						};
 						ProcessCommand(command);
 						moduleContent.Disconnect();
+						if (command.Status == ActionCommandStatus.Error && command.ErrorMessage != null)
+							MessageBox.Show($"Error: {command.ErrorMessage}", "Error in export");
 					}
 				}
 			}
