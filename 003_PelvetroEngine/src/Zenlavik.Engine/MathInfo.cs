@@ -758,7 +758,14 @@ namespace Zenlavik.Engine
 		public int CountValidationErrors()
 		{
 			int count = 0;
-			if (TypeErrorMsg != null) { count++; }
+			if (properties != null)
+			{
+				foreach (IProperty property in properties)
+				{
+					SettingProperty setting = property as SettingProperty;
+					if (setting != null && setting.Expression.NameID == NamesSettings.ValidationError) { count++; }
+				}
+			}
 			foreach (MathInfo child in childList)
 			{
 				count += child.CountValidationErrors();

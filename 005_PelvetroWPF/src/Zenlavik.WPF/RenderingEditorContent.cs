@@ -353,6 +353,7 @@ namespace Zenlavik.WPF
                 HighlightChild.MoveItTo (moveX, moveY, HighlightChild.WhichCorner);
                 HighlightChild.RoundOffsets (smallMove);
                 Update();
+                Changed = true;
             } else {
                 UICommon.WarningBeep();
             }
