@@ -180,7 +180,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                autocompleteView = frameworkElement as Autocomplete;
+                Autocomplete autocompleteView = frameworkElement as Autocomplete;
                 if (autocompleteView != null)
                 {
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonDown += MouseLeftButtonDown;
@@ -202,7 +202,7 @@ namespace Pelvetro.WPF
             }
             else
             {
-                autocompleteView = frameworkElement as Autocomplete;
+                Autocomplete autocompleteView = frameworkElement as Autocomplete;
                 if (autocompleteView != null)
                 {
                     autocompleteView.autocompleteItemsControl.MouseLeftButtonDown -= MouseLeftButtonDown;
@@ -261,7 +261,7 @@ namespace Pelvetro.WPF
         }
 
         bool doubleClick;
-        private Autocomplete autocompleteView;
+        private readonly Autocomplete autocompleteView;
 
         #endregion
 
