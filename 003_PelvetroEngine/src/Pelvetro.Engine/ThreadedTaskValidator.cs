@@ -7,7 +7,7 @@ namespace Pelvetro.Engine
         private readonly object lockObj = new object();
         private readonly int threadCount;
         private readonly List<ISymTask> inProcessTaskList = new List<ISymTask>();
-        public IEnumerable<ISymTask> InProcessTasks { get { return inProcessTaskList; } }
+        public IEnumerable<ISymTask> InProcessTasks { get { lock (lockObj) { return new List<ISymTask>(inProcessTaskList); } } }
         public ThreadedTaskValidator(int threadCount)
         {
             this.threadCount = threadCount;

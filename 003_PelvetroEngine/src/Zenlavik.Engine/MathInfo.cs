@@ -635,6 +635,11 @@ namespace Zenlavik.Engine
 					return false;
 				}
 			}
+			// The expected type of a type error also affects equality
+			var localExpected = TypeErrorMsg?.ExpectedType;
+			var otherExpected = expr.TypeErrorMsg?.ExpectedType;
+			if ((localExpected == null) != (otherExpected == null)) { return false; }
+			if (localExpected != null && !localExpected.IsExactSameAs(otherExpected)) { return false; }
 			return true;
 		}
 

@@ -8,7 +8,7 @@ namespace Zenlavik.Engine
         private readonly object lockObj = new();
         private readonly List<ISymTask> inProcessTaskList = [];
         
-        public IEnumerable<ISymTask> InProcessTasks { get { return inProcessTaskList; } }
+        public IEnumerable<ISymTask> InProcessTasks { get { lock (lockObj) { return new List<ISymTask>(inProcessTaskList); } } }
 
         public ThreadedTaskValidator(int threadCount)
         {
